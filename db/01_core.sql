@@ -64,3 +64,129 @@ CREATE TABLE WorkSource (
   Sort INT NULL,
   CONSTRAINT FK_WorkSource_Contact FOREIGN KEY (IDContact) REFERENCES Contact (IDContact)
 );
+
+-- Flags of an object (bits), one row an object.
+CREATE TABLE ObjectFlag (
+  IDObject INT PRIMARY KEY,
+  Flag INT NOT NULL DEFAULT 0
+);
+
+-- Contact details shared by the areas (companies, persons, vehicles).
+CREATE TABLE ContactCompany (
+  IDContact INT PRIMARY KEY,
+  NumID VARCHAR(20) NULL, NumTax VARCHAR(20) NULL, IDCountry INT NULL,
+  Street VARCHAR(200) NULL, HouseNum VARCHAR(20) NULL, City VARCHAR(200) NULL, ZIP VARCHAR(20) NULL
+);
+CREATE TABLE ContactPerson (
+  IDContact INT PRIMARY KEY,
+  FirstName VARCHAR(100) NULL, LastName VARCHAR(100) NULL
+);
+-- Phones (type 1 line, 2 mobile) and net addresses (type 1 e-mail) of contacts.
+CREATE TABLE ContactPhone (
+  IDContact INT NOT NULL, IDContactPhoneType INT NOT NULL, Value VARCHAR(50) NOT NULL,
+  PRIMARY KEY (IDContact, IDContactPhoneType)
+);
+CREATE TABLE ContactAddressNet (
+  IDContact INT NOT NULL, IDContactAddressNetType INT NOT NULL, Value VARCHAR(100) NOT NULL,
+  PRIMARY KEY (IDContact, IDContactAddressNetType)
+);
+-- Vehicles (contact type 1200).
+CREATE TABLE ContactVehicle (
+  IDContact INT PRIMARY KEY,
+  SPZ VARCHAR(20) NULL, IDVehicleKind INT NULL,
+  KMState INT NULL, KMStateDate DATE NULL, STKDate DATE NULL,
+  BrandName VARCHAR(100) NULL, ModelSerieName VARCHAR(100) NULL, ModelName VARCHAR(100) NULL
+);
+
+-- A contact's roles at an owner (customer 3010, 3100, vehicle 3200, ...).
+CREATE TABLE Partner (
+  IDPartner INT AUTO_INCREMENT PRIMARY KEY,
+  IDContact INT NOT NULL,
+  IDObjectType INT NOT NULL,
+  IDOwner INT NOT NULL,
+  Selected TINYINT(1) NOT NULL DEFAULT 1,
+  IDState INT NOT NULL DEFAULT 0
+);
+
+-- Documents (orders: IDDocType 10003 workshop order, ...); IDDoc is the IDObject, state and version in Object.
+CREATE TABLE Doc (
+  IDDoc INT PRIMARY KEY,
+  IDDocType INT NOT NULL,
+  IDOwnerCompany INT NOT NULL,
+  IDOwnerBranch INT NOT NULL,
+  DocNumber VARCHAR(50) NULL,
+  DocDate DATE NOT NULL,
+  IDCurrency INT NULL, IDPayType INT NULL, IDOrderingType INT NULL, IDTaxBizType INT NULL,
+  DeliveryDate DATE NULL,
+  CONSTRAINT FK_Doc_Object FOREIGN KEY (IDDoc) REFERENCES Object (IDObject)
+);
+-- Contacts of a document by role (customer 3010, vehicle 3200, ...).
+CREATE TABLE DocContactRole (
+  IDDocContactRole INT AUTO_INCREMENT PRIMARY KEY,
+  IDDoc INT NOT NULL, IDDocContactRoleType INT NOT NULL, IDContact INT NOT NULL, ContactName VARCHAR(200) NULL,
+  UNIQUE (IDDoc, IDDocContactRoleType)
+);
+-- Texts of a document by type (10010 note, 10020 internal note, 10040 vehicle state, ...).
+CREATE TABLE DocText (
+  IDDoc INT NOT NULL, IDTextType INT NOT NULL, Text TEXT NULL,
+  PRIMARY KEY (IDDoc, IDTextType)
+);
+-- Further numbers of a document by type (10090 insurance number, ...).
+CREATE TABLE DocNumber (
+  IDDoc INT NOT NULL, IDDocNumberType INT NOT NULL, Number VARCHAR(100) NULL,
+  PRIMARY KEY (IDDoc, IDDocNumberType)
+);
+
+-- Items (articles 2001, services, ...); IDItem is the IDObject.
+CREATE TABLE Item (
+  IDItem INT PRIMARY KEY,
+  IDCatalog INT NULL,
+  IDObjectType INT NOT NULL,
+  Code VARCHAR(50) NOT NULL,
+  Name VARCHAR(255) NOT NULL,
+  IDUnit INT NULL,
+  IndivisibleAmount DECIMAL(19,4) NULL
+);
+
+-- Document lines; IDFlow is the IDObject. Prices per unit and in total, without and with VAT; BuyPrice per unit.
+CREATE TABLE Flow (
+  IDFlow INT PRIMARY KEY,
+  IDDoc INT NOT NULL,
+  RowNumber INT NOT NULL,
+  IDItem INT NOT NULL,
+  IDStore INT NULL,
+  Amount DECIMAL(19,4) NOT NULL DEFAULT 0,
+  PriceUnit DECIMAL(19,4) NULL,
+  PriceTotalExclVAT DECIMAL(19,4) NULL,
+  PriceTotalInclVAT DECIMAL(19,4) NULL,
+  BuyPrice DECIMAL(19,4) NULL,
+  FlowNote VARCHAR(500) NULL,
+  CONSTRAINT FK_Flow_Doc FOREIGN KEY (IDDoc) REFERENCES Doc (IDDoc)
+);
+-- Mechanics (work sources) of a line.
+CREATE TABLE FlowWorkSource (
+  IDFlow INT NOT NULL, IDWorkSource INT NOT NULL,
+  PRIMARY KEY (IDFlow, IDWorkSource)
+);
+-- Planned work of a document line: a requirement and the plan that books a work source for a time.
+CREATE TABLE WorkPlan (
+  IDWorkPlan INT AUTO_INCREMENT PRIMARY KEY,
+  IDWorkRequirement INT NULL,
+  IDState INT NOT NULL DEFAULT 0,
+  IDDoc INT NULL, IDFlow INT NULL,
+  IDWorkType INT NULL, IDWorkSource INT NULL,
+  Code VARCHAR(50) NULL, Name VARCHAR(200) NULL, Description VARCHAR(500) NULL,
+  DateTimeFrom DATETIME NULL, DateTimeTill DATETIME NULL
+);
+-- Tyres of a document: stored (10), on the vehicle (20), discarded (30); one row a tyre.
+CREATE TABLE FlowStoreExternal (
+  IDStoreDescriptor INT AUTO_INCREMENT PRIMARY KEY,
+  IDDoc INT NOT NULL,
+  IDContactVehicle INT NULL,
+  IDStoreExternalType INT NOT NULL,
+  RowNumber INT NULL,
+  IDContactLocation INT NULL,
+  PneuDimension VARCHAR(50) NULL, PneuBrandModel VARCHAR(100) NULL, IDSeason INT NULL,
+  TreadDepth DECIMAL(9,2) NULL,
+  StoreTime DATETIME NULL
+);
