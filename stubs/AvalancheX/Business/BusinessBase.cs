@@ -50,7 +50,7 @@ namespace AvalancheX.Business
 namespace AvalancheX
 {
     [Serializable]
-    public abstract class BusinessBase<T> : ManagedObjectBase<T>, INotifyPropertyChanged, INotifyDataErrorInfo, ITrackStatus
+    public abstract partial class BusinessBase<T> : ManagedObjectBase<T>, INotifyPropertyChanged, INotifyDataErrorInfo, ITrackStatus
         where T : BusinessBase<T>
     {
         private bool _isNew = true, _isSelfDirty = true, _isDeleted, _rulesAdded, _isReadOnly;

@@ -14,7 +14,7 @@ using AvalancheX.Transport.Client;
 namespace AvalancheX
 {
     [Serializable]
-    public abstract class BusinessListBase<TList, TItem> : ObservableCollection<TItem>, IDataPortalTarget, ITrackStatus
+    public abstract partial class BusinessListBase<TList, TItem> : ObservableCollection<TItem>, IDataPortalTarget, ITrackStatus
         where TList : BusinessListBase<TList, TItem>
     {
         private int _batch;

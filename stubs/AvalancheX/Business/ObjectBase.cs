@@ -21,7 +21,7 @@ namespace AvalancheX
 
     /// <summary>Registered properties with plain value storage (criteria, commands, data objects).</summary>
     [Serializable]
-    public abstract class ManagedObjectBase<T> : IDataPortalTarget, IPropertyValueSource, IParameterSource where T : ManagedObjectBase<T>
+    public abstract partial class ManagedObjectBase<T> : IDataPortalTarget, IPropertyValueSource, IParameterSource where T : ManagedObjectBase<T>
     {
         [NonSerialized]
         private FieldDataManager _fieldManager;

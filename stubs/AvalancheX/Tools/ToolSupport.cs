@@ -43,7 +43,7 @@ namespace AvalancheX.Components
     using AvalancheX.Caching;
     using AvalancheX.Tools;
 
-    public static class ToolSupport
+    public static partial class ToolSupport
     {
         private static readonly ConcurrentDictionary<string, Func<string, IDial>> _loaders = new ConcurrentDictionary<string, Func<string, IDial>>(StringComparer.OrdinalIgnoreCase);
 

@@ -29,7 +29,7 @@ namespace AvalancheX.Transport.Client
         public object UserState { get; }
     }
 
-    public static class DataPortal
+    public static partial class DataPortal
     {
         private static T New<T>() => (T)Activator.CreateInstance(typeof(T), true);
 
