@@ -118,6 +118,7 @@ CREATE TABLE Doc (
   DocDate DATE NOT NULL,
   IDCurrency INT NULL, IDPayType INT NULL, IDOrderingType INT NULL, IDTaxBizType INT NULL,
   DeliveryDate DATE NULL,
+  XmlData TEXT NULL, PreliminaryRepairPrice DECIMAL(19,4) NULL,
   CONSTRAINT FK_Doc_Object FOREIGN KEY (IDDoc) REFERENCES Object (IDObject)
 );
 -- Contacts of a document by role (customer 3010, vehicle 3200, ...).
@@ -145,6 +146,7 @@ CREATE TABLE Item (
   Code VARCHAR(50) NOT NULL,
   Name VARCHAR(255) NOT NULL,
   IDUnit INT NULL,
+  CategoryPropCode VARCHAR(20) NULL,
   IndivisibleAmount DECIMAL(19,4) NULL
 );
 
@@ -188,5 +190,11 @@ CREATE TABLE FlowStoreExternal (
   IDContactLocation INT NULL,
   PneuDimension VARCHAR(50) NULL, PneuBrandModel VARCHAR(100) NULL, IDSeason INT NULL,
   TreadDepth DECIMAL(9,2) NULL,
+  IDStoreDescriptorSource INT NULL, Note VARCHAR(200) NULL,
   StoreTime DATETIME NULL
+);
+-- Hierarchy nodes of an item by role (PRODUCER, SEASON, CATEGORY): IDHierarchy is the node, ParentItemName its name.
+CREATE TABLE ItemHierarchy (
+  IDItem INT NOT NULL, HierarchyRoleCode VARCHAR(20) NOT NULL, IDHierarchy INT NOT NULL, ParentItemName VARCHAR(200) NULL,
+  PRIMARY KEY (IDItem, HierarchyRoleCode)
 );

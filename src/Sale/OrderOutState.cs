@@ -3,21 +3,16 @@ using System.Runtime.Serialization;
 using System.Threading.Tasks;
 
 using AvalancheX;
-using AvalancheX.Business.Rules;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Transport;
 using AvalancheX.Transport.Client;
-using AvalancheX.Localization;
 
 using BRATEREX.Library.BELSADEX.Properties;
 using BRATEREX.Library.Properties;
 
 namespace VELVITO.Library.BELSADEX.Sale
 {
-    using Interfaces.Enums;
-    using Enums;
-
     /// <summary>
     /// Read-only snapshot of a sales order's fulfilment state, loaded by document id. Every
     /// property has only a getter, and values are set solely by the fetch.

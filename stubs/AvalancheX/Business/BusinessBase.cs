@@ -89,7 +89,7 @@ namespace AvalancheX
         public virtual void Delete() => MarkDeleted();
 
         /// <summary>Marks the object busy while the block is open.</summary>
-        protected IDisposable BusyBlock() { _busy++; OnPropertyChanged(nameof(IsBusy)); return new Disposer(() => { _busy--; OnPropertyChanged(nameof(IsBusy)); }); }
+        protected IDisposable BusyBlock { get { _busy++; OnPropertyChanged(nameof(IsBusy)); return new Disposer(() => { _busy--; OnPropertyChanged(nameof(IsBusy)); }); } }
 
         private sealed class Disposer : IDisposable
         {
@@ -230,7 +230,7 @@ namespace AvalancheX
 
         protected async Task<P> LoadPropertyAsync<P>(IPropertyInfo<P> pi, Func<Task<P>> factory)
         {
-            using (BusyBlock())
+            using (BusyBlock)
             {
                 P value = await factory().ConfigureAwait(false);
                 LoadProperty(pi, value);

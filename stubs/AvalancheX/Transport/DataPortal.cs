@@ -93,7 +93,7 @@ namespace AvalancheX.Transport.Client
 
         public static T Execute<T>(T command) => OnServer(command, t => t.PortalExecute());
         public static Task<T> ExecuteAsync<T>(T command) => Task.Run(() => Execute(command));
-        public static Task<T> ExecuteAsync<T>(T command, object criteria) => Task.Run(() => Execute(command));
+        public static Task<T> ExecuteAsync<T>(T command, object criteria) => Task.Run(() => OnServer(command, t => ((IExecuteTarget)t).PortalExecute(criteria)));
         public static void BeginExecute<T>(T command, EventHandler<DataPortalResult<T>> callback) => Begin(() => Execute(command), callback);
 
         public static void Delete<T>(object criteria) => OnServer(New<T>(), t => t.PortalDelete(criteria));

@@ -1,0 +1,231 @@
+-- Workshop orders: the document, its roles, texts, numbers, lines, tyres, work and mechanics.
+DELIMITER //
+
+CREATE PROCEDURE pOrderOut_State_BELSADEX_S(IN IDDoc INT)
+BEGIN
+  SELECT d.IDDoc, COALESCE(SUM(f.Amount), 0) AS Amount, 0 AS AmountOrderOut, 0 AS AmountOrderIn, 0 AS AmountBlock,
+         0 AS AmountStorno, 0 AS AmountOut, 0 AS AmountInvoice, 0 AS AmountInvoiced
+  FROM Doc d LEFT JOIN Flow f ON f.IDDoc = d.IDDoc WHERE d.IDDoc = IDDoc GROUP BY d.IDDoc;
+END//
+
+CREATE PROCEDURE pOrderOut_BELSADEX_Before_I(IN IDDoc INT, IN FlagNewValue INT)
+BEGIN
+  INSERT INTO ObjectFlag (IDObject, Flag) VALUES (IDDoc, FlagNewValue) ON DUPLICATE KEY UPDATE Flag = FlagNewValue;
+END//
+
+CREATE PROCEDURE pDoc_S(IN IDDoc INT)
+BEGIN
+  SELECT d.IDDoc, d.IDDocType, o.IDState, d.IDOwnerCompany, d.IDOwnerBranch, d.DocNumber, d.DocDate, d.IDCurrency,
+         d.IDOrderingType, d.IDTaxBizType, d.XmlData, d.PreliminaryRepairPrice, COALESCE(fl.Flag, 0) AS Flag,
+         c.IDCountry
+  FROM Doc d JOIN Object o ON o.IDObject = d.IDDoc
+  LEFT JOIN ObjectFlag fl ON fl.IDObject = d.IDDoc
+  LEFT JOIN ContactCompany c ON c.IDContact = d.IDOwnerCompany
+  WHERE d.IDDoc = IDDoc;
+END//
+
+CREATE PROCEDURE pDoc_IU(INOUT IDDoc INT, IN IDDocType INT, IN IDOwnerCompany INT, IN IDOwnerBranch INT, IN DocDate DATE,
+  IN IDCurrency INT, IN IDOrderingType INT, IN IDTaxBizType INT, IN XmlData TEXT, IN PreliminaryRepairPrice DECIMAL(19,4),
+  IN Flag INT, IN IDUser INT)
+BEGIN
+  IF IDDoc IS NULL THEN
+    INSERT INTO Object (IDObjectType, IDUserCreate) VALUES (IDDocType, IDUser);
+    SET IDDoc = LAST_INSERT_ID();
+    INSERT INTO Doc (IDDoc, IDDocType, IDOwnerCompany, IDOwnerBranch, DocNumber, DocDate, IDCurrency, IDOrderingType, IDTaxBizType, XmlData, PreliminaryRepairPrice)
+    VALUES (IDDoc, IDDocType, IDOwnerCompany, IDOwnerBranch, CONCAT(YEAR(CURDATE()), LPAD(IDDoc, 6, '0')), COALESCE(DocDate, CURDATE()),
+            IDCurrency, IDOrderingType, IDTaxBizType, XmlData, PreliminaryRepairPrice);
+  ELSE
+    UPDATE Doc d SET d.IDCurrency = IDCurrency, d.IDOrderingType = IDOrderingType, d.IDTaxBizType = IDTaxBizType,
+      d.XmlData = COALESCE(XmlData, d.XmlData), d.PreliminaryRepairPrice = PreliminaryRepairPrice WHERE d.IDDoc = IDDoc;
+    UPDATE Object o SET o.Version = o.Version + 1, o.IDUserUpdate = IDUser, o.UpdateTime = NOW() WHERE o.IDObject = IDDoc;
+  END IF;
+  INSERT INTO ObjectFlag (IDObject, Flag) VALUES (IDDoc, COALESCE(Flag, 0)) ON DUPLICATE KEY UPDATE Flag = COALESCE(Flag, 0);
+END//
+
+CREATE PROCEDURE pDoc_D(IN IDDoc INT)
+BEGIN
+  DELETE ws FROM FlowWorkSource ws JOIN Flow f ON f.IDFlow = ws.IDFlow WHERE f.IDDoc = IDDoc;
+  DELETE o FROM Object o JOIN Flow f ON f.IDFlow = o.IDObject WHERE f.IDDoc = IDDoc;
+  DELETE f FROM Flow f WHERE f.IDDoc = IDDoc;
+  DELETE r FROM DocContactRole r WHERE r.IDDoc = IDDoc;
+  DELETE t FROM DocText t WHERE t.IDDoc = IDDoc;
+  DELETE n FROM DocNumber n WHERE n.IDDoc = IDDoc;
+  DELETE fl FROM ObjectFlag fl WHERE fl.IDObject = IDDoc;
+  DELETE d FROM Doc d WHERE d.IDDoc = IDDoc;
+  DELETE o FROM Object o WHERE o.IDObject = IDDoc;
+END//
+
+CREATE PROCEDURE pDoc_Close(IN IDDoc INT, IN IDUser INT, IN Flag INT)
+BEGIN
+  UPDATE Object o SET o.IDState = 1, o.Version = o.Version + 1, o.IDUserUpdate = IDUser, o.UpdateTime = NOW() WHERE o.IDObject = IDDoc;
+  UPDATE WorkPlan w SET w.IDState = 1 WHERE w.IDDoc = IDDoc AND w.IDState = 0;
+  IF Flag IS NOT NULL THEN
+    INSERT INTO ObjectFlag (IDObject, Flag) VALUES (IDDoc, Flag) ON DUPLICATE KEY UPDATE Flag = Flag;
+  END IF;
+END//
+
+CREATE PROCEDURE pDocCustomer_S(IN IDContact INT, IN IDOwnerCompany INT)
+BEGIN
+  SELECT MIN(p.IDPartner) AS IDContactPartner FROM Partner p WHERE p.IDContact = IDContact AND p.IDOwner = IDOwnerCompany;
+END//
+
+CREATE PROCEDURE pDocContactRole_S(IN IDDoc INT)
+BEGIN
+  SELECT r.IDDocContactRole, r.IDDocContactRoleType, r.IDContact, c.IDObjectType AS IDContactType, COALESCE(r.ContactName, c.Name) AS ContactName
+  FROM DocContactRole r LEFT JOIN Contact c ON c.IDContact = r.IDContact WHERE r.IDDoc = IDDoc;
+END//
+
+CREATE PROCEDURE pDocContactRole_IU(IN IDDoc INT, IN IDDocContactRoleType INT, IN IDContact INT, IN ContactName VARCHAR(200))
+BEGIN
+  IF IDContact IS NULL THEN
+    DELETE r FROM DocContactRole r WHERE r.IDDoc = IDDoc AND r.IDDocContactRoleType = IDDocContactRoleType;
+  ELSE
+    INSERT INTO DocContactRole (IDDoc, IDDocContactRoleType, IDContact, ContactName) VALUES (IDDoc, IDDocContactRoleType, IDContact, ContactName)
+    ON DUPLICATE KEY UPDATE IDContact = VALUES(IDContact), ContactName = VALUES(ContactName);
+  END IF;
+END//
+
+CREATE PROCEDURE pDocText_S(IN IDDoc INT)
+BEGIN
+  SELECT t.IDTextType, t.Text FROM DocText t WHERE t.IDDoc = IDDoc;
+END//
+
+CREATE PROCEDURE pDocText_IU(IN IDDoc INT, IN IDTextType INT, IN Text TEXT)
+BEGIN
+  INSERT INTO DocText (IDDoc, IDTextType, Text) VALUES (IDDoc, IDTextType, Text) ON DUPLICATE KEY UPDATE Text = VALUES(Text);
+END//
+
+CREATE PROCEDURE pDocNumber_S(IN IDDoc INT)
+BEGIN
+  SELECT n.IDDocNumberType, n.Number FROM DocNumber n WHERE n.IDDoc = IDDoc;
+END//
+
+CREATE PROCEDURE pDocNumber_IU(IN IDDoc INT, IN IDDocNumberType INT, IN Number VARCHAR(100))
+BEGIN
+  INSERT INTO DocNumber (IDDoc, IDDocNumberType, Number) VALUES (IDDoc, IDDocNumberType, Number) ON DUPLICATE KEY UPDATE Number = VALUES(Number);
+END//
+
+CREATE PROCEDURE pItemInfo_S(IN IDItem INT)
+BEGIN
+  SELECT i.IDItem, i.Code AS ItemCode, i.Name AS ItemName, CONCAT(i.Code, ' ', i.Name) AS ItemDescription,
+         i.IDObjectType AS ItemIDObjectType, i.CategoryPropCode
+  FROM Item i WHERE i.IDItem = IDItem;
+END//
+
+CREATE PROCEDURE pFlow_S(IN IDDoc INT)
+BEGIN
+  SELECT f.IDFlow, f.RowNumber, f.IDItem, f.IDStore, f.Amount, f.PriceUnit, f.BuyPrice AS StorePrice, f.FlowNote,
+         i.Code AS ItemCode, i.Name AS ItemName, CONCAT(i.Code, ' ', i.Name) AS ItemDescription,
+         i.IDObjectType AS ItemIDObjectType, i.CategoryPropCode
+  FROM Flow f JOIN Item i ON i.IDItem = f.IDItem WHERE f.IDDoc = IDDoc ORDER BY f.RowNumber;
+END//
+
+CREATE PROCEDURE pFlow_IU(INOUT IDFlow INT, IN IDDoc INT, IN RowNumber INT, IN IDItem INT, IN IDStore INT, IN Amount DECIMAL(19,4),
+  IN PriceUnit DECIMAL(19,4), IN StorePrice DECIMAL(19,4), IN FlowNote VARCHAR(500))
+BEGIN
+  IF IDFlow IS NULL THEN
+    INSERT INTO Object (IDObjectType) VALUES (9000);
+    SET IDFlow = LAST_INSERT_ID();
+    INSERT INTO Flow (IDFlow, IDDoc, RowNumber, IDItem, IDStore, Amount, PriceUnit, PriceTotalExclVAT, BuyPrice, FlowNote)
+    VALUES (IDFlow, IDDoc, RowNumber, IDItem, IDStore, COALESCE(Amount, 0), PriceUnit, PriceUnit * Amount, StorePrice, FlowNote);
+  ELSE
+    UPDATE Flow f SET f.RowNumber = RowNumber, f.Amount = COALESCE(Amount, 0), f.PriceUnit = PriceUnit,
+      f.PriceTotalExclVAT = PriceUnit * Amount, f.BuyPrice = StorePrice, f.FlowNote = FlowNote WHERE f.IDFlow = IDFlow;
+  END IF;
+END//
+
+CREATE PROCEDURE pFlow_D(IN IDFlow INT)
+BEGIN
+  DELETE ws FROM FlowWorkSource ws WHERE ws.IDFlow = IDFlow;
+  DELETE f FROM Flow f WHERE f.IDFlow = IDFlow;
+  DELETE o FROM Object o WHERE o.IDObject = IDFlow;
+END//
+
+CREATE PROCEDURE pItemIDByCode_S(IN ItemCodeTable TEXT, IN IDCatalog INT)
+BEGIN
+  SELECT i.Code AS ItemCode, i.IDItem FROM Item i
+  JOIN JSON_TABLE(ItemCodeTable, '$[*]' COLUMNS (Code VARCHAR(50) PATH '$')) j ON j.Code = i.Code
+  WHERE IDCatalog IS NULL OR i.IDCatalog = IDCatalog;
+END//
+
+CREATE PROCEDURE pItemHierarchy_S(IN IDItem INT)
+BEGIN
+  SELECT h.HierarchyRoleCode, h.IDHierarchy, h.ParentItemName FROM ItemHierarchy h WHERE h.IDItem = IDItem;
+END//
+
+-- Tyres of the document and those of the vehicle's latest earlier document (the sources).
+CREATE PROCEDURE pFlowStoreExternal_S(IN IDDoc INT, IN IDContactVehicle INT)
+BEGIN
+  SELECT f.* FROM FlowStoreExternal f WHERE f.IDDoc = IDDoc
+  UNION ALL
+  SELECT f.* FROM FlowStoreExternal f WHERE f.IDContactVehicle = IDContactVehicle AND f.IDDoc =
+    (SELECT MAX(x.IDDoc) FROM FlowStoreExternal x WHERE x.IDContactVehicle = IDContactVehicle AND (IDDoc IS NULL OR x.IDDoc < IDDoc));
+END//
+
+CREATE PROCEDURE pFlowStoreExternal_IU(INOUT IDStoreDescriptor INT, IN IDDoc INT, IN IDContactVehicle INT, IN IDStoreExternalType INT,
+  IN RowNumber INT, IN IDContactLocation INT, IN PneuDimension VARCHAR(50), IN PneuBrandModel VARCHAR(100), IN IDSeason INT,
+  IN TreadDepth DECIMAL(9,2), IN IDStoreDescriptorSource INT, IN Note VARCHAR(200))
+BEGIN
+  IF IDStoreDescriptor IS NULL THEN
+    INSERT INTO FlowStoreExternal (IDDoc, IDContactVehicle, IDStoreExternalType, RowNumber, IDContactLocation, PneuDimension, PneuBrandModel,
+      IDSeason, TreadDepth, StoreTime, IDStoreDescriptorSource, Note)
+    VALUES (IDDoc, IDContactVehicle, IDStoreExternalType, RowNumber, IDContactLocation, PneuDimension, PneuBrandModel,
+      IDSeason, TreadDepth, IF(IDStoreExternalType = 10, NOW(), NULL), IDStoreDescriptorSource, Note);
+    SET IDStoreDescriptor = LAST_INSERT_ID();
+  ELSE
+    UPDATE FlowStoreExternal f SET f.IDStoreExternalType = IDStoreExternalType, f.RowNumber = RowNumber, f.IDContactLocation = IDContactLocation,
+      f.PneuDimension = PneuDimension, f.PneuBrandModel = PneuBrandModel, f.IDSeason = IDSeason, f.TreadDepth = TreadDepth, f.Note = Note
+    WHERE f.IDStoreDescriptor = IDStoreDescriptor;
+  END IF;
+END//
+
+CREATE PROCEDURE pFlowStoreExternal_D(IN IDStoreDescriptor INT)
+BEGIN
+  DELETE f FROM FlowStoreExternal f WHERE f.IDStoreDescriptor = IDStoreDescriptor;
+END//
+
+CREATE PROCEDURE pFlowWork_S(IN IDDoc INT)
+BEGIN
+  SELECT w.IDWorkPlan, w.IDFlow, w.IDState, f.RowNumber, w.DateTimeFrom
+  FROM WorkPlan w LEFT JOIN Flow f ON f.IDFlow = w.IDFlow WHERE w.IDDoc = IDDoc AND w.IDState > -1;
+END//
+
+CREATE PROCEDURE pFlowWork_D(IN IDWorkPlan INT)
+BEGIN
+  DELETE w FROM WorkPlan w WHERE w.IDWorkPlan = IDWorkPlan;
+END//
+
+CREATE PROCEDURE pFlowWorkSource_S(IN IDDoc INT)
+BEGIN
+  SELECT ws.IDFlow, ws.IDWorkSource FROM FlowWorkSource ws JOIN Flow f ON f.IDFlow = ws.IDFlow WHERE f.IDDoc = IDDoc;
+END//
+
+CREATE PROCEDURE pFlowWorkSource_I(IN IDFlow INT, IN IDWorkSource INT)
+BEGIN
+  INSERT IGNORE INTO FlowWorkSource (IDFlow, IDWorkSource) VALUES (IDFlow, IDWorkSource);
+END//
+
+CREATE PROCEDURE pFlowWorkSource_D(IN IDFlow INT, IN IDWorkSource INT)
+BEGIN
+  DELETE ws FROM FlowWorkSource ws WHERE ws.IDFlow = IDFlow AND ws.IDWorkSource = IDWorkSource;
+END//
+
+CREATE PROCEDURE pWorkSourceDial_S()
+BEGIN
+  SELECT w.IDWorkSource AS ID, w.IDContact, w.IDWorkSourceType, w.IDBranch, c.Name, w.IDState FROM WorkSource w
+  JOIN Contact c ON c.IDContact = w.IDContact ORDER BY w.Sort, c.Name;
+END//
+
+-- Vehicle kinds (1210 car, 1220 van, 1230 truck) with their wheel counts.
+CREATE PROCEDURE pVehicleKindDial_S()
+BEGIN
+  SELECT 1210 AS ID, 'Car' AS Name, 4 AS WheelCount UNION ALL SELECT 1220, 'Van', 4 UNION ALL SELECT 1230, 'Truck', 6;
+END//
+
+-- Wheel stores (contacts 1300) of a branch; the first is the default store of vehicle wheels.
+CREATE PROCEDURE pStoreInfo_S(IN IDBranch INT)
+BEGIN
+  SELECT c.IDContact AS ID, c.Name FROM Contact c WHERE c.IDObjectType = 1300 AND c.IDContactParent = IDBranch ORDER BY c.IDContact;
+END//
+
+DELIMITER ;
