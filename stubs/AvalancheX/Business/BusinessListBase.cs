@@ -52,6 +52,7 @@ namespace AvalancheX
         protected override void ClearItems()
         {
             foreach (var item in this.ToList()) if (item is INotifyPropertyChanged n) n.PropertyChanged -= Item_PropertyChanged;
+            DeletedList.AddRange(this.Where(i => i is ITrackStatus c && !c.IsNew));
             base.ClearItems();
         }
 

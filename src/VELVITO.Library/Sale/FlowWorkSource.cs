@@ -1,0 +1,76 @@
+using System;
+using System.Linq;
+using System.Runtime.Serialization;
+using AvalancheX;
+using AvalancheX.Business.FieldManager;
+using AvalancheX.Data;
+using AvalancheX.Services;
+
+namespace VELVITO.Library.Sale
+{
+    /// <summary>A mechanic (work source) of an order line.</summary>
+    [Serializable]
+    public sealed class FlowWorkSource : BusinessBase<FlowWorkSource>
+    {
+        private static IPropertyInfo<int> IDFlowProperty = RegisterProperty<int>(p => p.IDFlow);
+        public int IDFlow => ReadProperty(IDFlowProperty);
+
+        private static IPropertyInfo<int> IDWorkSourceProperty = RegisterProperty<int>(p => p.IDWorkSource);
+        public int IDWorkSource => ReadProperty(IDWorkSourceProperty);
+
+        internal static FlowWorkSource New(int idFlow, int idWorkSource)
+        {
+            var w = new FlowWorkSource();
+            w.LoadProperty(IDFlowProperty, idFlow);
+            w.LoadProperty(IDWorkSourceProperty, idWorkSource);
+            return w;
+        }
+
+        internal static FlowWorkSource Get(DataMap row)
+        {
+            var w = new FlowWorkSource();
+            w.FetchValues(row);
+            w.MarkOld();
+            return w;
+        }
+
+        internal void Execute(string procedure)
+        {
+            ServiceProvider.GetService<IPersister>().Execute(procedure, GetParameters());
+            MarkOld();
+        }
+
+        private FlowWorkSource() { }
+        private FlowWorkSource(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    [Serializable]
+    public sealed class FlowWorkSourceCollection : BusinessListBase<FlowWorkSourceCollection, FlowWorkSource>
+    {
+        public FlowWorkSource AddNew(int idFlow, int idWorkSource)
+        {
+            if (IsReadOnly) throw new InvalidOperationException();
+            var w = FlowWorkSource.New(idFlow, idWorkSource);
+            Add(w);
+            return w;
+        }
+
+        public static FlowWorkSourceCollection New() => new FlowWorkSourceCollection();
+
+        public static FlowWorkSourceCollection Get(int idDoc)
+        {
+            var c = New();
+            c.Fetch("pFlowWorkSource_S", new DataMap { { "IDDoc", idDoc } }, FlowWorkSource.Get);
+            return c;
+        }
+
+        public void Update()
+        {
+            foreach (var w in DeletedList) w.Execute("pFlowWorkSource_D");
+            DeletedList.Clear();
+            foreach (var w in this.Where(i => i.IsNew)) w.Execute("pFlowWorkSource_I");
+        }
+
+        private FlowWorkSourceCollection() { }
+    }
+}
