@@ -6,12 +6,10 @@ using System.Runtime.Serialization.Formatters.Binary;
 
 using AvalancheX;
 using AvalancheX.Business;
-using AvalancheX.Business.Rules;
-using AvalancheX.Business.Rules.BrokenRules;
+using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
 
 using VELVITO.Library.Core;
-using VELVITO.Library.Doc;
 using VELVITO.Library.Common;
 using Resources = BRATEREX.Library.Properties.Resources;
 using GpdResources = BRATEREX.Library.GPD.Properties.Resources;

@@ -6,14 +6,12 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
 using AvalancheX;
 using AvalancheX.Business;
-using AvalancheX.Business.Rules;
-using AvalancheX.Business.Rules.BrokenRules;
+using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
 using AvalancheX.Transport;
 using AvalancheX.Transport.Client;
 using Resources = BRATEREX.Library.Properties.Resources;
 using VELVITO.Library.Core;
-using VELVITO.Library.Core.Net;
 using VELVITO.Library.Common;
 
 namespace VELVITO.Library.BELSADEX.Contact

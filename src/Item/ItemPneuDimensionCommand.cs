@@ -1,7 +1,6 @@
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Commands;
 using AvalancheX.Data;
 using AvalancheX.Services;
 using AvalancheX.Transport.Client;
@@ -9,7 +8,6 @@ using System;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
-using VELVITO.Library.Item;
 
 
 namespace VELVITO.Library.BELSADEX.Item

@@ -13,6 +13,7 @@ namespace VELVITO.Library.BELSADEX.Item {
 	using AvalancheX.Serialization;
 	using AvalancheX.Transport.Client;
 	using VELVITO.Library.B2B;
+	using VELVITO.Library.BELSADEX.NIS;
 
 	[Serializable]
 	public sealed class NDObjectB2BPartnerIDCollection : BusinessListBase<NDObjectB2BPartnerIDCollection, NDObjectB2BPartnerID> {

@@ -1,0 +1,11 @@
+namespace VELVITO.Library.B2B
+{
+    /// <summary>
+    /// What the external id list of NDObjectB2BPartnerIDCollection names: external ids or object ids.
+    /// </summary>
+    public enum ObjectB2BPartnerIDSelectMode
+    {
+        B2BPartnerID,
+        ObjectID
+    }
+}
