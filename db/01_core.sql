@@ -107,6 +107,19 @@ CREATE TABLE Partner (
   Selected TINYINT(1) NOT NULL DEFAULT 1,
   IDState INT NOT NULL DEFAULT 0
 );
+-- Links between partners (vehicle to owner 3201, ...): from one partner to another.
+CREATE TABLE PartnerLink (
+  IDPartnerLink INT AUTO_INCREMENT PRIMARY KEY,
+  IDPartnerLinkType INT NOT NULL,
+  IDPartnerFrom INT NOT NULL,
+  IDPartnerTo INT NOT NULL,
+  ContactVOISID VARCHAR(50) NULL
+);
+-- Business conditions of a partner: currency, payment type, pay type.
+CREATE TABLE PartnerBizCond (
+  IDPartner INT PRIMARY KEY,
+  IDObjectType INT NULL, IDCurrency INT NULL, IDPaymentType INT NULL, IDPayType INT NULL
+);
 
 -- Documents (orders: IDDocType 10003 workshop order, ...); IDDoc is the IDObject, state and version in Object.
 CREATE TABLE Doc (
