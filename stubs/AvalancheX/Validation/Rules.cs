@@ -45,7 +45,6 @@ namespace AvalancheX.Validation
         public ValidationRules(object target) { _target = target; }
 
         public void AddRule(RuleHandler handler, RuleArgs args, int priority = 0) => _rules.Add((handler, args, priority));
-        public void AddRule(Func<object, RuleArgs, RuleResult> handler, RuleArgs args, int priority = 0) => AddRule(new RuleHandler(handler), args, priority);
 
         public void AddDependentProperty(IPropertyInfo property, IPropertyInfo dependent, bool bidirectional = false)
         {

@@ -1,0 +1,8 @@
+namespace VELVITO.Library.Contact
+{
+    /// <summary>A contact edited with its partner roles.</summary>
+    public interface IPartner
+    {
+        PartnerCollection PartnerCollection { get; }
+    }
+}
