@@ -294,12 +294,11 @@ namespace VELVITO.Library.BELSADEX.Contact
         }
 
         /// <summary>
-        /// Callback style fetch; it uses Core.Contact.Criteria rather than FetchCriteria, so the
-        /// owner is always left at its default here.
+        /// Callback style fetch; the owner is always left at its default here.
         /// </summary>
         public static void Get(EventHandler<DataPortalResult<PartnerCompanyEdit>> completed, int idContact)
         {
-            DataPortal.BeginFetch<PartnerCompanyEdit>(new Core.Contact.Criteria(idContact), completed);
+            DataPortal.BeginFetch<PartnerCompanyEdit>(new ContactCompany.FetchCriteria(idContact), completed);
         }
 
         public static Task<PartnerCompanyEdit> GetAsync(int idContact)

@@ -1,7 +1,6 @@
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Business.ObjectLogging;
-using AvalancheX.Business.Validation;
 using AvalancheX.Data;
 using System;
 using System.Linq;
@@ -44,7 +43,7 @@ namespace VELVITO.Library.BELSADEX.Contact
 
         public override void LoadContact(int idOwner = int.MinValue, bool forB2B = false)
         {
-            base.LoadContactAsync();
+            this.LoadContactAsync();
         }
 
         protected override void LoadContactNew(PartnerLink.Criteria criteria)
@@ -53,7 +52,7 @@ namespace VELVITO.Library.BELSADEX.Contact
             if (IDContactType == (int)ContactTypeEnum.Vehicle)
             {
                 // A new vehicle is owned by the link target when one is set, otherwise by -1.
-                contact = ContactVehicle.New();
+                contact = PartnerVehicleEdit.New(null, criteria.IDPartnerType);
                 ((PartnerVehicleEdit)(object)contact).PartnerVehicleLink.SetOwner(this.IDPartnerTo != int.MinValue ? this.IDPartnerTo : -1);
             }
             else
