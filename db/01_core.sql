@@ -115,11 +115,6 @@ CREATE TABLE PartnerLink (
   IDPartnerTo INT NOT NULL,
   ContactVOISID VARCHAR(50) NULL
 );
--- Business conditions of a partner: currency, payment type, pay type.
-CREATE TABLE PartnerBizCond (
-  IDPartner INT PRIMARY KEY,
-  IDObjectType INT NULL, IDCurrency INT NULL, IDPaymentType INT NULL, IDPayType INT NULL
-);
 
 -- Documents (orders: IDDocType 10003 workshop order, ...); IDDoc is the IDObject, state and version in Object.
 CREATE TABLE Doc (
