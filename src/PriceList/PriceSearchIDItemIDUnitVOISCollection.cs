@@ -4,11 +4,7 @@ using System.Runtime.Serialization;
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.Rules;
-using AvalancheX.Core.Log;
 using AvalancheX.Data;
-using AvalancheX.Library.Attributes;
-using AvalancheX.Resources;
 using AvalancheX.Serialization;
 using AvalancheX.Transport.Client;
 

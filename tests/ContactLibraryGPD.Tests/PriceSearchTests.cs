@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using VELVITO.Library.BELSADEX.PriceList;
+using VELVITO.Library.PriceList;
+using Xunit;
+
+namespace ContactLibraryGPD.Tests
+{
+    public class PriceSearchTests
+    {
+        /// <summary>A new item (Object and Item rows); returns IDItem.</summary>
+        internal static int NewItem(string name, int idUnit = 1, int idObjectType = 2001, string vois = null)
+        {
+            int id = Db.Exec("INSERT INTO Object (IDObjectType) VALUES (@t)", new { t = idObjectType });
+            Db.Scalar("INSERT INTO Item (IDItem, IDObjectType, Code, Name, IDUnit) VALUES (@id, @t, @code, @name, @idUnit)",
+                new { id, t = idObjectType, code = "C" + id, name, idUnit });
+            if (vois != null) Db.Scalar("INSERT INTO ItemVOIS (IDItem, VOISIDItem) VALUES (@id, @vois)", new { id, vois });
+            return id;
+        }
+
+        /// <summary>A price of the value type (1 list/200, 2 purchase/300, 3 partner/100, 4 minimum/400) in a new price list of the contact.</summary>
+        internal static int NewPrice(int idContact, int idItem, int idValueType, decimal value, int idUnit = 1, int? role = null, int? roleContact = null, decimal? reward = null, int idType = 1)
+        {
+            int pl = Db.Exec("INSERT INTO PriceList (IDPriceListType, IDContact, ValidFrom, IDPriceListContactRole, IDContactRole) VALUES (@idType, @idContact, CURDATE() - INTERVAL 1 DAY, @role, @roleContact)",
+                new { idType, idContact, role, roleContact });
+            return Db.Exec("INSERT INTO PriceListValueDetail (IDPriceList, IDItem, IDUnit, IDPriceListValueType, Value, ListPrice, Reward) VALUES (@pl, @idItem, @idUnit, @idValueType, @value, @value, @reward)",
+                new { pl, idItem, idUnit, idValueType, value, reward });
+        }
+
+        [Fact]
+        public void ItemsMapToVOISWithAndWithoutContact()
+        {
+            var u = Db.SignInNew();
+            int a = NewItem("A", 1, vois: "501"), b = NewItem("B", 2, vois: "502"), c = NewItem("C");
+            int partner = Db.NewContact(1003, "Partner", u.IDOwner);
+            Db.Scalar("INSERT INTO ContactVOIS (IDContact, VOISIDContact) VALUES (@partner, '77')", new { partner });
+
+            var list = PriceSearchIDItemIDUnitVOISCollection.Get(new[] { a, b, c }, partner);
+            Assert.Equal(new[] { (a, 1, "501"), (b, 2, "502") }, list.Select(p => (p.IDItem, p.IDUnit, p.VOISIDItem)).OrderBy(p => p.IDItem));
+            Assert.Equal((partner, "77"), (list.IDContact, list.VOISIDContact));
+
+            list = PriceSearchIDItemIDUnitVOISCollection.Get(new[] { a, c }, int.MinValue);
+            Assert.Equal(new[] { a }, list.Select(p => p.IDItem));
+            Assert.Equal((int.MinValue, (string)null), (list.IDContact, list.VOISIDContact));
+        }
+
+        [Fact]
+        public void CoreSearchTakesTheBranchPriceBeforeTheOwnersAndKeepsContactRoles()
+        {
+            var u = Db.SignInNew();
+            int a = NewItem("A"), b = NewItem("B"), supplier = Db.NewContact(1001, "Supplier");
+            NewPrice(u.IDOwner, a, 1, 100m);
+            NewPrice(u.IDBranch, a, 1, 90m);
+            NewPrice(u.IDOwner, b, 1, 50m);
+            NewPrice(u.IDOwner, b, 2, 30m);
+            NewPrice(u.IDOwner, b, 2, 25m, role: 30, roleContact: supplier);
+
+            var scope = PriceSearch.SearchScopeForContact(new List<int> { u.IDBranch }).First().Value;
+            Assert.Equal(new[] { (u.IDBranch, 1), (u.IDOwner, 2) }, scope.Select(s => (s.IDContact, s.ContactWeight)));
+
+            var prices = PriceSearch.SearchActualNettoByRole(new List<Tuple<int, int>> { Tuple.Create(a, 200), Tuple.Create(b, 200), Tuple.Create(b, 300) }, scope, null, 0, int.MinValue, int.MinValue, int.MinValue);
+            Assert.Equal(90m, prices[Tuple.Create(a, 200)].Value);
+            Assert.Equal(50m, prices[Tuple.Create(b, 200)].Value);
+            Assert.Equal(30m, prices[Tuple.Create(b, 300)].Value);
+
+            var roles = PriceSearch.SearchContactRoleCollection(supplier, int.MinValue);
+            prices = PriceSearch.SearchActualNettoByRole(new List<Tuple<int, int>> { Tuple.Create(b, 300) }, scope, roles, 0, int.MinValue, int.MinValue, int.MinValue);
+            Assert.Equal(25m, prices.Single().Value.Value);
+            prices = PriceSearch.SearchActualNettoByRole(new List<Tuple<int, int>> { Tuple.Create(b, 300) }, scope, roles, 30, int.MinValue, int.MinValue, int.MinValue);
+            Assert.Equal(30m, prices.Single().Value.Value);
+        }
+    }
+}
