@@ -4,10 +4,8 @@ using System.Runtime.Serialization;
 
 using AvalancheX;
 using AvalancheX.Business;
-using AvalancheX.Business.Rules;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
-using AvalancheX.Reflection;
 using AvalancheX.Security;
 using AvalancheX.Validation;
 using VX = VELVITO.Library.BELSADEX.Sale;

@@ -9,7 +9,6 @@ using AvalancheX.Components;
 using AvalancheX.Data;
 using AvalancheX.Tools;
 using AvalancheX.Transport.Client;
-using AvalancheX.Data.Collections;
 using VELVITO.Library.Common;
 
 namespace VELVITO.Library.BELSADEX.Sale

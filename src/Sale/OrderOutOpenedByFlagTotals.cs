@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using VELVITO.Library;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
-using AvalancheX.Business.Reflection;
 
 
 

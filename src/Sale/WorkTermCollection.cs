@@ -5,11 +5,7 @@ using System.Threading.Tasks;
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.Rules;
-using AvalancheX.Core.Log;
 using AvalancheX.Data;
-using AvalancheX.Library.Attributes;
-using AvalancheX.Resources;
 using AvalancheX.Serialization;
 using AvalancheX.Transport.Client;
 

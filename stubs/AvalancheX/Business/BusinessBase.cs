@@ -226,12 +226,16 @@ namespace AvalancheX
         #region lazy loading
 
         /// <summary>True when the property has no value yet (and is not loading).</summary>
-        protected bool ShouldLoadPropertyAsync<P>(IPropertyInfo<P> pi) => !FieldManager.FieldHasValue(pi);
+        protected bool ShouldLoadPropertyAsync<P>(IPropertyInfo<P> pi) => (!FieldManager.FieldHasValue(pi) || ReadProperty((IPropertyInfo)pi) == null) && !_loading.Contains(pi);
+
+        [NonSerialized] private HashSet<IPropertyInfo> _loading = new HashSet<IPropertyInfo>();
 
         protected async Task<P> LoadPropertyAsync<P>(IPropertyInfo<P> pi, Func<Task<P>> factory)
         {
             using (BusyBlock())
+            using (new Disposer(() => _loading.Remove(pi)))
             {
+                _loading.Add(pi);
                 P value = await factory().ConfigureAwait(false);
                 LoadProperty(pi, value);
                 OnPropertyChanged(pi);
@@ -313,7 +317,7 @@ namespace AvalancheX
         #endregion
 
         /// <summary>The dial of the given code (for display texts of codes).</summary>
-        protected object GetContainerDial(string code) => ToolSupport.GetDial(code);
+        protected AvalancheX.Tools.IDial GetContainerDial(string code) => ToolSupport.GetDial(code);
     }
 
     /// <summary>Anything whose properties can be sent as parameters.</summary>
