@@ -1,4 +1,4 @@
-// Stand-in for the AvalancheX framework: reading serialized state by name.
+// Stand-in for the AvalancheX framework: typed reads of serialization state.
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
@@ -6,18 +6,13 @@ namespace AvalancheX.Serialization
 {
     public static class SerializationInfoExtensions
     {
-        /// <summary>The names present in a serialization info.</summary>
+        /// <summary>The names held by a SerializationInfo.</summary>
         public class NameSet : HashSet<string>
         {
-            public NameSet(IEnumerable<string> names) : base(names) { }
+            public NameSet(SerializationInfo info) { foreach (var e in info) Add(e.Name); }
         }
 
-        public static NameSet GetNameSet(this SerializationInfo info)
-        {
-            var names = new List<string>();
-            foreach (var entry in info) names.Add(entry.Name);
-            return new NameSet(names);
-        }
+        public static NameSet GetNameSet(this SerializationInfo info) => new NameSet(info);
 
         public static T GetValue<T>(this SerializationInfo info, string name) => (T)info.GetValue(name, typeof(T));
     }
