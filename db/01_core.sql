@@ -190,3 +190,52 @@ CREATE TABLE FlowStoreExternal (
   TreadDepth DECIMAL(9,2) NULL,
   StoreTime DATETIME NULL
 );
+
+-- Dial codes with a class of their own (full type name); a code not listed is a plain dial of ID, Code, Name.
+CREATE TABLE Dial (
+  Code VARCHAR(100) PRIMARY KEY,
+  TypeName VARCHAR(300) NOT NULL
+);
+
+-- Settings of a branch (IDBranch: a contact of type 1002) and the catalogs it sells from.
+CREATE TABLE ContactBranchInfo (
+  IDBranch INT PRIMARY KEY,
+  IDAnonymous INT NULL, IDAnonymousVOIS INT NULL, StockCode VARCHAR(50) NULL,
+  LabelPrinterHostName VARCHAR(100) NULL, LabelPrinterPort INT NULL,
+  IDCatalogDefault INT NULL, ObjectPrintQueueHostName VARCHAR(100) NULL
+);
+CREATE TABLE ContactBranchCatalog (
+  IDBranch INT NOT NULL, IDCatalog INT NOT NULL,
+  PRIMARY KEY (IDBranch, IDCatalog)
+);
+
+-- Item properties (tyres: Sirka width, Profil profile, RafekPneu rim), their values, and the values of items.
+CREATE TABLE Prop (
+  IDProp INT AUTO_INCREMENT PRIMARY KEY,
+  Code VARCHAR(50) NOT NULL UNIQUE,
+  Name VARCHAR(200) NULL
+);
+CREATE TABLE PropValue (
+  IDPropValue INT AUTO_INCREMENT PRIMARY KEY,
+  IDProp INT NOT NULL,
+  Code VARCHAR(50) NOT NULL,
+  Name VARCHAR(200) NULL,
+  UNIQUE (IDProp, Code)
+);
+CREATE TABLE ItemPropValue (
+  IDItem INT NOT NULL, IDPropValue INT NOT NULL,
+  PRIMARY KEY (IDItem, IDPropValue)
+);
+
+-- Hierarchies by role: PRODUCER (brand, its models), CATEGORY (sortiment); and the places of items in them.
+CREATE TABLE Hierarchy (
+  IDHierarchy INT AUTO_INCREMENT PRIMARY KEY,
+  IDParent INT NULL,
+  HierarchyRoleCode VARCHAR(20) NOT NULL,
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(200) NOT NULL
+);
+CREATE TABLE ItemHierarchy (
+  IDItem INT NOT NULL, HierarchyRoleCode VARCHAR(20) NOT NULL, IDHierarchy INT NOT NULL,
+  PRIMARY KEY (IDItem, HierarchyRoleCode)
+);

@@ -1,7 +1,6 @@
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Commands;
 using AvalancheX.Components;
 using AvalancheX.Data;
 using AvalancheX.Transport.Client;

@@ -51,7 +51,7 @@ namespace AvalancheX.Components
         public static void RegisterDial(string code, Func<string, IDial> load) => _loaders[code] = load;
 
         public static IDial GetDial(string code)
-            => DialCache.GetDial(code, c => _loaders.TryGetValue(c, out var load) ? load(c) : throw new AvalancheException("Unknown dial " + c + "."));
+            => DialCache.GetDial(code, c => _loaders.TryGetValue(c, out var load) ? load(c) : LoadDial(c));
 
         public static T GetDial<T>(string code) where T : class => GetDial(code) as T;
 

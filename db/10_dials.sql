@@ -1,0 +1,47 @@
+-- Dials: the class of a dial code (pDial_S) and the rows of each dial (p{Code}_S).
+INSERT INTO Dial (Code, TypeName) VALUES
+  ('ContactBranchInfoDialGPDX', 'VELVITO.Library.BELSADEX.Contact.ContactBranchInfoDial'),
+  ('ItemProducerDialX', 'VELVITO.Library.BELSADEX.Item.ItemProducerDial'),
+  ('ItemPneuDimensionPropDialX', 'VELVITO.Library.BELSADEX.Item.ItemPneuDimensionPropDial'),
+  ('ItemTyrePropValueDialX', 'VELVITO.Library.BELSADEX.Item.ItemPropValueDial');
+
+DELIMITER //
+CREATE PROCEDURE pDial_S(IN Code VARCHAR(100))
+BEGIN
+  SELECT d.TypeName FROM Dial d WHERE d.Code = Code;
+END //
+
+-- Every branch with its settings and catalogs (a delimited list).
+CREATE PROCEDURE pContactBranchInfoDialGPDX_S()
+BEGIN
+  SELECT c.IDContact AS ID, c.Name AS Code, c.Name, i.IDAnonymous, i.IDAnonymousVOIS, i.StockCode,
+    i.LabelPrinterHostName, i.LabelPrinterPort, i.IDCatalogDefault, i.ObjectPrintQueueHostName,
+    (SELECT GROUP_CONCAT(bc.IDCatalog ORDER BY bc.IDCatalog) FROM ContactBranchCatalog bc WHERE bc.IDBranch = c.IDContact) AS IDCatalogList
+  FROM Contact c LEFT JOIN ContactBranchInfo i ON i.IDBranch = c.IDContact
+  WHERE c.IDObjectType = 1002;
+END //
+
+-- Brands (roots) and their models.
+CREATE PROCEDURE pItemProducerDialX_S()
+BEGIN
+  SELECT h.IDHierarchy AS ID, h.IDParent, h.Code, h.Name FROM Hierarchy h
+  WHERE h.HierarchyRoleCode = 'PRODUCER' ORDER BY h.Name;
+END //
+
+CREATE PROCEDURE pItemTyrePropValueDialX_S()
+BEGIN
+  SELECT v.IDPropValue AS ID, v.Code, v.Name, v.IDProp, p.Code AS PropCode
+  FROM PropValue v JOIN Prop p ON p.IDProp = v.IDProp ORDER BY p.Code, v.Code;
+END //
+
+-- The tyre sizes that items have: width, profile and rim.
+CREATE PROCEDURE pItemPneuDimensionPropDialX_S()
+BEGIN
+  SELECT DISTINCT w.Code AS Width, f.Code AS Profile, r.Code AS Dimension
+  FROM ItemPropValue iw
+    JOIN PropValue w ON w.IDPropValue = iw.IDPropValue JOIN Prop pw ON pw.IDProp = w.IDProp AND pw.Code = 'Sirka'
+    JOIN ItemPropValue iff ON iff.IDItem = iw.IDItem JOIN PropValue f ON f.IDPropValue = iff.IDPropValue JOIN Prop pf ON pf.IDProp = f.IDProp AND pf.Code = 'Profil'
+    JOIN ItemPropValue ir ON ir.IDItem = iw.IDItem JOIN PropValue r ON r.IDPropValue = ir.IDPropValue JOIN Prop pr ON pr.IDProp = r.IDProp AND pr.Code = 'RafekPneu'
+  ORDER BY r.Code, CAST(w.Code AS DECIMAL(9,2)), CAST(f.Code AS DECIMAL(9,2));
+END //
+DELIMITER ;

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using AvalancheX.Caching;
+using VELVITO.Library.BELSADEX.Contact;
+using VELVITO.Library.BELSADEX.Item;
+using Xunit;
+
+namespace ContactLibraryGPD.Tests
+{
+    public class DialTests
+    {
+        private static int Hierarchy(string name, int? parent) =>
+            Db.Exec("INSERT INTO Hierarchy (IDParent, HierarchyRoleCode, Name) VALUES (@parent, 'PRODUCER', @name)", new { parent, name });
+
+        private static int PropValue(string prop, string code)
+        {
+            Db.Scalar("INSERT IGNORE INTO Prop (Code, Name) VALUES (@prop, @prop)", new { prop });
+            Db.Scalar("INSERT IGNORE INTO PropValue (IDProp, Code, Name) SELECT p.IDProp, @code, @code FROM Prop p WHERE p.Code = @prop", new { prop, code });
+            return Convert.ToInt32(Db.Scalar("SELECT v.IDPropValue FROM PropValue v JOIN Prop p ON p.IDProp = v.IDProp WHERE p.Code = @prop AND v.Code = @code", new { prop, code }));
+        }
+
+        /// <summary>A tyre item with its width, profile and rim.</summary>
+        private static void Tyre(string width, string profile, string rim)
+        {
+            int id = Db.Exec("INSERT INTO Object (IDObjectType) VALUES (2001)");
+            Db.Scalar("INSERT INTO Item (IDItem, IDObjectType, Code, Name) VALUES (@id, 2001, @code, @code)", new { id, code = width + "/" + profile + " " + rim });
+            foreach (var v in new[] { PropValue("Sirka", width), PropValue("Profil", profile), PropValue("RafekPneu", rim) })
+                Db.Scalar("INSERT INTO ItemPropValue (IDItem, IDPropValue) VALUES (@id, @v)", new { id, v });
+        }
+
+        [Fact]
+        public async Task BranchInfoOfKnownAndUnknownBranch()
+        {
+            var u = Db.SignInNew();
+            Db.Scalar("INSERT INTO ContactBranchInfo (IDBranch, IDAnonymous, IDCatalogDefault) VALUES (@b, @o, 7)", new { b = u.IDBranch, o = u.IDOwner });
+            Db.Scalar("INSERT INTO ContactBranchCatalog (IDBranch, IDCatalog) VALUES (@b, 7), (@b, 9)", new { b = u.IDBranch });
+            DialCache.RemoveDial("ContactBranchInfoDialGPDX");
+
+            Assert.Equal(7, ContactBranchInfoDial.GetIDCatalogDefault(u.IDBranch));
+            Assert.Equal(new[] { 7, 9 }, ContactBranchInfoDial.GetIDCatalogList(u.IDBranch));
+            Assert.Equal(u.IDOwner, ContactBranchInfoDial.GetIDAnonymous(u.IDBranch));
+            Assert.Equal(7, await ContactBranchInfoDial.GetIDCatalogDefaultAsync(u.IDBranch));
+            Assert.Equal(new[] { 7, 9 }, await ContactBranchInfoDial.GetIDCatalogListAsync(u.IDBranch));
+            Assert.Equal(u.IDOwner, await ContactBranchInfoDial.GetIDAnonymousAsync(u.IDBranch));
+
+            // a branch without settings, and no branch at all
+            var other = Db.NewBranchUser();
+            DialCache.RemoveDial("ContactBranchInfoDialGPDX");
+            foreach (int id in new[] { other.IDBranch, -1 })
+            {
+                Assert.Equal(int.MinValue, ContactBranchInfoDial.GetIDCatalogDefault(id));
+                Assert.Empty(await ContactBranchInfoDial.GetIDCatalogListAsync(id));
+                Assert.Equal(int.MinValue, await ContactBranchInfoDial.GetIDAnonymousAsync(id));
+            }
+        }
+
+        [Fact]
+        public async Task BrandModelListByPrefixWithoutDotDistinctSortedCounted()
+        {
+            string p = "Q" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            int beta = Hierarchy(p + "Beta", null), alpha = Hierarchy(p + "Alpha", null);
+            foreach (var m in new[] { "Winter 1", "Winter 1", "Winter DOT 2019", "Summer" }) Hierarchy(m, alpha);
+            Hierarchy("Wave", beta);
+            DialCache.RemoveDial("ItemProducerDialX");
+
+            Assert.Equal(new[] { p + "Alpha", p + "Beta" }, await ItemBrandModelListCommand.ExecuteAsync(p, 100));
+            Assert.Equal(new[] { p + "Alpha" }, await ItemBrandModelListCommand.ExecuteAsync(p, 1));
+            Assert.Equal(new[] { p + "Alpha Winter 1" }, await ItemBrandModelListCommand.ExecuteAsync(p + "alpha w", 100));
+            Assert.Empty(await ItemBrandModelListCommand.ExecuteAsync(p + "Gamma", 100));
+        }
+
+        [Fact]
+        public async Task DimensionSelectorQuickListMatrixAndCurrentDimension()
+        {
+            // twelve widths on R22; 235 has the most profiles
+            for (int w = 155; w <= 265; w += 10)
+                foreach (var f in w == 235 ? new[] { "40", "45", "50" } : new[] { "55" }) Tyre(w.ToString(), f, "R22");
+            DialCache.RemoveDial("ItemPneuDimensionPropDialX");
+            DialCache.RemoveDial("ItemTyrePropValueDialX");
+
+            var s = await ItemPneuDimensionSelector.GetAsync();
+            Assert.Contains("22", s.ItemPneuDimensionQuickList);
+            Assert.DoesNotContain("13", s.ItemPneuDimensionQuickList);
+
+            s.EnsureItemPneuDimensionPropMatrix("R22");
+            var m = s.CurrentItemPneuDimensionPropMatrix;
+            Assert.Equal(12, m.AllWidthList.Length);
+            Assert.Equal(new[] { "40", "45", "50" }, m.AllWidthList[8].ProfileList);
+            Assert.Equal(Enumerable.Range(3, 9).Select(i => (155 + 10 * i).ToString()), m.CurrentWidthList.Select(i => i.Width));
+            Assert.True(m.CanPrependWidthItems);
+            Assert.False(m.CanAppendWidthItems);
+            m.PrependAllWidthListItems();
+            Assert.Equal(m.AllWidthList, m.CurrentWidthList);
+
+            ItemPneuDimensionSetEventArgs set = null;
+            var changed = new List<string>();
+            s.ItemPneuDimensionSet += (o, e) => set = e;
+            s.PropertyChanged += (o, e) => changed.Add(e.PropertyName);
+            s.SetCurrentItemPneuDimension("235", "45", "R22");
+            Assert.Equal((PropValue("Sirka", "235"), PropValue("Profil", "45"), PropValue("RafekPneu", "R22")), (set.IDPropValueWidth, set.IDPropValueProfile, set.IDPropValueDimension));
+            Assert.Equal(("2354522", "235/45 R22"), (set.CompactText, set.Dimension));
+            Assert.Contains("Dimension", changed);
+
+            s.SetCurrentItemPneuDimension("235", "99", "R22");
+            Assert.Equal(int.MinValue, set.IDPropValueProfile);
+            Assert.Equal("235/ R22", set.Dimension);
+        }
+
+        [Fact]
+        public void PropValuesWithAndWithoutTheEmptyEntry()
+        {
+            int a = PropValue("Sirka", "175"), b = PropValue("Sirka", "185"), other = PropValue("Profil", "70");
+            DialCache.RemoveDial("ItemTyrePropValueDialX");
+            var dial = ItemPropValueDial.Get("ItemTyrePropValueDialX");
+
+            var values = dial.GetPropValues("Sirka", false);
+            Assert.Contains(values, v => v.ID == a);
+            Assert.Contains(values, v => v.ID == b);
+            Assert.DoesNotContain(values, v => v.ID == other);
+
+            var withEmpty = dial.GetPropValues("Sirka", true);
+            Assert.Equal(values.Count + 1, withEmpty.Count);
+            Assert.Equal((int.MinValue, "", "(none)"), (withEmpty.Last().ID, withEmpty.Last().Code, withEmpty.Last().Name));
+        }
+    }
+}
