@@ -23,6 +23,8 @@ CREATE TABLE PriceListValueDetail (
   IDPriceListValueType INT NOT NULL,
   Value DECIMAL(19,4) NOT NULL, ListPrice DECIMAL(19,4) NULL, Reward DECIMAL(19,4) NULL
 );
+CREATE TABLE Currency (IDCurrency INT PRIMARY KEY, Code VARCHAR(10) NOT NULL, Name VARCHAR(100) NULL);
+INSERT INTO Currency (IDCurrency, Code, Name) VALUES (1, 'CZK', 'Czech koruna'), (2, 'EUR', 'Euro');
 -- Codes of items and contacts in VOIS.
 CREATE TABLE ItemVOIS (IDItem INT PRIMARY KEY, VOISIDItem VARCHAR(50) NOT NULL);
 CREATE TABLE ContactVOIS (IDContact INT PRIMARY KEY, VOISIDContact VARCHAR(50) NOT NULL);
@@ -32,6 +34,11 @@ INSERT INTO PriceListValueType (IDPriceListValueType, Code, Name, IDPriceListVal
   (3, 'PARTNER', 'Partner price', 100, NULL), (4, 'MIN', 'Minimum price', 400, NULL), (6960, 'SERVICENC', 'Service net cost', 500, NULL);
 
 DELIMITER //
+
+CREATE PROCEDURE pCurrencyX_S()
+BEGIN
+  SELECT c.IDCurrency AS ID, c.Code, c.Name FROM Currency c ORDER BY c.IDCurrency;
+END //
 
 CREATE PROCEDURE pPriceSearchIDItemIDUnitVOIS_S(IN IDItemTable TEXT, IN IDContact INT, OUT VOISIDContact VARCHAR(50))
 BEGIN

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AvalancheX.Caching;
+using AvalancheX.Services;
 using VELVITO.Library.BELSADEX.PriceList;
 using VELVITO.Library.PriceList;
 using Xunit;
@@ -69,6 +71,48 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal(25m, prices.Single().Value.Value);
             prices = PriceSearch.SearchActualNettoByRole(new List<Tuple<int, int>> { Tuple.Create(b, 300) }, scope, roles, 30, int.MinValue, int.MinValue, int.MinValue);
             Assert.Equal(30m, prices.Single().Value.Value);
+        }
+    
+
+        private static Dictionary<Tuple<int, int>, PriceSearchValueRole> Search(PriceSearchScopeCollection scope, IEnumerable<int> items, int role, int itemType = 10, int zone = 10,
+            List<int> typeDenied = null, Dictionary<int, decimal> scopeParams = null, int partner = int.MinValue, PriceSearchContactRoleCollection roles = null, int currency = int.MinValue)
+            => new PriceSearchProvider().SearchByRole(PriceSearchValueRoleParamCollection.Get(items.Select(i => Tuple.Create(i, role)).ToList()), DateTime.Now, itemType, zone, scope,
+                roles, 0, typeDenied, scopeParams, partner, int.MinValue, currency);
+
+        [Fact]
+        public void ProviderTakesVOISPricesAndFallsBackToTheCoreSearch()
+        {
+            var u = Db.SignInNew();
+            ServiceProvider.Register<IPriceSearchProvider>(new PriceSearchProvider());
+            Db.Scalar("INSERT INTO ContactBranchInfo (IDBranch, IDAnonymousVOIS, StockCode) VALUES (@b, 900, 'S1')", new { b = u.IDBranch });
+            DialCache.RemoveDial("ContactBranchInfoDialGPDX");
+            int a = NewItem("A", vois: "601"), b = NewItem("B", vois: "602"), c = NewItem("C");
+            int flow = Db.Exec("INSERT INTO VECTPriceList (IDItem, IDContactPartner, CurrencyCode, Type, StockCode, PricePartner, ListPrice) VALUES (601, 900, 'CZK', 1, 'S1', 80, 120)", null, "VOIS");
+            Db.Scalar("INSERT INTO VECTPriceList (IDItem, CurrencyCode, Type, PricePartner, ListPrice) VALUES (601, 'CZK', 306, 70, 120), (601, 'EURNAK', 2, 3, 5)", null, "VOIS");
+            foreach (var (item, type, value) in new[] { (a, 1, 100m), (b, 1, 50m), (c, 1, 40m), (b, 4, 45m), (c, 4, 35m), (a, 3, 90m) })
+                NewPrice(u.IDOwner, item, type, value);
+            NewPrice(u.IDBranch, c, 1, 38m);
+            var scope = PriceSearch.SearchScopeForContact(u.IDBranch);
+
+            var prices = Search(scope, new[] { a, b, c }, 200);
+            var va = prices[Tuple.Create(a, 200)];
+            Assert.Equal((80m, 120m, -flow, 1), (va.Value, va.ListPrice, va.IDPriceListValueDetail, va.IDCurrency));
+            Assert.Equal((50m, 38m), (prices[Tuple.Create(b, 200)].Value, prices[Tuple.Create(c, 200)].Value));
+            Assert.Equal(40m, Search(scope, new[] { c }, 200, scopeParams: new Dictionary<int, decimal> { { u.IDOwner, 0m } }).Single().Value.Value);
+
+            // Role 400 keeps to VOIS; other item types, zones or denied types go to the core search.
+            Assert.Equal(new[] { 70m }, Search(scope, new[] { a, b, c }, 400).Values.Select(v => v.Value));
+            Assert.Empty(Search(scope, new[] { a }, 200, zone: 20));
+            Assert.Equal(100m, Search(scope, new[] { a }, 200, typeDenied: new List<int>()).Single().Value.Value);
+
+            // Partner prices: the partner of contact role 20 with a VOIS code, in EUR as "EURNAK".
+            int partner = Db.NewContact(1003, "Partner", u.IDOwner);
+            Db.Scalar("INSERT INTO ContactVOIS (IDContact, VOISIDContact) VALUES (@partner, '900')", new { partner });
+            var roles = PriceSearchContactRoleCollection.New(Tuple.Create(20, partner));
+            var vp = Search(scope, new[] { a }, 100, roles: roles, currency: 2).Single().Value;
+            Assert.Equal((3m, 2, 2), (vp.Value, vp.IDPriceListType, vp.IDCurrency));
+            int other = Db.NewContact(1003, "No VOIS code", u.IDOwner);
+            Assert.Equal(90m, Search(scope, new[] { a }, 100, roles: PriceSearchContactRoleCollection.New(Tuple.Create(20, other))).Single().Value.Value);
         }
     }
 }
