@@ -12,12 +12,12 @@ namespace ContactLibraryGPD.Tests
     public class PriceSearchTests
     {
         /// <summary>A new item (Object and Item rows); returns IDItem.</summary>
-        internal static int NewItem(string name, int idUnit = 1, int idObjectType = 2001, string vois = null)
+        internal static int NewItem(string name, int idUnit = 1, int idObjectType = 2001, bool vois = false)
         {
             int id = Db.Exec("INSERT INTO Object (IDObjectType) VALUES (@t)", new { t = idObjectType });
             Db.Scalar("INSERT INTO Item (IDItem, IDObjectType, Code, Name, IDUnit) VALUES (@id, @t, @code, @name, @idUnit)",
                 new { id, t = idObjectType, code = "C" + id, name, idUnit });
-            if (vois != null) Db.Scalar("INSERT INTO ItemVOIS (IDItem, VOISIDItem) VALUES (@id, @vois)", new { id, vois });
+            if (vois) Db.Scalar("INSERT INTO ItemVOIS (IDItem, VOISIDItem) VALUES (@id, @id)", new { id });
             return id;
         }
 
@@ -34,12 +34,12 @@ namespace ContactLibraryGPD.Tests
         public void ItemsMapToVOISWithAndWithoutContact()
         {
             var u = Db.SignInNew();
-            int a = NewItem("A", 1, vois: "501"), b = NewItem("B", 2, vois: "502"), c = NewItem("C");
+            int a = NewItem("A", 1, vois: true), b = NewItem("B", 2, vois: true), c = NewItem("C");
             int partner = Db.NewContact(1003, "Partner", u.IDOwner);
             Db.Scalar("INSERT INTO ContactVOIS (IDContact, VOISIDContact) VALUES (@partner, '77')", new { partner });
 
             var list = PriceSearchIDItemIDUnitVOISCollection.Get(new[] { a, b, c }, partner);
-            Assert.Equal(new[] { (a, 1, "501"), (b, 2, "502") }, list.Select(p => (p.IDItem, p.IDUnit, p.VOISIDItem)).OrderBy(p => p.IDItem));
+            Assert.Equal(new[] { (a, 1, a.ToString()), (b, 2, b.ToString()) }, list.Select(p => (p.IDItem, p.IDUnit, p.VOISIDItem)).OrderBy(p => p.IDItem));
             Assert.Equal((partner, "77"), (list.IDContact, list.VOISIDContact));
 
             list = PriceSearchIDItemIDUnitVOISCollection.Get(new[] { a, c }, int.MinValue);
@@ -86,9 +86,9 @@ namespace ContactLibraryGPD.Tests
             ServiceProvider.Register<IPriceSearchProvider>(new PriceSearchProvider());
             Db.Scalar("INSERT INTO ContactBranchInfo (IDBranch, IDAnonymousVOIS, StockCode) VALUES (@b, 900, 'S1')", new { b = u.IDBranch });
             DialCache.RemoveDial("ContactBranchInfoDialGPDX");
-            int a = NewItem("A", vois: "601"), b = NewItem("B", vois: "602"), c = NewItem("C");
-            int flow = Db.Exec("INSERT INTO VECTPriceList (IDItem, IDContactPartner, CurrencyCode, Type, StockCode, PricePartner, ListPrice) VALUES (601, 900, 'CZK', 1, 'S1', 80, 120)", null, "VOIS");
-            Db.Scalar("INSERT INTO VECTPriceList (IDItem, CurrencyCode, Type, PricePartner, ListPrice) VALUES (601, 'CZK', 306, 70, 120), (601, 'EURNAK', 2, 3, 5)", null, "VOIS");
+            int a = NewItem("A", vois: true), b = NewItem("B", vois: true), c = NewItem("C");
+            int flow = Db.Exec("INSERT INTO VECTPriceList (IDItem, IDContactPartner, CurrencyCode, Type, StockCode, PricePartner, ListPrice) VALUES (@a, 900, 'CZK', 1, 'S1', 80, 120)", new { a }, "VOIS");
+            Db.Scalar("INSERT INTO VECTPriceList (IDItem, CurrencyCode, Type, PricePartner, ListPrice) VALUES (@a, 'CZK', 306, 70, 120), (@a, 'EURNAK', 2, 3, 5)", new { a }, "VOIS");
             foreach (var (item, type, value) in new[] { (a, 1, 100m), (b, 1, 50m), (c, 1, 40m), (b, 4, 45m), (c, 4, 35m), (a, 3, 90m) })
                 NewPrice(u.IDOwner, item, type, value);
             NewPrice(u.IDBranch, c, 1, 38m);
