@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using VELVITO.Library;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
-using AvalancheX.Business.Reflection;
 using AvalancheX.Services;
 
 

@@ -1,7 +1,6 @@
 #region Using
 
 using System;
-using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Security.Authentication;
@@ -9,7 +8,7 @@ using System.Security.Authentication;
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.FieldManager.PropertyMetadata;
+using static AvalancheX.Business.FieldManager.PropertyMetadata;
 using AvalancheX.Data;
 
 using BRATEREX.Library.BELSADEX.Doc;

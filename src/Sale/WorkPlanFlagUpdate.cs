@@ -8,7 +8,7 @@ using AvalancheX.Data;
 using AvalancheX.Services;
 using AvalancheX.Transport;
 using AvalancheX.Transport.Client;
-using BRATEREX.Library.GPD.Doc;
+using BRATEREX.Library.BELSADEX.Doc;
 
 namespace VELVITO.Library.BELSADEX.Sale
 {

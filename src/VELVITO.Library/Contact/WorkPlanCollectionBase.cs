@@ -1,0 +1,27 @@
+using System;
+using System.Runtime.Serialization;
+using AvalancheX;
+
+namespace VELVITO.Library.Contact
+{
+    /// <summary>
+    /// The editable list of work plans (calendar).
+    /// </summary>
+    [Serializable]
+    public abstract class WorkPlanCollectionBase<TList, TItem> : BusinessListBase<TList, TItem>
+        where TList : WorkPlanCollectionBase<TList, TItem>
+        where TItem : WorkPlan
+    {
+        private int _busy;
+
+        public bool IsBusy => _busy > 0;
+
+        protected void MarkBusy() => _busy++;
+
+        protected void MarkIdle() => _busy = Math.Max(0, _busy - 1);
+
+        protected WorkPlanCollectionBase() { }
+
+        protected WorkPlanCollectionBase(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+}
