@@ -188,5 +188,6 @@ CREATE TABLE FlowStoreExternal (
   IDContactLocation INT NULL,
   PneuDimension VARCHAR(50) NULL, PneuBrandModel VARCHAR(100) NULL, IDSeason INT NULL,
   TreadDepth DECIMAL(9,2) NULL,
-  StoreTime DATETIME NULL
+  StoreTime DATETIME NULL,
+  DiscTypeName VARCHAR(100) NULL, HasWheelCover TINYINT(1) NOT NULL DEFAULT 0
 );

@@ -1,11 +1,8 @@
 using System;
 using System.Runtime.Serialization;
-using VELVITO.Library.Order;
-using VELVITO.Library.Clearing;
 using AvalancheX;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
-using AvalancheX.Business.Reflection;
 
 
 
