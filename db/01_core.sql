@@ -199,7 +199,8 @@ CREATE TABLE FlowStoreExternal (
   PneuDimension VARCHAR(50) NULL, PneuBrandModel VARCHAR(100) NULL, IDSeason INT NULL,
   TreadDepth DECIMAL(9,2) NULL,
   IDStoreDescriptorSource INT NULL, Note VARCHAR(200) NULL,
-  StoreTime DATETIME NULL
+  StoreTime DATETIME NULL,
+  DiscTypeName VARCHAR(100) NULL, HasWheelCover TINYINT(1) NOT NULL DEFAULT 0
 );
 
 -- Dial codes with a class of their own (full type name); a code not listed is a plain dial of ID, Code, Name.
