@@ -62,6 +62,7 @@ CREATE TABLE WorkSource (
   IDBranch INT NOT NULL,
   IDState INT NOT NULL DEFAULT 0,
   Sort INT NULL,
+  IDWorkTypeList VARCHAR(500) NULL, IDVehicleKindList VARCHAR(500) NULL, ReservationWorkDaysDelay INT NULL, MaxTyreDimension INT NULL,
   CONSTRAINT FK_WorkSource_Contact FOREIGN KEY (IDContact) REFERENCES Contact (IDContact)
 );
 
@@ -189,4 +190,32 @@ CREATE TABLE FlowStoreExternal (
   PneuDimension VARCHAR(50) NULL, PneuBrandModel VARCHAR(100) NULL, IDSeason INT NULL,
   TreadDepth DECIMAL(9,2) NULL,
   StoreTime DATETIME NULL
+);
+
+-- Partner roles a contact type may have (vehicle 1200: 3200, ...).
+CREATE TABLE PartnerType (
+  IDContactType INT NOT NULL, IDObjectType INT NOT NULL,
+  PRIMARY KEY (IDContactType, IDObjectType)
+);
+-- Texts of a partner contact by type (10 note, ...); the types are in PartnerTextType.
+CREATE TABLE PartnerTextType (IDTextType INT PRIMARY KEY, Name VARCHAR(100) NOT NULL);
+CREATE TABLE PartnerText (
+  IDContact INT NOT NULL, IDTextType INT NOT NULL, Text TEXT NULL,
+  PRIMARY KEY (IDContact, IDTextType)
+);
+-- Owner, operator and driver (partners) of a vehicle partner.
+CREATE TABLE PartnerVehicleLink (
+  IDPartner INT PRIMARY KEY,
+  IDPartnerOwner INT NULL, IDPartnerOperator INT NULL, IDPartnerDriver INT NULL
+);
+-- Business conditions of a partner role.
+CREATE TABLE PartnerBizCond (
+  IDPartner INT NOT NULL, IDObjectType INT NOT NULL,
+  IDCurrency INT NULL, IDPaymentType INT NULL, IDPayType INT NULL,
+  PRIMARY KEY (IDPartner, IDObjectType)
+);
+-- Changes of the data behind dials, by dial code.
+CREATE TABLE ToolChangeLog (
+  IDToolChangeLog INT AUTO_INCREMENT PRIMARY KEY,
+  Code VARCHAR(100) NOT NULL, IDUser INT NULL, ChangeTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );

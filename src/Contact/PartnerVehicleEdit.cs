@@ -7,24 +7,13 @@ using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
-using AvalancheX.Data.Common;
 using AvalancheX.Security;
 using AvalancheX.Services;
 using AvalancheX.Transport.Client;
 using AvalancheX.Validation;
 using BRATEREX.Library;
-using BRATEREX.Library.Core.Security;
 using BRATEREX.Library.BELSADEX;
-using BRATEREX.Library.BELSADEX.Data.SpecificFunction;
-using BRATEREX.Library.BELSADEX.Sync;
-using BRATEREX.Library.BELSADEX.Sync.B2B.Queues;
-using BRATEREX.Library.ShortcutCode;
-using BRATEREX.Library.Sync.B2B.Queues;
-using BRATEREX.Library.Sync.B2B.Signals;
 using VELVITO.Library.Contact;
-using VELVITO.Library.BELSADEX.Data.SpecificFunction;
-using VELVITO.Library.Sync;
-using VELVITO.Library.Sync.B2B.Queues;
 
 namespace VELVITO.Library.BELSADEX.Contact
 {

@@ -89,7 +89,7 @@ namespace AvalancheX
         public virtual void Delete() => MarkDeleted();
 
         /// <summary>Marks the object busy while the block is open.</summary>
-        protected IDisposable BusyBlock() { _busy++; OnPropertyChanged(nameof(IsBusy)); return new Disposer(() => { _busy--; OnPropertyChanged(nameof(IsBusy)); }); }
+        protected IDisposable BusyBlock { get { _busy++; OnPropertyChanged(nameof(IsBusy)); return new Disposer(() => { _busy--; OnPropertyChanged(nameof(IsBusy)); }); } }
 
         private sealed class Disposer : IDisposable
         {
@@ -190,7 +190,8 @@ namespace AvalancheX
 
         public bool HasErrors => !IsValid;
         public event EventHandler<DataErrorsChangedEventArgs> ErrorsChanged;
-        public virtual IEnumerable GetErrors(string propertyName)
+        IEnumerable INotifyDataErrorInfo.GetErrors(string propertyName) => GetErrors(propertyName);
+        protected virtual IEnumerable GetErrors(string propertyName)
         {
             EnsureRules();
             var e = ValidationRules.GetError(propertyName);
@@ -230,7 +231,7 @@ namespace AvalancheX
 
         protected async Task<P> LoadPropertyAsync<P>(IPropertyInfo<P> pi, Func<Task<P>> factory)
         {
-            using (BusyBlock())
+            using (BusyBlock)
             {
                 P value = await factory().ConfigureAwait(false);
                 LoadProperty(pi, value);
@@ -290,7 +291,7 @@ namespace AvalancheX
             if (extra != null) foreach (var kv in extra) map.Add(kv.Key, kv.Value);
             ServiceProvider.GetService<IPersister>().Execute(procedure, map);
             foreach (var pi in outputs) LoadProperty(pi, DataValue.To(pi.Type, map[pi.Name]));
-            if (extra != null) foreach (var kv in map.Where(k => k.Key.IsOutput && extra.ContainsKey(k.Key.Name)).ToList()) extra[kv.Key.Name] = kv.Value;
+            if (extra != null) foreach (var kv in map.Where(k => k.Key.IsOutput).ToList()) extra[kv.Key.Name] = kv.Value;
         }
 
         public virtual T Save()
