@@ -190,7 +190,8 @@ namespace AvalancheX
 
         public bool HasErrors => !IsValid;
         public event EventHandler<DataErrorsChangedEventArgs> ErrorsChanged;
-        public virtual IEnumerable GetErrors(string propertyName)
+        IEnumerable INotifyDataErrorInfo.GetErrors(string propertyName) => GetErrors(propertyName);
+        protected virtual IEnumerable GetErrors(string propertyName)
         {
             EnsureRules();
             var e = ValidationRules.GetError(propertyName);
@@ -294,7 +295,7 @@ namespace AvalancheX
             if (extra != null) foreach (var kv in extra) map.Add(kv.Key, kv.Value);
             ServiceProvider.GetService<IPersister>().Execute(procedure, map);
             foreach (var pi in outputs) LoadProperty(pi, DataValue.To(pi.Type, map[pi.Name]));
-            if (extra != null) foreach (var kv in map.Where(k => k.Key.IsOutput && extra.ContainsKey(k.Key.Name)).ToList()) extra[kv.Key.Name] = kv.Value;
+            if (extra != null) foreach (var kv in map.Where(k => k.Key.IsOutput).ToList()) extra[kv.Key.Name] = kv.Value;
         }
 
         public virtual T Save()
