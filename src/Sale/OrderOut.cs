@@ -15,7 +15,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using System.Xml;
-using BRATEREX.Library.Core;
 using BRATEREX.Library.BELSADEX.Doc;
 using BRATEREX.Library.BELSADEX.Properties;
 using VELVITO.Library.Common;
@@ -890,7 +889,7 @@ namespace VELVITO.Library.BELSADEX.Sale
                 {
                     OrderOutFlow flow = tryFind ? FlowCollection.FirstOrDefault(i => i.IDItem == idItem) : null;
                     if (flow == null)
-                        return await AddOrderOutFlowAsync(new AddOrderOutFlowData[] { AddOrderOutFlowData.Get(idItem, Int32.MinValue, tryFind ? OrderOutFlowItemAction.TryFind : OrderOutFlowItemAction.AddNew, amount, OrderOutFlowAmountAction.Set, flowNote) });
+                        return await AddOrderOutFlowAsync(new AddOrderOutFlowData[] { AddOrderOutFlowData.Get(idItem, Int32.MinValue, tryFind ? OrderOutFlowItemAction.TryFind : OrderOutFlowItemAction.New, amount, OrderOutFlowAmountAction.Set, flowNote) });
                     await flow.EnsureFlowTextCollectionLoadedAsync();
                     flow.FlowNote = flowNote;
                     return this;
@@ -983,7 +982,7 @@ namespace VELVITO.Library.BELSADEX.Sale
             // KM is read from the VehicleData element. A missing or empty attribute means
             // Int32.MinValue ("no value").
             String lKMAttribValue = xmlData.DocumentElement["VehicleData"]?.Attributes["KM"]?.Value;
-            Int32 lKMState = String.IsNullOrEmpty(lKMAttribValue) ? Int32.MinValue : XmlConvert.ToInt32(lKMAttribValue);
+            Int32 lKMState = String.IsNullOrEmpty(lKMAttribValue) ? Int32.MinValue : System.Xml.XmlConvert.ToInt32(lKMAttribValue);
             LoadProperty(KMStateProperty, lKMState);
         }
 

@@ -30,6 +30,10 @@ namespace VELVITO.Library.PriceList
             return SearchByRole(PriceSearchValueRoleParamCollection.Get(itemRoles), DateTime.Now, 10, priceSearchScopeCollection, priceSearchContactRoleCollection, priceSearchContactRoleDenied, null, null, idContactPartner, idOrderingType, idCurrency);
         }
 
+        /// <summary>The prices valid now of the (IDItem, price type) pairs, for no partner.</summary>
+        public static Dictionary<Tuple<int, int>, PriceSearchValueRole> SearchActualNettoByType(List<Tuple<int, int>> itemTypes, PriceSearchScopeCollection priceSearchScopeCollection)
+            => SearchActualNettoByRole(itemTypes, priceSearchScopeCollection, null, 0, int.MinValue, int.MinValue, int.MinValue);
+
         /// <summary>
         /// The scope of each contact that exists: itself and its owner.
         /// </summary>
