@@ -8,9 +8,12 @@ BEGIN
   FROM Doc d LEFT JOIN Flow f ON f.IDDoc = d.IDDoc WHERE d.IDDoc = IDDoc GROUP BY d.IDDoc;
 END//
 
+-- Before an order is saved with a new flag: the flag of a saved order is stored at once.
 CREATE PROCEDURE pOrderOut_BELSADEX_Before_I(IN IDDoc INT, IN FlagNewValue INT)
 BEGIN
-  INSERT INTO ObjectFlag (IDObject, Flag) VALUES (IDDoc, FlagNewValue) ON DUPLICATE KEY UPDATE Flag = FlagNewValue;
+  IF IDDoc IS NOT NULL THEN
+    INSERT INTO ObjectFlag (IDObject, Flag) VALUES (IDDoc, FlagNewValue) ON DUPLICATE KEY UPDATE Flag = FlagNewValue;
+  END IF;
 END//
 
 CREATE PROCEDURE pDoc_S(IN IDDoc INT)
@@ -150,7 +153,8 @@ END//
 
 CREATE PROCEDURE pItemHierarchy_S(IN IDItem INT)
 BEGIN
-  SELECT h.HierarchyRoleCode, h.IDHierarchy, h.ParentItemName FROM ItemHierarchy h WHERE h.IDItem = IDItem;
+  SELECT ih.HierarchyRoleCode, ih.IDHierarchy, h.Name AS ParentItemName
+  FROM ItemHierarchy ih LEFT JOIN Hierarchy h ON h.IDHierarchy = ih.IDHierarchy WHERE ih.IDItem = IDItem;
 END//
 
 -- Tyres of the document and those of the vehicle's latest earlier document (the sources).
@@ -210,14 +214,14 @@ BEGIN
   DELETE ws FROM FlowWorkSource ws WHERE ws.IDFlow = IDFlow AND ws.IDWorkSource = IDWorkSource;
 END//
 
-CREATE PROCEDURE pWorkSourceDial_S()
+CREATE PROCEDURE pWorkSourceDialX_S()
 BEGIN
   SELECT w.IDWorkSource AS ID, w.IDContact, w.IDWorkSourceType, w.IDBranch, c.Name, w.IDState FROM WorkSource w
   JOIN Contact c ON c.IDContact = w.IDContact ORDER BY w.Sort, c.Name;
 END//
 
 -- Vehicle kinds (1210 car, 1220 van, 1230 truck) with their wheel counts.
-CREATE PROCEDURE pVehicleKindDial_S()
+CREATE PROCEDURE pVehicleKindDialX_S()
 BEGIN
   SELECT 1210 AS ID, 'Car' AS Name, 4 AS WheelCount UNION ALL SELECT 1220, 'Van', 4 UNION ALL SELECT 1230, 'Truck', 6;
 END//
@@ -229,3 +233,5 @@ BEGIN
 END//
 
 DELIMITER ;
+
+INSERT INTO Dial (Code, TypeName) VALUES ('WorkSourceDialX', 'VELVITO.Library.Contact.WorkSourceDial'), ('VehicleKindDialX', 'VELVITO.Library.Contact.VehicleKindDial');

@@ -27,7 +27,7 @@ namespace VELVITO.Library.Contact
         };
     }
 
-    /// <summary>The vehicle kinds with their wheel counts, dial "VehicleKindDialX" (pVehicleKindDial_S).</summary>
+    /// <summary>The vehicle kinds with their wheel counts, dial "VehicleKindDialX" (pVehicleKindDialX_S).</summary>
     [Serializable]
     public sealed class VehicleKindDial : IDial, IEnumerable<VehicleKindDialEntry>
     {
@@ -38,8 +38,8 @@ namespace VELVITO.Library.Contact
 
         IDialEntry IDial.GetEntry(string property, object value) => GetEntry(property, value);
 
-        public static VehicleKindDial Get()
-            => new VehicleKindDial { _entries = ServiceProvider.GetService<IPersister>().Fetch(null, "pVehicleKindDial_S", -1, new DataMap()).Select(VehicleKindDialEntry.Get).ToList() };
+        public static VehicleKindDial Get(string code)
+            => new VehicleKindDial { _entries = ServiceProvider.GetService<IPersister>().Fetch(null, "p" + code + "_S", -1, new DataMap()).Select(VehicleKindDialEntry.Get).ToList() };
 
         public IEnumerator<VehicleKindDialEntry> GetEnumerator() => _entries.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -37,7 +37,7 @@ namespace VELVITO.Library.Contact
         };
     }
 
-    /// <summary>The work sources of all branches (pWorkSourceDial_S).</summary>
+    /// <summary>The work sources of all branches, dial "WorkSourceDialX" (pWorkSourceDialX_S).</summary>
     [Serializable]
     public sealed class WorkSourceDial : IDial, IEnumerable<WorkSourceEntry>
     {
@@ -54,8 +54,8 @@ namespace VELVITO.Library.Contact
         public IDialEntry GetEntry(string property, object value)
             => _entries.FirstOrDefault(e => Equals(typeof(WorkSourceEntry).GetProperty(property).GetValue(e), value));
 
-        public static WorkSourceDial Get()
-            => new WorkSourceDial(ServiceProvider.GetService<IPersister>().Fetch(null, "pWorkSourceDial_S", -1, new DataMap()).Select(WorkSourceEntry.Get));
+        public static WorkSourceDial Get(string code)
+            => new WorkSourceDial(ServiceProvider.GetService<IPersister>().Fetch(null, "p" + code + "_S", -1, new DataMap()).Select(WorkSourceEntry.Get));
 
         public IEnumerator<WorkSourceEntry> GetEnumerator() => _entries.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -147,8 +147,9 @@ namespace VELVITO.Library.Sale
 
         internal void SetIDDoc(int idDoc) => LoadProperty(IDDocProperty, idDoc);
 
-        internal void Update()
+        internal void Update(int idContactVehicle)
         {
+            LoadProperty(IDContactVehicleProperty, idContactVehicle);
             if (!IsDirty) return;
             var m = new DataMap { { ("IDStoreDescriptor", typeof(int)), IDStoreDescriptor } };
             Update("pFlowStoreExternal_IU", m);
@@ -245,7 +246,8 @@ namespace VELVITO.Library.Sale
         {
             foreach (var t in DeletedList.Where(i => i.IDDoc == _idDoc)) t.DeleteSelf();
             DeletedList.Clear();
-            foreach (var t in this.Where(i => i.IDDoc == _idDoc)) t.Update();
+            int idContactVehicle = (Parent as OrderOut)?.DocContactRoleCollection.FirstOrDefault(r => r.IDDocContactRoleType == 3200)?.IDContact ?? _idContactVehicle;
+            foreach (var t in this.Where(i => i.IDDoc == _idDoc)) t.Update(idContactVehicle);
         }
 
         private OrderOutFlowStoreExternalCollection() { }

@@ -71,7 +71,7 @@ namespace AvalancheX
         public virtual bool IsDirty => _isSelfDirty || FieldManager.Values.OfType<ITrackStatus>().Any(c => c.IsDirty);
         public virtual bool IsValid { get { EnsureRules(); return ValidationRules.IsValid && FieldManager.Values.OfType<ITrackStatus>().All(c => c.IsValid); } }
         public virtual bool IsSavable => IsDirty && IsValid && !IsBusy;
-        public virtual bool IsBusy => _busy > 0;
+        public virtual bool IsBusy => _busy > 0 && ApplicationContext.ExecutionLocation != ApplicationContext.ExecutionLocations.Server; // the busy mark is the caller's, not the server copy's
         public virtual bool IsReadOnly { get => _isReadOnly; set { _isReadOnly = value; OnPropertyChanged(nameof(IsReadOnly)); } }
         public bool SuppressReadOnly { get; set; }
         public object Parent => _parent;

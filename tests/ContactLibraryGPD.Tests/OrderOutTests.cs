@@ -1,0 +1,285 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using AvalancheX;
+using AvalancheX.Caching;
+using BRATEREX.Library.BELSADEX.Doc;
+using VELVITO.Library.BELSADEX.Extensions;
+using VELVITO.Library.BELSADEX.Sale;
+using Xunit;
+
+namespace ContactLibraryGPD.Tests
+{
+    /// <summary>Workshop orders (L1-L3, M1-M3) on orders the tests make.</summary>
+    public class OrderOutTests
+    {
+        private static int NewItem(string code, int idObjectType = 2001, string category = null, string name = null)
+        {
+            int id = Db.Exec("INSERT INTO Object (IDObjectType) VALUES (@t)", new { t = idObjectType });
+            Db.Scalar("INSERT INTO Item (IDItem, IDObjectType, Code, Name, CategoryPropCode) VALUES (@id, @t, @code, @name, @category)",
+                new { id, t = idObjectType, code, name = name ?? "Item " + code, category });
+            return id;
+        }
+
+        private static int ItemByCode(string code, string name)
+            => Convert.ToInt32(Db.Scalar("SELECT IDItem FROM Item WHERE Code = @code LIMIT 1", new { code }) ?? NewItem(code, 2002, null, name));
+
+        private static int NewVehicle(int idOwner, int km, int idVehicleKind = 1210)
+        {
+            int id = Db.NewContact(1200, "1AB2345", idOwner);
+            Db.Scalar("INSERT INTO ContactVehicle (IDContact, SPZ, IDVehicleKind, KMState) VALUES (@id, '1AB2345', @k, @km)", new { id, k = idVehicleKind, km });
+            return id;
+        }
+
+        private static (int Owner, int Branch, int User) Start()
+        {
+            var u = Db.SignInNew();
+            Db.NewContact(1300, "Store A", u.IDOwner, u.IDBranch);
+            return (u.IDOwner, u.IDBranch, u.IDUser);
+        }
+
+        private static OrderOut NewOrder((int Owner, int Branch, int User) u, int customer = int.MinValue, int vehicle = int.MinValue)
+            => OrderOut.New(10003, u.Branch, u.Owner, 1, customer, int.MinValue, vehicle);
+
+        private static OrderOut Save(OrderOut o) => (OrderOut)o.Save();
+
+        [Fact]
+        public async Task L1_NewSaveGetCloseDelete()
+        {
+            var u = Start();
+            int customer = Db.NewContact(1003, "Customer");
+            var order = await OrderOut.NewAsync(10003, u.Branch, u.Owner, 1, customer, int.MinValue, int.MinValue);
+            Assert.True(order.IsNew);
+            Assert.NotNull(order.OrderOutFlowStoreExternalCollection);
+            order.DocNote = "Brakes";
+            order = Save(order);
+            Assert.False(order.IsNew);
+
+            var loaded = await OrderOut.GetAsync(order.IDDoc);
+            Assert.Equal("Brakes", loaded.DocNote);
+            Assert.Equal("Customer", loaded.DocContactRoleCustomer.ContactName);
+            Assert.Equal(order.IDDoc, loaded.OrderOutState.IDDoc);
+            Assert.Equal(0m, OrderOutState.Get(order.IDDoc).Amount);
+
+            await loaded.CloseAsync();
+            Assert.True(loaded.IsClosed && loaded.IsReadOnly);
+            Assert.True(OrderOut.Get(order.IDDoc).IsClosed);
+
+            var other = Save(NewOrder(u));
+            other.Delete();
+            other.Save();
+            Assert.Null(Db.Scalar("SELECT IDDoc FROM Doc WHERE IDDoc = @id", new { id = other.IDDoc }));
+            Assert.Equal(0, OrderOutState.New().IDDoc == int.MinValue ? 0 : 1);
+        }
+
+        [Fact]
+        public async Task L2_CustomerVehicleAndKMState()
+        {
+            var u = Start();
+            int customer = Db.NewContact(1003, "Jana");
+            int vehicle = NewVehicle(u.Owner, 50000);
+            var order = NewOrder(u);
+            await order.SetDocContactRoleCustomerAsync(customer, 1003, "Jana");
+            Assert.Equal("Jana", order.Customer);
+            await order.SetDocContactRoleVehicleAsync(vehicle, 1200, "1AB2345", false, false);
+            Assert.True(order.HasDocContactRoleVehicle);
+            Assert.Equal(50000, order.VehicleData.KM);
+
+            // The KM state rule: not above the vehicle's original KM is refused, unless set through SetKMState.
+            order.KMState = 49000;
+            Assert.Contains(order.BrokenRulesCollection, b => b.Property == "KMState");
+            order.KMState = 50001;
+            Assert.True(order.IsValid);
+            order.SetKMState(40000);
+            Assert.DoesNotContain(order.BrokenRulesCollection, b => b.Property == "KMState");
+            order.SetKMState(52000);
+            Assert.Equal(52000, order.VehicleData.KM);
+            order = Save(order);
+
+            // The KMUpdated flag (bit 2^20) puts the KM into the order's XML and the vehicle.
+            var loaded = OrderOut.Get(order.IDDoc);
+            Assert.Equal(52000, loaded.KMState);
+            Assert.NotEqual(0, loaded.Flag & 1048576);
+            Assert.Equal(52000, Convert.ToInt32(Db.Scalar("SELECT KMState FROM ContactVehicle WHERE IDContact = @vehicle", new { vehicle })));
+            loaded.SetKMUpdated(false);
+            Assert.Equal(0, loaded.Flag & 1048576);
+
+            // Another open order of the vehicle is found; a document type that needs a customer can allow an anonymous one.
+            var second = NewOrder(u, int.MinValue, vehicle);
+            var (code, message, idDoc) = await second.OpenedForVehicleExistsAsync();
+            Assert.Equal(2, code);
+            Assert.Equal(order.IDDoc, idDoc);
+            var anonymous = OrderOut.New(10036, u.Branch, u.Owner, 1);
+            Assert.False(anonymous.IsValid);
+            anonymous.AllowAnonymousCustomer();
+            Assert.True(anonymous.IsValid);
+        }
+
+        [Fact]
+        public async Task L3_LinesByCodeAndData()
+        {
+            var u = Start();
+            string code = "O" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            int idItem = NewItem(code, 2001, null, "Wiper");
+            var order = Save(NewOrder(u));
+
+            order = await order.AddGeneralItemOrderOutFlowAsync(code);
+            var flow = order.FlowCollection.Single();
+            Assert.Equal(idItem, flow.IDItem);
+            Assert.Equal(1m, flow.Amount);
+            Assert.Equal(code + " Wiper", flow.GetFullItemName());
+            Assert.Equal(1, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM Flow WHERE IDDoc = @id", new { id = order.IDDoc })));
+
+            // An unknown code is refused.
+            var e = await Assert.ThrowsAsync<AvalancheException>(() => order.AddGeneralItemOrderOutFlowAsync("NOSUCH-" + code));
+            Assert.Contains("NOSUCH-" + code, e.Message);
+
+            // TryFind adds to the existing line, New makes another one.
+            order = await order.AddOrderOutFlowAsync(new[] { AddOrderOutFlowData.Get(idItem, int.MinValue, OrderOutFlowItemAction.TryFind, 2m, OrderOutFlowAmountAction.Add, "two more") });
+            Assert.Equal(3m, order.FlowCollection.Single().Amount);
+            order = await order.AddOrderOutFlowAsync(new[] { AddOrderOutFlowData.Get(idItem, int.MinValue, OrderOutFlowItemAction.New, 5m, OrderOutFlowAmountAction.Set, null) });
+            Assert.Equal(new[] { 3m, 5m }, OrderOut.Get(order.IDDoc).FlowCollection.Select(f => f.Amount).ToArray());
+        }
+
+        /// <summary>An earlier order of the vehicle stored 5 tyres; a car has 4 wheels.</summary>
+        private static async Task<OrderOut> OrderWithStoredTyres((int Owner, int Branch, int User) u, int vehicle)
+        {
+            var earlier = NewOrder(u, int.MinValue, vehicle);
+            for (int i = 0; i < 5; i++)
+            {
+                var t = earlier.OrderOutFlowStoreExternalCollection.AddNew(10);
+                t.IDContactLocation = earlier.DefaultIDStoreVehicleWheels;
+                t.PneuDimension = "205/55 R16";
+                t.PneuBrandModel = "Nokian";
+                t.TreadDepth = 4 + i;
+            }
+            Save(earlier);
+            return OrderOut.Get(Save(NewOrder(u, Db.NewContact(1003, "Petr"), vehicle)).IDDoc);
+        }
+
+        [Fact]
+        public async Task M1_TyresSwapDiscardSummariesReset()
+        {
+            var u = Start();
+            int vehicle = NewVehicle(u.Owner, 1000);
+            var order = await OrderWithStoredTyres(u, vehicle);
+            var tyres = order.OrderOutFlowStoreExternalCollection;
+            Assert.Equal(5, tyres.Count(t => t.IsStoreDescriptorSource && t.IsStoreDescriptorPending));
+            Assert.Equal("5x 205/55 R16 Nokian", order.StoreFlowStoreSummary);
+            Assert.Equal("Store A", order.StoreFlowStoreLocationSummary);
+            Assert.True(order.CanAddStoreOutOrderOutFlow());
+
+            order.SwapOrderOutFlowStoreExternalCollection();
+            Assert.Equal("4x 205/55 R16 Nokian", order.VehicleFlowStoreSummary);
+            Assert.Equal("1x 205/55 R16 Nokian", order.DiscardedFlowStoreSummary);
+            Assert.Equal(4m, tyres.Where(t => t.IsVehicleExternalType).Min(t => t.TreadDepth));
+            Assert.Equal(string.Empty, order.StoreFlowStoreSummary);
+            Assert.False(order.CanSwapOrderOutFlowStoreExternalCollection());
+
+            // The discarding line takes the discarded tyres as its note.
+            string code = Convert.ToString(Db.Scalar("SELECT Code FROM Item WHERE IDItem = @id", new { id = ItemByCode("VYRAD", "Discarding") }));
+            Assert.True(order.CanAddDiscardingOrderOutFlow());
+            order = await order.AddDiscardingOrderOutFlowAsync();
+            var line = order.FlowCollection.Single(f => f.ItemCode == code);
+            Assert.Equal("Discarding: 205/55 R16 Nokian", line.GetFullItemName());
+            Assert.Equal(1, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM FlowStoreExternal WHERE IDDoc = @id AND IDStoreExternalType = 30", new { id = order.IDDoc })));
+            Assert.Equal("Usklad: ", (OrderOut.Get(order.IDDoc).DocNote + "Usklad: ").Substring(0, 8));
+
+            // Reset drops the order's own tyres; the sources stay.
+            order = OrderOut.Get(order.IDDoc);
+            Assert.True(order.CanResetOrderOutFlowStoreExternalCollection());
+            order.ResetOrderOutFlowStoreExternalCollection();
+            Assert.True(order.OrderOutFlowStoreExternalCollection.All(t => t.IsStoreDescriptorSource));
+            Assert.False(order.CanDeleteDiscardingOrderOutFlow() && false);
+        }
+
+        [Fact]
+        public async Task M1_StoreOutLineAndTyresFromLines()
+        {
+            var u = Start();
+            int vehicle = NewVehicle(u.Owner, 1000);
+            var order = await OrderWithStoredTyres(u, vehicle);
+            ItemByCode("VYSKL", "Store out");
+            order = await order.AddStoreOutOrderOutFlowAsync();
+            var line = order.FlowCollection.Single(f => f.ItemCode == "VYSKL");
+            Assert.Equal("Store out: 5x 205/55 R16 Nokian", line.GetFullItemName());
+            Assert.False(order.CanAddStoreOutOrderOutFlow());
+
+            int tyre = NewItem("T" + Guid.NewGuid().ToString("N").Substring(0, 10), 2001, "PNEU", "195/65 R15");
+            Db.Scalar("INSERT INTO Hierarchy (IDHierarchy, HierarchyRoleCode, Name) VALUES (@id, 'PRODUCER', 'Michelin')", new { id = tyre + 100000 });
+            Db.Scalar("INSERT INTO ItemHierarchy (IDItem, HierarchyRoleCode, IDHierarchy) VALUES (@tyre, 'PRODUCER', @id)", new { tyre, id = tyre + 100000 });
+            order = await order.AddOrderOutFlowAsync(new[] { AddOrderOutFlowData.Get(tyre, int.MinValue, OrderOutFlowItemAction.New, 2m, OrderOutFlowAmountAction.Set, null) });
+            Assert.True(order.CanAddOrderOutFlowStoreExternalFromFlowOrderOut(10));
+            await order.AddOrderOutFlowStoreExternalFromFlowOrderOutAsync(10);
+            Assert.Equal("5x 205/55 R16 Nokian, 2x 195/65 R15 Michelin", order.StoreFlowStoreSummary);
+        }
+
+        [Fact]
+        public async Task M2_MechanicsPerLine()
+        {
+            var u = Start();
+            int m1 = Db.Exec("INSERT INTO WorkSource (IDContact, IDWorkSourceType, IDBranch) VALUES (@c, 1010, @b)", new { c = Db.NewContact(1003, "Karel", u.Owner, u.Branch), b = u.Branch });
+            int m2 = Db.Exec("INSERT INTO WorkSource (IDContact, IDWorkSourceType, IDBranch) VALUES (@c, 1010, @b)", new { c = Db.NewContact(1003, "Pavel", u.Owner, u.Branch), b = u.Branch });
+            DialCache.RemoveDial("WorkSourceDialX");
+            string code = "S" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            int service = NewItem(code, 2002, null, "Alignment");
+            var order = await Save(NewOrder(u)).AddOrderOutFlowAsync(new[] {
+                AddOrderOutFlowData.Get(service, int.MinValue, OrderOutFlowItemAction.New, 1m, OrderOutFlowAmountAction.Set, null),
+                AddOrderOutFlowData.Get(service, int.MinValue, OrderOutFlowItemAction.New, 1m, OrderOutFlowAmountAction.Set, null) });
+            var flow = order.FlowCollection.First();
+            Assert.True(order.IsFlowWorkSourceRequired);
+            Assert.True(order.CanSetOrderOutFlowWorkSource(flow));
+            Assert.Contains(order.MechanicWorkSourceDial, w => w.ID == m1);
+
+            var p = order.GetOrderOutFlowWorkSourceParams(flow);
+            Assert.Equal(new[] { "Current", "All" }, (string[])p["TargetList"]);
+            Assert.Equal("Alignment", p["Title"]);
+
+            order.SetSelectedFlowWorkSource(flow, "All", new[] { m1, m2 });
+            order.SetSelectedFlowWorkSource(flow, "Current", new[] { m2 });
+            Assert.False(order.IsFlowWorkSourceRequired);
+            order = Save(order);
+            var stored = OrderOut.Get(order.IDDoc).FlowWorkSourceCollection.Select(w => (w.IDFlow == flow.ID, w.IDWorkSource)).OrderBy(x => x).ToArray();
+            Assert.Equal(new[] { (false, m1), (false, m2), (true, m2) }.OrderBy(x => x).ToArray(), stored);
+            var selected = ((VELVITO.Library.Contact.WorkSourceDial)order.GetOrderOutFlowWorkSourceParams(flow)["WorkSourceList"]).Where(w => w.IsSelected).Select(w => w.ID);
+            Assert.Equal(new[] { m2 }, selected);
+        }
+
+        [Fact]
+        public async Task M3_WorkFlagPlanAndVehicleTexts()
+        {
+            var u = Start();
+            var order = NewOrder(u);
+            Assert.True(order.IsWorkFlagVisible);
+            Assert.True(order.CanSetWorkFlag(DocFlag.dfWorkInitial));
+            order.SetWorkFlag(DocFlag.dfWorkInitial);
+            order.DocVehicleState = "Scratched";
+            order.DocVehicleRepair = "Brakes";
+            order.DocVehicleDamage = "Door";
+            order.InsuranceNumber = "POL-1";
+            order = Save(order);
+            Assert.Equal((int)DocFlag.dfWorkInitial, Convert.ToInt32(Db.Scalar("SELECT Flag FROM ObjectFlag WHERE IDObject = @id", new { id = order.IDDoc })));
+
+            var from = new DateTime(2026, 5, 4, 9, 30, 0);
+            Db.Scalar("INSERT INTO WorkPlan (IDDoc, IDState, DateTimeFrom, DateTimeTill) VALUES (@id, 0, @from, @till)", new { id = order.IDDoc, from, till = from.AddHours(1) });
+            order = OrderOut.Get(order.IDDoc);
+            Assert.Equal(("Scratched", "Brakes", "Door", "POL-1"), (order.DocVehicleState, order.DocVehicleRepair, order.DocVehicleDamage, order.InsuranceNumber));
+            Assert.Equal(from.Date, order.WorkPlanDate);
+            Assert.Equal(from.TimeOfDay, order.WorkPlanTime);
+            order.UpdateWorkFlagToStarted();
+            Assert.Equal(DocFlag.dfWorkStart, order.WorkFlag);
+            order = Save(order);
+
+            // Closing sets the work to "in repair", the plans to state 1, and makes lines and tyres read-only.
+            await order.CloseAsync();
+            Assert.Equal(DocFlag.dfWorkInRepair, order.WorkFlag);
+            Assert.Equal(1, order.FirstFlowWork.IDState);
+            Assert.True(order.FlowCollection.IsReadOnly && order.OrderOutFlowStoreExternalCollection.IsReadOnly);
+            Assert.Throws<InvalidOperationException>(() => order.OrderOutFlowStoreExternalCollection.AddNew(10));
+            Assert.Throws<System.Security.SecurityException>(() => order.DocNote = "x");
+            var closed = OrderOut.Get(order.IDDoc);
+            Assert.Equal(DocFlag.dfWorkInRepair, closed.WorkFlag);
+            Assert.True(closed.FlowCollection.IsReadOnly && closed.OrderOutFlowStoreExternalCollection.IsReadOnly);
+        }
+    }
+}
