@@ -136,7 +136,7 @@ namespace VELVITO.Library.BELSADEX.Sale
 	                       .Execute("pObject_U", new DataMap(3)
 	                                             {
 		                                             {"IDObject", IDDoc},
-		                                             {"IDUser", ApplicationContext.User.Identity.IDSession},
+		                                             {"IDUser", ApplicationContext.User.Identity.IDUser},
 		                                             {"Version", version},
 	                                             }, -1, true);
         }

@@ -18,7 +18,7 @@ namespace ContactLibraryGPD.Tests
         public static int NewOrder(int idBranch, string docNumber, int idState = 0, int? idVehicle = null, DateTime? docDate = null)
         {
             int idDoc = Db.Exec("INSERT INTO Object (IDObjectType, IDState) VALUES (10003, @idState)", new { idState });
-            Db.Scalar("INSERT INTO Doc (IDDoc, IDDocType, IDOwnerCompany, IDOwnerBranch, DocNumber, DocDate) VALUES (@idDoc, 10003, @idBranch, @idBranch, @docNumber, @date)",
+            Db.Scalar("INSERT INTO Doc (IDDoc, IDDocType, IDOwnerCompany, IDOwnerBranch, DocNumber, DocDate) VALUES (@idDoc, 10003, (SELECT c.IDOwner FROM Contact c WHERE c.IDContact = @idBranch), @idBranch, @docNumber, @date)",
                 new { idDoc, idBranch, docNumber, date = docDate ?? new DateTime(2026, 5, 3) });
             if (idVehicle != null) Role(idDoc, 3200, idVehicle.Value, null);
             return idDoc;
