@@ -95,7 +95,8 @@ CREATE TABLE ContactVehicle (
   IDContact INT PRIMARY KEY,
   SPZ VARCHAR(20) NULL, IDVehicleKind INT NULL,
   KMState INT NULL, KMStateDate DATE NULL, STKDate DATE NULL,
-  BrandName VARCHAR(100) NULL, ModelSerieName VARCHAR(100) NULL, ModelName VARCHAR(100) NULL
+  BrandName VARCHAR(100) NULL, ModelSerieName VARCHAR(100) NULL, ModelName VARCHAR(100) NULL,
+  IDContactOwner INT NULL, IDContactDriver INT NULL
 );
 
 -- A contact's roles at an owner (customer 3010, 3100, vehicle 3200, ...).

@@ -1,7 +1,12 @@
 -- Labels: the order label and the tyre-storage labels (Sale/OrderOutLabel, Sale/OrderOutFlowStoreExternalLabel).
--- Tyre seasons (LL summer, Z winter, LC all-season).
-CREATE TABLE Season (IDSeason INT PRIMARY KEY, Code VARCHAR(10) NOT NULL, Name VARCHAR(50) NULL);
-INSERT INTO Season VALUES (1, 'LL', 'Summer'), (2, 'Z', 'Winter'), (3, 'LC', 'All-season');
+-- Hierarchies by role (SEASON: LL summer, Z winter, LC all-season); the shared table of db/01_core.sql where it is there.
+CREATE TABLE IF NOT EXISTS Hierarchy (
+  IDHierarchy INT AUTO_INCREMENT PRIMARY KEY,
+  IDParent INT NULL,
+  HierarchyRoleCode VARCHAR(20) NOT NULL,
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(200) NOT NULL
+);
 
 DELIMITER //
 
@@ -26,11 +31,11 @@ BEGIN
   WHERE d.IDDoc = IDDoc;
 END //
 
--- One row a stored tyre (type 10) of the document and/or of the given descriptors (JSON array);
--- FlowStoreExternalCount is the number of the document's stored tyres.
+-- One row a stored tyre (type 10) of the document and/or of the given descriptors (JSON array); the owner is the
+-- vehicle's, else the customer; FlowStoreExternalCount is the number of the document's stored tyres.
 CREATE PROCEDURE pOrderOutFlowStoreExternal_Label_S(IN IDDoc INT, IN IDStoreDescriptorTable TEXT)
 BEGIN
-  SELECT v.SPZ, f.StoreTime AS StoreDate, d.DocNumber, COALESCE(cr.ContactName, c.Name) AS VehicleOwnerName,
+  SELECT v.SPZ, f.StoreTime AS StoreDate, d.DocNumber, COALESCE(o.Name, cr.ContactName, c.Name) AS VehicleOwnerName,
     f.PneuDimension, f.PneuBrandModel, f.DiscTypeName, f.HasWheelCover, f.TreadDepth,
     l.Name AS ContactLocationCode, s.Code AS SeasonCode,
     (SELECT COUNT(*) FROM FlowStoreExternal f2 WHERE f2.IDDoc = f.IDDoc AND f2.IDStoreExternalType = 10) AS FlowStoreExternalCount
@@ -41,7 +46,8 @@ BEGIN
   LEFT JOIN DocContactRole vr ON vr.IDDoc = d.IDDoc AND vr.IDDocContactRoleType = 3200
   LEFT JOIN ContactVehicle v ON v.IDContact = COALESCE(f.IDContactVehicle, vr.IDContact)
   LEFT JOIN Contact l ON l.IDContact = f.IDContactLocation
-  LEFT JOIN Season s ON s.IDSeason = f.IDSeason
+  LEFT JOIN Hierarchy s ON s.IDHierarchy = f.IDSeason
+  LEFT JOIN Contact o ON o.IDContact = v.IDContactOwner
   WHERE f.IDStoreExternalType = 10
     AND (IDDoc IS NULL OR f.IDDoc = IDDoc)
     AND (IDStoreDescriptorTable IS NULL OR f.IDStoreDescriptor IN

@@ -9,7 +9,8 @@ BEGIN
     n.Text AS DocNote, ni.Text AS DocNoteInternal, od.IDUserCreate AS IDUserCreateDoc, u.UserFull AS DocUserCreateName,
     od.CreateTime AS DocCreateTime, w.IDFlow, ofl.IDState AS IDStateFlow, fl.RowNumber,
     vr.IDContact AS IDContactVehicle, cr.IDContact AS IDContactCustomer, COALESCE(cr.ContactName, c.Name) AS CustomerName,
-    v.SPZ, v.BrandName AS VehicleBrandName, NULL AS VehicleDriverName, NULL AS VehicleDriverPhone,
+    v.SPZ, v.BrandName AS VehicleBrandName, dc.Name AS VehicleDriverName,
+    (SELECT p.Value FROM ContactPhone p WHERE p.IDContact = dc.IDContact ORDER BY p.IDContactPhoneType DESC LIMIT 1) AS VehicleDriverPhone,
     (SELECT GROUP_CONCAT(DISTINCT l.Name ORDER BY l.Name SEPARATOR ', ') FROM FlowStoreExternal s JOIN Contact l ON l.IDContact = s.IDContactLocation
       WHERE s.IDDoc = w.IDDoc AND s.IDStoreExternalType = 10) AS StoreLocationSummary,
     v.KMState AS DocKMState,
@@ -30,6 +31,7 @@ BEGIN
   LEFT JOIN Contact c ON c.IDContact = cr.IDContact
   LEFT JOIN DocContactRole vr ON vr.IDDoc = w.IDDoc AND vr.IDDocContactRoleType = 3200
   LEFT JOIN ContactVehicle v ON v.IDContact = vr.IDContact
+  LEFT JOIN Contact dc ON dc.IDContact = v.IDContactDriver
   WHERE ws.IDBranch = IDBranch AND w.IDState > -1
     AND (IDWorkSourceType IS NULL OR ws.IDWorkSourceType = IDWorkSourceType)
     AND (d.IDDoc IS NULL OR IDOwner IS NULL OR d.IDOwnerCompany = IDOwner)
@@ -64,7 +66,7 @@ END //
 CREATE PROCEDURE pDocText_IUD(IN IDDoc INT, IN IDTextType INT, IN Text TEXT)
 BEGIN
   IF Text IS NULL OR Text = '' THEN
-    DELETE FROM DocText WHERE DocText.IDDoc = IDDoc AND DocText.IDTextType = IDTextType;
+    DELETE t FROM DocText t WHERE t.IDDoc = IDDoc AND t.IDTextType = IDTextType;
   ELSE
     INSERT INTO DocText (IDDoc, IDTextType, Text) VALUES (IDDoc, IDTextType, Text) ON DUPLICATE KEY UPDATE Text = VALUES(Text);
   END IF;

@@ -118,17 +118,22 @@ namespace ContactLibraryGPD.Tests
             var u = Db.NewBranchUser();
             string number = NewNumber();
             int idVehicle = OrderRows.NewVehicle("5B6 7890");
+            Db.Scalar("UPDATE ContactVehicle SET IDContactOwner = @owner WHERE IDContact = @idVehicle", new { owner = Db.NewContact(1003, "Eva Dvořáková"), idVehicle });
             int idDoc = OrderRows.NewOrder(u.IDBranch, number, idVehicle: idVehicle);
-            OrderRows.Role(idDoc, 3010, Db.NewContact(1003, "Eva Dvořáková"), "Eva Dvořáková");
+            OrderRows.Role(idDoc, 3010, Db.NewContact(1003, "Autopůjčovna"), "Autopůjčovna");
+            int earlierDoc = OrderRows.NewOrder(u.IDBranch, "OA" + number, idVehicle: OrderRows.NewVehicle("3C4 5678"));
             int locA = Db.NewContact(1300, "A-01"), locB = Db.NewContact(1300, "B-02");
-            int Tyre(int type, int loc, string dim, int? season, decimal? tread, string disc, bool cover) => Db.Exec(
+            int Season(string code) => Db.Exec("INSERT INTO Hierarchy (HierarchyRoleCode, Code, Name) VALUES ('SEASON', @code, @code)", new { code });
+            int sun = Season("LL"), snow = Season("Z"), both = Season("LC");
+            int Tyre(int doc, int type, int loc, string dim, int? season, decimal? tread, string disc, bool cover) => Db.Exec(
                 "INSERT INTO FlowStoreExternal (IDDoc, IDStoreExternalType, IDContactLocation, PneuDimension, PneuBrandModel, IDSeason, TreadDepth, DiscTypeName, HasWheelCover, StoreTime) " +
-                "VALUES (@idDoc, @type, @loc, @dim, 'Michelin Alpin', @season, @tread, @disc, @cover, '2026-04-01 10:00')",
-                new { idDoc, type, loc, dim, season, tread, disc, cover });
-            int summer = Tyre(10, locB, "205/55 R16", 1, 7.5m, "Alu", true);
-            Tyre(10, locA, "225/45 R17", 2, null, null, true);
-            Tyre(10, locA, "195/65 R15", 3, 6m, "Ocel", false);
-            Tyre(20, locA, "175/65 R14", 1, 5m, null, false);
+                "VALUES (@doc, @type, @loc, @dim, 'Michelin Alpin', @season, @tread, @disc, @cover, '2026-04-01 10:00')",
+                new { doc, type, loc, dim, season, tread, disc, cover });
+            int summer = Tyre(idDoc, 10, locB, "205/55 R16", sun, 7.5m, "Alu", true);
+            Tyre(idDoc, 10, locA, "225/45 R17", snow, null, null, true);
+            Tyre(idDoc, 10, locA, "195/65 R15", both, 6m, "Ocel", false);
+            Tyre(idDoc, 20, locA, "175/65 R14", sun, 5m, null, false);
+            int other = Tyre(earlierDoc, 10, locB, "215/60 R16", null, 4m, null, false);
 
             using (var printer = new Printer())
             {
@@ -154,11 +159,13 @@ namespace ContactLibraryGPD.Tests
 
             using (var printer = new Printer())
             {
-                await printer.Client.PrintOrderOutFlowStoreExternalLabelAsync(idStoreDescriptorList: new[] { summer }, mode: "Size10");
-                var jobs = printer.Jobs(1);
-                Assert.Single(jobs);
-                Assert.Contains("height=\"100mm\"", jobs[0]);
-                Assert.Contains(">205/55 R16 Michelin Alpin 7,5<", jobs[0]);
+                await printer.Client.PrintOrderOutFlowStoreExternalLabelAsync(idStoreDescriptorList: new[] { summer, other }, mode: "Size10");
+                var jobs = printer.Jobs(2);
+                Assert.Equal(2, jobs.Length);
+                Assert.All(jobs, j => Assert.Contains("height=\"100mm\"", j));
+                Assert.Contains(">3C4 5678 OA" + number + "<", jobs[0]);
+                Assert.Contains("@SeasonTypeIco@", jobs[0]);
+                Assert.Contains(">205/55 R16 Michelin Alpin 7,5<", jobs[1]);
             }
         }
     }

@@ -39,7 +39,9 @@ namespace ContactLibraryGPD.Tests
         {
             var u = Db.SignInNew();
             int lift = OrderRows.NewMechanic(u.IDBranch, "Zvedák 1", 2000);
-            int idDoc = OrderRows.NewOrder(u.IDBranch, "OO-1", idVehicle: OrderRows.NewVehicle("1AB 2345"));
+            int idVehicle = OrderRows.NewVehicle("1AB 2345"), driver = Db.NewContact(1003, "Karel Řidič");
+            Db.Scalar("UPDATE ContactVehicle SET IDContactDriver = @driver WHERE IDContact = @idVehicle; INSERT INTO ContactPhone VALUES (@driver, 2, '603 000 111')", new { driver, idVehicle });
+            int idDoc = OrderRows.NewOrder(u.IDBranch, "OO-1", idVehicle: idVehicle);
             OrderRows.Role(idDoc, 3010, Db.NewContact(1003, "Jan Novák"), "Jan Novák");
             Db.Scalar("INSERT INTO ObjectFlag VALUES (@idDoc, @flag)", new { idDoc, flag = (int)DocFlag.dfWorkInitial | 0x100000 });
             int other = OrderRows.NewOrder(u.IDBranch, "OO-2");
@@ -53,6 +55,7 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal(new[] { p1, p2, p3 }, list.Select(p => p.IDWorkPlan));
             WorkPlan first = list[0];
             Assert.Equal(("OO-1", "1AB 2345", "Jan Novák", "Zvedák 1"), (first.DocNumber, first.SPZ, first.CustomerName, first.WorkSourceName));
+            Assert.Equal(("Karel Řidič", "603 000 111"), (first.VehicleDriverName, first.VehicleDriverPhone));
             Assert.Equal(DocFlag.dfWorkInitial, first.WorkFlag);
             Assert.True(first.DocKMStateUpdated);
             Assert.Equal("1AB 2345, Jan Novák", first.ContactDescription);

@@ -1,4 +1,4 @@
-// Stand-in for the AvalancheX framework: reading the state of a serialized object by name.
+// Stand-in for the AvalancheX framework: typed reads of serialization state.
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
@@ -6,12 +6,10 @@ namespace AvalancheX.Serialization
 {
     public static class SerializationInfoExtensions
     {
-        /// <summary>The names of the values held.</summary>
-        public sealed class NameSet
+        /// <summary>The names held by a SerializationInfo.</summary>
+        public class NameSet : HashSet<string>
         {
-            private readonly HashSet<string> _names = new HashSet<string>();
-            internal NameSet(SerializationInfo info) { foreach (var e in info) _names.Add(e.Name); }
-            public bool Contains(string name) => _names.Contains(name);
+            public NameSet(SerializationInfo info) { foreach (var e in info) Add(e.Name); }
         }
 
         public static NameSet GetNameSet(this SerializationInfo info) => new NameSet(info);
