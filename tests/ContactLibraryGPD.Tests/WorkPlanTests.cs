@@ -68,6 +68,7 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal(DocFlag.dfWorkStart, list[1].WorkFlag);
             Assert.True(list[1].DocKMStateUpdated);
             Assert.Equal(DocFlag.dfUnknown, list[2].WorkFlag);
+            Assert.True(first.HasWorkFlagChanged);
 
             await list.FetchAsync(Day.AddDays(7), Day.AddDays(7));
             await list.FetchAsync(Day.AddDays(7), Day.AddDays(7));

@@ -124,11 +124,9 @@ namespace AvalancheX
             var f = FieldManager.Get(pi, true);
             f.Value = value;
             f.HasValue = true;
+            f.IsDirty = true;
             if (pi.GetMetadata<PropertyMetadata.TrackStatus>()?.Tracked != false)
-            {
-                f.IsDirty = true;
                 _isSelfDirty = true;
-            }
             if (value is ITrackStatus child) child.SetParent(this);
             onChanged?.Invoke(old, value);
             PropertyHasChanged(pi);
