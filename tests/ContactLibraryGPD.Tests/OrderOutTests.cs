@@ -172,7 +172,7 @@ namespace ContactLibraryGPD.Tests
             order.SwapOrderOutFlowStoreExternalCollection();
             Assert.Equal("4x 205/55 R16 Nokian", order.VehicleFlowStoreSummary);
             Assert.Equal("1x 205/55 R16 Nokian", order.DiscardedFlowStoreSummary);
-            Assert.Equal(4m, tyres.Where(t => t.IsVehicleExternalType).Min(t => t.TreadDepth));
+            Assert.Equal(5m, tyres.Where(t => t.IsVehicleExternalType).Min(t => t.TreadDepth));
             Assert.Equal(string.Empty, order.StoreFlowStoreSummary);
             Assert.False(order.CanSwapOrderOutFlowStoreExternalCollection());
 

@@ -164,6 +164,7 @@ namespace VELVITO.Library.Doc
             LoadCustomerAsync().Wait();
             LoadDocBizCondAsync();
             ResolveReadOnly();
+            CheckRules();
         }
 
         protected virtual void Fetch(FetchCriteria criteria)

@@ -166,7 +166,7 @@ namespace AvalancheX.Business.FieldManager
         }
 
         public bool FieldExists(IPropertyInfo pi) => Properties.Contains(pi);
-        public bool FieldHasValue(IPropertyInfo pi) => Get(pi, false)?.HasValue == true;
+        public bool FieldHasValue(IPropertyInfo pi) => Get(pi, false) is FieldData f && f.HasValue && f.Value != null; // a field loaded with null has no value
         public bool IsFieldDirty(IPropertyInfo pi) => Get(pi, false)?.IsDirty == true;
         public IEnumerable<object> Values => _fields.Values.Where(f => f.HasValue).Select(f => f.Value);
         internal void MarkClean() { foreach (var f in _fields.Values) f.IsDirty = false; }
