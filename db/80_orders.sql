@@ -157,6 +157,11 @@ BEGIN
   FROM ItemHierarchy ih LEFT JOIN Hierarchy h ON h.IDHierarchy = ih.IDHierarchy WHERE ih.IDItem = IDItem;
 END//
 
+CREATE PROCEDURE pPriceListValueType_S()
+BEGIN
+  SELECT t.IDPriceListValueType, t.IDPriceListValueRole FROM PriceListValueType t;
+END//
+
 -- Tyres of the document and those of the vehicle's latest earlier document (the sources).
 CREATE PROCEDURE pFlowStoreExternal_S(IN IDDoc INT, IN IDContactVehicle INT)
 BEGIN

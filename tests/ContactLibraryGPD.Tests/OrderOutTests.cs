@@ -69,7 +69,6 @@ namespace ContactLibraryGPD.Tests
             other.Delete();
             other.Save();
             Assert.Null(Db.Scalar("SELECT IDDoc FROM Doc WHERE IDDoc = @id", new { id = other.IDDoc }));
-            Assert.Equal(0, OrderOutState.New().IDDoc == int.MinValue ? 0 : 1);
         }
 
         [Fact]
@@ -121,12 +120,20 @@ namespace ContactLibraryGPD.Tests
             var u = Start();
             string code = "O" + Guid.NewGuid().ToString("N").Substring(0, 10);
             int idItem = NewItem(code, 2001, null, "Wiper");
+            int service = NewItem(code + "S", 2002, null, "Labour");
+            PriceSearchTests.NewPrice(u.Branch, idItem, 4, 150m);
+            PriceSearchTests.NewPrice(u.Owner, service, 4, 300m);
+            PriceSearchTests.NewPrice(u.Owner, service, 6960, 80m);
             var order = Save(NewOrder(u));
 
             order = await order.AddGeneralItemOrderOutFlowAsync(code);
             var flow = order.FlowCollection.Single();
             Assert.Equal(idItem, flow.IDItem);
             Assert.Equal(1m, flow.Amount);
+            // Added lines get the minimum price; service lines then the service net cost (type 6960).
+            Assert.Equal(150m, flow.StorePrice);
+            Assert.Equal(80m, order.FlowCollection.AddNew(service, int.MinValue).StorePrice);
+            order.FlowCollection.Remove(order.FlowCollection.Last());
             Assert.Equal(code + " Wiper", flow.GetFullItemName());
             Assert.Equal(1, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM Flow WHERE IDDoc = @id", new { id = order.IDDoc })));
 
@@ -183,14 +190,12 @@ namespace ContactLibraryGPD.Tests
             var line = order.FlowCollection.Single(f => f.ItemCode == code);
             Assert.Equal("Discarding: 205/55 R16 Nokian", line.GetFullItemName());
             Assert.Equal(1, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM FlowStoreExternal WHERE IDDoc = @id AND IDStoreExternalType = 30", new { id = order.IDDoc })));
-            Assert.Equal("Usklad: ", (OrderOut.Get(order.IDDoc).DocNote + "Usklad: ").Substring(0, 8));
 
             // Reset drops the order's own tyres; the sources stay.
             order = OrderOut.Get(order.IDDoc);
             Assert.True(order.CanResetOrderOutFlowStoreExternalCollection());
             order.ResetOrderOutFlowStoreExternalCollection();
             Assert.True(order.OrderOutFlowStoreExternalCollection.All(t => t.IsStoreDescriptorSource));
-            Assert.False(order.CanDeleteDiscardingOrderOutFlow() && false);
         }
 
         [Fact]
@@ -212,6 +217,9 @@ namespace ContactLibraryGPD.Tests
             Assert.True(order.CanAddOrderOutFlowStoreExternalFromFlowOrderOut(10));
             await order.AddOrderOutFlowStoreExternalFromFlowOrderOutAsync(10);
             Assert.Equal("5x 205/55 R16 Nokian, 2x 195/65 R15 Michelin", order.StoreFlowStoreSummary);
+            // Saving writes the stored tyres into the note's "Usklad:" section.
+            order.DocNote = "Keep";
+            Assert.StartsWith("Keep\r\nUsklad: 205/55 R16 Nokian 4 mm, ", OrderOut.Get(Save(order).IDDoc).DocNote);
         }
 
         [Fact]

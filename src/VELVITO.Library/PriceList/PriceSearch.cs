@@ -30,9 +30,15 @@ namespace VELVITO.Library.PriceList
             return SearchByRole(PriceSearchValueRoleParamCollection.Get(itemRoles), DateTime.Now, 10, priceSearchScopeCollection, priceSearchContactRoleCollection, priceSearchContactRoleDenied, null, null, idContactPartner, idOrderingType, idCurrency);
         }
 
-        /// <summary>The prices valid now of the (IDItem, price type) pairs, for no partner.</summary>
+        /// <summary>The prices valid now of the (IDItem, price value type) pairs, for no partner, found through each type's role.</summary>
         public static Dictionary<Tuple<int, int>, PriceSearchValueRole> SearchActualNettoByType(List<Tuple<int, int>> itemTypes, PriceSearchScopeCollection priceSearchScopeCollection)
-            => SearchActualNettoByRole(itemTypes, priceSearchScopeCollection, null, 0, int.MinValue, int.MinValue, int.MinValue);
+        {
+            var roles = ServiceProvider.GetService<IPersister>().Fetch(null, "pPriceListValueType_S", -1, new DataMap())
+                .ToDictionary(r => Convert.ToInt32(r["IDPriceListValueType"]), r => Convert.ToInt32(r["IDPriceListValueRole"]));
+            var pairs = itemTypes.Where(t => roles.ContainsKey(t.Item2)).ToDictionary(t => t, t => Tuple.Create(t.Item1, roles[t.Item2]));
+            var prices = SearchActualNettoByRole(pairs.Values.Distinct().ToList(), priceSearchScopeCollection, null, 0, int.MinValue, int.MinValue, int.MinValue);
+            return pairs.Where(p => prices.ContainsKey(p.Value)).ToDictionary(p => p.Key, p => prices[p.Value]);
+        }
 
         /// <summary>
         /// The scope of each contact that exists: itself and its owner.
