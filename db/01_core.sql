@@ -118,6 +118,7 @@ CREATE TABLE Doc (
   DocDate DATE NOT NULL,
   IDCurrency INT NULL, IDPayType INT NULL, IDOrderingType INT NULL, IDTaxBizType INT NULL,
   DeliveryDate DATE NULL,
+  KMState INT NULL,
   CONSTRAINT FK_Doc_Object FOREIGN KEY (IDDoc) REFERENCES Object (IDObject)
 );
 -- Contacts of a document by role (customer 3010, vehicle 3200, ...).

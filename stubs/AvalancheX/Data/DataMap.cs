@@ -153,6 +153,7 @@ namespace AvalancheX.Data
             if (t == typeof(Guid)) return value is byte[] b ? new Guid(b) : Guid.Parse(value.ToString());
             if (t == typeof(int[])) return DataConverterBase<ListConverter<int>, string, int[]>.Instance.ConvertTarget(value.ToString());
             if (t == typeof(string) && value is byte[] bytes) return System.Text.Encoding.UTF8.GetString(bytes);
+            if (t == typeof(System.Xml.Linq.XDocument)) return System.Xml.Linq.XDocument.Parse(value.ToString());
             return Convert.ChangeType(value, t, System.Globalization.CultureInfo.InvariantCulture);
         }
     }

@@ -1,0 +1,142 @@
+-- Lookups and commands backed by one procedure (jobs E1-E10).
+
+-- Types of external (B2B partner) ids, and the external ids of objects.
+CREATE TABLE B2BPartnerIDType (
+  IDB2BPartnerIDType INT PRIMARY KEY,
+  Code VARCHAR(50) NOT NULL UNIQUE,
+  Name VARCHAR(100) NULL
+);
+CREATE TABLE NDObjectB2BPartnerID (
+  IDObject INT NOT NULL,
+  IDB2BPartnerIDType INT NOT NULL,
+  Value VARCHAR(100) NULL,
+  IDState INT NOT NULL DEFAULT 0,
+  Version INT NOT NULL DEFAULT 1,
+  PRIMARY KEY (IDObject, IDB2BPartnerIDType)
+);
+
+DELIMITER //
+
+-- Info rows of the documents whose ids DocIDs lists, comma separated.
+CREATE PROCEDURE pDocInfo_BELSADEX_S(IN DocIDs TEXT)
+BEGIN
+  SELECT d.IDDoc, o.IDObjectType, o.IDState, CAST(o.IDObjectType AS CHAR) AS IDIcon, o.Version, o.CreateTime,
+         u.UserFull AS CreateUserName, d.DocNumber AS Number,
+         d.IDOwnerCompany, oc.Name AS OwnerCompanyName, d.IDOwnerBranch, ob.Name AS OwnerBranchName,
+         cv.SPZ, (SELECT MIN(w.DateTimeFrom) FROM WorkPlan w WHERE w.IDDoc = d.IDDoc AND w.IDState >= 0) AS WorkPlanDate,
+         COALESCE(rc.ContactName, cc.Name) AS CustomerName,
+         NULL AS VehicleDriverName, NULL AS VehicleOwnerName,
+         cv.BrandName, cv.ModelSerieName
+  FROM Doc d
+  JOIN Object o ON o.IDObject = d.IDDoc
+  LEFT JOIN `User` u ON u.IDUser = o.IDUserCreate
+  LEFT JOIN Contact oc ON oc.IDContact = d.IDOwnerCompany
+  LEFT JOIN Contact ob ON ob.IDContact = d.IDOwnerBranch
+  LEFT JOIN DocContactRole rc ON rc.IDDoc = d.IDDoc AND rc.IDDocContactRoleType = 3010
+  LEFT JOIN Contact cc ON cc.IDContact = rc.IDContact
+  LEFT JOIN DocContactRole rv ON rv.IDDoc = d.IDDoc AND rv.IDDocContactRoleType = 3200
+  LEFT JOIN ContactVehicle cv ON cv.IDContact = rv.IDContact
+  WHERE FIND_IN_SET(d.IDDoc, REPLACE(DocIDs, ' ', '')) > 0
+  ORDER BY d.IDDoc;
+END //
+
+-- Documents whose number, vehicle plate or customer name holds the text, as <Docs><Doc IDDoc=".." IDObjectType=".."/></Docs>.
+CREATE PROCEDURE pDoc_QuickSearch_BELSADEX_S(IN IDOwner INT, IN IDBranch INT, IN IDStateTable TEXT, IN IDObjectTypeTable TEXT,
+  IN HasWorkPlan TINYINT(1), IN SearchedText VARCHAR(200), OUT FoundResults TEXT)
+BEGIN
+  DECLARE t VARCHAR(202) DEFAULT CONCAT('%', SearchedText, '%');
+  SELECT CONCAT('<Docs>', COALESCE(GROUP_CONCAT(CONCAT('<Doc IDDoc="', x.IDDoc, '" IDObjectType="', x.IDObjectType, '"/>') ORDER BY x.IDDoc DESC SEPARATOR ''), ''), '</Docs>')
+    INTO FoundResults
+  FROM (SELECT DISTINCT d.IDDoc, o.IDObjectType
+        FROM Doc d
+        JOIN Object o ON o.IDObject = d.IDDoc
+        LEFT JOIN DocContactRole rc ON rc.IDDoc = d.IDDoc AND rc.IDDocContactRoleType = 3010
+        LEFT JOIN Contact cc ON cc.IDContact = rc.IDContact
+        LEFT JOIN DocContactRole rv ON rv.IDDoc = d.IDDoc AND rv.IDDocContactRoleType = 3200
+        LEFT JOIN ContactVehicle cv ON cv.IDContact = rv.IDContact
+        WHERE (IDOwner IS NULL OR d.IDOwnerCompany = IDOwner)
+          AND (IDBranch IS NULL OR d.IDOwnerBranch = IDBranch)
+          AND (IDStateTable IS NULL OR o.IDState IN (SELECT j.id FROM JSON_TABLE(IDStateTable, '$[*]' COLUMNS (id INT PATH '$')) j))
+          AND (IDObjectTypeTable IS NULL OR o.IDObjectType IN (SELECT j.id FROM JSON_TABLE(IDObjectTypeTable, '$[*]' COLUMNS (id INT PATH '$')) j))
+          AND (NOT HasWorkPlan OR EXISTS (SELECT 1 FROM WorkPlan w WHERE w.IDDoc = d.IDDoc AND w.IDState >= 0))
+          AND (d.DocNumber LIKE t OR cv.SPZ LIKE t OR rc.ContactName LIKE t OR cc.Name LIKE t)) x;
+END //
+
+-- Stores in the goods of a line supplied by an external supplier: the line gets state 20 (stored in); answers its web shop state code.
+CREATE PROCEDURE pStoreIn_SupplierExternal_I(IN IDFlow INT, IN IDUser INT, OUT B2CFlowStateCode VARCHAR(50))
+BEGIN
+  UPDATE Object o JOIN Flow f ON f.IDFlow = o.IDObject
+    SET o.IDState = 20, o.Version = o.Version + 1, o.IDUserUpdate = IDUser, o.UpdateTime = NOW()
+  WHERE f.IDFlow = IDFlow AND o.IDState < 20;
+  SET B2CFlowStateCode = (SELECT CASE WHEN o.IDState = 20 THEN 'StoredIn' END FROM Object o JOIN Flow f ON f.IDFlow = o.IDObject WHERE f.IDFlow = IDFlow);
+END //
+
+-- The service items of a (vehicle) catalogue entry.
+CREATE PROCEDURE pVehicleService_ID_S(IN IDCatalog INT)
+BEGIN
+  SELECT i.IDItem FROM Item i WHERE i.IDCatalog = IDCatalog ORDER BY i.IDItem;
+END //
+
+-- External ids: those listed in the XML by type code and value (SelectMode B2BPartnerID) or by type code and object id (ObjectID).
+CREATE PROCEDURE pNDObjectB2BPartnerID_S(IN B2BPartnerIDsXml TEXT, IN SelectMode VARCHAR(20), IN IncludeDeleted TINYINT(1))
+BEGIN
+  DECLARE i INT DEFAULT 1;
+  DECLARE n INT DEFAULT ExtractValue(B2BPartnerIDsXml, 'count(/B2BPartnerIDList/*)');
+  DROP TEMPORARY TABLE IF EXISTS tB2BPartnerID;
+  CREATE TEMPORARY TABLE tB2BPartnerID (Code VARCHAR(50), Value VARCHAR(100));
+  WHILE i <= n DO
+    INSERT INTO tB2BPartnerID VALUES (ExtractValue(B2BPartnerIDsXml, '/B2BPartnerIDList/*[$i]/Code'), ExtractValue(B2BPartnerIDsXml, '/B2BPartnerIDList/*[$i]/Value'));
+    SET i = i + 1;
+  END WHILE;
+  SELECT DISTINCT b.IDObject, b.IDState, b.Version, b.IDB2BPartnerIDType, t.Code AS B2BPartnerTypeCode, b.Value
+  FROM NDObjectB2BPartnerID b
+  JOIN B2BPartnerIDType t ON t.IDB2BPartnerIDType = b.IDB2BPartnerIDType
+  JOIN tB2BPartnerID x ON x.Code = t.Code AND IF(SelectMode = 'ObjectID', x.Value = b.IDObject, x.Value = b.Value)
+  WHERE IncludeDeleted OR b.IDState >= 0
+  ORDER BY b.IDObject, b.IDB2BPartnerIDType;
+  DROP TEMPORARY TABLE tB2BPartnerID;
+END //
+
+DELIMITER ;
+
+DELIMITER //
+
+-- Lines of the documents of a vehicle (role 3200), of one owner unless IDOwner is NULL; newest document first.
+CREATE PROCEDURE pPartnerVehicleFlowItemInfo_S(IN IDContactVehicle INT, IN IDOwner INT, IN IDLanguage INT)
+BEGIN
+  SELECT f.IDFlow, d.IDDoc, d.IDOwnerBranch AS IDBranch, d.DocNumber, tn.Text AS DocNote, ti.Text AS DocNoteInternal,
+         d.DocDate, d.KMState AS DocKMState, f.Amount, f.IDItem, i.Code AS ItemCode, i.Name AS ItemName, NULL AS UnitCode,
+         f.PriceTotalExclVAT, f.PriceTotalInclVAT
+  FROM DocContactRole r
+  JOIN Doc d ON d.IDDoc = r.IDDoc
+  JOIN Flow f ON f.IDDoc = d.IDDoc
+  JOIN Item i ON i.IDItem = f.IDItem
+  LEFT JOIN DocText tn ON tn.IDDoc = d.IDDoc AND tn.IDTextType = 10010
+  LEFT JOIN DocText ti ON ti.IDDoc = d.IDDoc AND ti.IDTextType = 10020
+  WHERE r.IDDocContactRoleType = 3200 AND r.IDContact = IDContactVehicle
+    AND (IDOwner IS NULL OR d.IDOwnerCompany = IDOwner)
+  ORDER BY d.DocDate DESC, d.IDDoc DESC, f.RowNumber;
+END //
+
+DELIMITER ;
+
+DELIMITER //
+
+-- Vehicles whose technical inspection (STK) falls on the date, with their driver, owner and the branch that keeps them.
+CREATE PROCEDURE pVehicleSTKNotification_S(IN STKDate DATE)
+BEGIN
+  SELECT cv.IDContact AS IDVehicle, cv.SPZ, cv.STKDate,
+         NULL AS VehicleDriverPhone, NULL AS VehicleDriverEmail,
+         NULL AS IDVehicleOwner, NULL AS VehicleOwnerB2BID, NULL AS VehicleOwnerName, NULL AS VehicleOwnerFirstName,
+         NULL AS VehicleOwnerLastName, NULL AS VehicleOwnerCompanyName, NULL AS VehicleOwnerNumID, NULL AS VehicleOwnerCountryCode,
+         NULL AS VehicleOwnerEmail, NULL AS VehicleOwnerPhone,
+         c.IDOwner AS IDOwnerCompany, b.Name AS OwnerBranchName, bp.Value AS OwnerBranchPhone, 1 AS IDLanguage
+  FROM ContactVehicle cv
+  JOIN Contact c ON c.IDContact = cv.IDContact
+  LEFT JOIN Contact b ON b.IDContact = c.IDContactParent
+  LEFT JOIN ContactPhone bp ON bp.IDContact = b.IDContact AND bp.IDContactPhoneType = 1
+  WHERE cv.STKDate = STKDate
+  ORDER BY cv.SPZ;
+END //
+
+DELIMITER ;

@@ -1,0 +1,205 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using AvalancheX;
+using VELVITO.Library.B2B;
+using VELVITO.Library.BELSADEX.Contact;
+using VELVITO.Library.BELSADEX.Doc;
+using VELVITO.Library.BELSADEX.Item;
+using VELVITO.Library.BELSADEX.Store;
+using Xunit;
+
+namespace ContactLibraryGPD.Tests
+{
+    public class LookupsTests
+    {
+        private static string Uid() => Guid.NewGuid().ToString("N").Substring(0, 10);
+
+        private static int NewObject(int idObjectType) => Db.Exec("INSERT INTO Object (IDObjectType, IDUserCreate) VALUES (@t, @u)", new { t = idObjectType, u = ApplicationContext.User.Identity.IDUser });
+
+        /// <summary>A workshop order of the branch, with the vehicle (role 3200) and customer (role 3010) when given.</summary>
+        private static int NewDoc(int owner, int branch, string number, int vehicle = 0, int customer = 0, string date = "2026-03-01")
+        {
+            int id = NewObject(10003);
+            Db.Scalar("INSERT INTO Doc (IDDoc, IDDocType, IDOwnerCompany, IDOwnerBranch, DocNumber, DocDate, KMState) VALUES (@id, 10003, @owner, @branch, @number, @date, 1000)", new { id, owner, branch, number, date });
+            if (vehicle != 0) Db.Scalar("INSERT INTO DocContactRole (IDDoc, IDDocContactRoleType, IDContact) VALUES (@id, 3200, @vehicle)", new { id, vehicle });
+            if (customer != 0) Db.Scalar("INSERT INTO DocContactRole (IDDoc, IDDocContactRoleType, IDContact, ContactName) VALUES (@id, 3010, @customer, 'Customer name')", new { id, customer });
+            return id;
+        }
+
+        private static int NewVehicle(int owner, string spz, string stk = null)
+        {
+            int id = Db.NewContact(1200, spz, owner);
+            Db.Scalar("INSERT INTO ContactVehicle (IDContact, SPZ, STKDate, BrandName, ModelSerieName) VALUES (@id, @spz, @stk, 'Skoda', 'Octavia')", new { id, spz, stk });
+            return id;
+        }
+
+        private static int NewItem(string code, int idCatalog = 0)
+        {
+            int id = NewObject(2001);
+            Db.Scalar("INSERT INTO Item (IDItem, IDCatalog, IDObjectType, Code, Name) VALUES (@id, @c, 2001, @code, @name)", new { id, c = idCatalog == 0 ? (int?)null : idCatalog, code, name = "Item " + code });
+            return id;
+        }
+
+        private static int NewFlow(int doc, int item, int row, decimal amount)
+        {
+            int id = NewObject(4000);
+            Db.Scalar("INSERT INTO Flow (IDFlow, IDDoc, RowNumber, IDItem, Amount, PriceTotalExclVAT, PriceTotalInclVAT) VALUES (@id, @doc, @row, @item, @amount, 100, 121)", new { id, doc, row, item, amount });
+            return id;
+        }
+
+        private static int[] FoundIDs(string xml) => XDocument.Parse(xml).Root.Elements("Doc").Select(e => (int)e.Attribute("IDDoc")).ToArray();
+
+        [Fact]
+        public async Task DocInfoRowsOfTheListedDocuments()
+        {
+            var u = Db.SignInNew();
+            int vehicle = NewVehicle(u.IDOwner, "1A" + Uid().Substring(0, 5));
+            int customer = Db.NewContact(1003, "Jana Dvořáková", u.IDOwner);
+            int a = NewDoc(u.IDOwner, u.IDBranch, "A-" + Uid(), vehicle, customer), b = NewDoc(u.IDOwner, u.IDBranch, "B-" + Uid());
+            Db.Scalar("INSERT INTO WorkPlan (IDDoc, DateTimeFrom) VALUES (@a, '2026-03-02 08:00'), (@a, '2026-03-02 07:00')", new { a });
+
+            var list = DocInfoCollection.Get(a + "," + b);
+            Assert.Equal(new[] { a, b }, list.Select(d => d.IDDoc));
+            var info = list[0];
+            Assert.Equal((10003, "Customer name", "Skoda", "Octavia", "Branch", "Owner"), (info.IDObjectType, info.CustomerName, info.BrandName, info.ModelSerieName, info.OwnerBranchName, info.OwnerCompanyName));
+            Assert.Equal(new DateTime(2026, 3, 2, 7, 0, 0), info.WorkPlanDate);
+            Assert.Equal("User " + u.Login, info.CreateUserName);
+            Assert.False(info.IsNew || info.IsDirty);
+            Assert.Equal(DateTime.MinValue, list[1].WorkPlanDate);
+            Assert.Single(await DocInfoCollection.GetAsync(b.ToString()));
+            Assert.Empty(DocInfoCollection.Empty());
+        }
+
+        [Fact]
+        public async Task QuickSearchFindsByNumberPlateOrCustomerAndSendsTheOwnerOnlyWithoutBranch()
+        {
+            var u = Db.SignInNew();
+            var other = Db.NewBranchUser();
+            string text = Uid();
+            int vehicle = NewVehicle(u.IDOwner, "P" + text.Substring(0, 6));
+            int mine = NewDoc(u.IDOwner, u.IDBranch, "N-" + text), byPlate = NewDoc(u.IDOwner, u.IDBranch, "X", vehicle);
+            int theirs = NewDoc(other.IDOwner, other.IDBranch, text + "-9");
+
+            Assert.Equal(new[] { mine }, FoundIDs(DocQuickSearch.Execute(text)));
+            Assert.Equal(new[] { byPlate }, FoundIDs(await DocQuickSearch.ExecuteAsync("P" + text.Substring(0, 6))));
+            Assert.Equal(new[] { theirs }, FoundIDs(DocQuickSearch.Execute(text, other.IDOwner)));
+            // A branch replaces the owner filter: the owner given with it is not sent.
+            Assert.Equal(new[] { theirs }, FoundIDs(DocQuickSearch.Execute(text, u.IDOwner, other.IDBranch)));
+            Assert.Empty(FoundIDs(DocQuickSearch.Execute(text, idStateList: new[] { 5 })));
+            Assert.Empty(FoundIDs(DocQuickSearch.Execute(text, hasWorkPlan: true)));
+            Assert.Equal(new[] { mine }, FoundIDs(DocQuickSearch.Execute(text, idObjectTypeList: new[] { 10003 }, idStateList: new[] { 0 })));
+
+            Assert.Throws<ArgumentException>(() => DocQuickSearch.Execute(""));
+            await Assert.ThrowsAsync<ArgumentException>(() => DocQuickSearch.ExecuteAsync(null));
+        }
+
+        [Fact]
+        public void StkRemindersOfTheDate()
+        {
+            var u = Db.SignInNew();
+            string spz = "S" + Uid().Substring(0, 6);
+            int vehicle = NewVehicle(u.IDOwner, spz, "2031-05-17");
+            NewVehicle(u.IDOwner, "T" + Uid().Substring(0, 6), "2031-05-18");
+
+            var row = VehicleSTKNotificationCollection.Get(new DateTime(2031, 5, 17)).Single(r => r.IDVehicle == vehicle);
+            Assert.Equal((spz, new DateTime(2031, 5, 17), u.IDOwner), (row.SPZ, row.STKDate, row.IDOwnerCompany));
+
+            VehicleSTKNotificationCollection result = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                VehicleSTKNotificationCollection.Get((s, e) => { result = e.Object; done.Set(); }, new DateTime(2031, 5, 17));
+                Assert.True(done.Wait(10000));
+            }
+            Assert.Contains(result, r => r.IDVehicle == vehicle);
+        }
+
+        [Fact]
+        public async Task VehicleHistoryOfTheOwnerAndInGpdModeTheVoisRows()
+        {
+            var u = Db.SignInNew();
+            var other = Db.NewBranchUser();
+            string spz = "H" + Uid().Substring(0, 6);
+            int vehicle = NewVehicle(u.IDOwner, spz);
+            int doc = NewDoc(u.IDOwner, u.IDBranch, "H-1", vehicle, date: "2026-01-10");
+            int newer = NewDoc(u.IDOwner, u.IDBranch, "H-2", vehicle, date: "2026-02-10");
+            int elsewhere = NewDoc(other.IDOwner, other.IDBranch, "H-3", vehicle);
+            Db.Scalar("INSERT INTO DocText (IDDoc, IDTextType, Text) VALUES (@doc, 10010, 'Note'), (@doc, 10020, 'Inside')", new { doc });
+            int item = NewItem("I" + Uid());
+            int f1 = NewFlow(doc, item, 1, 4), f2 = NewFlow(newer, item, 1, 2);
+            NewFlow(elsewhere, item, 1, 1);
+            int voisFlow = new Random().Next(1, int.MaxValue);
+            Db.Scalar("INSERT INTO VehicleFlowItem (IDFlow, SPZ, IDDoc, DocNumber, DocDate, Amount) VALUES (@voisFlow, @spz, 1, 'V-1', '2025-05-05', 3)", new { voisFlow, spz }, "VOIS");
+
+            var list = PartnerVehicleFlowItemInfoCollection.Get(vehicle, spz);
+            Assert.Equal(new[] { f2, f1 }, list.Select(r => r.IDFlow));
+            var row = list[1];
+            Assert.Equal(("H-1", "Note", "Inside", 1000, 4m, 100m, 121m, u.IDBranch), (row.DocNumber, row.DocNote, row.DocNoteInternal, row.DocKMState, row.Amount, row.PriceTotalExclVAT, row.PriceTotalInclVAT, row.IDBranch));
+            Assert.Equal(3, PartnerVehicleFlowItemInfoCollection.Get(vehicle, spz, skipOwner: true).Count);
+            Assert.Single(await PartnerVehicleFlowItemInfoCollection.GetAsync(vehicle, spz, other.IDOwner));
+            Assert.Empty(PartnerVehicleFlowItemInfoCollection.New(vehicle));
+
+            ApplicationContext.ConfigurationManager.SetValue("GPDMode", "true");
+            try
+            {
+                var gpd = PartnerVehicleFlowItemInfoCollection.Get(vehicle, spz);
+                Assert.Equal(new[] { f2, f1, voisFlow }, gpd.Select(r => r.IDFlow));
+                Assert.Equal(("V-1", 3m), (gpd[2].DocNumber, gpd[2].Amount));
+            }
+            finally { ApplicationContext.ConfigurationManager.SetValue("GPDMode", "false"); }
+        }
+
+        [Fact]
+        public async Task StoreInFromExternalSupplierAnswersTheStateCode()
+        {
+            var u = Db.SignInNew();
+            int flow = NewFlow(NewDoc(u.IDOwner, u.IDBranch, "S-1"), NewItem("S" + Uid()), 1, 1);
+            Assert.Equal("StoredIn", await StoreInSupplierExternalCommand.ExecuteAsync(flow));
+            Assert.Equal(20, Convert.ToInt32(Db.Scalar("SELECT IDState FROM Object WHERE IDObject = @flow", new { flow })));
+            Assert.Null(await StoreInSupplierExternalCommand.ExecuteAsync(-1));
+        }
+
+        [Fact]
+        public void ServiceItemIdsOfACatalog()
+        {
+            Db.SignInNew();
+            int catalog = new Random().Next(100000, int.MaxValue);
+            int a = NewItem("A" + Uid(), catalog), b = NewItem("B" + Uid(), catalog);
+            NewItem("C" + Uid(), catalog - 1);
+            Assert.Equal(new List<int> { a, b }, VehicleServiceIDSelect.Execute(catalog));
+            Assert.Empty(VehicleServiceIDSelect.Execute(-5));
+        }
+
+        [Fact]
+        public async Task ExternalIdsByValueOrObjectAndTheIndexByValue()
+        {
+            Db.SignInNew();
+            int type = new Random().Next(1000, int.MaxValue);
+            string code = "T" + Uid(), v = Uid();
+            Db.Scalar("INSERT INTO B2BPartnerIDType (IDB2BPartnerIDType, Code, Name) VALUES (@type, @code, 'Test')", new { type, code });
+            Db.Scalar("INSERT INTO NDObjectB2BPartnerID (IDObject, IDB2BPartnerIDType, Value, IDState) VALUES (5, @type, @v, 0), (7, @type, @v, 0), (9, @type, 'other', 0), (11, @type, 'gone', -1)", new { type, v });
+            var byValue = new List<Tuple<string, string>> { Tuple.Create(code, v), Tuple.Create(code, "other"), Tuple.Create(code, "gone") };
+
+            var list = NDObjectB2BPartnerIDCollection.Get(byValue, ObjectB2BPartnerIDSelectMode.B2BPartnerID, validateUnique: false);
+            Assert.Equal(new[] { 5, 7, 9 }, list.Select(i => i.IDObject));
+            Assert.Equal((code, type, false), (list[0].B2BPartnerTypeCode, list[0].IDB2BPartnerIDType, list[0].IsNew));
+            Assert.Equal(7, list.GetByValue(type, v).IDObject);
+            Assert.Null(list.GetByValue(type, "none"));
+            Assert.Throws<ArgumentException>(() => list.GetByValue(int.MinValue, v));
+
+            var unique = await NDObjectB2BPartnerIDCollection.GetAsync(byValue, ObjectB2BPartnerIDSelectMode.B2BPartnerID, includeDeleted: true);
+            Assert.Equal(4, unique.Count);
+            var e = Assert.Throws<Exception>(() => unique.GetByValue(type, "other"));
+            Assert.Contains("5,7", e.Message);
+
+            var byObject = NDObjectB2BPartnerIDCollection.Get(new List<Tuple<string, string>> { Tuple.Create(code, "9") }, ObjectB2BPartnerIDSelectMode.ObjectID);
+            Assert.Equal("other", byObject.Single().Value);
+            byObject.IDObject = 42;
+            Assert.Equal(42, byObject[0].IDObject);
+            Assert.Equal("other", byObject.GetByValue(type, "other").Value);
+        }
+    }
+}
