@@ -140,3 +140,38 @@ BEGIN
 END //
 
 DELIMITER ;
+
+DELIMITER //
+
+-- The dial "B2BPartnerIDTypeX".
+CREATE PROCEDURE pB2BPartnerIDTypeX_S()
+BEGIN
+  SELECT t.IDB2BPartnerIDType AS ID, t.Code, t.Name FROM B2BPartnerIDType t ORDER BY t.Code;
+END //
+
+-- Tyre sizes of items ("205/55 R16") whose digits (width, profile, rim without R: "2055516") begin with PropString.
+CREATE PROCEDURE pItemPneuDimension_S(IN PropString VARCHAR(50))
+BEGIN
+  SELECT DISTINCT CONCAT(w.Code, '/', f.Code, ' ', r.Code) AS PropText
+  FROM ItemPropValue iw
+    JOIN PropValue w ON w.IDPropValue = iw.IDPropValue JOIN Prop pw ON pw.IDProp = w.IDProp AND pw.Code = 'Sirka'
+    JOIN ItemPropValue iff ON iff.IDItem = iw.IDItem JOIN PropValue f ON f.IDPropValue = iff.IDPropValue JOIN Prop pf ON pf.IDProp = f.IDProp AND pf.Code = 'Profil'
+    JOIN ItemPropValue ir ON ir.IDItem = iw.IDItem JOIN PropValue r ON r.IDPropValue = ir.IDPropValue JOIN Prop pr ON pr.IDProp = r.IDProp AND pr.Code = 'RafekPneu'
+  WHERE CONCAT(w.Code, f.Code, TRIM(LEADING 'R' FROM r.Code)) LIKE CONCAT(COALESCE(PropString, ''), '%')
+  ORDER BY PropText;
+END //
+
+-- Values of the property PropCode that tyres of the size have (a size part not given does not narrow).
+CREATE PROCEDURE pItemPneuPropValue_S(IN PropCode VARCHAR(50), IN Width VARCHAR(50), IN Profile VARCHAR(50), IN Dimension VARCHAR(50))
+BEGIN
+  SELECT DISTINCT v.IDPropValue, v.Code, v.Name
+  FROM PropValue v
+    JOIN Prop p ON p.IDProp = v.IDProp AND p.Code = PropCode
+    JOIN ItemPropValue iv ON iv.IDPropValue = v.IDPropValue
+  WHERE (COALESCE(Width, '') = '' OR EXISTS (SELECT 1 FROM ItemPropValue x JOIN PropValue xv ON xv.IDPropValue = x.IDPropValue JOIN Prop xp ON xp.IDProp = xv.IDProp AND xp.Code = 'Sirka' WHERE x.IDItem = iv.IDItem AND xv.Code = Width))
+    AND (COALESCE(Profile, '') = '' OR EXISTS (SELECT 1 FROM ItemPropValue x JOIN PropValue xv ON xv.IDPropValue = x.IDPropValue JOIN Prop xp ON xp.IDProp = xv.IDProp AND xp.Code = 'Profil' WHERE x.IDItem = iv.IDItem AND xv.Code = Profile))
+    AND (COALESCE(Dimension, '') = '' OR EXISTS (SELECT 1 FROM ItemPropValue x JOIN PropValue xv ON xv.IDPropValue = x.IDPropValue JOIN Prop xp ON xp.IDProp = xv.IDProp AND xp.Code = 'RafekPneu' WHERE x.IDItem = iv.IDItem AND xv.Code = Dimension))
+  ORDER BY v.Code;
+END //
+
+DELIMITER ;

@@ -51,6 +51,18 @@ namespace ContactLibraryGPD.Tests
             return id;
         }
 
+        /// <summary>An item with the given property values (property code, value code).</summary>
+        private static void NewItemWithProps(params (string Prop, string Value)[] values)
+        {
+            int item = NewItem("P" + Uid());
+            foreach (var (prop, value) in values)
+            {
+                int idProp = Db.Exec("INSERT INTO Prop (Code) VALUES (@prop) ON DUPLICATE KEY UPDATE IDProp = LAST_INSERT_ID(IDProp)", new { prop });
+                int idValue = Db.Exec("INSERT INTO PropValue (IDProp, Code, Name) VALUES (@idProp, @value, @value) ON DUPLICATE KEY UPDATE IDPropValue = LAST_INSERT_ID(IDPropValue)", new { idProp, value });
+                Db.Scalar("INSERT INTO ItemPropValue (IDItem, IDPropValue) VALUES (@item, @idValue)", new { item, idValue });
+            }
+        }
+
         private static int[] FoundIDs(string xml) => XDocument.Parse(xml).Root.Elements("Doc").Select(e => (int)e.Attribute("IDDoc")).ToArray();
 
         [Fact]
@@ -200,6 +212,43 @@ namespace ContactLibraryGPD.Tests
             byObject.IDObject = 42;
             Assert.Equal(42, byObject[0].IDObject);
             Assert.Equal("other", byObject.GetByValue(type, "other").Value);
+            AvalancheX.Caching.DialCache.RemoveDial("B2BPartnerIDTypeX");
+            Assert.Equal(42, byObject.GetByValue(code, "other").IDObject);
+            Assert.Throws<ArgumentException>(() => byObject.GetByValue("", "other"));
+        }
+
+        [Fact]
+        public async Task TyreDimensionTextsByTheirDigits()
+        {
+            Db.SignInNew();
+            string w = new Random().Next(90000, 99999).ToString();
+            NewItemWithProps(("Sirka", w), ("Profil", "55"), ("RafekPneu", "R16"));
+            NewItemWithProps(("Sirka", w), ("Profil", "60"), ("RafekPneu", "R15"));
+            Assert.Equal(new[] { w + "/55 R16", w + "/60 R15" }, await ItemPneuDimensionCommand.ExecuteAsync(w));
+            Assert.Equal(new[] { w + "/55 R16" }, await ItemPneuDimensionCommand.ExecuteAsync(w + "5516"));
+            Assert.Empty(await ItemPneuDimensionCommand.ExecuteAsync(w + "70"));
+        }
+
+        [Fact]
+        public async Task TyrePropertyValuesOfASize()
+        {
+            Db.SignInNew();
+            string w = new Random().Next(90000, 99999).ToString(), prop = "Index" + Uid();
+            NewItemWithProps(("Sirka", w), ("Profil", "55"), ("RafekPneu", "R16"), (prop, "91"));
+            NewItemWithProps(("Sirka", w), ("Profil", "60"), ("RafekPneu", "R16"), (prop, "95"));
+            NewItemWithProps(("Sirka", w), ("Profil", "60"), ("RafekPneu", "R15"), (prop, "99"));
+
+            var list = ItemPneuPropValueCollection.Get(prop, w, "55", "R16");
+            Assert.Equal(("91", "91", false), (list.Single().Code, list.Single().Name, list.Single().IsNew));
+            Assert.Equal(new[] { "91", "95" }, (await ItemPneuPropValueCollection.GetAsync(prop, w, "", "R16")).Select(v => v.Code));
+            ItemPneuPropValueCollection result = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                ItemPneuPropValueCollection.Get((s, e) => { result = e.Object; done.Set(); }, prop, w, null, null);
+                Assert.True(done.Wait(10000));
+            }
+            Assert.Equal(3, result.Count);
+            Assert.Empty(ItemPneuPropValueCollection.Empty());
         }
     }
 }
