@@ -95,7 +95,8 @@ CREATE TABLE ContactVehicle (
   IDContact INT PRIMARY KEY,
   SPZ VARCHAR(20) NULL, IDVehicleKind INT NULL,
   KMState INT NULL, KMStateDate DATE NULL, STKDate DATE NULL,
-  BrandName VARCHAR(100) NULL, ModelSerieName VARCHAR(100) NULL, ModelName VARCHAR(100) NULL
+  BrandName VARCHAR(100) NULL, ModelSerieName VARCHAR(100) NULL, ModelName VARCHAR(100) NULL,
+  IDContactOwner INT NULL, IDContactDriver INT NULL
 );
 
 -- A contact's roles at an owner (customer 3010, 3100, vehicle 3200, ...).
@@ -118,6 +119,7 @@ CREATE TABLE Doc (
   DocDate DATE NOT NULL,
   IDCurrency INT NULL, IDPayType INT NULL, IDOrderingType INT NULL, IDTaxBizType INT NULL,
   DeliveryDate DATE NULL,
+  DueDate DATE NULL, IDWebShop INT NULL, IsPickup TINYINT(1) NULL,
   CONSTRAINT FK_Doc_Object FOREIGN KEY (IDDoc) REFERENCES Object (IDObject)
 );
 -- Contacts of a document by role (customer 3010, vehicle 3200, ...).
@@ -161,6 +163,7 @@ CREATE TABLE Flow (
   PriceTotalInclVAT DECIMAL(19,4) NULL,
   BuyPrice DECIMAL(19,4) NULL,
   FlowNote VARCHAR(500) NULL,
+  AmountBackorder DECIMAL(19,4) NULL, B2CFlowStateCode VARCHAR(20) NULL, Reward DECIMAL(19,4) NULL,
   CONSTRAINT FK_Flow_Doc FOREIGN KEY (IDDoc) REFERENCES Doc (IDDoc)
 );
 -- Mechanics (work sources) of a line.
