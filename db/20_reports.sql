@@ -4,8 +4,35 @@ CREATE TABLE PayType (
   Name VARCHAR(100) NOT NULL
 );
 INSERT INTO PayType (IDPayType, Name) VALUES (1, 'Bank transfer'), (2, 'Cash'), (3, 'Card');
+-- Object types (the plain dial "ObjectTypeX").
+CREATE TABLE ObjectType (
+  IDObjectType INT PRIMARY KEY,
+  Code VARCHAR(50) NOT NULL,
+  Name VARCHAR(200) NOT NULL
+);
+INSERT INTO ObjectType (IDObjectType, Code, Name) VALUES
+  (1001, 'OWNER', 'Owner'), (1002, 'BRANCH', 'Branch'), (1003, 'PERSON', 'Person'), (1200, 'VEHICLE', 'Vehicle'),
+  (2001, 'ARTICLE', 'Article'), (10003, 'ORDEROUT', 'Workshop order');
+-- Web shops (Doc.IDWebShop) with their logos (the dial "ContactWebShopSettingDialX").
+CREATE TABLE ContactWebShopSetting (
+  IDWebShop INT PRIMARY KEY,
+  Name VARCHAR(200) NOT NULL,
+  Logo VARCHAR(500) NULL,
+  LogoBin BLOB NULL
+);
+INSERT INTO Dial (Code, TypeName) VALUES ('ContactWebShopSettingDialX', 'VELVITO.Library.Contact.ContactWebShopSettingDial');
 
 DELIMITER //
+
+CREATE PROCEDURE pObjectTypeX_S()
+BEGIN
+  SELECT t.IDObjectType AS ID, t.Code, t.Name FROM ObjectType t ORDER BY t.IDObjectType;
+END //
+
+CREATE PROCEDURE pContactWebShopSettingDialX_S()
+BEGIN
+  SELECT w.IDWebShop AS ID, w.Name AS Code, w.Name, w.Logo, w.LogoBin FROM ContactWebShopSetting w ORDER BY w.Name;
+END //
 
 -- Unpaid documents of the branch past their due date, by days overdue and currency.
 CREATE PROCEDURE pFlowDebtInvoice_ByDateRangeTotals_S(IN IDOwnerBranch INT)

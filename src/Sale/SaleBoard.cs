@@ -5,6 +5,7 @@ using BRATEREX.Library.BELSADEX;
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
+using FieldManager = AvalancheX.Business.FieldManager;
 
 namespace VELVITO.Library.BELSADEX.Sale
 {
