@@ -96,7 +96,8 @@ CREATE TABLE ContactVehicle (
   IDContact INT PRIMARY KEY,
   SPZ VARCHAR(20) NULL, IDVehicleKind INT NULL,
   KMState INT NULL, KMStateDate DATE NULL, STKDate DATE NULL,
-  BrandName VARCHAR(100) NULL, ModelSerieName VARCHAR(100) NULL, ModelName VARCHAR(100) NULL
+  BrandName VARCHAR(100) NULL, ModelSerieName VARCHAR(100) NULL, ModelName VARCHAR(100) NULL,
+  IDContactOwner INT NULL, IDContactDriver INT NULL
 );
 
 -- A contact's roles at an owner (customer 3010, 3100, vehicle 3200, ...).
@@ -107,6 +108,14 @@ CREATE TABLE Partner (
   IDOwner INT NOT NULL,
   Selected TINYINT(1) NOT NULL DEFAULT 1,
   IDState INT NOT NULL DEFAULT 0
+);
+-- Links between partners (vehicle to owner 3201, ...): from one partner to another.
+CREATE TABLE PartnerLink (
+  IDPartnerLink INT AUTO_INCREMENT PRIMARY KEY,
+  IDPartnerLinkType INT NOT NULL,
+  IDPartnerFrom INT NOT NULL,
+  IDPartnerTo INT NOT NULL,
+  ContactVOISID VARCHAR(50) NULL
 );
 
 -- Documents (orders: IDDocType 10003 workshop order, ...); IDDoc is the IDObject, state and version in Object.
@@ -119,6 +128,8 @@ CREATE TABLE Doc (
   DocDate DATE NOT NULL,
   IDCurrency INT NULL, IDPayType INT NULL, IDOrderingType INT NULL, IDTaxBizType INT NULL,
   DeliveryDate DATE NULL,
+  KMState INT NULL,
+  DueDate DATE NULL, IDWebShop INT NULL, IsPickup TINYINT(1) NULL,
   CONSTRAINT FK_Doc_Object FOREIGN KEY (IDDoc) REFERENCES Object (IDObject)
 );
 -- Contacts of a document by role (customer 3010, vehicle 3200, ...).
@@ -162,6 +173,7 @@ CREATE TABLE Flow (
   PriceTotalInclVAT DECIMAL(19,4) NULL,
   BuyPrice DECIMAL(19,4) NULL,
   FlowNote VARCHAR(500) NULL,
+  AmountBackorder DECIMAL(19,4) NULL, B2CFlowStateCode VARCHAR(20) NULL, Reward DECIMAL(19,4) NULL,
   CONSTRAINT FK_Flow_Doc FOREIGN KEY (IDDoc) REFERENCES Doc (IDDoc)
 );
 -- Mechanics (work sources) of a line.
@@ -218,4 +230,53 @@ CREATE TABLE PartnerBizCond (
 CREATE TABLE ToolChangeLog (
   IDToolChangeLog INT AUTO_INCREMENT PRIMARY KEY,
   Code VARCHAR(100) NOT NULL, IDUser INT NULL, ChangeTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+-- Dial codes with a class of their own (full type name); a code not listed is a plain dial of ID, Code, Name.
+CREATE TABLE Dial (
+  Code VARCHAR(100) PRIMARY KEY,
+  TypeName VARCHAR(300) NOT NULL
+);
+
+-- Settings of a branch (IDBranch: a contact of type 1002) and the catalogs it sells from.
+CREATE TABLE ContactBranchInfo (
+  IDBranch INT PRIMARY KEY,
+  IDAnonymous INT NULL, IDAnonymousVOIS INT NULL, StockCode VARCHAR(50) NULL,
+  LabelPrinterHostName VARCHAR(100) NULL, LabelPrinterPort INT NULL,
+  IDCatalogDefault INT NULL, ObjectPrintQueueHostName VARCHAR(100) NULL
+);
+CREATE TABLE ContactBranchCatalog (
+  IDBranch INT NOT NULL, IDCatalog INT NOT NULL,
+  PRIMARY KEY (IDBranch, IDCatalog)
+);
+
+-- Item properties (tyres: Sirka width, Profil profile, RafekPneu rim), their values, and the values of items.
+CREATE TABLE Prop (
+  IDProp INT AUTO_INCREMENT PRIMARY KEY,
+  Code VARCHAR(50) NOT NULL UNIQUE,
+  Name VARCHAR(200) NULL
+);
+CREATE TABLE PropValue (
+  IDPropValue INT AUTO_INCREMENT PRIMARY KEY,
+  IDProp INT NOT NULL,
+  Code VARCHAR(50) NOT NULL,
+  Name VARCHAR(200) NULL,
+  UNIQUE (IDProp, Code)
+);
+CREATE TABLE ItemPropValue (
+  IDItem INT NOT NULL, IDPropValue INT NOT NULL,
+  PRIMARY KEY (IDItem, IDPropValue)
+);
+
+-- Hierarchies by role: PRODUCER (brand, its models), CATEGORY (sortiment); and the places of items in them.
+CREATE TABLE Hierarchy (
+  IDHierarchy INT AUTO_INCREMENT PRIMARY KEY,
+  IDParent INT NULL,
+  HierarchyRoleCode VARCHAR(20) NOT NULL,
+  Code VARCHAR(50) NULL,
+  Name VARCHAR(200) NOT NULL
+);
+CREATE TABLE ItemHierarchy (
+  IDItem INT NOT NULL, HierarchyRoleCode VARCHAR(20) NOT NULL, IDHierarchy INT NOT NULL,
+  PRIMARY KEY (IDItem, HierarchyRoleCode)
 );
