@@ -172,7 +172,7 @@ namespace AvalancheX
 
         #region rules
 
-        public ValidationRules ValidationRules => _validationRules ?? (_validationRules = new ValidationRules(this));
+        public ValidationRules ValidationRules { get { if (_validationRules == null) { _validationRules = new ValidationRules(this); EnsureRules(); } return _validationRules; } }
 
         private void EnsureRules()
         {
