@@ -62,7 +62,7 @@ BEGIN
   ORDER BY Year, Month, c.Name;
 END //
 
--- Open orders of the branch by document flag: planned from today on, else by age (7, 30, 90 days, older).
+-- Open orders of the branch by work flag (document flag bits 0x1F): planned from today on, else by age (7, 30, 90 days, older).
 CREATE PROCEDURE pOrderOut_OpenedByFlagTotals_S(IN IDBranch INT)
 BEGIN
   SELECT x.DocFlag,
@@ -71,7 +71,7 @@ BEGIN
          SUM(NOT x.Planned AND x.Age > 7 AND x.Age <= 30) AS Month,
          SUM(NOT x.Planned AND x.Age > 30 AND x.Age <= 90) AS Quarter,
          SUM(NOT x.Planned AND x.Age > 90) AS Older
-  FROM (SELECT COALESCE(fl.Flag, 0) AS DocFlag, DATEDIFF(CURDATE(), d.DocDate) AS Age,
+  FROM (SELECT COALESCE(fl.Flag, 0) & 0x1F AS DocFlag, DATEDIFF(CURDATE(), d.DocDate) AS Age,
                EXISTS (SELECT 1 FROM WorkPlan wp WHERE wp.IDDoc = d.IDDoc AND wp.IDState >= 0 AND wp.DateTimeFrom >= CURDATE()) AS Planned
         FROM Doc d JOIN Object o ON o.IDObject = d.IDDoc
           LEFT JOIN ObjectFlag fl ON fl.IDObject = d.IDDoc
@@ -149,7 +149,7 @@ BEGIN
 END //
 
 -- The branch's orders planned in the date range (first work plan), with or without a vehicle, of the listed work flags
--- (the document flag without the km-state bit 0x100000) when a list is given.
+-- (the document flag bits 0x1F) when a list is given.
 CREATE PROCEDURE pOrderOutServiceInfo_S(IN IDBranch INT, IN WorkPlanDateFrom DATETIME, IN WorkPlanDateTo DATETIME, IN HasVehicle TINYINT(1), IN WorkFlagTable TEXT)
 BEGIN
   SELECT x.IDDoc, x.DocNumber AS DocNum, x.IDPayType, pt.Name AS PayTypeName, cv.SPZ,
@@ -165,7 +165,7 @@ BEGIN
            WHERE f.IDDoc = x.IDDoc) AS CatalogCodes,
          t.Text AS DocNote,
          (SELECT COALESCE(SUM(f.AmountBackorder), 0) FROM Flow f WHERE f.IDDoc = x.IDDoc) AS AmountBackorder
-  FROM (SELECT d.IDDoc, d.DocNumber, d.IDPayType, COALESCE(fl.Flag, 0) & ~0x100000 AS WorkFlag,
+  FROM (SELECT d.IDDoc, d.DocNumber, d.IDPayType, COALESCE(fl.Flag, 0) & 0x1F AS WorkFlag,
                (SELECT MIN(wp.DateTimeFrom) FROM WorkPlan wp WHERE wp.IDDoc = d.IDDoc AND wp.IDState >= 0) AS PlanFrom
         FROM Doc d JOIN Object o ON o.IDObject = d.IDDoc LEFT JOIN ObjectFlag fl ON fl.IDObject = d.IDDoc
         WHERE d.IDOwnerBranch = IDBranch AND d.IDDocType = 10003 AND o.IDState >= 0) x

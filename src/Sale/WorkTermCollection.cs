@@ -223,7 +223,7 @@ namespace VELVITO.Library.BELSADEX.Sale
             .Add("TermsCount", criteria.TermsCount)
             .Add("Page", criteria.Page)
             .Add("PageSize", criteria.PageSize)
-            .Add("IDBranch", criteria.IDBranch == Int32.MinValue)
+            .Add("IDBranch", criteria.IDBranch)
             .Add(new DataMapping("TotalCount", typeof(Int32)), null);
 
             // WorkTerm.Get turns each result row into an item of this list.
