@@ -225,17 +225,20 @@ namespace AvalancheX
 
         #region lazy loading
 
-        /// <summary>True when the property has no value yet (and is not loading).</summary>
-        protected bool ShouldLoadPropertyAsync<P>(IPropertyInfo<P> pi) => (!FieldManager.FieldHasValue(pi) || ReadProperty((IPropertyInfo)pi) == null) && !_loading.Contains(pi);
+        /// <summary>True when the property has no value yet or was reset to null (and is not loading).</summary>
+        protected bool ShouldLoadPropertyAsync<P>(IPropertyInfo<P> pi)
+        {
+            lock (_loading) return (!FieldManager.FieldHasValue(pi) || ReadProperty((IPropertyInfo)pi) == null) && !_loading.Contains(pi);
+        }
 
         [NonSerialized] private HashSet<IPropertyInfo> _loading = new HashSet<IPropertyInfo>();
 
         protected async Task<P> LoadPropertyAsync<P>(IPropertyInfo<P> pi, Func<Task<P>> factory)
         {
             using (BusyBlock())
-            using (new Disposer(() => _loading.Remove(pi)))
+            using (new Disposer(() => { lock (_loading) _loading.Remove(pi); }))
             {
-                _loading.Add(pi);
+                lock (_loading) _loading.Add(pi);
                 P value = await factory().ConfigureAwait(false);
                 LoadProperty(pi, value);
                 OnPropertyChanged(pi);
