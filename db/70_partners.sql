@@ -13,6 +13,9 @@ CREATE TABLE ContactPartnerPosition (
   PRIMARY KEY (IDContact, IDPartnerPosition)
 );
 
+-- Partner roles of companies (customer).
+INSERT INTO PartnerType (IDContactType, IDObjectType) VALUES (1005, 3010);
+
 DELIMITER //
 
 CREATE PROCEDURE pOwnerSetting_S(IN IDOwner INT, IN Code VARCHAR(100))
