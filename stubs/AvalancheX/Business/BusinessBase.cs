@@ -89,7 +89,7 @@ namespace AvalancheX
         public virtual void Delete() => MarkDeleted();
 
         /// <summary>Marks the object busy while the block is open.</summary>
-        protected IDisposable BusyBlock() { _busy++; OnPropertyChanged(nameof(IsBusy)); return new Disposer(() => { _busy--; OnPropertyChanged(nameof(IsBusy)); }); }
+        protected IDisposable BusyBlock { get { _busy++; OnPropertyChanged(nameof(IsBusy)); return new Disposer(() => { _busy--; OnPropertyChanged(nameof(IsBusy)); }); } }
 
         private sealed class Disposer : IDisposable
         {
@@ -190,7 +190,8 @@ namespace AvalancheX
 
         public bool HasErrors => !IsValid;
         public event EventHandler<DataErrorsChangedEventArgs> ErrorsChanged;
-        public virtual IEnumerable GetErrors(string propertyName)
+        IEnumerable INotifyDataErrorInfo.GetErrors(string propertyName) => GetErrors(propertyName);
+        protected virtual IEnumerable GetErrors(string propertyName)
         {
             EnsureRules();
             var e = ValidationRules.GetError(propertyName);
@@ -226,12 +227,16 @@ namespace AvalancheX
         #region lazy loading
 
         /// <summary>True when the property has no value yet (and is not loading).</summary>
-        protected bool ShouldLoadPropertyAsync<P>(IPropertyInfo<P> pi) => !FieldManager.FieldHasValue(pi);
+        protected bool ShouldLoadPropertyAsync<P>(IPropertyInfo<P> pi) => (!FieldManager.FieldHasValue(pi) || ReadProperty((IPropertyInfo)pi) == null) && !_loading.Contains(pi);
+
+        [NonSerialized] private HashSet<IPropertyInfo> _loading = new HashSet<IPropertyInfo>();
 
         protected async Task<P> LoadPropertyAsync<P>(IPropertyInfo<P> pi, Func<Task<P>> factory)
         {
-            using (BusyBlock())
+            using (BusyBlock)
+            using (new Disposer(() => _loading.Remove(pi)))
             {
+                _loading.Add(pi);
                 P value = await factory().ConfigureAwait(false);
                 LoadProperty(pi, value);
                 OnPropertyChanged(pi);
@@ -290,7 +295,7 @@ namespace AvalancheX
             if (extra != null) foreach (var kv in extra) map.Add(kv.Key, kv.Value);
             ServiceProvider.GetService<IPersister>().Execute(procedure, map);
             foreach (var pi in outputs) LoadProperty(pi, DataValue.To(pi.Type, map[pi.Name]));
-            if (extra != null) foreach (var kv in map.Where(k => k.Key.IsOutput && extra.ContainsKey(k.Key.Name)).ToList()) extra[kv.Key.Name] = kv.Value;
+            if (extra != null) foreach (var kv in map.Where(k => k.Key.IsOutput).ToList()) extra[kv.Key.Name] = kv.Value;
         }
 
         public virtual T Save()
@@ -313,7 +318,7 @@ namespace AvalancheX
         #endregion
 
         /// <summary>The dial of the given code (for display texts of codes).</summary>
-        protected object GetContainerDial(string code) => ToolSupport.GetDial(code);
+        protected AvalancheX.Tools.IDial GetContainerDial(string code) => ToolSupport.GetDial(code);
     }
 
     /// <summary>Anything whose properties can be sent as parameters.</summary>
