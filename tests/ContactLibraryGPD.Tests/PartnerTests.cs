@@ -64,7 +64,7 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal("7/1/2", Db.Scalar("SELECT CONCAT(IDCurrency, '/', IDPaymentType, '/', IDPayType) FROM PartnerBizCond WHERE IDPartner = @idPartner", new { idPartner }));
         }
 
-        private static int B2BRows(int idPartner) => Count("SELECT COUNT(*) FROM TmpB2B WHERE IDPartner = @idPartner", new { idPartner });
+        private static int B2BRows(int idPartnerLink) => Count("SELECT COUNT(*) FROM PartnerLinkB2BQueue WHERE IDPartnerLink = @idPartnerLink", new { idPartnerLink });
 
         private static Task<T> FromCallback<T>(Action<EventHandler<AvalancheX.Transport.Client.DataPortalResult<T>>> get)
         {
@@ -94,7 +94,6 @@ namespace ContactLibraryGPD.Tests
             company = (PartnerCompanyEdit)company.Save();
             int idContact = company.IDContact, idPartner = company.IDPartner;
             Assert.True(idContact > 0 && idPartner > 0);
-            Assert.Equal(1, B2BRows(idPartner));
 
             var loaded = PartnerCompanyEdit.Get(idContact);
             Assert.Equal((numID, 1, "Main", idPartner, false), (loaded.NumID, loaded.IDCountry, loaded.Street, loaded.IDPartner, loaded.IsNew));
@@ -137,7 +136,7 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal(1, Count("SELECT COUNT(*) FROM PartnerLink WHERE IDPartnerLink = @l AND IDPartnerLinkType = 3201 AND IDPartnerFrom = @idVehiclePartner AND IDPartnerTo = @idPartner",
                 new { l = link.IDPartnerLink, idVehiclePartner, idPartner }));
             Assert.Equal(idPartner, Convert.ToInt32(Db.Scalar("SELECT IDPartnerOwner FROM PartnerVehicleLink WHERE IDPartner = @idVehiclePartner", new { idVehiclePartner })));
-            Assert.Equal(1, B2BRows(idPartner));
+            Assert.Equal(1, B2BRows(link.IDPartnerLink));
 
             var failing = PartnerCompanyEdit.New(NewNumID(), 1, 3010);
             failing.Name = "Rolled back " + Guid.NewGuid().ToString("N");
