@@ -14,6 +14,12 @@ CREATE TABLE NDObjectB2BPartnerID (
   Version INT NOT NULL DEFAULT 1,
   PRIMARY KEY (IDObject, IDB2BPartnerIDType)
 );
+-- Partner links waiting for the transfer to B2B partners.
+CREATE TABLE PartnerLinkB2BQueue (
+  IDPartnerLinkB2BQueue INT AUTO_INCREMENT PRIMARY KEY,
+  IDPartnerLink INT NOT NULL,
+  CreateTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
 
 DELIMITER //
 
@@ -25,7 +31,7 @@ BEGIN
          d.IDOwnerCompany, oc.Name AS OwnerCompanyName, d.IDOwnerBranch, ob.Name AS OwnerBranchName,
          cv.SPZ, (SELECT MIN(w.DateTimeFrom) FROM WorkPlan w WHERE w.IDDoc = d.IDDoc AND w.IDState >= 0) AS WorkPlanDate,
          COALESCE(rc.ContactName, cc.Name) AS CustomerName,
-         NULL AS VehicleDriverName, NULL AS VehicleOwnerName,
+         dc.Name AS VehicleDriverName, oc2.Name AS VehicleOwnerName,
          cv.BrandName, cv.ModelSerieName
   FROM Doc d
   JOIN Object o ON o.IDObject = d.IDDoc
@@ -36,6 +42,8 @@ BEGIN
   LEFT JOIN Contact cc ON cc.IDContact = rc.IDContact
   LEFT JOIN DocContactRole rv ON rv.IDDoc = d.IDDoc AND rv.IDDocContactRoleType = 3200
   LEFT JOIN ContactVehicle cv ON cv.IDContact = rv.IDContact
+  LEFT JOIN Contact dc ON dc.IDContact = cv.IDContactDriver
+  LEFT JOIN Contact oc2 ON oc2.IDContact = cv.IDContactOwner
   WHERE FIND_IN_SET(d.IDDoc, REPLACE(DocIDs, ' ', '')) > 0
   ORDER BY d.IDDoc;
 END //
@@ -62,13 +70,29 @@ BEGIN
           AND (d.DocNumber LIKE t OR cv.SPZ LIKE t OR rc.ContactName LIKE t OR cc.Name LIKE t)) x;
 END //
 
--- Stores in the goods of a line supplied by an external supplier: the line gets state 20 (stored in); answers its web shop state code.
+-- Stores in the goods of a line supplied by an external supplier: the line's web shop state becomes StoredIn; answers it.
 CREATE PROCEDURE pStoreIn_SupplierExternal_I(IN IDFlow INT, IN IDUser INT, OUT B2CFlowStateCode VARCHAR(50))
 BEGIN
-  UPDATE Object o JOIN Flow f ON f.IDFlow = o.IDObject
-    SET o.IDState = 20, o.Version = o.Version + 1, o.IDUserUpdate = IDUser, o.UpdateTime = NOW()
-  WHERE f.IDFlow = IDFlow AND o.IDState < 20;
-  SET B2CFlowStateCode = (SELECT CASE WHEN o.IDState = 20 THEN 'StoredIn' END FROM Object o JOIN Flow f ON f.IDFlow = o.IDObject WHERE f.IDFlow = IDFlow);
+  UPDATE Flow f JOIN Object o ON o.IDObject = f.IDFlow
+    SET f.B2CFlowStateCode = 'StoredIn', o.Version = o.Version + 1, o.IDUserUpdate = IDUser, o.UpdateTime = NOW()
+  WHERE f.IDFlow = IDFlow;
+  SET B2CFlowStateCode = (SELECT f.B2CFlowStateCode FROM Flow f WHERE f.IDFlow = IDFlow);
+END //
+
+-- Queues the links from the partner whose type the table (a JSON array) lists.
+CREATE PROCEDURE pPartnerLink_B2BQueue_I(IN IDPartnerLinkTypeTable TEXT, IN IDPartnerFrom INT)
+BEGIN
+  INSERT INTO PartnerLinkB2BQueue (IDPartnerLink)
+  SELECT l.IDPartnerLink FROM PartnerLink l
+  WHERE l.IDPartnerFrom = IDPartnerFrom
+    AND l.IDPartnerLinkType IN (SELECT j.id FROM JSON_TABLE(IDPartnerLinkTypeTable, '$[*]' COLUMNS (id INT PATH '$')) j);
+END //
+
+-- Queues the links of the vehicles (3201, vehicle to owner) that the partner owns.
+CREATE PROCEDURE pPartnerVehicleOwner_B2BQueue_I(IN IDPartner INT)
+BEGIN
+  INSERT INTO PartnerLinkB2BQueue (IDPartnerLink)
+  SELECT l.IDPartnerLink FROM PartnerLink l WHERE l.IDPartnerLinkType = 3201 AND l.IDPartnerTo = IDPartner;
 END //
 
 -- The service items of a (vehicle) catalogue entry.
@@ -97,9 +121,6 @@ BEGIN
   DROP TEMPORARY TABLE tB2BPartnerID;
 END //
 
-DELIMITER ;
-
-DELIMITER //
 
 -- Lines of the documents of a vehicle (role 3200), of one owner unless IDOwner is NULL; newest document first.
 CREATE PROCEDURE pPartnerVehicleFlowItemInfo_S(IN IDContactVehicle INT, IN IDOwner INT, IN IDLanguage INT)
@@ -118,30 +139,32 @@ BEGIN
   ORDER BY d.DocDate DESC, d.IDDoc DESC, f.RowNumber;
 END //
 
-DELIMITER ;
-
-DELIMITER //
 
 -- Vehicles whose technical inspection (STK) falls on the date, with their driver, owner and the branch that keeps them.
 CREATE PROCEDURE pVehicleSTKNotification_S(IN STKDate DATE)
 BEGIN
   SELECT cv.IDContact AS IDVehicle, cv.SPZ, cv.STKDate,
-         NULL AS VehicleDriverPhone, NULL AS VehicleDriverEmail,
-         NULL AS IDVehicleOwner, NULL AS VehicleOwnerB2BID, NULL AS VehicleOwnerName, NULL AS VehicleOwnerFirstName,
-         NULL AS VehicleOwnerLastName, NULL AS VehicleOwnerCompanyName, NULL AS VehicleOwnerNumID, NULL AS VehicleOwnerCountryCode,
-         NULL AS VehicleOwnerEmail, NULL AS VehicleOwnerPhone,
-         c.IDOwner AS IDOwnerCompany, b.Name AS OwnerBranchName, bp.Value AS OwnerBranchPhone, 1 AS IDLanguage
+         (SELECT p.Value FROM ContactPhone p WHERE p.IDContact = cv.IDContactDriver ORDER BY p.IDContactPhoneType DESC LIMIT 1) AS VehicleDriverPhone,
+         (SELECT a.Value FROM ContactAddressNet a WHERE a.IDContact = cv.IDContactDriver AND a.IDContactAddressNetType = 1) AS VehicleDriverEmail,
+         cv.IDContactOwner AS IDVehicleOwner,
+         (SELECT MIN(x.Value) FROM NDObjectB2BPartnerID x WHERE x.IDObject = cv.IDContactOwner AND x.IDState >= 0) AS VehicleOwnerB2BID,
+         oc.Name AS VehicleOwnerName, op.FirstName AS VehicleOwnerFirstName, op.LastName AS VehicleOwnerLastName,
+         IF(occ.IDContact IS NULL, NULL, oc.Name) AS VehicleOwnerCompanyName, occ.NumID AS VehicleOwnerNumID, NULL AS VehicleOwnerCountryCode,
+         (SELECT a.Value FROM ContactAddressNet a WHERE a.IDContact = cv.IDContactOwner AND a.IDContactAddressNetType = 1) AS VehicleOwnerEmail,
+         (SELECT p.Value FROM ContactPhone p WHERE p.IDContact = cv.IDContactOwner ORDER BY p.IDContactPhoneType DESC LIMIT 1) AS VehicleOwnerPhone,
+         c.IDOwner AS IDOwnerCompany, b.Name AS OwnerBranchName,
+         (SELECT p.Value FROM ContactPhone p WHERE p.IDContact = b.IDContact AND p.IDContactPhoneType = 1) AS OwnerBranchPhone,
+         NULL AS IDLanguage
   FROM ContactVehicle cv
   JOIN Contact c ON c.IDContact = cv.IDContact
   LEFT JOIN Contact b ON b.IDContact = c.IDContactParent
-  LEFT JOIN ContactPhone bp ON bp.IDContact = b.IDContact AND bp.IDContactPhoneType = 1
+  LEFT JOIN Contact oc ON oc.IDContact = cv.IDContactOwner
+  LEFT JOIN ContactPerson op ON op.IDContact = cv.IDContactOwner
+  LEFT JOIN ContactCompany occ ON occ.IDContact = cv.IDContactOwner
   WHERE cv.STKDate = STKDate
   ORDER BY cv.SPZ;
 END //
 
-DELIMITER ;
-
-DELIMITER //
 
 -- The dial "B2BPartnerIDTypeX".
 CREATE PROCEDURE pB2BPartnerIDTypeX_S()

@@ -30,10 +30,10 @@ namespace ContactLibraryGPD.Tests
             return id;
         }
 
-        private static int NewVehicle(int owner, string spz, string stk = null)
+        private static int NewVehicle(int owner, string spz, string stk = null, int? vehicleOwner = null, int? driver = null, int? branch = null)
         {
-            int id = Db.NewContact(1200, spz, owner);
-            Db.Scalar("INSERT INTO ContactVehicle (IDContact, SPZ, STKDate, BrandName, ModelSerieName) VALUES (@id, @spz, @stk, 'Skoda', 'Octavia')", new { id, spz, stk });
+            int id = Db.NewContact(1200, spz, owner, branch);
+            Db.Scalar("INSERT INTO ContactVehicle (IDContact, SPZ, STKDate, BrandName, ModelSerieName, IDContactOwner, IDContactDriver) VALUES (@id, @spz, @stk, 'Skoda', 'Octavia', @vehicleOwner, @driver)", new { id, spz, stk, vehicleOwner, driver });
             return id;
         }
 
@@ -69,8 +69,8 @@ namespace ContactLibraryGPD.Tests
         public async Task DocInfoRowsOfTheListedDocuments()
         {
             var u = Db.SignInNew();
-            int vehicle = NewVehicle(u.IDOwner, "1A" + Uid().Substring(0, 5));
-            int customer = Db.NewContact(1003, "Jana Dvořáková", u.IDOwner);
+            int customer = Db.NewContact(1003, "Jana Dvořáková", u.IDOwner), driver = Db.NewContact(1003, "Karel Řidič", u.IDOwner);
+            int vehicle = NewVehicle(u.IDOwner, "1A" + Uid().Substring(0, 5), vehicleOwner: customer, driver: driver);
             int a = NewDoc(u.IDOwner, u.IDBranch, "A-" + Uid(), vehicle, customer), b = NewDoc(u.IDOwner, u.IDBranch, "B-" + Uid());
             Db.Scalar("INSERT INTO WorkPlan (IDDoc, DateTimeFrom) VALUES (@a, '2026-03-02 08:00'), (@a, '2026-03-02 07:00')", new { a });
 
@@ -79,7 +79,7 @@ namespace ContactLibraryGPD.Tests
             var info = list[0];
             Assert.Equal((10003, "Customer name", "Skoda", "Octavia", "Branch", "Owner"), (info.IDObjectType, info.CustomerName, info.BrandName, info.ModelSerieName, info.OwnerBranchName, info.OwnerCompanyName));
             Assert.Equal(new DateTime(2026, 3, 2, 7, 0, 0), info.WorkPlanDate);
-            Assert.Equal("User " + u.Login, info.CreateUserName);
+            Assert.Equal(("User " + u.Login, "Karel Řidič", "Jana Dvořáková"), (info.CreateUserName, info.VehicleDriverName, info.VehicleOwnerName));
             Assert.False(info.IsNew || info.IsDirty);
             Assert.Equal(DateTime.MinValue, list[1].WorkPlanDate);
             Assert.Single(await DocInfoCollection.GetAsync(b.ToString()));
@@ -114,11 +114,16 @@ namespace ContactLibraryGPD.Tests
         {
             var u = Db.SignInNew();
             string spz = "S" + Uid().Substring(0, 6);
-            int vehicle = NewVehicle(u.IDOwner, spz, "2031-05-17");
+            int owner = Db.NewContact(1003, "Eva Malá", u.IDOwner), driver = Db.NewContact(1003, "Driver", u.IDOwner);
+            Db.Scalar("INSERT INTO ContactPerson (IDContact, FirstName, LastName) VALUES (@owner, 'Eva', 'Malá'); INSERT INTO ContactAddressNet VALUES (@owner, 1, 'eva@example.com'), (@driver, 1, 'd@example.com');" +
+                " INSERT INTO ContactPhone VALUES (@driver, 2, '777111222'), (@owner, 1, '222333444'), (@branch, 1, '555000111')", new { owner, driver, branch = u.IDBranch });
+            int vehicle = NewVehicle(u.IDOwner, spz, "2031-05-17", owner, driver, u.IDBranch);
             NewVehicle(u.IDOwner, "T" + Uid().Substring(0, 6), "2031-05-18");
 
             var row = VehicleSTKNotificationCollection.Get(new DateTime(2031, 5, 17)).Single(r => r.IDVehicle == vehicle);
-            Assert.Equal((spz, new DateTime(2031, 5, 17), u.IDOwner), (row.SPZ, row.STKDate, row.IDOwnerCompany));
+            Assert.Equal((spz, new DateTime(2031, 5, 17), u.IDOwner, "Branch", "555000111"), (row.SPZ, row.STKDate, row.IDOwnerCompany, row.OwnerBranchName, row.OwnerBranchPhone));
+            Assert.Equal(("777111222", "d@example.com"), (row.VehicleDriverPhone, row.VehicleDriverEmail));
+            Assert.Equal((owner, "Eva Malá", "Eva", "Malá", null, "eva@example.com", "222333444"), (row.IDVehicleOwner, row.VehicleOwnerName, row.VehicleOwnerFirstName, row.VehicleOwnerLastName, row.VehicleOwnerCompanyName, row.VehicleOwnerEmail, row.VehicleOwnerPhone));
 
             VehicleSTKNotificationCollection result = null;
             using (var done = new ManualResetEventSlim())
@@ -170,7 +175,7 @@ namespace ContactLibraryGPD.Tests
             var u = Db.SignInNew();
             int flow = NewFlow(NewDoc(u.IDOwner, u.IDBranch, "S-1"), NewItem("S" + Uid()), 1, 1);
             Assert.Equal("StoredIn", await StoreInSupplierExternalCommand.ExecuteAsync(flow));
-            Assert.Equal(20, Convert.ToInt32(Db.Scalar("SELECT IDState FROM Object WHERE IDObject = @flow", new { flow })));
+            Assert.Equal("StoredIn", Db.Scalar("SELECT B2CFlowStateCode FROM Flow WHERE IDFlow = @flow", new { flow }));
             Assert.Null(await StoreInSupplierExternalCommand.ExecuteAsync(-1));
         }
 
@@ -249,6 +254,23 @@ namespace ContactLibraryGPD.Tests
             }
             Assert.Equal(3, result.Count);
             Assert.Empty(ItemPneuPropValueCollection.Empty());
+        }
+
+        [Fact]
+        public void B2BQueueCommandsQueueTheLinks()
+        {
+            var u = Db.SignInNew();
+            int Partner(int type) => Db.Exec("INSERT INTO Partner (IDContact, IDObjectType, IDOwner) VALUES (@c, @type, @o)", new { c = Db.NewContact(1003, "P", u.IDOwner), type, o = u.IDOwner });
+            int Link(int type, int from, int to) => Db.Exec("INSERT INTO PartnerLink (IDPartnerLinkType, IDPartnerFrom, IDPartnerTo) VALUES (@type, @from, @to)", new { type, from, to });
+            int Queued(int link) => Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM PartnerLinkB2BQueue WHERE IDPartnerLink = @link", new { link }));
+            int vehicle = Partner(3200), company = Partner(3010), other = Partner(3010);
+            int owned = Link(3201, vehicle, company), operated = Link(3202, vehicle, other), driven = Link(3203, vehicle, other), elsewhere = Link(3201, Partner(3200), other);
+
+            PartnerLinkB2BQueue.Execute(new[] { 3201, 3202 }, vehicle);
+            Assert.Equal((1, 1, 0, 0), (Queued(owned), Queued(operated), Queued(driven), Queued(elsewhere)));
+
+            PartnerVehicleOwnerB2BQueue.Execute(company);
+            Assert.Equal((2, 0), (Queued(owned), Queued(elsewhere)));
         }
     }
 }
