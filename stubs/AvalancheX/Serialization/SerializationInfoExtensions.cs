@@ -1,4 +1,4 @@
-// Stand-in for the AvalancheX framework: typed reads and the set of names of a SerializationInfo.
+// Stand-in for the AvalancheX framework: typed reads of serialization state.
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
@@ -6,12 +6,13 @@ namespace AvalancheX.Serialization
 {
     public static class SerializationInfoExtensions
     {
-        public static HashSet<string> GetNameSet(this SerializationInfo info)
+        /// <summary>The names held by a SerializationInfo.</summary>
+        public class NameSet : HashSet<string>
         {
-            var names = new HashSet<string>();
-            foreach (SerializationEntry e in info) names.Add(e.Name);
-            return names;
+            public NameSet(SerializationInfo info) { foreach (var e in info) Add(e.Name); }
         }
+
+        public static NameSet GetNameSet(this SerializationInfo info) => new NameSet(info);
 
         public static T GetValue<T>(this SerializationInfo info, string name) => (T)info.GetValue(name, typeof(T));
     }
