@@ -8,7 +8,7 @@ using AvalancheX.Data;
 using AvalancheX.Services;
 using AvalancheX.Transport;
 using AvalancheX.Transport.Client;
-using BRATEREX.Library.GPD.Doc;
+using BRATEREX.Library.BELSADEX.Doc;
 
 namespace VELVITO.Library.BELSADEX.Sale
 {
@@ -136,7 +136,7 @@ namespace VELVITO.Library.BELSADEX.Sale
 	                       .Execute("pObject_U", new DataMap(3)
 	                                             {
 		                                             {"IDObject", IDDoc},
-		                                             {"IDUser", ApplicationContext.User.Identity.IDSession},
+		                                             {"IDUser", ApplicationContext.User.Identity.IDUser},
 		                                             {"Version", version},
 	                                             }, -1, true);
         }
