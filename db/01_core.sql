@@ -201,7 +201,8 @@ CREATE TABLE FlowStoreExternal (
   IDContactLocation INT NULL,
   PneuDimension VARCHAR(50) NULL, PneuBrandModel VARCHAR(100) NULL, IDSeason INT NULL,
   TreadDepth DECIMAL(9,2) NULL,
-  StoreTime DATETIME NULL
+  StoreTime DATETIME NULL,
+  DiscTypeName VARCHAR(100) NULL, HasWheelCover TINYINT(1) NOT NULL DEFAULT 0
 );
 
 -- Partner roles a contact type may have (vehicle 1200: 3200, ...).
