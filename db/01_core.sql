@@ -109,7 +109,7 @@ CREATE TABLE Partner (
   Selected TINYINT(1) NOT NULL DEFAULT 1,
   IDState INT NOT NULL DEFAULT 0
 );
--- Links between partners (vehicle to owner 3201, ...): from one partner to another.
+-- Links between partners (vehicle to owner 3201, operator 3202, driver 3203, ...): from one partner to another.
 CREATE TABLE PartnerLink (
   IDPartnerLink INT AUTO_INCREMENT PRIMARY KEY,
   IDPartnerLinkType INT NOT NULL,
@@ -129,6 +129,8 @@ CREATE TABLE Doc (
   IDCurrency INT NULL, IDPayType INT NULL, IDOrderingType INT NULL, IDTaxBizType INT NULL,
   DeliveryDate DATE NULL,
   XmlData TEXT NULL, PreliminaryRepairPrice DECIMAL(19,4) NULL,
+  KMState INT NULL,
+  DueDate DATE NULL, IDWebShop INT NULL, IsPickup TINYINT(1) NULL,
   CONSTRAINT FK_Doc_Object FOREIGN KEY (IDDoc) REFERENCES Object (IDObject)
 );
 -- Contacts of a document by role (customer 3010, vehicle 3200, ...).
@@ -173,6 +175,7 @@ CREATE TABLE Flow (
   PriceTotalInclVAT DECIMAL(19,4) NULL,
   BuyPrice DECIMAL(19,4) NULL,
   FlowNote VARCHAR(500) NULL,
+  AmountBackorder DECIMAL(19,4) NULL, B2CFlowStateCode VARCHAR(20) NULL, Reward DECIMAL(19,4) NULL,
   CONSTRAINT FK_Flow_Doc FOREIGN KEY (IDDoc) REFERENCES Doc (IDDoc)
 );
 -- Mechanics (work sources) of a line.
@@ -203,6 +206,34 @@ CREATE TABLE FlowStoreExternal (
   IDStoreDescriptorSource INT NULL, Note VARCHAR(200) NULL,
   StoreTime DATETIME NULL,
   DiscTypeName VARCHAR(100) NULL, HasWheelCover TINYINT(1) NOT NULL DEFAULT 0
+);
+
+-- Partner roles a contact type may have (vehicle 1200: 3200, ...).
+CREATE TABLE PartnerType (
+  IDContactType INT NOT NULL, IDObjectType INT NOT NULL,
+  PRIMARY KEY (IDContactType, IDObjectType)
+);
+-- Texts of a partner contact by type (10 note, ...); the types are in PartnerTextType.
+CREATE TABLE PartnerTextType (IDTextType INT PRIMARY KEY, Name VARCHAR(100) NOT NULL);
+CREATE TABLE PartnerText (
+  IDContact INT NOT NULL, IDTextType INT NOT NULL, Text TEXT NULL,
+  PRIMARY KEY (IDContact, IDTextType)
+);
+-- Objects waiting to be sent to B2B partners, by queue code (PARTNERLINK: IDObject is an IDPartnerLink).
+CREATE TABLE B2BQueue (
+  IDB2BQueue INT AUTO_INCREMENT PRIMARY KEY,
+  QueueCode VARCHAR(50) NOT NULL, IDObject INT NOT NULL, CreateTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+-- Business conditions of a partner role.
+CREATE TABLE PartnerBizCond (
+  IDPartner INT NOT NULL, IDObjectType INT NOT NULL,
+  IDCurrency INT NULL, IDPaymentType INT NULL, IDPayType INT NULL,
+  PRIMARY KEY (IDPartner, IDObjectType)
+);
+-- Changes of the data behind dials, by dial code.
+CREATE TABLE ToolChangeLog (
+  IDToolChangeLog INT AUTO_INCREMENT PRIMARY KEY,
+  Code VARCHAR(100) NOT NULL, IDUser INT NULL, ChangeTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
 
 -- Dial codes with a class of their own (full type name); a code not listed is a plain dial of ID, Code, Name.
@@ -252,32 +283,4 @@ CREATE TABLE Hierarchy (
 CREATE TABLE ItemHierarchy (
   IDItem INT NOT NULL, HierarchyRoleCode VARCHAR(20) NOT NULL, IDHierarchy INT NOT NULL,
   PRIMARY KEY (IDItem, HierarchyRoleCode)
-);
-
--- Partner roles a contact type may have (vehicle 1200: 3200, ...).
-CREATE TABLE PartnerType (
-  IDContactType INT NOT NULL, IDObjectType INT NOT NULL,
-  PRIMARY KEY (IDContactType, IDObjectType)
-);
--- Texts of a partner contact by type (10 note, ...); the types are in PartnerTextType.
-CREATE TABLE PartnerTextType (IDTextType INT PRIMARY KEY, Name VARCHAR(100) NOT NULL);
-CREATE TABLE PartnerText (
-  IDContact INT NOT NULL, IDTextType INT NOT NULL, Text TEXT NULL,
-  PRIMARY KEY (IDContact, IDTextType)
-);
--- Owner, operator and driver (partners) of a vehicle partner.
-CREATE TABLE PartnerVehicleLink (
-  IDPartner INT PRIMARY KEY,
-  IDPartnerOwner INT NULL, IDPartnerOperator INT NULL, IDPartnerDriver INT NULL
-);
--- Business conditions of a partner role.
-CREATE TABLE PartnerBizCond (
-  IDPartner INT NOT NULL, IDObjectType INT NOT NULL,
-  IDCurrency INT NULL, IDPaymentType INT NULL, IDPayType INT NULL,
-  PRIMARY KEY (IDPartner, IDObjectType)
-);
--- Changes of the data behind dials, by dial code.
-CREATE TABLE ToolChangeLog (
-  IDToolChangeLog INT AUTO_INCREMENT PRIMARY KEY,
-  Code VARCHAR(100) NOT NULL, IDUser INT NULL, ChangeTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );

@@ -170,7 +170,7 @@ namespace AvalancheX
 
         #region rules
 
-        public ValidationRules ValidationRules => _validationRules ?? (_validationRules = new ValidationRules(this));
+        public ValidationRules ValidationRules { get { if (_validationRules == null) { _validationRules = new ValidationRules(this); EnsureRules(); } return _validationRules; } }
 
         private void EnsureRules()
         {
@@ -224,17 +224,20 @@ namespace AvalancheX
 
         #region lazy loading
 
-        /// <summary>True when the property has no value yet (and is not loading).</summary>
-        protected bool ShouldLoadPropertyAsync<P>(IPropertyInfo<P> pi) => (!FieldManager.FieldHasValue(pi) || ReadProperty((IPropertyInfo)pi) == null) && !_loading.Contains(pi);
+        /// <summary>True when the property has no value yet or was reset to null (and is not loading).</summary>
+        protected bool ShouldLoadPropertyAsync<P>(IPropertyInfo<P> pi)
+        {
+            lock (_loading) return (!FieldManager.FieldHasValue(pi) || ReadProperty((IPropertyInfo)pi) == null) && !_loading.Contains(pi);
+        }
 
         [NonSerialized] private HashSet<IPropertyInfo> _loading = new HashSet<IPropertyInfo>();
 
         protected async Task<P> LoadPropertyAsync<P>(IPropertyInfo<P> pi, Func<Task<P>> factory)
         {
             using (BusyBlock)
-            using (new Disposer(() => _loading.Remove(pi)))
+            using (new Disposer(() => { lock (_loading) _loading.Remove(pi); }))
             {
-                _loading.Add(pi);
+                lock (_loading) _loading.Add(pi);
                 P value = await factory().ConfigureAwait(false);
                 LoadProperty(pi, value);
                 OnPropertyChanged(pi);
