@@ -158,6 +158,8 @@ CREATE TABLE Item (
   IDUnit INT NULL,
   IndivisibleAmount DECIMAL(19,4) NULL
 );
+-- Units of items (IDUnit of Item).
+CREATE TABLE Unit (IDUnit INT PRIMARY KEY, Code VARCHAR(20) NOT NULL);
 
 -- Document lines; IDFlow is the IDObject. Prices per unit and in total, without and with VAT; BuyPrice per unit.
 CREATE TABLE Flow (

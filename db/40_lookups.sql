@@ -126,12 +126,13 @@ END //
 CREATE PROCEDURE pPartnerVehicleFlowItemInfo_S(IN IDContactVehicle INT, IN IDOwner INT, IN IDLanguage INT)
 BEGIN
   SELECT f.IDFlow, d.IDDoc, d.IDOwnerBranch AS IDBranch, d.DocNumber, tn.Text AS DocNote, ti.Text AS DocNoteInternal,
-         d.DocDate, d.KMState AS DocKMState, f.Amount, f.IDItem, i.Code AS ItemCode, i.Name AS ItemName, NULL AS UnitCode,
+         d.DocDate, d.KMState AS DocKMState, f.Amount, f.IDItem, i.Code AS ItemCode, i.Name AS ItemName, un.Code AS UnitCode,
          f.PriceTotalExclVAT, f.PriceTotalInclVAT
   FROM DocContactRole r
   JOIN Doc d ON d.IDDoc = r.IDDoc
   JOIN Flow f ON f.IDDoc = d.IDDoc
   JOIN Item i ON i.IDItem = f.IDItem
+  LEFT JOIN Unit un ON un.IDUnit = i.IDUnit
   LEFT JOIN DocText tn ON tn.IDDoc = d.IDDoc AND tn.IDTextType = 10010
   LEFT JOIN DocText ti ON ti.IDDoc = d.IDDoc AND ti.IDTextType = 10020
   WHERE r.IDDocContactRoleType = 3200 AND r.IDContact = IDContactVehicle

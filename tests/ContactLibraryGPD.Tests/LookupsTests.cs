@@ -146,6 +146,7 @@ namespace ContactLibraryGPD.Tests
             int elsewhere = NewDoc(other.IDOwner, other.IDBranch, "H-3", vehicle);
             Db.Scalar("INSERT INTO DocText (IDDoc, IDTextType, Text) VALUES (@doc, 10010, 'Note'), (@doc, 10020, 'Inside')", new { doc });
             int item = NewItem("I" + Uid());
+            Db.Scalar("INSERT IGNORE INTO Unit VALUES (1, 'pcs'); UPDATE Item SET IDUnit = 1 WHERE IDItem = @item", new { item });
             int f1 = NewFlow(doc, item, 1, 4), f2 = NewFlow(newer, item, 1, 2);
             NewFlow(elsewhere, item, 1, 1);
             int voisFlow = new Random().Next(1, int.MaxValue);
@@ -155,6 +156,7 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal(new[] { f2, f1 }, list.Select(r => r.IDFlow));
             var row = list[1];
             Assert.Equal(("H-1", "Note", "Inside", 1000, 4m, 100m, 121m, u.IDBranch), (row.DocNumber, row.DocNote, row.DocNoteInternal, row.DocKMState, row.Amount, row.PriceTotalExclVAT, row.PriceTotalInclVAT, row.IDBranch));
+            Assert.Equal((item, "pcs", new DateTime(2026, 1, 10)), (row.IDItem, row.UnitCode, row.DocDate));
             Assert.Equal(3, PartnerVehicleFlowItemInfoCollection.Get(vehicle, spz, skipOwner: true).Count);
             Assert.Single(await PartnerVehicleFlowItemInfoCollection.GetAsync(vehicle, spz, other.IDOwner));
             Assert.Empty(PartnerVehicleFlowItemInfoCollection.New(vehicle));
