@@ -42,8 +42,10 @@ BEGIN
   LEFT JOIN Contact cc ON cc.IDContact = rc.IDContact
   LEFT JOIN DocContactRole rv ON rv.IDDoc = d.IDDoc AND rv.IDDocContactRoleType = 3200
   LEFT JOIN ContactVehicle cv ON cv.IDContact = rv.IDContact
-  LEFT JOIN Contact dc ON dc.IDContact = cv.IDContactDriver
-  LEFT JOIN Contact oc2 ON oc2.IDContact = cv.IDContactOwner
+  LEFT JOIN Partner vp ON vp.IDContact = rv.IDContact AND vp.IDObjectType = 3200 AND vp.IDOwner = d.IDOwnerCompany
+  LEFT JOIN PartnerVehicleLink vl ON vl.IDPartner = vp.IDPartner
+  LEFT JOIN Partner dp ON dp.IDPartner = vl.IDPartnerDriver LEFT JOIN Contact dc ON dc.IDContact = dp.IDContact
+  LEFT JOIN Partner op ON op.IDPartner = vl.IDPartnerOwner LEFT JOIN Contact oc2 ON oc2.IDContact = op.IDContact
   WHERE FIND_IN_SET(d.IDDoc, REPLACE(DocIDs, ' ', '')) > 0
   ORDER BY d.IDDoc;
 END //
@@ -141,31 +143,35 @@ BEGIN
 END //
 
 
--- Vehicles whose technical inspection (STK) falls on the date, with their driver, owner and the branch that keeps them.
+-- Vehicle partners (3200) whose vehicle's technical inspection (STK) falls on the date: the vehicle, its driver and owner
+-- (PartnerVehicleLink), the partner's owner company and the branch that keeps the vehicle.
 CREATE PROCEDURE pVehicleSTKNotification_S(IN STKDate DATE)
 BEGIN
   SELECT cv.IDContact AS IDVehicle, cv.SPZ, cv.STKDate,
-         (SELECT p.Value FROM ContactPhone p WHERE p.IDContact = cv.IDContactDriver ORDER BY p.IDContactPhoneType DESC LIMIT 1) AS VehicleDriverPhone,
-         (SELECT a.Value FROM ContactAddressNet a WHERE a.IDContact = cv.IDContactDriver AND a.IDContactAddressNetType = 1) AS VehicleDriverEmail,
-         cv.IDContactOwner AS IDVehicleOwner,
-         (SELECT MIN(x.Value) FROM NDObjectB2BPartnerID x WHERE x.IDObject = cv.IDContactOwner AND x.IDState >= 0) AS VehicleOwnerB2BID,
-         oc.Name AS VehicleOwnerName, op.FirstName AS VehicleOwnerFirstName, op.LastName AS VehicleOwnerLastName,
+         (SELECT p.Value FROM ContactPhone p WHERE p.IDContact = dp.IDContact ORDER BY p.IDContactPhoneType DESC LIMIT 1) AS VehicleDriverPhone,
+         (SELECT a.Value FROM ContactAddressNet a WHERE a.IDContact = dp.IDContact AND a.IDContactAddressNetType = 1) AS VehicleDriverEmail,
+         op.IDContact AS IDVehicleOwner,
+         (SELECT MIN(x.Value) FROM NDObjectB2BPartnerID x WHERE x.IDObject = op.IDContact AND x.IDState >= 0) AS VehicleOwnerB2BID,
+         oc.Name AS VehicleOwnerName, ope.FirstName AS VehicleOwnerFirstName, ope.LastName AS VehicleOwnerLastName,
          IF(occ.IDContact IS NULL, NULL, oc.Name) AS VehicleOwnerCompanyName, occ.NumID AS VehicleOwnerNumID, NULL AS VehicleOwnerCountryCode,
-         (SELECT a.Value FROM ContactAddressNet a WHERE a.IDContact = cv.IDContactOwner AND a.IDContactAddressNetType = 1) AS VehicleOwnerEmail,
-         (SELECT p.Value FROM ContactPhone p WHERE p.IDContact = cv.IDContactOwner ORDER BY p.IDContactPhoneType DESC LIMIT 1) AS VehicleOwnerPhone,
-         c.IDOwner AS IDOwnerCompany, b.Name AS OwnerBranchName,
+         (SELECT a.Value FROM ContactAddressNet a WHERE a.IDContact = op.IDContact AND a.IDContactAddressNetType = 1) AS VehicleOwnerEmail,
+         (SELECT p.Value FROM ContactPhone p WHERE p.IDContact = op.IDContact ORDER BY p.IDContactPhoneType DESC LIMIT 1) AS VehicleOwnerPhone,
+         vp.IDOwner AS IDOwnerCompany, b.Name AS OwnerBranchName,
          (SELECT p.Value FROM ContactPhone p WHERE p.IDContact = b.IDContact AND p.IDContactPhoneType = 1) AS OwnerBranchPhone,
          NULL AS IDLanguage
   FROM ContactVehicle cv
   JOIN Contact c ON c.IDContact = cv.IDContact
+  JOIN Partner vp ON vp.IDContact = cv.IDContact AND vp.IDObjectType = 3200 AND vp.IDState >= 0
   LEFT JOIN Contact b ON b.IDContact = c.IDContactParent
-  LEFT JOIN Contact oc ON oc.IDContact = cv.IDContactOwner
-  LEFT JOIN ContactPerson op ON op.IDContact = cv.IDContactOwner
-  LEFT JOIN ContactCompany occ ON occ.IDContact = cv.IDContactOwner
+  LEFT JOIN PartnerVehicleLink vl ON vl.IDPartner = vp.IDPartner
+  LEFT JOIN Partner dp ON dp.IDPartner = vl.IDPartnerDriver
+  LEFT JOIN Partner op ON op.IDPartner = vl.IDPartnerOwner
+  LEFT JOIN Contact oc ON oc.IDContact = op.IDContact
+  LEFT JOIN ContactPerson ope ON ope.IDContact = op.IDContact
+  LEFT JOIN ContactCompany occ ON occ.IDContact = op.IDContact
   WHERE cv.STKDate = STKDate
-  ORDER BY cv.SPZ;
+  ORDER BY cv.SPZ, vp.IDOwner;
 END //
-
 
 -- The dial "B2BPartnerIDTypeX".
 CREATE PROCEDURE pB2BPartnerIDTypeX_S()

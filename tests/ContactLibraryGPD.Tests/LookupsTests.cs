@@ -30,10 +30,16 @@ namespace ContactLibraryGPD.Tests
             return id;
         }
 
-        private static int NewVehicle(int owner, string spz, string stk = null, int? vehicleOwner = null, int? driver = null, int? branch = null)
+        private static int NewPartner(int contact, int type, int owner) => Db.Exec("INSERT INTO Partner (IDContact, IDObjectType, IDOwner) VALUES (@contact, @type, @owner)", new { contact, type, owner });
+
+        /// <summary>A vehicle; with an owner or driver, also its vehicle partner (3200) and their PartnerVehicleLink.</summary>
+        private static int NewVehicle(int owner, string spz, string stk = null, int vehicleOwner = 0, int driver = 0, int? branch = null)
         {
             int id = Db.NewContact(1200, spz, owner, branch);
-            Db.Scalar("INSERT INTO ContactVehicle (IDContact, SPZ, STKDate, BrandName, ModelSerieName, IDContactOwner, IDContactDriver) VALUES (@id, @spz, @stk, 'Skoda', 'Octavia', @vehicleOwner, @driver)", new { id, spz, stk, vehicleOwner, driver });
+            Db.Scalar("INSERT INTO ContactVehicle (IDContact, SPZ, STKDate, BrandName, ModelSerieName) VALUES (@id, @spz, @stk, 'Skoda', 'Octavia')", new { id, spz, stk });
+            if (vehicleOwner != 0)
+                Db.Scalar("INSERT INTO PartnerVehicleLink (IDPartner, IDPartnerOwner, IDPartnerDriver) VALUES (@v, @o, @d)",
+                    new { v = NewPartner(id, 3200, owner), o = NewPartner(vehicleOwner, 3010, owner), d = NewPartner(driver, 3100, owner) });
             return id;
         }
 
