@@ -2,6 +2,7 @@ using AvalancheX;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
 using AvalancheX.Services;
+using VELVITO.Library.Contact;
 using System;
 using System.Runtime.Serialization;
 using AvalancheX.Business;
