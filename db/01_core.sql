@@ -146,7 +146,8 @@ CREATE TABLE Item (
   Code VARCHAR(50) NOT NULL,
   Name VARCHAR(255) NOT NULL,
   IDUnit INT NULL,
-  IndivisibleAmount DECIMAL(19,4) NULL
+  IndivisibleAmount DECIMAL(19,4) NULL,
+  IDItemParent INT NULL, VATRate DECIMAL(9,4) NULL, OptimalAmount DECIMAL(19,4) NULL, ImageFileName VARCHAR(200) NULL
 );
 
 -- Document lines; IDFlow is the IDObject. Prices per unit and in total, without and with VAT; BuyPrice per unit.

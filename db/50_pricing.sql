@@ -23,8 +23,9 @@ CREATE TABLE PriceListValueDetail (
   IDPriceListValueType INT NOT NULL,
   Value DECIMAL(19,4) NOT NULL, ListPrice DECIMAL(19,4) NULL, Reward DECIMAL(19,4) NULL
 );
-CREATE TABLE Currency (IDCurrency INT PRIMARY KEY, Code VARCHAR(10) NOT NULL, Name VARCHAR(100) NULL);
-INSERT INTO Currency (IDCurrency, Code, Name) VALUES (1, 'CZK', 'Czech koruna'), (2, 'EUR', 'Euro');
+CREATE TABLE Currency (IDCurrency INT PRIMARY KEY, Code VARCHAR(10) NOT NULL, Name VARCHAR(100) NULL, RoundValue DECIMAL(9,4) NULL);
+INSERT INTO Currency (IDCurrency, Code, Name, RoundValue) VALUES (1, 'CZK', 'Czech koruna', 1), (2, 'EUR', 'Euro', 0.01);
+INSERT INTO Dial (Code, TypeName) VALUES ('PriceRoundValueX', 'VELVITO.Library.Common.PriceRoundDial');
 -- Codes of items and contacts in VOIS.
 CREATE TABLE ItemVOIS (IDItem INT PRIMARY KEY, VOISIDItem VARCHAR(50) NOT NULL);
 CREATE TABLE ContactVOIS (IDContact INT PRIMARY KEY, VOISIDContact VARCHAR(50) NOT NULL);
@@ -76,6 +77,41 @@ BEGIN
     AND (IDPriceListZone IS NULL OR pl.IDPriceListZone = IDPriceListZone)
     AND (IDCurrency IS NULL OR pl.IDCurrency = IDCurrency)
   ORDER BY pl.ValidFrom DESC, d.IDPriceListValueDetail DESC;
+END //
+
+CREATE PROCEDURE pPriceRoundValueX_S()
+BEGIN
+  SELECT c.IDCurrency AS ID, c.Code, c.Name, c.RoundValue FROM Currency c ORDER BY c.IDCurrency;
+END //
+
+-- The item's prices in the price lists of the branch and its owner valid on the date; WithNew adds an empty
+-- list and purchase price to each general price list of the branch that has none.
+CREATE PROCEDURE pPriceListItemDetail_S(IN IDBranch INT, IN IDItem INT, IN ValidDate DATETIME, IN WithNew TINYINT)
+BEGIN
+  SELECT d.IDPriceListValueDetail, pl.IDPriceList, vt.IDPriceListValueType, d.Value, pl.IDCurrency,
+    pl.IDContactRole AS IDPositionPartner, pl.IDContact = IDBranch AS Editable, IF(pl.IDContact = IDBranch, 1, 2) AS PriorityGroup,
+    cu.Code AS ValueDescr, FIND_IN_SET('10', vt.IDTaxTypeTable) > 0 AS InclVAT, i.VATRate
+  FROM PriceList pl
+  JOIN Contact b ON b.IDContact = IDBranch
+  CROSS JOIN PriceListValueType vt
+  LEFT JOIN PriceListValueDetail d ON d.IDPriceList = pl.IDPriceList AND d.IDItem = IDItem AND d.IDPriceListValueType = vt.IDPriceListValueType
+  LEFT JOIN Currency cu ON cu.IDCurrency = pl.IDCurrency
+  LEFT JOIN Item i ON i.IDItem = IDItem
+  WHERE pl.IDContact IN (IDBranch, b.IDOwner) AND pl.ValidFrom <= ValidDate AND (pl.ValidTill IS NULL OR pl.ValidTill >= DATE(ValidDate))
+    AND (d.IDPriceListValueDetail IS NOT NULL
+      OR (WithNew AND pl.IDContact = IDBranch AND pl.IDContactRole IS NULL AND vt.IDPriceListValueType IN (1, 2)))
+  ORDER BY PriorityGroup, pl.IDPriceList, vt.IDPriceListValueType;
+END //
+
+CREATE PROCEDURE pPriceListValueDetail_IU(INOUT IDPriceListValueDetail INT, IN IDPriceList INT, IN IDItem INT, IN IDPriceListValueType INT, IN Value DECIMAL(19,4))
+BEGIN
+  IF IDPriceListValueDetail IS NULL THEN
+    INSERT INTO PriceListValueDetail (IDPriceList, IDItem, IDUnit, IDPriceListValueType, Value)
+      SELECT IDPriceList, IDItem, i.IDUnit, IDPriceListValueType, Value FROM Item i WHERE i.IDItem = IDItem;
+    SET IDPriceListValueDetail = LAST_INSERT_ID();
+  ELSE
+    UPDATE PriceListValueDetail d SET d.Value = Value WHERE d.IDPriceListValueDetail = IDPriceListValueDetail;
+  END IF;
 END //
 
 DELIMITER ;

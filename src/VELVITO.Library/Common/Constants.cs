@@ -1,0 +1,45 @@
+namespace VELVITO.Library.Common
+{
+    /// <summary>
+    /// Price list value types (PriceListValueType table).
+    /// </summary>
+    public static class PriceListValueType
+    {
+        public const int ListPrice = 1;
+        public const int PurchasePrice = 2;
+    }
+
+    /// <summary>
+    /// Attribute types of objects (ObjAttrType table).
+    /// </summary>
+    public static class ObjAttrType
+    {
+        public const int ItemOnlineAvailable = 1;
+    }
+
+    /// <summary>
+    /// Object types of items.
+    /// </summary>
+    public static class ObjectType
+    {
+        public const int Service = 2010;
+    }
+
+    /// <summary>
+    /// Item object types of the lines that a service order offers.
+    /// </summary>
+    public enum FlowItemTypeID
+    {
+        ServiceItemWithCalculation = 2010,
+        ServiceItemWithoutCalculation = 2011,
+        GroupItem = 2100
+    }
+
+    /// <summary>
+    /// Tax types of a price list value type (IDTaxTypeTable).
+    /// </summary>
+    public enum TaxType
+    {
+        VAT = 10
+    }
+}
