@@ -1,4 +1,3 @@
-using VELVITO.Library.BELSADEX.UI;
 using VELVITO.Library.Common;
 
 namespace VELVITO.Library.BELSADEX.Store

@@ -8,11 +8,8 @@ using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Components;
 using AvalancheX.Data;
-using AvalancheX.Reflection;
 using AvalancheX.Transport.Client;
-using AvalancheX.Transport.Soap;
 
-using VELVITO.Library.BELSADEX.UI;
 
 namespace VELVITO.Library.BELSADEX.Store
 {

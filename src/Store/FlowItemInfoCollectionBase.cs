@@ -15,10 +15,7 @@ using AvalancheX.Tools;
 using VELVITO.Library;
 using VELVITO.Library.Core;
 using VELVITO.Library.Item;
-using VELVITO.Library.Catalog;
-using VELVITO.Library.Item.Supplier;
 using VELVITO.Library.PriceList;
-using VELVITO.Library.Tax;
 
 namespace VELVITO.Library.BELSADEX.Store
 {

@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
+using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
 using AvalancheX.Validation;
@@ -19,6 +20,10 @@ namespace AvalancheX
         void PortalDelete(object criteria);
     }
 
+}
+
+namespace AvalancheX.Business
+{
     /// <summary>Registered properties with plain value storage (criteria, commands, data objects).</summary>
     [Serializable]
     public abstract partial class ManagedObjectBase<T> : IDataPortalTarget, IPropertyValueSource, IParameterSource where T : ManagedObjectBase<T>
@@ -48,8 +53,8 @@ namespace AvalancheX
         protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, object>> expression, string friendlyName, params IPropertyMetadata[] metadata)
             => PropertyRegistry.Register(typeof(T), expression, friendlyName, false, default(P), metadata);
 
-        protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, object>> expression, string friendlyName, P defaultValue, params IPropertyMetadata[] metadata)
-            => PropertyRegistry.Register(typeof(T), expression, friendlyName, true, defaultValue, metadata);
+        protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, object>> expression, string friendlyName, object defaultValue, params IPropertyMetadata[] metadata)
+            => PropertyRegistry.Register(typeof(T), expression, friendlyName, true, (P)defaultValue, metadata);
 
         #endregion
 
@@ -135,6 +140,10 @@ namespace AvalancheX
         #endregion
     }
 
+}
+
+namespace AvalancheX
+{
     /// <summary>The base of criteria: its properties are the procedure's parameters.</summary>
     [Serializable]
     public abstract class CriteriaBase<T> : ManagedObjectBase<T> where T : CriteriaBase<T>

@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
 
