@@ -4,14 +4,11 @@ using System.Runtime.Serialization;
 
 using AvalancheX;
 using AvalancheX.Business;
-using AvalancheX.Business.Rules;
 using AvalancheX.Business.FieldManager;
 using AvalancheX.Components;
 using AvalancheX.Data;
-using AvalancheX.Reflection;
 using AvalancheX.Security;
 using AvalancheX.Transport.Client;
-using AvalancheX.Transport.Soap;
 using AvalancheX.Validation;
 
 using VX = VELVITO.Library.BELSADEX.Store;

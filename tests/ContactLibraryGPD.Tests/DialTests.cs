@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using AvalancheX.Caching;
 using VELVITO.Library.BELSADEX.Contact;
 using VELVITO.Library.BELSADEX.Item;
+using VELVITO.Library.BELSADEX.Store;
 using Xunit;
 
 namespace ContactLibraryGPD.Tests
@@ -123,6 +124,26 @@ namespace ContactLibraryGPD.Tests
             var withEmpty = dial.GetPropValues("Sirka", true);
             Assert.Equal(values.Count + 1, withEmpty.Count);
             Assert.Equal((int.MinValue, "", "(none)"), (withEmpty.Last().ID, withEmpty.Last().Code, withEmpty.Last().Name));
+        }
+
+        [Fact]
+        public void WheelStoreBrowserListsTheTyresStoredAtTheBranch()
+        {
+            var u = Db.NewBranchUser();
+            var other = Db.NewBranchUser();
+            int vehicle = Db.NewContact(1200, "Car", u.IDOwner);
+            Db.Scalar("INSERT INTO ContactVehicle (IDContact, SPZ) VALUES (@vehicle, '1AB2345')", new { vehicle });
+            foreach (var (owner, branch, type, dim) in new[] { (u.IDOwner, u.IDBranch, 10, "205/55 R16"), (u.IDOwner, u.IDBranch, 20, "195/65 R15"), (other.IDOwner, other.IDBranch, 10, "225/45 R17") })
+            {
+                int doc = Db.Exec("INSERT INTO Object (IDObjectType) VALUES (10003)");
+                Db.Scalar("INSERT INTO Doc (IDDoc, IDDocType, IDOwnerCompany, IDOwnerBranch, DocNumber, DocDate) VALUES (@doc, 10003, @owner, @branch, @doc, CURDATE())", new { doc, owner, branch });
+                for (int row = 1; row <= 2; row++)
+                    Db.Scalar("INSERT INTO FlowStoreExternal (IDDoc, IDContactVehicle, IDStoreExternalType, RowNumber, PneuDimension, IDSeason, TreadDepth) VALUES (@doc, @vehicle, @type, @row, @dim, 1, 6.5)", new { doc, vehicle, type, row, dim });
+            }
+
+            var list = VehicleWheelStoreBrowser.Get(u.IDOwner, u.IDBranch);
+            Assert.Equal(2, list.Count);
+            Assert.All(list, w => Assert.Equal(("1AB2345", "205/55 R16", 6.5m, vehicle), (w.SPZ, w.PneuDimension, w.TreadDepth, w.IDContactVehicle)));
         }
     }
 }
