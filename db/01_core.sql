@@ -236,6 +236,15 @@ CREATE TABLE Hierarchy (
   Name VARCHAR(200) NOT NULL
 );
 CREATE TABLE ItemHierarchy (
-  IDItem INT NOT NULL, HierarchyRoleCode VARCHAR(20) NOT NULL, IDHierarchy INT NOT NULL,
+  IDItem INT NOT NULL, HierarchyRoleCode VARCHAR(20) NOT NULL, IDHierarchy INT NULL,
   PRIMARY KEY (IDItem, HierarchyRoleCode)
+);
+-- Further codes of items by type (5 catalog code, 6 origin code) and their tax rates by category (1 VAT).
+CREATE TABLE ItemCode (
+  IDItem INT NOT NULL, IDItemCodeType INT NOT NULL, Value VARCHAR(100) NULL,
+  PRIMARY KEY (IDItem, IDItemCodeType)
+);
+CREATE TABLE ItemTax (
+  IDItem INT NOT NULL, IDTaxCategory INT NOT NULL, TaxRate DECIMAL(9,4) NOT NULL,
+  PRIMARY KEY (IDItem, IDTaxCategory)
 );

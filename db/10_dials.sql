@@ -59,3 +59,69 @@ BEGIN
   ORDER BY v.SPZ, f.RowNumber;
 END //
 DELIMITER ;
+
+-- I1: an article (Item of type 2001), its places in the hierarchies, codes, default unit and VAT.
+DELIMITER //
+CREATE PROCEDURE pArticleEdit_S(IN IDItem INT)
+BEGIN
+  SELECT i.IDItem, i.IDCatalog, i.IDObjectType, i.Code, i.Name FROM Item i WHERE i.IDItem = IDItem;
+END //
+
+CREATE PROCEDURE pArticleEdit_IU(INOUT IDItem INT, IN IDCatalog INT, IN IDObjectType INT, IN Code VARCHAR(50), IN Name VARCHAR(255), IN IDUser INT)
+BEGIN
+  IF IDItem IS NULL THEN
+    INSERT INTO Object (IDObjectType, IDUserCreate) VALUES (IDObjectType, IDUser);
+    SET IDItem = LAST_INSERT_ID();
+    INSERT INTO Item (IDItem, IDCatalog, IDObjectType, Code, Name) VALUES (IDItem, IDCatalog, IDObjectType, Code, Name);
+  ELSE
+    UPDATE Item i SET i.IDCatalog = IDCatalog, i.Code = Code, i.Name = Name WHERE i.IDItem = IDItem;
+    UPDATE Object o SET o.Version = o.Version + 1, o.IDUserUpdate = IDUser, o.UpdateTime = NOW() WHERE o.IDObject = IDItem;
+  END IF;
+END //
+
+CREATE PROCEDURE pArticleEdit_D(IN IDItem INT)
+BEGIN
+  DELETE FROM ItemHierarchy WHERE ItemHierarchy.IDItem = IDItem;
+  DELETE FROM ItemCode WHERE ItemCode.IDItem = IDItem;
+  DELETE FROM ItemTax WHERE ItemTax.IDItem = IDItem;
+  DELETE FROM Item WHERE Item.IDItem = IDItem;
+  DELETE FROM Object WHERE Object.IDObject = IDItem;
+END //
+
+CREATE PROCEDURE pItemHierarchy_S(IN IDItem INT)
+BEGIN
+  SELECT ih.IDItem, ih.HierarchyRoleCode, ih.IDHierarchy FROM ItemHierarchy ih WHERE ih.IDItem = IDItem;
+END //
+
+CREATE PROCEDURE pItemHierarchy_IU(IN IDItem INT, IN HierarchyRoleCode VARCHAR(20), IN IDHierarchy INT)
+BEGIN
+  INSERT INTO ItemHierarchy (IDItem, HierarchyRoleCode, IDHierarchy) VALUES (IDItem, HierarchyRoleCode, IDHierarchy)
+  ON DUPLICATE KEY UPDATE IDHierarchy = VALUES(IDHierarchy);
+END //
+
+CREATE PROCEDURE pItemCode_S(IN IDItem INT)
+BEGIN
+  SELECT c.IDItem, c.IDItemCodeType, c.Value FROM ItemCode c WHERE c.IDItem = IDItem;
+END //
+
+CREATE PROCEDURE pItemCode_IU(IN IDItem INT, IN IDItemCodeType INT, IN Value VARCHAR(100))
+BEGIN
+  INSERT INTO ItemCode (IDItem, IDItemCodeType, Value) VALUES (IDItem, IDItemCodeType, Value)
+  ON DUPLICATE KEY UPDATE Value = VALUES(Value);
+END //
+
+CREATE PROCEDURE pItemUnitDefault_S(IN IDItem INT)
+BEGIN
+  SELECT i.IDItem, i.IDUnit, i.IndivisibleAmount AS IndivisibleAmountItem FROM Item i WHERE i.IDItem = IDItem;
+END //
+
+CREATE PROCEDURE pItemUnitDefault_IU(IN IDItem INT, IN IDUnit INT, IN IndivisibleAmountItem DECIMAL(19,4))
+BEGIN
+  UPDATE Item i SET i.IDUnit = IDUnit, i.IndivisibleAmount = IndivisibleAmountItem WHERE i.IDItem = IDItem;
+END //
+
+CREATE PROCEDURE pItemTax_S(IN IDItem INT, IN IDTaxCategory INT)
+BEGIN
+  SELECT t.TaxRate FROM ItemTax t WHERE t.IDItem = IDItem AND t.IDTaxCategory = IDTaxCategory;
+END //
+DELIMITER ;
