@@ -90,13 +90,13 @@ CREATE PROCEDURE pPriceListItemDetail_S(IN IDBranch INT, IN IDItem INT, IN Valid
 BEGIN
   SELECT d.IDPriceListValueDetail, pl.IDPriceList, vt.IDPriceListValueType, d.Value, pl.IDCurrency,
     pl.IDContactRole AS IDPositionPartner, pl.IDContact = IDBranch AS Editable, IF(pl.IDContact = IDBranch, 1, 2) AS PriorityGroup,
-    cu.Code AS ValueDescr, FIND_IN_SET('10', vt.IDTaxTypeTable) > 0 AS InclVAT, i.VATRate
+    cu.Code AS ValueDescr, FIND_IN_SET('10', vt.IDTaxTypeTable) > 0 AS InclVAT, t.TaxRate AS VATRate
   FROM PriceList pl
   JOIN Contact b ON b.IDContact = IDBranch
   CROSS JOIN PriceListValueType vt
   LEFT JOIN PriceListValueDetail d ON d.IDPriceList = pl.IDPriceList AND d.IDItem = IDItem AND d.IDPriceListValueType = vt.IDPriceListValueType
   LEFT JOIN Currency cu ON cu.IDCurrency = pl.IDCurrency
-  LEFT JOIN Item i ON i.IDItem = IDItem
+  LEFT JOIN ItemTax t ON t.IDItem = IDItem AND t.IDTaxCategory = 1
   WHERE pl.IDContact IN (IDBranch, b.IDOwner) AND pl.ValidFrom <= ValidDate AND (pl.ValidTill IS NULL OR pl.ValidTill >= DATE(ValidDate))
     AND (d.IDPriceListValueDetail IS NOT NULL
       OR (WithNew AND pl.IDContact = IDBranch AND pl.IDContactRole IS NULL AND vt.IDPriceListValueType IN (1, 2)))
