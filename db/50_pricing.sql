@@ -115,3 +115,78 @@ BEGIN
 END //
 
 DELIMITER ;
+
+-- Stock and links of items (FlowItemInfo, FlowItemFreeInfo): base units in a unit, linked items, stock of stores, supplier stock.
+CREATE TABLE ItemUnit (IDItem INT NOT NULL, IDUnit INT NOT NULL, Ratio DECIMAL(19,6) NOT NULL, PRIMARY KEY (IDItem, IDUnit));
+CREATE TABLE ItemLink (
+  IDItemLink INT AUTO_INCREMENT PRIMARY KEY,
+  IDItem INT NOT NULL, IDItemLinked INT NOT NULL, IDFlowAmountLinkType INT NOT NULL
+);
+CREATE TABLE StoreItem (
+  IDStore INT NOT NULL, IDBranch INT NOT NULL, StoreCode VARCHAR(10) NULL, IDStoreRole INT NULL,
+  IDItem INT NOT NULL, Amount DECIMAL(19,4) NOT NULL DEFAULT 0, BlockAmount DECIMAL(19,4) NOT NULL DEFAULT 0,
+  PRIMARY KEY (IDStore, IDItem)
+);
+CREATE TABLE ItemSupplier (
+  IDItem INT NOT NULL, IDSupplier INT NOT NULL, Amount DECIMAL(19,4) NULL, Descr VARCHAR(200) NULL,
+  PRIMARY KEY (IDItem, IDSupplier)
+);
+
+DELIMITER //
+
+CREATE PROCEDURE pItemUnitRatio_S(IN IDItem INT, IN IDUnitFrom INT, IN IDUnitTo INT, OUT Ratio DECIMAL(19,6))
+BEGIN
+  SET Ratio = COALESCE((SELECT u.Ratio FROM ItemUnit u WHERE u.IDItem = IDItem AND u.IDUnit = IDUnitFrom), 1)
+    / COALESCE((SELECT u.Ratio FROM ItemUnit u WHERE u.IDItem = IDItem AND u.IDUnit = IDUnitTo), 1);
+END //
+
+-- Items (by ids, or by catalogs, code prefix, supplier and item types) with their linked items below them: stock of the
+-- branch (of all branches with IsFreeAll; of one store with IDStore), of the stores DE, JI and PH, supplier stock and the
+-- branch's list price (incl. VAT). IsInStock keeps the items with free stock.
+CREATE PROCEDURE pFlowItemInfo_BELSADEX_S(IN IDLanguage INT, IN IsInStock TINYINT, IN IsFreeAll TINYINT, IN SupplierStore TINYINT,
+  IN SadaAllow TINYINT, IN IDUnitRole INT, IN IDBranch INT, IN IDStore INT, IN IDTaxRule INT, IN VATDate DATETIME,
+  IN IDItemTable TEXT, IN IDCatalogTable TEXT, IN Code VARCHAR(100), IN IDSupplier INT, IN IDItemTypeTable TEXT)
+BEGIN
+  DECLARE vOwner INT DEFAULT (SELECT c.IDOwner FROM Contact c WHERE c.IDContact = IDBranch);
+  WITH s AS (
+    SELECT si.IDItem, SUM(si.Amount) AS StoreAmount, SUM(si.BlockAmount) AS BlockAmount FROM StoreItem si
+    WHERE (IsFreeAll OR si.IDBranch = IDBranch) AND (IDStore IS NULL OR si.IDStore = IDStore) GROUP BY si.IDItem),
+  r AS (
+    SELECT i.IDItem AS ID, NULL AS IDParent, i.IDItem, NULL AS IDFlowAmountLinkType FROM Item i LEFT JOIN s ON s.IDItem = i.IDItem
+    WHERE (IF(IDItemTable IS NOT NULL, i.IDItem IN (SELECT t.ID FROM JSON_TABLE(IDItemTable, '$[*]' COLUMNS (ID INT PATH '$')) t),
+        i.IDCatalog IN (SELECT t.ID FROM JSON_TABLE(IDCatalogTable, '$[*]' COLUMNS (ID INT PATH '$')) t)
+        AND (Code IS NULL OR Code = '' OR i.Code LIKE CONCAT(Code, '%'))
+        AND (IDItemTypeTable IS NULL OR i.IDObjectType IN (SELECT t.ID FROM JSON_TABLE(IDItemTypeTable, '$[*]' COLUMNS (ID INT PATH '$')) t))
+        AND (IDSupplier IS NULL OR EXISTS (SELECT 1 FROM ItemSupplier x WHERE x.IDItem = i.IDItem AND x.IDSupplier = IDSupplier))))
+      AND (NOT IsInStock OR s.StoreAmount - s.BlockAmount > 0)),
+  n AS (
+    SELECT ID, IDParent, IDItem, IDFlowAmountLinkType FROM r
+    UNION ALL
+    SELECT -l.IDItemLink, r.IDItem, l.IDItemLinked, l.IDFlowAmountLinkType FROM r JOIN ItemLink l ON l.IDItem = r.IDItem)
+  SELECT n.ID, n.IDParent, n.IDItem, n.IDFlowAmountLinkType, i.IDCatalog, i.Code, i.Name, i.Code AS ItemCode, i.Name AS ItemName,
+    i.IDUnit, i.IndivisibleAmount, i.IDObjectType AS ItemIDObjectType, s.StoreAmount, s.BlockAmount, s.StoreAmount - s.BlockAmount AS FreeAmount,
+    (SELECT SUM(x.Amount) FROM StoreItem x WHERE x.IDItem = n.IDItem AND x.StoreCode = 'DE') AS AmountDE,
+    (SELECT SUM(x.Amount) FROM StoreItem x WHERE x.IDItem = n.IDItem AND x.StoreCode = 'JI') AS AmountJI,
+    (SELECT SUM(x.Amount) FROM StoreItem x WHERE x.IDItem = n.IDItem AND x.StoreCode = 'PH') AS AmountPH,
+    tx.TaxRate AS TaxVATRate, ROUND(d.Value / (1 + COALESCE(tx.TaxRate, 0)), 2) AS PriceUnitExclVAT, d.Value AS PriceUnitInclVAT,
+    pl.IDCurrency, pl.IDPriceList, pl.IDPriceListType, d.IDPriceListValueDetail, d.Reward, h.Name AS ItemProducer,
+    sup.IDSupplier, sc.Name AS SupplierName, sup.Amount AS SupplierStoreAmount, sup.Descr AS SupplierStoreDescr
+  FROM n
+  JOIN Item i ON i.IDItem = n.IDItem
+  LEFT JOIN s ON s.IDItem = n.IDItem
+  LEFT JOIN ItemTax tx ON tx.IDItem = n.IDItem AND tx.IDTaxCategory = 1
+  LEFT JOIN PriceListValueDetail d ON d.IDPriceListValueDetail = (
+    SELECT d2.IDPriceListValueDetail FROM PriceListValueDetail d2 JOIN PriceList p2 ON p2.IDPriceList = d2.IDPriceList
+    WHERE d2.IDItem = n.IDItem AND d2.IDPriceListValueType = 1 AND p2.IDContact IN (IDBranch, vOwner) AND p2.IDContactRole IS NULL
+      AND p2.ValidFrom <= NOW() AND (p2.ValidTill IS NULL OR p2.ValidTill >= CURDATE())
+    ORDER BY p2.IDContact = IDBranch DESC, p2.ValidFrom DESC, d2.IDPriceListValueDetail DESC LIMIT 1)
+  LEFT JOIN PriceList pl ON pl.IDPriceList = d.IDPriceList
+  LEFT JOIN ItemHierarchy ih ON ih.IDItem = n.IDItem AND ih.HierarchyRoleCode = 'PRODUCER'
+  LEFT JOIN Hierarchy h ON h.IDHierarchy = ih.IDHierarchy
+  LEFT JOIN ItemSupplier sup ON (SupplierStore OR IDSupplier IS NOT NULL) AND sup.IDItem = n.IDItem AND sup.IDSupplier = (
+    SELECT x.IDSupplier FROM ItemSupplier x WHERE x.IDItem = n.IDItem AND (IDSupplier IS NULL OR x.IDSupplier = IDSupplier) ORDER BY x.Amount DESC LIMIT 1)
+  LEFT JOIN Contact sc ON sc.IDContact = sup.IDSupplier
+  ORDER BY n.IDParent IS NOT NULL, i.Code, n.ID;
+END //
+
+DELIMITER ;
