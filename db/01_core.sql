@@ -62,6 +62,7 @@ CREATE TABLE WorkSource (
   IDBranch INT NOT NULL,
   IDState INT NOT NULL DEFAULT 0,
   Sort INT NULL,
+  IDWorkTypeList VARCHAR(500) NULL, IDVehicleKindList VARCHAR(500) NULL, ReservationWorkDaysDelay INT NULL, MaxTyreDimension INT NULL,
   CONSTRAINT FK_WorkSource_Contact FOREIGN KEY (IDContact) REFERENCES Contact (IDContact)
 );
 
@@ -95,7 +96,8 @@ CREATE TABLE ContactVehicle (
   IDContact INT PRIMARY KEY,
   SPZ VARCHAR(20) NULL, IDVehicleKind INT NULL,
   KMState INT NULL, KMStateDate DATE NULL, STKDate DATE NULL,
-  BrandName VARCHAR(100) NULL, ModelSerieName VARCHAR(100) NULL, ModelName VARCHAR(100) NULL
+  BrandName VARCHAR(100) NULL, ModelSerieName VARCHAR(100) NULL, ModelName VARCHAR(100) NULL,
+  IDContactOwner INT NULL, IDContactDriver INT NULL
 );
 
 -- A contact's roles at an owner (customer 3010, 3100, vehicle 3200, ...).
@@ -106,6 +108,14 @@ CREATE TABLE Partner (
   IDOwner INT NOT NULL,
   Selected TINYINT(1) NOT NULL DEFAULT 1,
   IDState INT NOT NULL DEFAULT 0
+);
+-- Links between partners (vehicle to owner 3201, ...): from one partner to another.
+CREATE TABLE PartnerLink (
+  IDPartnerLink INT AUTO_INCREMENT PRIMARY KEY,
+  IDPartnerLinkType INT NOT NULL,
+  IDPartnerFrom INT NOT NULL,
+  IDPartnerTo INT NOT NULL,
+  ContactVOISID VARCHAR(50) NULL
 );
 
 -- Documents (orders: IDDocType 10003 workshop order, ...); IDDoc is the IDObject, state and version in Object.
@@ -119,6 +129,7 @@ CREATE TABLE Doc (
   IDCurrency INT NULL, IDPayType INT NULL, IDOrderingType INT NULL, IDTaxBizType INT NULL,
   DeliveryDate DATE NULL,
   KMState INT NULL,
+  DueDate DATE NULL, IDWebShop INT NULL, IsPickup TINYINT(1) NULL,
   CONSTRAINT FK_Doc_Object FOREIGN KEY (IDDoc) REFERENCES Object (IDObject)
 );
 -- Contacts of a document by role (customer 3010, vehicle 3200, ...).
@@ -149,6 +160,8 @@ CREATE TABLE Item (
   IndivisibleAmount DECIMAL(19,4) NULL,
   IDItemParent INT NULL, OptimalAmount DECIMAL(19,4) NULL, ImageFileName VARCHAR(200) NULL
 );
+-- Units of items (IDUnit of Item).
+CREATE TABLE Unit (IDUnit INT PRIMARY KEY, Code VARCHAR(20) NOT NULL);
 
 -- Document lines; IDFlow is the IDObject. Prices per unit and in total, without and with VAT; BuyPrice per unit.
 CREATE TABLE Flow (
@@ -163,6 +176,7 @@ CREATE TABLE Flow (
   PriceTotalInclVAT DECIMAL(19,4) NULL,
   BuyPrice DECIMAL(19,4) NULL,
   FlowNote VARCHAR(500) NULL,
+  AmountBackorder DECIMAL(19,4) NULL, B2CFlowStateCode VARCHAR(20) NULL, Reward DECIMAL(19,4) NULL,
   CONSTRAINT FK_Flow_Doc FOREIGN KEY (IDDoc) REFERENCES Doc (IDDoc)
 );
 -- Mechanics (work sources) of a line.
@@ -191,6 +205,34 @@ CREATE TABLE FlowStoreExternal (
   PneuDimension VARCHAR(50) NULL, PneuBrandModel VARCHAR(100) NULL, IDSeason INT NULL,
   TreadDepth DECIMAL(9,2) NULL,
   StoreTime DATETIME NULL
+);
+
+-- Partner roles a contact type may have (vehicle 1200: 3200, ...).
+CREATE TABLE PartnerType (
+  IDContactType INT NOT NULL, IDObjectType INT NOT NULL,
+  PRIMARY KEY (IDContactType, IDObjectType)
+);
+-- Texts of a partner contact by type (10 note, ...); the types are in PartnerTextType.
+CREATE TABLE PartnerTextType (IDTextType INT PRIMARY KEY, Name VARCHAR(100) NOT NULL);
+CREATE TABLE PartnerText (
+  IDContact INT NOT NULL, IDTextType INT NOT NULL, Text TEXT NULL,
+  PRIMARY KEY (IDContact, IDTextType)
+);
+-- Owner, operator and driver (partners) of a vehicle partner.
+CREATE TABLE PartnerVehicleLink (
+  IDPartner INT PRIMARY KEY,
+  IDPartnerOwner INT NULL, IDPartnerOperator INT NULL, IDPartnerDriver INT NULL
+);
+-- Business conditions of a partner role.
+CREATE TABLE PartnerBizCond (
+  IDPartner INT NOT NULL, IDObjectType INT NOT NULL,
+  IDCurrency INT NULL, IDPaymentType INT NULL, IDPayType INT NULL,
+  PRIMARY KEY (IDPartner, IDObjectType)
+);
+-- Changes of the data behind dials, by dial code.
+CREATE TABLE ToolChangeLog (
+  IDToolChangeLog INT AUTO_INCREMENT PRIMARY KEY,
+  Code VARCHAR(100) NOT NULL, IDUser INT NULL, ChangeTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
 
 -- Dial codes with a class of their own (full type name); a code not listed is a plain dial of ID, Code, Name.
