@@ -84,6 +84,7 @@ BEGIN
   DELETE FROM ItemHierarchy WHERE ItemHierarchy.IDItem = IDItem;
   DELETE FROM ItemCode WHERE ItemCode.IDItem = IDItem;
   DELETE FROM ItemTax WHERE ItemTax.IDItem = IDItem;
+  DELETE FROM PriceListValueDetail WHERE PriceListValueDetail.IDItem = IDItem;
   DELETE FROM Item WHERE Item.IDItem = IDItem;
   DELETE FROM Object WHERE Object.IDObject = IDItem;
 END //

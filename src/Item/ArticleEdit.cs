@@ -1,10 +1,7 @@
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Commands;
-using AvalancheX.Configuration;
 using AvalancheX.Data;
-using AvalancheX.Rules;
 using AvalancheX.Services;
 using AvalancheX.Transport.Client;
 using System;
@@ -12,7 +9,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using VELVITO.Library.Catalog;
-using VELVITO.Library.General.Rules;
 using VELVITO.Library.Item;
 using VELVITO.Library.PriceList;
 

@@ -6,6 +6,7 @@ using AvalancheX.Caching;
 using VELVITO.Library.BELSADEX.Contact;
 using VELVITO.Library.BELSADEX.Item;
 using VELVITO.Library.BELSADEX.Store;
+using VELVITO.Library.Catalog;
 using Xunit;
 
 namespace ContactLibraryGPD.Tests
@@ -84,6 +85,7 @@ namespace ContactLibraryGPD.Tests
             var s = await ItemPneuDimensionSelector.GetAsync();
             Assert.Contains("22", s.ItemPneuDimensionQuickList);
             Assert.DoesNotContain("13", s.ItemPneuDimensionQuickList);
+            Assert.Equal(s.ItemPneuDimensionQuickList, ItemPneuDimensionSelector.Get().ItemPneuDimensionQuickList);
 
             s.EnsureItemPneuDimensionPropMatrix("R22");
             var m = s.CurrentItemPneuDimensionPropMatrix;
@@ -144,6 +146,41 @@ namespace ContactLibraryGPD.Tests
             var list = VehicleWheelStoreBrowser.Get(u.IDOwner, u.IDBranch);
             Assert.Equal(2, list.Count);
             Assert.All(list, w => Assert.Equal(("1AB2345", "205/55 R16", 6.5m, vehicle), (w.SPZ, w.PneuDimension, w.TreadDepth, w.IDContactVehicle)));
+        }
+
+        [Fact]
+        public async Task ArticleNewSavedReadEditedAndDeleted()
+        {
+            var u = Db.SignInNew();
+            Db.Scalar("INSERT INTO PriceList (IDContact, ValidFrom) VALUES (@b, '2000-01-01')", new { b = u.IDBranch });
+            int producer = Hierarchy("Brand", null), category = Db.Exec("INSERT INTO Hierarchy (HierarchyRoleCode, Name) VALUES ('CATEGORY', 'Tyres')");
+            ItemHierarchyDialEntry Entry(int id) { var e = ItemHierarchyDialEntry.New(); e.SetPropertyValue("ID", id); return e; }
+
+            var a = await ArticleEdit.NewAsync(7, false, false);
+            a.Code = "A" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            a.Name = "Tyre";
+            a.ProducerHierarchy = Entry(producer);
+            a.SortimentHierarchy = Entry(category);
+            a.OriginItemCode = "O-1";
+            a.CatalogItemCode = "C-1";
+            a.ArticleListPrice = 1200m;
+            a.Save();
+
+            var b = ArticleEdit.Get(a.IDItem);
+            Assert.Equal((7, "Tyre", "O-1", "C-1", 1200m, 1m), (b.IDCatalog, b.Name, b.OriginItemCode, b.CatalogItemCode, b.ArticleListPrice, b.ItemUnitDefault.IndivisibleAmountItem));
+            Assert.Equal(new[] { ("CATEGORY", category), ("PRODUCER", producer) }, b.ItemHierarchyCollection.Select(h => (h.HierarchyRoleCode, h.IDHierarchy)).OrderBy(h => h.Item1));
+            Assert.False(b.IsNew);
+
+            b.OriginItemCode = "O-2";
+            b.ArticleListPrice = 1500m;
+            b.Save();
+            var c = await ArticleEdit.GetAsync(a.IDItem);
+            Assert.Equal(("O-2", "C-1", 1500m), (c.OriginItemCode, c.CatalogItemCode, c.ArticleListPrice));
+
+            c.Delete();
+            c.Save();
+            Assert.Equal(0L, Db.Scalar("SELECT COUNT(*) FROM Item WHERE IDItem = @id", new { id = a.IDItem }));
+            Assert.Equal(0L, Db.Scalar("SELECT COUNT(*) FROM PriceListValueDetail WHERE IDItem = @id", new { id = a.IDItem }));
         }
     }
 }
