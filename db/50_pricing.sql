@@ -190,3 +190,34 @@ BEGIN
 END //
 
 DELIMITER ;
+
+DELIMITER //
+
+-- Items of the given types with free stock in the branch's stores of the store role, under their group items (type 2100).
+CREATE PROCEDURE pFlowItemFreeInfo_S(IN IDStoreRole INT, IN IDItemTypeTable TEXT, IN IDTaxRule INT, IN VATDate DATETIME,
+  IN IDOwner INT, IN IDBranch INT, IN IDLanguage INT)
+BEGIN
+  WITH f AS (
+    SELECT si.IDItem, MIN(si.IDStore) AS IDStore, SUM(si.Amount - si.BlockAmount) AS AmountFree
+    FROM StoreItem si JOIN Item i ON i.IDItem = si.IDItem
+    WHERE si.IDBranch = IDBranch AND (IDStoreRole IS NULL OR si.IDStoreRole = IDStoreRole)
+      AND (IDItemTypeTable IS NULL OR i.IDObjectType IN (SELECT t.ID FROM JSON_TABLE(IDItemTypeTable, '$[*]' COLUMNS (ID INT PATH '$')) t))
+    GROUP BY si.IDItem HAVING SUM(si.Amount - si.BlockAmount) > 0),
+  n AS (
+    SELECT f.IDItem, f.IDStore, f.AmountFree FROM f
+    UNION
+    SELECT g.IDItem, NULL, NULL FROM Item g WHERE g.IDObjectType = 2100 AND g.IDItem IN (SELECT i.IDItemParent FROM f JOIN Item i ON i.IDItem = f.IDItem))
+  SELECT i.IDItem AS ID, i.IDItemParent AS IDParent, i.Code, i.Name, i.IDItem, i.IDCatalog, n.IDStore, i.Code AS ItemCode, i.Name AS ItemName,
+    i.IDUnit, i.IDObjectType AS ItemIDObjectType, COALESCE(i.IndivisibleAmount, -1) AS IndivisibleAmount, 0 AS Amount, n.AmountFree,
+    COALESCE(i.OptimalAmount, -1) AS OptimalAmount, d.Value AS PriceUnit, pl.IDCurrency, i.ImageFileName
+  FROM n JOIN Item i ON i.IDItem = n.IDItem
+  LEFT JOIN PriceListValueDetail d ON d.IDPriceListValueDetail = (
+    SELECT d2.IDPriceListValueDetail FROM PriceListValueDetail d2 JOIN PriceList p2 ON p2.IDPriceList = d2.IDPriceList
+    WHERE d2.IDItem = n.IDItem AND d2.IDPriceListValueType = 1 AND p2.IDContact IN (IDBranch, IDOwner) AND p2.IDContactRole IS NULL
+      AND p2.ValidFrom <= NOW() AND (p2.ValidTill IS NULL OR p2.ValidTill >= CURDATE())
+    ORDER BY p2.IDContact = IDBranch DESC, p2.ValidFrom DESC, d2.IDPriceListValueDetail DESC LIMIT 1)
+  LEFT JOIN PriceList pl ON pl.IDPriceList = d.IDPriceList
+  ORDER BY i.IDObjectType <> 2100, i.Code;
+END //
+
+DELIMITER ;

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Security;
+using AvalancheX;
+using VELVITO.Library.BELSADEX.Sale;
 using VELVITO.Library.BELSADEX.Store;
 using Xunit;
 using static ContactLibraryGPD.Tests.PriceSearchTests;
@@ -60,6 +62,49 @@ namespace ContactLibraryGPD.Tests
             var byCatalog = FlowItemInfoCollection.GetAsync(new[] { catalog }, int.MinValue, u.IDBranch, 300, "FI", isInStock: true).Result;
             Assert.Equal(new[] { a, b }.OrderBy(i => i), byCatalog.Where(i => i.IDParent == int.MinValue).Select(i => i.IDItem).OrderBy(i => i));
             Assert.Equal(u.IDBranch, byCatalog.IDBranch);
+        }
+    
+        private static int Group(int idItem, int idObjectType = 2100)
+        {
+            int g = NewItem("Group", 1, idObjectType);
+            Db.Scalar("UPDATE Item SET IDItemParent = @g WHERE IDItem = @idItem", new { g, idItem });
+            return g;
+        }
+
+        [Fact]
+        public void FreeItemsKeepAmountAndSelectionInStep()
+        {
+            var u = Db.SignInNew();
+            int x = NewItem("X"), y = NewItem("Y", 1, 2020), z = NewItem("Z");
+            int g = Group(x);
+            Db.Scalar("UPDATE Item SET IndivisibleAmount = 4, ImageFileName = 'x.png' WHERE IDItem = @x", new { x });
+            Stock(u.IDBranch, x, 10, 2);
+            Stock(u.IDBranch, y, 2);
+            Stock(u.IDBranch, z, 1, 1);
+            NewPrice(u.IDBranch, x, 1, 250m);
+            ApplicationContext.ConfigurationManager.SetValue("ArticleImageUrl", "http://img/");
+
+            var list = FlowItemFreeInfoCollection.GetAsync(1, new[] { 2001, 2020, 2100 }, int.MinValue, DateTime.MinValue).Result;
+            Assert.Equal(new[] { g, x, y }.OrderBy(i => i), list.Select(i => i.IDItem).OrderBy(i => i));
+            var ix = list.GetItem(x);
+            var group = list.GetItem(g);
+            Assert.Equal((8m, 250m, 4m, "http://img/x.png", g), (ix.AmountFree, ix.PriceUnit, ix.OptimalAmount, ix.ImageUrl, ix.IDParent));
+            Assert.Equal(new[] { ix }, group.ChildItems);
+            Assert.True(group.IsGroupItem);
+            Assert.False(group.IsSelectable);
+            Assert.Throws<System.Security.SecurityException>(() => group.Amount = 1);
+            Assert.True(list.GetItem(y).IsSelectable);
+
+            ix.Amount = 8;
+            Assert.True(ix.IsSelected);
+            Assert.True(ix.IsValid);
+            ix.Amount = 0;
+            Assert.False(ix.IsSelected);
+            ix.IsSelected = true;
+            Assert.Equal(1m, ix.Amount);
+            Assert.Equal("The amount must be a multiple of 4.00.", ix.BrokenRulesCollection.Single().Description.Replace(",", "."));
+            ix.Amount = -4;
+            Assert.False(ix.IsValid);
         }
     }
 }
