@@ -91,7 +91,8 @@ END //
 
 CREATE PROCEDURE pItemHierarchy_S(IN IDItem INT)
 BEGIN
-  SELECT ih.IDItem, ih.HierarchyRoleCode, ih.IDHierarchy FROM ItemHierarchy ih WHERE ih.IDItem = IDItem;
+  SELECT ih.IDItem, ih.HierarchyRoleCode, ih.IDHierarchy, h.Name AS ParentItemName
+  FROM ItemHierarchy ih LEFT JOIN Hierarchy h ON h.IDHierarchy = ih.IDHierarchy WHERE ih.IDItem = IDItem;
 END //
 
 CREATE PROCEDURE pItemHierarchy_IU(IN IDItem INT, IN HierarchyRoleCode VARCHAR(20), IN IDHierarchy INT)

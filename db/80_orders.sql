@@ -151,12 +151,6 @@ BEGIN
   WHERE IDCatalog IS NULL OR i.IDCatalog = IDCatalog;
 END//
 
-CREATE PROCEDURE pItemHierarchy_S(IN IDItem INT)
-BEGIN
-  SELECT ih.HierarchyRoleCode, ih.IDHierarchy, h.Name AS ParentItemName
-  FROM ItemHierarchy ih LEFT JOIN Hierarchy h ON h.IDHierarchy = ih.IDHierarchy WHERE ih.IDItem = IDItem;
-END//
-
 CREATE PROCEDURE pPriceListValueType_S()
 BEGIN
   SELECT t.IDPriceListValueType, t.IDPriceListValueRole FROM PriceListValueType t;

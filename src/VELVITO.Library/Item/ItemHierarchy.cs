@@ -34,6 +34,11 @@ namespace VELVITO.Library.Item
         {
             foreach (var i in this.Where(i => i.IsDirty)) i.Update();
         }
+
+        public static ItemHierarchyCollection Get(int idHierarchyType, int idItem, int idLanguage) => Get(idItem);
+
+        public static System.Threading.Tasks.Task<ItemHierarchyCollection> GetAsync(int idHierarchyType, int idItem, int idLanguage)
+            => System.Threading.Tasks.Task.Run(() => Get(idItem));
     }
 
     [Serializable]
@@ -47,6 +52,9 @@ namespace VELVITO.Library.Item
 
         private static readonly IPropertyInfo<int> IDHierarchyProperty = RegisterProperty<int>(p => p.IDHierarchy);
         public int IDHierarchy { get => ReadProperty(IDHierarchyProperty); set => SetProperty(IDHierarchyProperty, value); }
+
+        private static readonly IPropertyInfo<string> ParentItemNameProperty = RegisterProperty<string>(p => p.ParentItemName);
+        public string ParentItemName => ReadProperty(ParentItemNameProperty);
 
         private ItemHierarchy() { }
         private ItemHierarchy(SerializationInfo info, StreamingContext context) : base(info, context) { }
