@@ -109,7 +109,7 @@ CREATE TABLE Partner (
   Selected TINYINT(1) NOT NULL DEFAULT 1,
   IDState INT NOT NULL DEFAULT 0
 );
--- Links between partners (vehicle to owner 3201, operator 3202, driver 3203, ...): from one partner to another.
+-- Links between partners (vehicle to owner 3201, ...): from one partner to another.
 CREATE TABLE PartnerLink (
   IDPartnerLink INT AUTO_INCREMENT PRIMARY KEY,
   IDPartnerLinkType INT NOT NULL,
@@ -216,10 +216,10 @@ CREATE TABLE PartnerText (
   IDContact INT NOT NULL, IDTextType INT NOT NULL, Text TEXT NULL,
   PRIMARY KEY (IDContact, IDTextType)
 );
--- Objects waiting to be sent to B2B partners, by queue code (PARTNERLINK: IDObject is an IDPartnerLink).
-CREATE TABLE B2BQueue (
-  IDB2BQueue INT AUTO_INCREMENT PRIMARY KEY,
-  QueueCode VARCHAR(50) NOT NULL, IDObject INT NOT NULL, CreateTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+-- Owner, operator and driver (partners) of a vehicle partner.
+CREATE TABLE PartnerVehicleLink (
+  IDPartner INT PRIMARY KEY,
+  IDPartnerOwner INT NULL, IDPartnerOperator INT NULL, IDPartnerDriver INT NULL
 );
 -- Business conditions of a partner role.
 CREATE TABLE PartnerBizCond (

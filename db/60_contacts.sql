@@ -148,21 +148,19 @@ BEGIN
   END IF;
 END //
 
--- Owner (3201), operator (3202) and driver (3203) of a vehicle partner: its links of these types (one row even when none is set).
+-- Owner, operator and driver of a vehicle partner (one row even when none is set).
 CREATE PROCEDURE pPartnerVehicleLink_S(IN IDPartner INT)
 BEGIN
   SELECT p.IDPartner,
-    lo.IDPartnerTo AS IDPartnerOwner, po.IDContact AS IDContactOwner, co.IDObjectType AS IDContactTypeOwner, co.Name AS OwnerName,
-    lp.IDPartnerTo AS IDPartnerOperator, pp.IDContact AS IDContactOperator, cp.IDObjectType AS IDContactTypeOperator, cp.Name AS OperatorName,
-    ld.IDPartnerTo AS IDPartnerDriver, pd.IDContact AS IDContactDriver, cd.IDObjectType AS IDContactTypeDriver, cd.Name AS DriverName,
+    l.IDPartnerOwner, po.IDContact AS IDContactOwner, co.IDObjectType AS IDContactTypeOwner, co.Name AS OwnerName,
+    l.IDPartnerOperator, pp.IDContact AS IDContactOperator, cp.IDObjectType AS IDContactTypeOperator, cp.Name AS OperatorName,
+    l.IDPartnerDriver, pd.IDContact AS IDContactDriver, cd.IDObjectType AS IDContactTypeDriver, cd.Name AS DriverName,
     d.FirstName AS DriverFirstName, d.LastName AS DriverLastName, ph.Value AS DriverPhone, em.Value AS DriverEmail, od.Version AS DriverVersion
   FROM Partner p
-  LEFT JOIN PartnerLink lo ON lo.IDPartnerFrom = p.IDPartner AND lo.IDPartnerLinkType = 3201
-  LEFT JOIN Partner po ON po.IDPartner = lo.IDPartnerTo LEFT JOIN Contact co ON co.IDContact = po.IDContact
-  LEFT JOIN PartnerLink lp ON lp.IDPartnerFrom = p.IDPartner AND lp.IDPartnerLinkType = 3202
-  LEFT JOIN Partner pp ON pp.IDPartner = lp.IDPartnerTo LEFT JOIN Contact cp ON cp.IDContact = pp.IDContact
-  LEFT JOIN PartnerLink ld ON ld.IDPartnerFrom = p.IDPartner AND ld.IDPartnerLinkType = 3203
-  LEFT JOIN Partner pd ON pd.IDPartner = ld.IDPartnerTo LEFT JOIN Contact cd ON cd.IDContact = pd.IDContact
+  LEFT JOIN PartnerVehicleLink l ON l.IDPartner = p.IDPartner
+  LEFT JOIN Partner po ON po.IDPartner = l.IDPartnerOwner LEFT JOIN Contact co ON co.IDContact = po.IDContact
+  LEFT JOIN Partner pp ON pp.IDPartner = l.IDPartnerOperator LEFT JOIN Contact cp ON cp.IDContact = pp.IDContact
+  LEFT JOIN Partner pd ON pd.IDPartner = l.IDPartnerDriver LEFT JOIN Contact cd ON cd.IDContact = pd.IDContact
   LEFT JOIN Object od ON od.IDObject = pd.IDContact
   LEFT JOIN ContactPerson d ON d.IDContact = pd.IDContact
   LEFT JOIN ContactPhone ph ON ph.IDContact = pd.IDContact AND ph.IDContactPhoneType = 2
@@ -170,32 +168,19 @@ BEGIN
   WHERE p.IDPartner = IDPartner;
 END //
 
--- The vehicle partner's link of one type: removed when IDPartnerTo is not set, else pointed at it.
-CREATE PROCEDURE pPartnerVehicleLinkType_IUD(IN IDPartner INT, IN IDPartnerLinkType INT, IN IDPartnerTo INT)
-BEGIN
-  IF IDPartnerTo IS NULL THEN
-    DELETE FROM PartnerLink WHERE PartnerLink.IDPartnerFrom = IDPartner AND PartnerLink.IDPartnerLinkType = IDPartnerLinkType;
-  ELSEIF EXISTS (SELECT 1 FROM PartnerLink l WHERE l.IDPartnerFrom = IDPartner AND l.IDPartnerLinkType = IDPartnerLinkType) THEN
-    UPDATE PartnerLink l SET l.IDPartnerTo = IDPartnerTo WHERE l.IDPartnerFrom = IDPartner AND l.IDPartnerLinkType = IDPartnerLinkType;
-  ELSE
-    INSERT INTO PartnerLink (IDPartnerLinkType, IDPartnerFrom, IDPartnerTo) VALUES (IDPartnerLinkType, IDPartner, IDPartnerTo);
-  END IF;
-END //
-
+-- Saves the link (removed when no one is set) and the vehicle's owner and driver contacts that reports and labels read.
 CREATE PROCEDURE pPartnerVehicleLink_IUD(IN IDPartner INT, IN IDPartnerOwner INT, IN IDPartnerOperator INT, IN IDPartnerDriver INT)
 BEGIN
-  CALL pPartnerVehicleLinkType_IUD(IDPartner, 3201, IDPartnerOwner);
-  CALL pPartnerVehicleLinkType_IUD(IDPartner, 3202, IDPartnerOperator);
-  CALL pPartnerVehicleLinkType_IUD(IDPartner, 3203, IDPartnerDriver);
-END //
-
--- Queues the partner's links of the given types for B2B.
-CREATE PROCEDURE pPartnerLink_B2BQueue_I(IN IDPartnerLinkTypeTable TEXT, IN IDPartnerFrom INT)
-BEGIN
-  INSERT INTO B2BQueue (QueueCode, IDObject)
-  SELECT 'PARTNERLINK', l.IDPartnerLink
-  FROM PartnerLink l JOIN JSON_TABLE(IDPartnerLinkTypeTable, '$[*]' COLUMNS (ID INT PATH '$')) j ON j.ID = l.IDPartnerLinkType
-  WHERE l.IDPartnerFrom = IDPartnerFrom;
+  IF IDPartnerOwner IS NULL AND IDPartnerOperator IS NULL AND IDPartnerDriver IS NULL THEN
+    DELETE FROM PartnerVehicleLink WHERE PartnerVehicleLink.IDPartner = IDPartner;
+  ELSE
+    REPLACE INTO PartnerVehicleLink (IDPartner, IDPartnerOwner, IDPartnerOperator, IDPartnerDriver)
+    VALUES (IDPartner, IDPartnerOwner, IDPartnerOperator, IDPartnerDriver);
+  END IF;
+  UPDATE ContactVehicle v JOIN Partner p ON p.IDContact = v.IDContact
+  SET v.IDContactOwner = (SELECT o.IDContact FROM Partner o WHERE o.IDPartner = IDPartnerOwner),
+      v.IDContactDriver = (SELECT d.IDContact FROM Partner d WHERE d.IDPartner = IDPartnerDriver)
+  WHERE p.IDPartner = IDPartner;
 END //
 
 -- Vehicles of the list, with their vehicle partner, note, stored tyres at the branch and last order at the owner.
@@ -231,9 +216,8 @@ BEGIN
     c.Name AS ContactName, ph.Value AS ContactPhone, em.Value AS ContactEmail, v.BrandName, v.ModelSerieName, v.ModelName
   FROM ContactVehicle v
   LEFT JOIN Partner p ON p.IDContact = v.IDContact AND p.IDObjectType = 3200 AND p.IDOwner = IDOwner
-  LEFT JOIN PartnerLink ld ON ld.IDPartnerFrom = p.IDPartner AND ld.IDPartnerLinkType = 3203
-  LEFT JOIN PartnerLink lo ON lo.IDPartnerFrom = p.IDPartner AND lo.IDPartnerLinkType = 3201
-  LEFT JOIN Partner pc ON pc.IDPartner = COALESCE(ld.IDPartnerTo, lo.IDPartnerTo)
+  LEFT JOIN PartnerVehicleLink l ON l.IDPartner = p.IDPartner
+  LEFT JOIN Partner pc ON pc.IDPartner = COALESCE(l.IDPartnerDriver, l.IDPartnerOwner)
   LEFT JOIN Contact c ON c.IDContact = pc.IDContact
   LEFT JOIN ContactPhone ph ON ph.IDContact = c.IDContact AND ph.IDContactPhoneType = 2
   LEFT JOIN ContactAddressNet em ON em.IDContact = c.IDContact AND em.IDContactAddressNetType = 1

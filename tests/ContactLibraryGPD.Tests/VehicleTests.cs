@@ -43,12 +43,13 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal((spz, 1000, "winter tyres", 1000), (got.SPZ, got.KMState, got.Note, got.KMStateOriginal));
             Assert.Equal(u.IDOwner, Count("SELECT IDOwner FROM Partner WHERE IDPartner = @p", new { p = VehiclePartner(v.IDContact) }));
             Assert.Equal("Novak Jan", got.PartnerVehicleLink.OwnerName);
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM B2BQueue q JOIN PartnerLink l ON l.IDPartnerLink = q.IDObject WHERE l.IDPartnerFrom = @p AND l.IDPartnerLinkType = 3201", new { p = VehiclePartner(v.IDContact) }));
 
+            int link = Db.Exec("INSERT INTO PartnerLink (IDPartnerLinkType, IDPartnerFrom, IDPartnerTo) VALUES (3201, @p, 1)", new { p = VehiclePartner(v.IDContact) });
             got.Note = "summer tyres";
             got.KMState = 1500;
             got = (PartnerVehicleEdit)got.Save();
             Assert.True(got.KMStateUpdated);
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM PartnerLinkB2BQueue WHERE IDPartnerLink = @link", new { link }));
             got = PartnerVehicleEdit.Get(v.IDContact);
             Assert.Equal(("summer tyres", 1500), (got.Note, got.KMState));
         }
@@ -96,6 +97,7 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal("Novak Jan, +420 123 456 789", l.DriverDesc);
             Assert.Equal(3010, Count("SELECT IDObjectType FROM Partner WHERE IDPartner = @p", new { p = l.IDPartnerDriver }));
             Assert.Equal(1, Count("SELECT COUNT(*) FROM PartnerBizCond WHERE IDPartner = @p", new { p = l.IDPartnerDriver }));
+            Assert.Equal(l.IDContactDriver, Count("SELECT IDContactOwner FROM ContactVehicle WHERE IDContact = @c", new { c = v.IDContact }));
 
             // With an owner: a new driver is a plain partner (3100) and the owner stays.
             int company = Db.NewContact(1100, "Fleet Ltd", u.IDOwner);
@@ -107,6 +109,7 @@ namespace ContactLibraryGPD.Tests
             l = PartnerVehicleLink.Get(VehiclePartner(v.IDContact));
             Assert.Equal((owner, "Fleet Ltd", "Dvorak Jan, +420 123 456 789, d@example.com"), (l.IDPartnerOwner, l.OwnerName, l.DriverDesc));
             Assert.Equal(3100, Count("SELECT IDObjectType FROM Partner WHERE IDPartner = @p", new { p = l.IDPartnerDriver }));
+            Assert.Equal(company, Count("SELECT IDContactOwner FROM ContactVehicle WHERE IDContact = @c", new { c = v.IDContact }));
         }
 
         [Fact]
