@@ -30,10 +30,16 @@ namespace ContactLibraryGPD.Tests
             return id;
         }
 
-        private static int NewVehicle(int owner, string spz, string stk = null, int? vehicleOwner = null, int? driver = null, int? branch = null)
+        private static int NewPartner(int contact, int type, int owner) => Db.Exec("INSERT INTO Partner (IDContact, IDObjectType, IDOwner) VALUES (@contact, @type, @owner)", new { contact, type, owner });
+
+        /// <summary>A vehicle; with an owner or driver, also its vehicle partner (3200) and their PartnerVehicleLink.</summary>
+        private static int NewVehicle(int owner, string spz, string stk = null, int vehicleOwner = 0, int driver = 0, int? branch = null)
         {
             int id = Db.NewContact(1200, spz, owner, branch);
-            Db.Scalar("INSERT INTO ContactVehicle (IDContact, SPZ, STKDate, BrandName, ModelSerieName, IDContactOwner, IDContactDriver) VALUES (@id, @spz, @stk, 'Skoda', 'Octavia', @vehicleOwner, @driver)", new { id, spz, stk, vehicleOwner, driver });
+            Db.Scalar("INSERT INTO ContactVehicle (IDContact, SPZ, STKDate, BrandName, ModelSerieName) VALUES (@id, @spz, @stk, 'Skoda', 'Octavia')", new { id, spz, stk });
+            if (vehicleOwner != 0)
+                Db.Scalar("INSERT INTO PartnerVehicleLink (IDPartner, IDPartnerOwner, IDPartnerDriver) VALUES (@v, @o, @d)",
+                    new { v = NewPartner(id, 3200, owner), o = NewPartner(vehicleOwner, 3010, owner), d = NewPartner(driver, 3100, owner) });
             return id;
         }
 
@@ -146,6 +152,7 @@ namespace ContactLibraryGPD.Tests
             int elsewhere = NewDoc(other.IDOwner, other.IDBranch, "H-3", vehicle);
             Db.Scalar("INSERT INTO DocText (IDDoc, IDTextType, Text) VALUES (@doc, 10010, 'Note'), (@doc, 10020, 'Inside')", new { doc });
             int item = NewItem("I" + Uid());
+            Db.Scalar("INSERT IGNORE INTO Unit VALUES (1, 'pcs'); UPDATE Item SET IDUnit = 1 WHERE IDItem = @item", new { item });
             int f1 = NewFlow(doc, item, 1, 4), f2 = NewFlow(newer, item, 1, 2);
             NewFlow(elsewhere, item, 1, 1);
             int voisFlow = new Random().Next(1, int.MaxValue);
@@ -155,6 +162,7 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal(new[] { f2, f1 }, list.Select(r => r.IDFlow));
             var row = list[1];
             Assert.Equal(("H-1", "Note", "Inside", 1000, 4m, 100m, 121m, u.IDBranch), (row.DocNumber, row.DocNote, row.DocNoteInternal, row.DocKMState, row.Amount, row.PriceTotalExclVAT, row.PriceTotalInclVAT, row.IDBranch));
+            Assert.Equal((item, "pcs", new DateTime(2026, 1, 10)), (row.IDItem, row.UnitCode, row.DocDate));
             Assert.Equal(3, PartnerVehicleFlowItemInfoCollection.Get(vehicle, spz, skipOwner: true).Count);
             Assert.Single(await PartnerVehicleFlowItemInfoCollection.GetAsync(vehicle, spz, other.IDOwner));
             Assert.Empty(PartnerVehicleFlowItemInfoCollection.New(vehicle));
