@@ -42,6 +42,10 @@ BEGIN
       d.XmlData = COALESCE(XmlData, d.XmlData), d.PreliminaryRepairPrice = PreliminaryRepairPrice WHERE d.IDDoc = IDDoc;
     UPDATE Object o SET o.Version = o.Version + 1, o.IDUserUpdate = IDUser, o.UpdateTime = NOW() WHERE o.IDObject = IDDoc;
   END IF;
+  -- The odometer of the order's vehicle data is the document's KM state.
+  IF ExtractValue(XmlData, '/Data/VehicleData/@KM') <> '' THEN
+    UPDATE Doc d SET d.KMState = ExtractValue(XmlData, '/Data/VehicleData/@KM') WHERE d.IDDoc = IDDoc;
+  END IF;
   INSERT INTO ObjectFlag (IDObject, Flag) VALUES (IDDoc, COALESCE(Flag, 0)) ON DUPLICATE KEY UPDATE Flag = COALESCE(Flag, 0);
 END//
 

@@ -100,6 +100,7 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal(52000, loaded.KMState);
             Assert.NotEqual(0, loaded.Flag & 1048576);
             Assert.Equal(52000, Convert.ToInt32(Db.Scalar("SELECT KMState FROM ContactVehicle WHERE IDContact = @vehicle", new { vehicle })));
+            Assert.Equal(52000, Convert.ToInt32(Db.Scalar("SELECT KMState FROM Doc WHERE IDDoc = @id", new { id = order.IDDoc })));
             loaded.SetKMUpdated(false);
             Assert.Equal(0, loaded.Flag & 1048576);
 
