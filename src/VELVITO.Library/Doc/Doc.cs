@@ -98,7 +98,7 @@ namespace VELVITO.Library.Doc
         }
 
         public bool IsClosed => IDState == 1;
-        public bool IsDocDeleted => IDState == 2;
+        public bool IsDocDeleted => IDState < 0;
         public bool IsCurrentOwnerBranch => IDOwnerBranch == ApplicationContext.User.Identity.IDBranch;
 
         protected Doc() { }
