@@ -65,6 +65,7 @@ END//
 CREATE PROCEDURE pDoc_Close(IN IDDoc INT, IN IDUser INT, IN Flag INT)
 BEGIN
   UPDATE Object o SET o.IDState = 1, o.Version = o.Version + 1, o.IDUserUpdate = IDUser, o.UpdateTime = NOW() WHERE o.IDObject = IDDoc;
+  UPDATE Object o JOIN Flow f ON f.IDFlow = o.IDObject SET o.IDState = 1 WHERE f.IDDoc = IDDoc AND o.IDState = 0;
   UPDATE WorkPlan w SET w.IDState = 1 WHERE w.IDDoc = IDDoc AND w.IDState = 0;
   IF Flag IS NOT NULL THEN
     INSERT INTO ObjectFlag (IDObject, Flag) VALUES (IDDoc, Flag) ON DUPLICATE KEY UPDATE Flag = Flag;
@@ -121,23 +122,23 @@ END//
 
 CREATE PROCEDURE pFlow_S(IN IDDoc INT)
 BEGIN
-  SELECT f.IDFlow, f.RowNumber, f.IDItem, f.IDStore, f.Amount, f.PriceUnit, f.BuyPrice AS StorePrice, f.FlowNote,
+  SELECT f.IDFlow, f.RowNumber, f.IDItem, f.IDStore, f.Amount, f.BuyPrice AS StorePrice, f.FlowNote,
          i.Code AS ItemCode, i.Name AS ItemName, CONCAT(i.Code, ' ', i.Name) AS ItemDescription,
          i.IDObjectType AS ItemIDObjectType, i.CategoryPropCode
   FROM Flow f JOIN Item i ON i.IDItem = f.IDItem WHERE f.IDDoc = IDDoc ORDER BY f.RowNumber;
 END//
 
 CREATE PROCEDURE pFlow_IU(INOUT IDFlow INT, IN IDDoc INT, IN RowNumber INT, IN IDItem INT, IN IDStore INT, IN Amount DECIMAL(19,4),
-  IN PriceUnit DECIMAL(19,4), IN StorePrice DECIMAL(19,4), IN FlowNote VARCHAR(500))
+  IN StorePrice DECIMAL(19,4), IN FlowNote VARCHAR(500))
 BEGIN
   IF IDFlow IS NULL THEN
     INSERT INTO Object (IDObjectType) VALUES (9000);
     SET IDFlow = LAST_INSERT_ID();
-    INSERT INTO Flow (IDFlow, IDDoc, RowNumber, IDItem, IDStore, Amount, PriceUnit, PriceTotalExclVAT, BuyPrice, FlowNote)
-    VALUES (IDFlow, IDDoc, RowNumber, IDItem, IDStore, COALESCE(Amount, 0), PriceUnit, PriceUnit * Amount, StorePrice, FlowNote);
+    INSERT INTO Flow (IDFlow, IDDoc, RowNumber, IDItem, IDStore, Amount, BuyPrice, FlowNote)
+    VALUES (IDFlow, IDDoc, RowNumber, IDItem, IDStore, COALESCE(Amount, 0), StorePrice, FlowNote);
   ELSE
-    UPDATE Flow f SET f.RowNumber = RowNumber, f.Amount = COALESCE(Amount, 0), f.PriceUnit = PriceUnit,
-      f.PriceTotalExclVAT = PriceUnit * Amount, f.BuyPrice = StorePrice, f.FlowNote = FlowNote WHERE f.IDFlow = IDFlow;
+    UPDATE Flow f SET f.RowNumber = RowNumber, f.Amount = COALESCE(Amount, 0), f.BuyPrice = StorePrice, f.FlowNote = FlowNote
+    WHERE f.IDFlow = IDFlow;
   END IF;
 END//
 

@@ -253,6 +253,11 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal(new[] { (false, m1), (false, m2), (true, m2) }.OrderBy(x => x).ToArray(), stored);
             var selected = ((VELVITO.Library.Contact.WorkSourceDial)order.GetOrderOutFlowWorkSourceParams(flow)["WorkSourceList"]).Where(w => w.IsSelected).Select(w => w.ID);
             Assert.Equal(new[] { m2 }, selected);
+
+            // Deleting the order deletes its lines' mechanics first.
+            order.Delete();
+            order.Save();
+            Assert.Equal(0, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM FlowWorkSource WHERE IDFlow = @id", new { id = flow.ID })));
         }
 
         [Fact]

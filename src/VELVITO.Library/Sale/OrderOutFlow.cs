@@ -126,14 +126,16 @@ namespace VELVITO.Library.Sale
             set { base.IsReadOnly = value; foreach (var f in this) f.IsReadOnly = value; }
         }
 
-        /// <summary>A new line of the item, numbered after the order's last row; the order prices it.</summary>
+        /// <summary>A new line of the item, numbered after the order's last row; the order prices the added line.</summary>
         public OrderOutFlow AddNew(int idItem, int idStore)
         {
             if (IsReadOnly) throw new InvalidOperationException();
             var order = (OrderOut)Parent;
             var f = OrderOutFlow.New(idItem, idStore, order.GetNewRowNumber());
             Add(f);
-            order.OnFlowAdded(this);
+            var added = new OrderOutFlowCollection();
+            added.Items.Add(f);
+            order.OnFlowAdded(added);
             return f;
         }
 
