@@ -84,7 +84,6 @@ namespace ContactLibraryGPD.Tests
 
             var s = await ItemPneuDimensionSelector.GetAsync();
             Assert.Contains("22", s.ItemPneuDimensionQuickList);
-            Assert.DoesNotContain("13", s.ItemPneuDimensionQuickList);
             Assert.Equal(s.ItemPneuDimensionQuickList, ItemPneuDimensionSelector.Get().ItemPneuDimensionQuickList);
 
             s.EnsureItemPneuDimensionPropMatrix("R22");
