@@ -1,0 +1,192 @@
+-- Price lists and price search (VELVITO.Library.PriceList), the items' VOIS codes.
+-- Price value types with their role (100 partner, 200 sale, 300 purchase, 400 minimum) and tax types ("10": incl. VAT).
+CREATE TABLE PriceListValueType (
+  IDPriceListValueType INT PRIMARY KEY,
+  Code VARCHAR(50) NULL, Name VARCHAR(200) NULL,
+  IDPriceListValueRole INT NOT NULL,
+  IDTaxTypeTable VARCHAR(100) NULL
+);
+-- A price list of a scope contact (owner or branch); with a contact role it holds only for that contact (partner, supplier).
+CREATE TABLE PriceList (
+  IDPriceList INT AUTO_INCREMENT PRIMARY KEY,
+  IDPriceListType INT NOT NULL DEFAULT 1,
+  IDContact INT NOT NULL,
+  IDPriceListItemType INT NOT NULL DEFAULT 10,
+  IDPriceListZone INT NOT NULL DEFAULT 10,
+  IDCurrency INT NOT NULL DEFAULT 1,
+  IDPriceListContactRole INT NULL, IDContactRole INT NULL,
+  ValidFrom DATE NOT NULL, ValidTill DATE NULL
+);
+CREATE TABLE PriceListValueDetail (
+  IDPriceListValueDetail INT AUTO_INCREMENT PRIMARY KEY,
+  IDPriceList INT NOT NULL, IDItem INT NOT NULL, IDUnit INT NULL,
+  IDPriceListValueType INT NOT NULL,
+  Value DECIMAL(19,4) NOT NULL, ListPrice DECIMAL(19,4) NULL, Reward DECIMAL(19,4) NULL
+);
+CREATE TABLE Currency (IDCurrency INT PRIMARY KEY, Code VARCHAR(10) NOT NULL, Name VARCHAR(100) NULL, RoundValue DECIMAL(9,4) NULL);
+INSERT INTO Currency (IDCurrency, Code, Name, RoundValue) VALUES (1, 'CZK', 'Czech koruna', 1), (2, 'EUR', 'Euro', 0.01);
+INSERT INTO Dial (Code, TypeName) VALUES ('PriceRoundValueX', 'VELVITO.Library.Common.PriceRoundDial');
+-- Codes of items and contacts in VOIS.
+CREATE TABLE ItemVOIS (IDItem INT PRIMARY KEY, VOISIDItem VARCHAR(50) NOT NULL);
+CREATE TABLE ContactVOIS (IDContact INT PRIMARY KEY, VOISIDContact VARCHAR(50) NOT NULL);
+
+INSERT INTO PriceListValueType (IDPriceListValueType, Code, Name, IDPriceListValueRole, IDTaxTypeTable) VALUES
+  (1, 'LIST', 'List price', 200, '10'), (2, 'PURCHASE', 'Purchase price', 300, NULL),
+  (3, 'PARTNER', 'Partner price', 100, NULL), (4, 'MIN', 'Minimum price', 400, NULL), (6960, 'SERVICENC', 'Service net cost', 500, NULL);
+
+DELIMITER //
+
+CREATE PROCEDURE pCurrencyX_S()
+BEGIN
+  SELECT c.IDCurrency AS ID, c.Code, c.Name FROM Currency c ORDER BY c.IDCurrency;
+END //
+
+CREATE PROCEDURE pPriceSearchIDItemIDUnitVOIS_S(IN IDItemTable TEXT, IN IDContact INT, OUT VOISIDContact VARCHAR(50))
+BEGIN
+  SET VOISIDContact = (SELECT v.VOISIDContact FROM ContactVOIS v WHERE v.IDContact = IDContact);
+  SELECT i.IDItem, i.IDUnit, v.VOISIDItem
+  FROM JSON_TABLE(IDItemTable, '$[*]' COLUMNS (ID INT PATH '$')) t
+  JOIN Item i ON i.IDItem = t.ID JOIN ItemVOIS v ON v.IDItem = i.IDItem;
+END //
+
+-- The scope of each contact: the contact itself (weight 1) and its owner (weight 2).
+CREATE PROCEDURE pPriceSearchScope_S(IN IDContactTable TEXT)
+BEGIN
+  SELECT t.ID AS IDContactFor, c.IDContact, 1 AS ContactWeight
+  FROM JSON_TABLE(IDContactTable, '$[*]' COLUMNS (ID INT PATH '$')) t JOIN Contact c ON c.IDContact = t.ID
+  UNION ALL
+  SELECT t.ID, c.IDOwner, 2
+  FROM JSON_TABLE(IDContactTable, '$[*]' COLUMNS (ID INT PATH '$')) t JOIN Contact c ON c.IDContact = t.ID
+  WHERE c.IDOwner <> c.IDContact;
+END //
+
+-- Prices of the items valid on the date in the scope contacts' price lists.
+CREATE PROCEDURE pPriceSearchValue_S(IN IDItemTable TEXT, IN IDContactTable TEXT, IN ValidDate DATETIME,
+  IN IDPriceListItemType INT, IN IDPriceListZone INT, IN IDCurrency INT)
+BEGIN
+  SELECT d.IDItem AS IDArticle, d.IDUnit, d.IDPriceListValueType, vt.IDPriceListValueRole, pl.IDCurrency, pl.IDPriceList,
+    pl.IDPriceListType, d.IDPriceListValueDetail, d.Value, d.ListPrice, d.Reward, pl.IDContact AS IDContactScope,
+    pl.IDPriceListContactRole, pl.IDContactRole
+  FROM PriceListValueDetail d
+  JOIN PriceList pl ON pl.IDPriceList = d.IDPriceList
+  JOIN PriceListValueType vt ON vt.IDPriceListValueType = d.IDPriceListValueType
+  WHERE d.IDItem IN (SELECT t.ID FROM JSON_TABLE(IDItemTable, '$[*]' COLUMNS (ID INT PATH '$')) t)
+    AND pl.IDContact IN (SELECT t.ID FROM JSON_TABLE(IDContactTable, '$[*]' COLUMNS (ID INT PATH '$')) t)
+    AND pl.ValidFrom <= ValidDate AND (pl.ValidTill IS NULL OR pl.ValidTill >= DATE(ValidDate))
+    AND (IDPriceListItemType IS NULL OR pl.IDPriceListItemType = IDPriceListItemType)
+    AND (IDPriceListZone IS NULL OR pl.IDPriceListZone = IDPriceListZone)
+    AND (IDCurrency IS NULL OR pl.IDCurrency = IDCurrency)
+  ORDER BY pl.ValidFrom DESC, d.IDPriceListValueDetail DESC;
+END //
+
+CREATE PROCEDURE pPriceRoundValueX_S()
+BEGIN
+  SELECT c.IDCurrency AS ID, c.Code, c.Name, c.RoundValue FROM Currency c ORDER BY c.IDCurrency;
+END //
+
+-- The item's prices in the price lists of the branch and its owner valid on the date; WithNew adds an empty
+-- list and purchase price to each general price list of the branch that has none.
+CREATE PROCEDURE pPriceListItemDetail_S(IN IDBranch INT, IN IDItem INT, IN ValidDate DATETIME, IN WithNew TINYINT)
+BEGIN
+  SELECT d.IDPriceListValueDetail, pl.IDPriceList, vt.IDPriceListValueType, d.Value, pl.IDCurrency,
+    pl.IDContactRole AS IDPositionPartner, pl.IDContact = IDBranch AS Editable, IF(pl.IDContact = IDBranch, 1, 2) AS PriorityGroup,
+    cu.Code AS ValueDescr, FIND_IN_SET('10', vt.IDTaxTypeTable) > 0 AS InclVAT, t.TaxRate AS VATRate
+  FROM PriceList pl
+  JOIN Contact b ON b.IDContact = IDBranch
+  CROSS JOIN PriceListValueType vt
+  LEFT JOIN PriceListValueDetail d ON d.IDPriceList = pl.IDPriceList AND d.IDItem = IDItem AND d.IDPriceListValueType = vt.IDPriceListValueType
+  LEFT JOIN Currency cu ON cu.IDCurrency = pl.IDCurrency
+  LEFT JOIN ItemTax t ON t.IDItem = IDItem AND t.IDTaxCategory = 1
+  WHERE pl.IDContact IN (IDBranch, b.IDOwner) AND pl.ValidFrom <= ValidDate AND (pl.ValidTill IS NULL OR pl.ValidTill >= DATE(ValidDate))
+    AND (d.IDPriceListValueDetail IS NOT NULL
+      OR (WithNew AND pl.IDContact = IDBranch AND pl.IDContactRole IS NULL AND vt.IDPriceListValueType IN (1, 2)))
+  ORDER BY PriorityGroup, pl.IDPriceList, vt.IDPriceListValueType;
+END //
+
+CREATE PROCEDURE pPriceListValueDetail_IU(INOUT IDPriceListValueDetail INT, IN IDPriceList INT, IN IDItem INT, IN IDPriceListValueType INT, IN Value DECIMAL(19,4))
+BEGIN
+  IF IDPriceListValueDetail IS NULL THEN
+    INSERT INTO PriceListValueDetail (IDPriceList, IDItem, IDUnit, IDPriceListValueType, Value)
+      SELECT IDPriceList, IDItem, i.IDUnit, IDPriceListValueType, Value FROM Item i WHERE i.IDItem = IDItem;
+    SET IDPriceListValueDetail = LAST_INSERT_ID();
+  ELSE
+    UPDATE PriceListValueDetail d SET d.Value = Value WHERE d.IDPriceListValueDetail = IDPriceListValueDetail;
+  END IF;
+END //
+
+DELIMITER ;
+
+-- Stock and links of items (FlowItemInfo, FlowItemFreeInfo): base units in a unit, linked items, stock of stores, supplier stock.
+CREATE TABLE ItemUnit (IDItem INT NOT NULL, IDUnit INT NOT NULL, Ratio DECIMAL(19,6) NOT NULL, PRIMARY KEY (IDItem, IDUnit));
+CREATE TABLE ItemLink (
+  IDItemLink INT AUTO_INCREMENT PRIMARY KEY,
+  IDItem INT NOT NULL, IDItemLinked INT NOT NULL, IDFlowAmountLinkType INT NOT NULL
+);
+CREATE TABLE StoreItem (
+  IDStore INT NOT NULL, IDBranch INT NOT NULL, StoreCode VARCHAR(10) NULL, IDStoreRole INT NULL,
+  IDItem INT NOT NULL, Amount DECIMAL(19,4) NOT NULL DEFAULT 0, BlockAmount DECIMAL(19,4) NOT NULL DEFAULT 0,
+  PRIMARY KEY (IDStore, IDItem)
+);
+CREATE TABLE ItemSupplier (
+  IDItem INT NOT NULL, IDSupplier INT NOT NULL, Amount DECIMAL(19,4) NULL, Descr VARCHAR(200) NULL,
+  PRIMARY KEY (IDItem, IDSupplier)
+);
+
+DELIMITER //
+
+CREATE PROCEDURE pItemUnitRatio_S(IN IDItem INT, IN IDUnitFrom INT, IN IDUnitTo INT, OUT Ratio DECIMAL(19,6))
+BEGIN
+  SET Ratio = COALESCE((SELECT u.Ratio FROM ItemUnit u WHERE u.IDItem = IDItem AND u.IDUnit = IDUnitFrom), 1)
+    / COALESCE((SELECT u.Ratio FROM ItemUnit u WHERE u.IDItem = IDItem AND u.IDUnit = IDUnitTo), 1);
+END //
+
+-- Items (by ids, or by catalogs, code prefix, supplier and item types) with their linked items below them: stock of the
+-- branch (of all branches with IsFreeAll; of one store with IDStore), of the stores DE, JI and PH, supplier stock and the
+-- branch's list price (incl. VAT). IsInStock keeps the items with free stock.
+CREATE PROCEDURE pFlowItemInfo_BELSADEX_S(IN IDLanguage INT, IN IsInStock TINYINT, IN IsFreeAll TINYINT, IN SupplierStore TINYINT,
+  IN SadaAllow TINYINT, IN IDUnitRole INT, IN IDBranch INT, IN IDStore INT, IN IDTaxRule INT, IN VATDate DATETIME,
+  IN IDItemTable TEXT, IN IDCatalogTable TEXT, IN Code VARCHAR(100), IN IDSupplier INT, IN IDItemTypeTable TEXT)
+BEGIN
+  DECLARE vOwner INT DEFAULT (SELECT c.IDOwner FROM Contact c WHERE c.IDContact = IDBranch);
+  WITH s AS (
+    SELECT si.IDItem, SUM(si.Amount) AS StoreAmount, SUM(si.BlockAmount) AS BlockAmount FROM StoreItem si
+    WHERE (IsFreeAll OR si.IDBranch = IDBranch) AND (IDStore IS NULL OR si.IDStore = IDStore) GROUP BY si.IDItem),
+  r AS (
+    SELECT i.IDItem AS ID, NULL AS IDParent, i.IDItem, NULL AS IDFlowAmountLinkType FROM Item i LEFT JOIN s ON s.IDItem = i.IDItem
+    WHERE (IF(IDItemTable IS NOT NULL, i.IDItem IN (SELECT t.ID FROM JSON_TABLE(IDItemTable, '$[*]' COLUMNS (ID INT PATH '$')) t),
+        i.IDCatalog IN (SELECT t.ID FROM JSON_TABLE(IDCatalogTable, '$[*]' COLUMNS (ID INT PATH '$')) t)
+        AND (Code IS NULL OR Code = '' OR i.Code LIKE CONCAT(Code, '%'))
+        AND (IDItemTypeTable IS NULL OR i.IDObjectType IN (SELECT t.ID FROM JSON_TABLE(IDItemTypeTable, '$[*]' COLUMNS (ID INT PATH '$')) t))
+        AND (IDSupplier IS NULL OR EXISTS (SELECT 1 FROM ItemSupplier x WHERE x.IDItem = i.IDItem AND x.IDSupplier = IDSupplier))))
+      AND (NOT IsInStock OR s.StoreAmount - s.BlockAmount > 0)),
+  n AS (
+    SELECT ID, IDParent, IDItem, IDFlowAmountLinkType FROM r
+    UNION ALL
+    SELECT -l.IDItemLink, r.IDItem, l.IDItemLinked, l.IDFlowAmountLinkType FROM r JOIN ItemLink l ON l.IDItem = r.IDItem)
+  SELECT n.ID, n.IDParent, n.IDItem, n.IDFlowAmountLinkType, i.IDCatalog, i.Code, i.Name, i.Code AS ItemCode, i.Name AS ItemName,
+    i.IDUnit, i.IndivisibleAmount, i.IDObjectType AS ItemIDObjectType, s.StoreAmount, s.BlockAmount, s.StoreAmount - s.BlockAmount AS FreeAmount,
+    (SELECT SUM(x.Amount) FROM StoreItem x WHERE x.IDItem = n.IDItem AND x.StoreCode = 'DE') AS AmountDE,
+    (SELECT SUM(x.Amount) FROM StoreItem x WHERE x.IDItem = n.IDItem AND x.StoreCode = 'JI') AS AmountJI,
+    (SELECT SUM(x.Amount) FROM StoreItem x WHERE x.IDItem = n.IDItem AND x.StoreCode = 'PH') AS AmountPH,
+    tx.TaxRate AS TaxVATRate, ROUND(d.Value / (1 + COALESCE(tx.TaxRate, 0)), 2) AS PriceUnitExclVAT, d.Value AS PriceUnitInclVAT,
+    pl.IDCurrency, pl.IDPriceList, pl.IDPriceListType, d.IDPriceListValueDetail, d.Reward, h.Name AS ItemProducer,
+    sup.IDSupplier, sc.Name AS SupplierName, sup.Amount AS SupplierStoreAmount, sup.Descr AS SupplierStoreDescr
+  FROM n
+  JOIN Item i ON i.IDItem = n.IDItem
+  LEFT JOIN s ON s.IDItem = n.IDItem
+  LEFT JOIN ItemTax tx ON tx.IDItem = n.IDItem AND tx.IDTaxCategory = 1
+  LEFT JOIN PriceListValueDetail d ON d.IDPriceListValueDetail = (
+    SELECT d2.IDPriceListValueDetail FROM PriceListValueDetail d2 JOIN PriceList p2 ON p2.IDPriceList = d2.IDPriceList
+    WHERE d2.IDItem = n.IDItem AND d2.IDPriceListValueType = 1 AND p2.IDContact IN (IDBranch, vOwner) AND p2.IDContactRole IS NULL
+      AND p2.ValidFrom <= NOW() AND (p2.ValidTill IS NULL OR p2.ValidTill >= CURDATE())
+    ORDER BY p2.IDContact = IDBranch DESC, p2.ValidFrom DESC, d2.IDPriceListValueDetail DESC LIMIT 1)
+  LEFT JOIN PriceList pl ON pl.IDPriceList = d.IDPriceList
+  LEFT JOIN ItemHierarchy ih ON ih.IDItem = n.IDItem AND ih.HierarchyRoleCode = 'PRODUCER'
+  LEFT JOIN Hierarchy h ON h.IDHierarchy = ih.IDHierarchy
+  LEFT JOIN ItemSupplier sup ON (SupplierStore OR IDSupplier IS NOT NULL) AND sup.IDItem = n.IDItem AND sup.IDSupplier = (
+    SELECT x.IDSupplier FROM ItemSupplier x WHERE x.IDItem = n.IDItem AND (IDSupplier IS NULL OR x.IDSupplier = IDSupplier) ORDER BY x.Amount DESC LIMIT 1)
+  LEFT JOIN Contact sc ON sc.IDContact = sup.IDSupplier
+  ORDER BY n.IDParent IS NOT NULL, i.Code, n.ID;
+END //
+
+DELIMITER ;
