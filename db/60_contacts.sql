@@ -168,7 +168,7 @@ BEGIN
   WHERE p.IDPartner = IDPartner;
 END //
 
--- Saves the link; with no owner, operator and driver it is removed.
+-- Saves the link (removed when no one is set) and the vehicle's owner and driver contacts that reports and labels read.
 CREATE PROCEDURE pPartnerVehicleLink_IUD(IN IDPartner INT, IN IDPartnerOwner INT, IN IDPartnerOperator INT, IN IDPartnerDriver INT)
 BEGIN
   IF IDPartnerOwner IS NULL AND IDPartnerOperator IS NULL AND IDPartnerDriver IS NULL THEN
@@ -177,6 +177,10 @@ BEGIN
     REPLACE INTO PartnerVehicleLink (IDPartner, IDPartnerOwner, IDPartnerOperator, IDPartnerDriver)
     VALUES (IDPartner, IDPartnerOwner, IDPartnerOperator, IDPartnerDriver);
   END IF;
+  UPDATE ContactVehicle v JOIN Partner p ON p.IDContact = v.IDContact
+  SET v.IDContactOwner = (SELECT o.IDContact FROM Partner o WHERE o.IDPartner = IDPartnerOwner),
+      v.IDContactDriver = (SELECT d.IDContact FROM Partner d WHERE d.IDPartner = IDPartnerDriver)
+  WHERE p.IDPartner = IDPartner;
 END //
 
 -- Vehicles of the list, with their vehicle partner, note, stored tyres at the branch and last order at the owner.
