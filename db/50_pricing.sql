@@ -221,3 +221,57 @@ BEGIN
 END //
 
 DELIMITER ;
+
+-- Identifying codes of contacts (a branch's code in VOIS).
+CREATE TABLE ContactIdent (IDContact INT PRIMARY KEY, Ident VARCHAR(50) NOT NULL);
+INSERT INTO Dial (Code, TypeName) VALUES ('PriceListValueTypesX', 'VELVITO.Library.PriceList.PriceListValueTypeCollection');
+
+DELIMITER //
+
+CREATE PROCEDURE pContactIdent_S(IN IDContact INT, OUT Ident VARCHAR(50))
+BEGIN
+  SET Ident = (SELECT ci.Ident FROM ContactIdent ci WHERE ci.IDContact = IDContact);
+END //
+
+CREATE PROCEDURE pPriceListValueTypesX_S()
+BEGIN
+  SELECT vt.IDPriceListValueType AS ID, vt.Code, vt.Name, vt.IDPriceListValueType, vt.IDTaxTypeTable FROM PriceListValueType vt;
+END //
+
+-- External ids of a type code whose external id (SelectMode B2BPartnerID) or object id (otherwise) is the value, or starts with it.
+CREATE PROCEDURE pObjectB2BPartnerID_S(IN Code VARCHAR(50), IN Value VARCHAR(100), IN SelectMode VARCHAR(20), IN ExactFilterRule TINYINT)
+BEGIN
+  SELECT b.IDObject, t.Code AS B2BPartnerTypeCode, b.Value
+  FROM NDObjectB2BPartnerID b JOIN B2BPartnerIDType t ON t.IDB2BPartnerIDType = b.IDB2BPartnerIDType
+  WHERE t.Code = Code AND b.IDState >= 0
+    AND IF(SelectMode = 'B2BPartnerID', b.Value LIKE IF(ExactFilterRule, Value, CONCAT(Value, '%')), b.IDObject LIKE IF(ExactFilterRule, Value, CONCAT(Value, '%')))
+  ORDER BY b.IDObject;
+END //
+
+-- The services of a sortiment (CATEGORY hierarchy) under their mileage descriptions (type 2100), with the list price of the
+-- branch of the code (incl. VAT).
+CREATE PROCEDURE pFlowItemServiceInfo_S(IN IDItemSortiment INT, IN IDOrderingType INT, IN IDOwner INT, IN BranchCode VARCHAR(50),
+  IN IDContact INT, IN IDTaxRule INT, IN VATDate DATETIME)
+BEGIN
+  DECLARE vBranch INT DEFAULT (SELECT ci.IDContact FROM ContactIdent ci WHERE ci.Ident = BranchCode);
+  WITH s AS (
+    SELECT ih.IDItem FROM ItemHierarchy ih WHERE ih.HierarchyRoleCode = 'CATEGORY' AND ih.IDHierarchy = IDItemSortiment),
+  n AS (
+    SELECT s.IDItem FROM s
+    UNION
+    SELECT i.IDItemParent FROM s JOIN Item i ON i.IDItem = s.IDItem JOIN Item g ON g.IDItem = i.IDItemParent WHERE g.IDObjectType = 2100)
+  SELECT i.IDItem AS ID, i.IDItemParent AS IDParent, i.Code, i.Name, i.IDItem, i.IDCatalog, i.Code AS ItemCode, i.Name AS ItemName, i.IDUnit,
+    i.IDObjectType AS ItemIDObjectType, i.IndivisibleAmount, 0 AS Amount, tx.TaxRate AS TaxVATRate, i.OptimalAmount,
+    ROUND(d.Value / (1 + COALESCE(tx.TaxRate, 0)), 2) AS PriceUnit, d.Value AS PriceUnitInclVAT, pl.IDCurrency, i.ImageFileName
+  FROM n JOIN Item i ON i.IDItem = n.IDItem
+  LEFT JOIN ItemTax tx ON tx.IDItem = i.IDItem AND tx.IDTaxCategory = 1
+  LEFT JOIN PriceListValueDetail d ON d.IDPriceListValueDetail = (
+    SELECT d2.IDPriceListValueDetail FROM PriceListValueDetail d2 JOIN PriceList p2 ON p2.IDPriceList = d2.IDPriceList
+    WHERE d2.IDItem = i.IDItem AND d2.IDPriceListValueType = 1 AND p2.IDContact IN (vBranch, IDOwner) AND p2.IDContactRole IS NULL
+      AND p2.ValidFrom <= NOW() AND (p2.ValidTill IS NULL OR p2.ValidTill >= CURDATE())
+    ORDER BY p2.IDContact = vBranch DESC, p2.ValidFrom DESC, d2.IDPriceListValueDetail DESC LIMIT 1)
+  LEFT JOIN PriceList pl ON pl.IDPriceList = d.IDPriceList
+  ORDER BY i.IDObjectType <> 2100, i.Code;
+END //
+
+DELIMITER ;

@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
-using AvalancheX.Business.Query;
 using AvalancheX.Data;
 using AvalancheX.Tools;
 using AvalancheX.Validation;

@@ -12,12 +12,10 @@ using AvalancheX.Components;
 using AvalancheX.Data;
 using AvalancheX.Tools;
 using AvalancheX.Transport.Client;
-using AvalancheX.Business.Library;
 using VELVITO.Library.B2B;
 using VELVITO.Library.Core;
 using VELVITO.Library.Item;
 using VELVITO.Library.Common;
-using VELVITO.Library.Operator;
 using VELVITO.Library.PriceList;
 
 namespace VELVITO.Library.BELSADEX.Sale

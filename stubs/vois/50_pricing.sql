@@ -22,3 +22,26 @@ BEGIN
 END //
 
 DELIMITER ;
+
+-- The services VOIS offers in a sortiment at a branch (by its code), general or of one VOIS partner, under their groups.
+CREATE TABLE VECTServiceItem (
+  ID INT AUTO_INCREMENT PRIMARY KEY, IDParent INT NULL,
+  IDItemSortiment INT NOT NULL, BranchCode VARCHAR(50) NULL, IDContact INT NULL,
+  IDItem INT NOT NULL, IDCatalog INT NULL, ItemCode VARCHAR(50) NOT NULL, ItemName VARCHAR(255) NOT NULL, IDUnit INT NULL,
+  ItemIDObjectType INT NOT NULL, IndivisibleAmount DECIMAL(19,4) NULL, TaxVATRate DECIMAL(9,4) NULL,
+  PriceUnit DECIMAL(19,4) NULL, PriceUnitInclVAT DECIMAL(19,4) NULL, IDCurrency INT NULL
+);
+
+DELIMITER //
+
+CREATE PROCEDURE pVECTFlowItemServiceInfo_S(IN IDItemSortiment INT, IN IDOrderingType INT, IN IDOwner INT, IN BranchCode VARCHAR(50), IN IDContact INT)
+BEGIN
+  SELECT s.ID, s.IDParent, s.ItemCode AS Code, s.ItemName AS Name, s.IDItem, s.IDCatalog, s.ItemCode, s.ItemName, s.IDUnit, s.ItemIDObjectType,
+    s.IndivisibleAmount, 0 AS Amount, s.TaxVATRate, s.PriceUnit, s.PriceUnitInclVAT, s.IDCurrency
+  FROM VECTServiceItem s
+  WHERE s.IDItemSortiment = IDItemSortiment AND (s.BranchCode IS NULL OR s.BranchCode = BranchCode)
+    AND (s.IDContact IS NULL OR s.IDContact = IDContact)
+  ORDER BY s.ID;
+END //
+
+DELIMITER ;

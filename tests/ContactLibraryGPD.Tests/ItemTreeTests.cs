@@ -106,5 +106,59 @@ namespace ContactLibraryGPD.Tests
             ix.Amount = -4;
             Assert.False(ix.IsValid);
         }
+    
+        private static void Mode(string key, bool on) => ApplicationContext.ConfigurationManager.SetValue(key, on ? "1" : "0");
+
+        [Fact]
+        public void ServiceItemsOfASortimentPricedInTyreServiceModeAndFromVOISInBELSADEXMode()
+        {
+            var u = Db.SignInNew();
+            int sortiment = Db.Exec("INSERT INTO Hierarchy (HierarchyRoleCode, Name) VALUES ('CATEGORY', 'Services')");
+            int m = NewItem("Mileage 30000", 1, 2100), s1 = NewItem("Oil", 1, 2010), s2 = NewItem("Check", 1, 2011), s3 = NewItem("Part", 1, 2010);
+            Db.Scalar("UPDATE Item SET IDItemParent = @m WHERE IDItem = @s1; UPDATE Item SET IDItemParent = @s2 WHERE IDItem = @s3", new { m, s1, s2, s3 });
+            foreach (int i in new[] { s1, s2, s3 })
+            {
+                Db.Scalar("INSERT INTO ItemHierarchy (IDItem, HierarchyRoleCode, IDHierarchy) VALUES (@i, 'CATEGORY', @sortiment)", new { i, sortiment });
+                Vat(i);
+            }
+            Db.Scalar("INSERT INTO ItemUnit (IDItem, IDUnit, Ratio) VALUES (@s1, 2, 2)", new { s1 });
+            Db.Scalar("INSERT INTO ContactIdent (IDContact, Ident) VALUES (@b, CONCAT('BR', @b))", new { b = u.IDBranch });
+            NewPrice(u.IDBranch, s1, 1, 121m, 2);
+            NewPrice(u.IDBranch, s2, 1, 242m);
+            NewPrice(u.IDBranch, s3, 1, 60.5m);
+            int customer = Db.NewContact(1003, "Customer", u.IDOwner);
+
+            var list = FlowItemServiceInfoCollection.Get(sortiment, int.MinValue, 1, u.IDOwner, u.IDBranch, customer, int.MinValue, DateTime.MinValue);
+            Assert.Equal(new[] { m, s1, s2, s3 }.OrderBy(i => i), list.Select(i => i.IDItem).OrderBy(i => i));
+            var i1 = list.GetItem(s1);
+            Assert.Equal((121m, 100m, 4m), (i1.PriceUnitInclVAT, i1.PriceUnit, i1.OptimalAmount));
+            Assert.False(list.GetItem(m).IsSelectable);
+            Assert.True(list.GetItem(m).IsGroupItem);
+            i1.IsSelected = true;
+            Assert.Equal(1m, i1.Amount);
+
+            try
+            {
+                Mode("TyreServiceMode", true);
+                list = FlowItemServiceInfoCollection.GetAsync(sortiment, int.MinValue, 1, u.IDOwner, u.IDBranch, customer, int.MinValue, DateTime.MinValue).Result;
+                Assert.Equal((60.5m, 50m, 1), (list.GetItem(s1).PriceUnitInclVAT, list.GetItem(s1).PriceUnit, list.GetItem(s1).IDCurrency));
+                Assert.Equal((242m, 60.5m), (list.GetItem(s2).PriceUnitInclVAT, list.GetItem(s3).PriceUnitInclVAT));
+                Mode("TyreServiceMode", false);
+
+                Mode("BELSADEXMode", true);
+                Db.Scalar("INSERT IGNORE INTO B2BPartnerIDType (IDB2BPartnerIDType, Code) VALUES (950, 'VOIS.IDCONTACT')");
+                Db.Scalar("INSERT INTO NDObjectB2BPartnerID (IDObject, IDB2BPartnerIDType, Value) VALUES (@customer, 950, '555')", new { customer });
+                Db.Scalar(@"INSERT INTO VECTServiceItem (IDItemSortiment, BranchCode, IDContact, IDItem, ItemCode, ItemName, ItemIDObjectType, PriceUnit) VALUES
+                    (@sortiment, NULL, NULL, 1, 'V1', 'General', 2010, 10), (@sortiment, CONCAT('BR', @b), 555, 2, 'V2', 'Customer', 2010, 20), (@sortiment, NULL, 777, 3, 'V3', 'Other', 2010, 30)",
+                    new { sortiment, b = u.IDBranch }, "VOIS");
+                list = FlowItemServiceInfoCollection.Get(sortiment, int.MinValue, 1, u.IDOwner, u.IDBranch, customer, int.MinValue, DateTime.MinValue);
+                Assert.Equal(new[] { ("V1", 10m), ("V2", 20m) }, list.Select(i => (i.ItemCode, i.PriceUnit)));
+            }
+            finally
+            {
+                Mode("TyreServiceMode", false);
+                Mode("BELSADEXMode", false);
+            }
+        }
     }
 }
