@@ -21,7 +21,7 @@ CREATE TABLE PriceListValueDetail (
   IDPriceListValueDetail INT AUTO_INCREMENT PRIMARY KEY,
   IDPriceList INT NOT NULL, IDItem INT NOT NULL, IDUnit INT NULL,
   IDPriceListValueType INT NOT NULL,
-  Value DECIMAL(19,4) NOT NULL, ListPrice DECIMAL(19,4) NULL, Reward DECIMAL(19,4) NULL
+  Value DECIMAL(19,4) NOT NULL, Reward DECIMAL(19,4) NULL
 );
 CREATE TABLE Currency (IDCurrency INT PRIMARY KEY, Code VARCHAR(10) NOT NULL, Name VARCHAR(100) NULL, RoundValue DECIMAL(9,4) NULL);
 INSERT INTO Currency (IDCurrency, Code, Name, RoundValue) VALUES (1, 'CZK', 'Czech koruna', 1), (2, 'EUR', 'Euro', 0.01);
@@ -60,12 +60,13 @@ BEGIN
   WHERE c.IDOwner <> c.IDContact;
 END //
 
--- Prices of the items valid on the date in the scope contacts' price lists.
+-- Prices of the items valid on the date in the scope contacts' price lists, with the list price (type 1) of the same price list.
 CREATE PROCEDURE pPriceSearchValue_S(IN IDItemTable TEXT, IN IDContactTable TEXT, IN ValidDate DATETIME,
   IN IDPriceListItemType INT, IN IDPriceListZone INT, IN IDCurrency INT)
 BEGIN
   SELECT d.IDItem AS IDArticle, d.IDUnit, d.IDPriceListValueType, vt.IDPriceListValueRole, pl.IDCurrency, pl.IDPriceList,
-    pl.IDPriceListType, d.IDPriceListValueDetail, d.Value, d.ListPrice, d.Reward, pl.IDContact AS IDContactScope,
+    pl.IDPriceListType, d.IDPriceListValueDetail, d.Value, d.Reward, pl.IDContact AS IDContactScope,
+    COALESCE((SELECT l.Value FROM PriceListValueDetail l WHERE l.IDPriceList = d.IDPriceList AND l.IDItem = d.IDItem AND l.IDPriceListValueType = 1 LIMIT 1), d.Value) AS ListPrice,
     pl.IDPriceListContactRole, pl.IDContactRole
   FROM PriceListValueDetail d
   JOIN PriceList pl ON pl.IDPriceList = d.IDPriceList
@@ -84,8 +85,8 @@ BEGIN
   SELECT c.IDCurrency AS ID, c.Code, c.Name, c.RoundValue FROM Currency c ORDER BY c.IDCurrency;
 END //
 
--- The item's prices in the price lists of the branch and its owner valid on the date; WithNew adds an empty
--- list and purchase price to each general price list of the branch that has none.
+-- The item's prices in the price lists of the branch and its owner valid on the date, the newest first; WithNew adds
+-- an empty list and purchase price to the branch's newest general price list where it has none.
 CREATE PROCEDURE pPriceListItemDetail_S(IN IDBranch INT, IN IDItem INT, IN ValidDate DATETIME, IN WithNew TINYINT)
 BEGIN
   SELECT d.IDPriceListValueDetail, pl.IDPriceList, vt.IDPriceListValueType, d.Value, pl.IDCurrency,
@@ -99,8 +100,11 @@ BEGIN
   LEFT JOIN ItemTax t ON t.IDItem = IDItem AND t.IDTaxCategory = 1
   WHERE pl.IDContact IN (IDBranch, b.IDOwner) AND pl.ValidFrom <= ValidDate AND (pl.ValidTill IS NULL OR pl.ValidTill >= DATE(ValidDate))
     AND (d.IDPriceListValueDetail IS NOT NULL
-      OR (WithNew AND pl.IDContact = IDBranch AND pl.IDContactRole IS NULL AND vt.IDPriceListValueType IN (1, 2)))
-  ORDER BY PriorityGroup, pl.IDPriceList, vt.IDPriceListValueType;
+      OR (WithNew AND vt.IDPriceListValueType IN (1, 2) AND pl.IDPriceList = (
+        SELECT p3.IDPriceList FROM PriceList p3 WHERE p3.IDContact = IDBranch AND p3.IDContactRole IS NULL
+          AND p3.ValidFrom <= ValidDate AND (p3.ValidTill IS NULL OR p3.ValidTill >= DATE(ValidDate))
+        ORDER BY p3.ValidFrom DESC, p3.IDPriceList DESC LIMIT 1)))
+  ORDER BY PriorityGroup, d.IDPriceListValueDetail IS NULL, pl.ValidFrom DESC, pl.IDPriceList DESC, vt.IDPriceListValueType;
 END //
 
 CREATE PROCEDURE pPriceListValueDetail_IU(INOUT IDPriceListValueDetail INT, IN IDPriceList INT, IN IDItem INT, IN IDPriceListValueType INT, IN Value DECIMAL(19,4))
@@ -272,6 +276,114 @@ BEGIN
     ORDER BY p2.IDContact = vBranch DESC, p2.ValidFrom DESC, d2.IDPriceListValueDetail DESC LIMIT 1)
   LEFT JOIN PriceList pl ON pl.IDPriceList = d.IDPriceList
   ORDER BY i.IDObjectType <> 2100, i.Code;
+END //
+
+DELIMITER ;
+
+-- Service items (ServiceItemLite): catalogs of owners, owners' currency, item texts, object attributes, service records, B2B queue.
+CREATE TABLE Catalog (IDCatalog INT AUTO_INCREMENT PRIMARY KEY, IDOwner INT NOT NULL, Code VARCHAR(50) NULL, Name VARCHAR(200) NULL);
+CREATE TABLE ContactOwnerInfo (IDOwner INT PRIMARY KEY, IDCurrency INT NULL);
+CREATE TABLE ItemText (
+  IDItem INT NOT NULL, IDLanguage INT NOT NULL DEFAULT 0, IDTextType INT NOT NULL, Text TEXT NULL,
+  PRIMARY KEY (IDItem, IDLanguage, IDTextType)
+);
+CREATE TABLE ObjAttrType (IDObjAttrType INT PRIMARY KEY, IDParent INT NULL, IDObjectType INT NULL, Code VARCHAR(50) NULL, Name VARCHAR(200) NULL);
+CREATE TABLE ObjectAttribute (IDObject INT NOT NULL, IDObjAttrType INT NOT NULL, PRIMARY KEY (IDObject, IDObjAttrType));
+CREATE TABLE ItemService (IDItem INT PRIMARY KEY);
+CREATE TABLE ItemB2BQueue (IDItemB2BQueue INT AUTO_INCREMENT PRIMARY KEY, IDItem INT NOT NULL, CreateTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP);
+INSERT INTO ObjAttrType (IDObjAttrType, Code, Name) VALUES (1, 'ONLINE', 'Available online');
+INSERT INTO Dial (Code, TypeName) VALUES ('CatalogDialX', 'VELVITO.Library.Item.CatalogDial'), ('ContactOwnerInfoDialX', 'VELVITO.Library.Contact.ContactOwnerInfoDial');
+
+DELIMITER //
+
+CREATE PROCEDURE pCatalogDialX_S()
+BEGIN
+  SELECT c.IDCatalog AS ID, c.Code, c.Name, c.IDOwner FROM Catalog c ORDER BY c.IDCatalog;
+END //
+
+CREATE PROCEDURE pContactOwnerInfoDialX_S()
+BEGIN
+  SELECT c.IDContact AS ID, c.Name AS Code, c.Name, o.IDCurrency
+  FROM Contact c LEFT JOIN ContactOwnerInfo o ON o.IDOwner = c.IDContact WHERE c.IDObjectType = 1001;
+END //
+
+-- The services (2010, 2011) and mileage descriptions (2100) of the owner's catalogs, with perex, VAT rate and online flag.
+CREATE PROCEDURE pServiceItemLite_S(IN IDOwner INT, IN IDBranch INT, IN IDLanguage INT)
+BEGIN
+  SELECT i.IDItem AS ID, i.IDItemParent AS IDParent, i.Code, i.Name, i.IDItem, i.IDCatalog, i.IDObjectType, o.IDState, NULL AS IDArchetype,
+    i.IDUnit, o.Version, IDLanguage AS IDLanguage, NULL AS IDWarrantyType, tt.Text AS Perex, tx.TaxRate AS VATRate,
+    EXISTS (SELECT 1 FROM ObjectAttribute a WHERE a.IDObject = i.IDItem AND a.IDObjAttrType = 1) AS Online
+  FROM Item i JOIN Object o ON o.IDObject = i.IDItem JOIN Catalog c ON c.IDCatalog = i.IDCatalog
+  LEFT JOIN ItemText tt ON tt.IDItem = i.IDItem AND tt.IDLanguage = COALESCE(IDLanguage, 0) AND tt.IDTextType = 1
+  LEFT JOIN ItemTax tx ON tx.IDItem = i.IDItem AND tx.IDTaxCategory = 1
+  WHERE c.IDOwner = IDOwner AND i.IDObjectType IN (2010, 2011, 2100) AND o.IDState >= 0
+  ORDER BY i.IDObjectType <> 2100, i.Code;
+END //
+
+-- Writes an item's code, name and catalog; Version is the new version.
+CREATE PROCEDURE pItem_IU(IN IDItem INT, IN IDCatalog INT, IN IDObjectType INT, IN Code VARCHAR(50), IN Name VARCHAR(255),
+  IN IDUser INT, IN ModifyTime DATETIME, INOUT Version INT)
+BEGIN
+  UPDATE Item i SET i.Code = Code, i.Name = Name, i.IDCatalog = IDCatalog, i.IDObjectType = IDObjectType WHERE i.IDItem = IDItem;
+  UPDATE Object o SET o.Version = o.Version + 1, o.IDUserUpdate = IDUser, o.UpdateTime = ModifyTime WHERE o.IDObject = IDItem;
+  SET Version = (SELECT o.Version FROM Object o WHERE o.IDObject = IDItem);
+END //
+
+CREATE PROCEDURE pItemB2BQueue_I(IN IDItem INT)
+BEGIN
+  INSERT INTO ItemB2BQueue (IDItem) VALUES (IDItem);
+END //
+
+CREATE PROCEDURE pItemText_S(IN IDItem INT, IN IDLanguage INT)
+BEGIN
+  SELECT t.IDTextType, t.Text FROM ItemText t WHERE t.IDItem = IDItem AND t.IDLanguage = COALESCE(IDLanguage, 0) ORDER BY t.IDTextType;
+END //
+
+CREATE PROCEDURE pItemText_IU(IN IDItem INT, IN IDLanguage INT, IN IDTextType INT, IN Text TEXT)
+BEGIN
+  INSERT INTO ItemText (IDItem, IDLanguage, IDTextType, Text) VALUES (IDItem, COALESCE(IDLanguage, 0), IDTextType, Text)
+    ON DUPLICATE KEY UPDATE Text = VALUES(Text);
+END //
+
+-- The attribute types of the object type with the object's ones selected.
+CREATE PROCEDURE pObjectAttributeTree_S(IN IDObject INT, IN IDObjectType INT)
+BEGIN
+  SELECT t.IDObjAttrType AS ID, t.IDParent, t.Code, t.Name, a.IDObject IS NOT NULL AS Selected
+  FROM ObjAttrType t LEFT JOIN ObjectAttribute a ON a.IDObjAttrType = t.IDObjAttrType AND a.IDObject = IDObject
+  WHERE t.IDObjectType IS NULL OR t.IDObjectType = IDObjectType ORDER BY t.IDObjAttrType;
+END //
+
+CREATE PROCEDURE pObjectAttribute_IU(IN IDObject INT, IN IDObjAttrType INT, IN Selected TINYINT)
+BEGIN
+  IF Selected THEN
+    INSERT IGNORE INTO ObjectAttribute (IDObject, IDObjAttrType) VALUES (IDObject, IDObjAttrType);
+  ELSE
+    DELETE FROM ObjectAttribute WHERE ObjectAttribute.IDObject = IDObject AND ObjectAttribute.IDObjAttrType = IDObjAttrType;
+  END IF;
+END //
+
+CREATE PROCEDURE pItemProp_S(IN IDItem INT)
+BEGIN
+  SELECT p.IDProp, p.Code AS PropCode, v.IDPropValue
+  FROM ItemPropValue iv JOIN PropValue v ON v.IDPropValue = iv.IDPropValue JOIN Prop p ON p.IDProp = v.IDProp
+  WHERE iv.IDItem = IDItem ORDER BY p.Code;
+END //
+
+-- Sets the item's value of a property (the value replaces the one it had).
+CREATE PROCEDURE pItemPropValue_IU(IN IDItem INT, IN IDProp INT, IN IDPropValue INT)
+BEGIN
+  DELETE iv FROM ItemPropValue iv JOIN PropValue v ON v.IDPropValue = iv.IDPropValue WHERE iv.IDItem = IDItem AND v.IDProp = IDProp;
+  INSERT INTO ItemPropValue (IDItem, IDPropValue) VALUES (IDItem, IDPropValue);
+END //
+
+CREATE PROCEDURE pItemService_S(IN IDItem INT)
+BEGIN
+  SELECT s.IDItem FROM ItemService s WHERE s.IDItem = IDItem;
+END //
+
+CREATE PROCEDURE pItemService_I(IN IDItem INT)
+BEGIN
+  INSERT IGNORE INTO ItemService (IDItem) VALUES (IDItem);
 END //
 
 DELIMITER ;

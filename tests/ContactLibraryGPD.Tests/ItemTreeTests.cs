@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using System.Security;
 using AvalancheX;
+using AvalancheX.Caching;
+using VELVITO.Library.BELSADEX.Item;
 using VELVITO.Library.BELSADEX.Sale;
 using VELVITO.Library.BELSADEX.Store;
 using Xunit;
@@ -159,6 +161,66 @@ namespace ContactLibraryGPD.Tests
                 Mode("TyreServiceMode", false);
                 Mode("BELSADEXMode", false);
             }
+        }
+    
+        [Fact]
+        public void ServiceItemTreeIsPricedEditedAndSaved()
+        {
+            var u = Db.SignInNew();
+            int catalog = Db.Exec("INSERT INTO Catalog (IDOwner, Name) VALUES (@o, 'Services')", new { o = u.IDOwner });
+            Db.Scalar("INSERT INTO ContactOwnerInfo (IDOwner, IDCurrency) VALUES (@o, 1)", new { o = u.IDOwner });
+            DialCache.RemoveDial("CatalogDialX");
+            DialCache.RemoveDial("ContactOwnerInfoDialX");
+            int m = NewItem("Mileage", 1, 2100), s1 = NewItem("Oil", 1, 2010), a = NewItem("Wash", 1, 2011), s3 = NewItem("Wax", 1, 2010), bad = NewItem("Renamed", 1, 2010);
+            Db.Scalar(@"UPDATE Item SET IDCatalog = @catalog WHERE IDItem IN (@m, @s1, @a, @s3, @bad); UPDATE Item SET IDItemParent = @m WHERE IDItem = @s1;
+                UPDATE Item SET IDItemParent = @a WHERE IDItem = @s3;
+                INSERT INTO ItemText (IDItem, IDTextType, Text) VALUES (@a, 1, 'Quick wash')", new { catalog, m, s1, a, s3, bad });
+            foreach (int i in new[] { s1, a, s3 }) Vat(i);
+            NewPrice(u.IDBranch, s1, 1, 121m);
+            NewPrice(u.IDBranch, a, 1, 242m);
+            NewPrice(u.IDBranch, s3, 1, 12.1m);
+
+            var list = ServiceItemLiteCollection.Get();
+            Assert.Equal(new[] { m, s1, a, s3, bad }.OrderBy(i => i), list.Select(i => i.IDItem).OrderBy(i => i));
+            var i1 = list.GetItem(s1);
+            var ia = list.GetItem(a);
+            Assert.Equal((121m, 100m), (i1.ListPriceInclVAT, i1.ListPrice));
+            Assert.Equal(decimal.MinValue, list.GetItem(s3).ListPrice);
+            Assert.Equal(("Quick wash", 1, "CZK", false), (ia.Perex, ia.IDCurrencyTax, ia.CurrencyTaxCode, ia.Online));
+            var ib = list.GetItem(bad);
+            ib.Code = "";
+            ib.Name = new string('n', 256);
+            Assert.Equal(new[] { "Code", "Name" }, ib.BrokenRulesCollection.Select(r => r.Property).OrderBy(p => p));
+            ib.Code = new string('c', 51);
+            ib.Name = "Fine";
+            Assert.Equal(new[] { "Code" }, ib.BrokenRulesCollection.Select(r => r.Property));
+            ib.Code = "OK1";
+            Assert.True(ib.IsValid);
+
+            i1.ListPrice = 50m;
+            Assert.Equal(60.5m, i1.ListPriceInclVAT);
+            i1.PCInclVAT = 12.1m;
+            Assert.Equal(10m, i1.PC);
+
+            // Prices through the item's price details, texts and the online flag, then the save.
+            ia.EnsurePriceListItemDetailCollection().Wait();
+            ia.EnsureItemTextCollectionAsync().Wait();
+            ia.EnsureObjectAttributeTreeCollectionAsync().Wait();
+            Assert.Equal((200m, 242m, "CZK", decimal.MinValue), (ia.ListPrice, ia.ListPriceInclVAT, ia.ListPriceValueDescr, ia.PC));
+            ia.ListPrice = 300m;
+            ia.PC = 150m;
+            ia.OnlineSelected = true;
+            ia.ItemTextCollection.Single().Text = "Full wash";
+            int version = ia.Version;
+            list.Save();
+
+            Assert.Equal(version + 1, ia.Version);
+            Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM ItemB2BQueue WHERE IDItem = @a", new { a })));
+            Assert.Equal(363m, Convert.ToDecimal(Db.Scalar("SELECT Value FROM PriceListValueDetail WHERE IDItem = @a AND IDPriceListValueType = 1", new { a })));
+            Assert.Equal(150m, Convert.ToDecimal(Db.Scalar("SELECT Value FROM PriceListValueDetail WHERE IDItem = @a AND IDPriceListValueType = 2", new { a })));
+            var again = ServiceItemLiteCollection.GetAsync().Result.GetItem(a);
+            Assert.Equal(("Full wash", true, 300m), (again.Perex, again.Online, again.ListPrice));
+            Assert.Equal("OK1", Db.Scalar("SELECT Code FROM Item WHERE IDItem = @bad", new { bad }));
         }
     }
 }

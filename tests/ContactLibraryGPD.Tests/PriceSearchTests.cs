@@ -26,7 +26,7 @@ namespace ContactLibraryGPD.Tests
         {
             int pl = Db.Exec("INSERT INTO PriceList (IDPriceListType, IDContact, ValidFrom, IDPriceListContactRole, IDContactRole) VALUES (@idType, @idContact, CURDATE() - INTERVAL 1 DAY, @role, @roleContact)",
                 new { idType, idContact, role, roleContact });
-            return Db.Exec("INSERT INTO PriceListValueDetail (IDPriceList, IDItem, IDUnit, IDPriceListValueType, Value, ListPrice, Reward) VALUES (@pl, @idItem, @idUnit, @idValueType, @value, @value, @reward)",
+            return Db.Exec("INSERT INTO PriceListValueDetail (IDPriceList, IDItem, IDUnit, IDPriceListValueType, Value, Reward) VALUES (@pl, @idItem, @idUnit, @idValueType, @value, @reward)",
                 new { pl, idItem, idUnit, idValueType, value, reward });
         }
 

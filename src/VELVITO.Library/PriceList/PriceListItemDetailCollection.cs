@@ -92,8 +92,8 @@ namespace VELVITO.Library.PriceList
     }
 
     /// <summary>
-    /// The prices of an item in the price lists of a branch and its owner valid on a date, with an empty list
-    /// and purchase price in each of the branch's general price lists that has none.
+    /// The prices of an item in the price lists of a branch and its owner valid on a date, the newest first, with
+    /// an empty list and purchase price in the branch's newest general price list where it has none.
     /// </summary>
     [Serializable]
     public class PriceListItemDetailCollection : BusinessListBase<PriceListItemDetailCollection, PriceListItemDetail>

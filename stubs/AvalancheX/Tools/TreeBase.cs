@@ -26,8 +26,8 @@ namespace AvalancheX.Tools
 
         public int ID => ReadProperty(IDProperty);
         public int IDParent => ReadProperty(IDParentProperty);
-        public string Code => ReadProperty(CodeProperty);
-        public string Name => ReadProperty(NameProperty);
+        public string Code { get => ReadProperty(CodeProperty); set => SetProperty(CodeProperty, value); }
+        public string Name { get => ReadProperty(NameProperty); set => SetProperty(NameProperty, value); }
         public object Value => ID;
         public string DisplayText => Name;
         public bool IsSelected { get => ReadProperty(IsSelectedProperty); set => SetProperty(IsSelectedProperty, value); }
