@@ -72,9 +72,12 @@ BEGIN
   END IF;
 END//
 
+-- The customer's partner at the owner (its customer role 3010 first) and the currency of its business conditions.
 CREATE PROCEDURE pDocCustomer_S(IN IDContact INT, IN IDOwnerCompany INT)
 BEGIN
-  SELECT MIN(p.IDPartner) AS IDContactPartner FROM Partner p WHERE p.IDContact = IDContact AND p.IDOwner = IDOwnerCompany;
+  SELECT p.IDPartner AS IDContactPartner, b.IDCurrency FROM Partner p
+  LEFT JOIN PartnerBizCond b ON b.IDPartner = p.IDPartner AND b.IDObjectType = p.IDObjectType
+  WHERE p.IDContact = IDContact AND p.IDOwner = IDOwnerCompany ORDER BY p.IDObjectType = 3010 DESC, p.IDPartner LIMIT 1;
 END//
 
 CREATE PROCEDURE pDocContactRole_S(IN IDDoc INT)

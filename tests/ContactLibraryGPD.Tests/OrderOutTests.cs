@@ -78,8 +78,10 @@ namespace ContactLibraryGPD.Tests
             int customer = Db.NewContact(1003, "Jana");
             int vehicle = NewVehicle(u.Owner, 50000);
             var order = NewOrder(u);
+            int partner = Db.Exec("INSERT INTO Partner (IDContact, IDObjectType, IDOwner) VALUES (@customer, 3010, @o)", new { customer, o = u.Owner });
+            Db.Scalar("INSERT INTO PartnerBizCond (IDPartner, IDObjectType, IDCurrency) VALUES (@partner, 3010, 2)", new { partner });
             await order.SetDocContactRoleCustomerAsync(customer, 1003, "Jana");
-            Assert.Equal("Jana", order.Customer);
+            Assert.Equal(("Jana", partner, 2), (order.Customer, order.DocBizCond.IDContactPartner, order.IDCurrency));
             await order.SetDocContactRoleVehicleAsync(vehicle, 1200, "1AB2345", false, false);
             Assert.True(order.HasDocContactRoleVehicle);
             Assert.Equal(50000, order.VehicleData.KM);

@@ -125,10 +125,17 @@ namespace VELVITO.Library.Doc
             var m = new DataMap { { "IDContact", idContact }, { "IDOwnerCompany", IDOwnerCompany } };
             var rows = idContact == int.MinValue ? new DataMap[0] : await Task.Run(() => ServiceProvider.GetService<IPersister>().Fetch(null, "pDocCustomer_S", -1, m));
             LoadProperty(IDContactPartnerProperty, rows.Length == 0 ? int.MinValue : (int)DataValue.To(typeof(int), rows[0]["IDContactPartner"]));
+            _customerIDCurrency = rows.Length == 0 ? int.MinValue : (int)DataValue.To(typeof(int), rows[0]["IDCurrency"]);
         }
 
+        [NonSerialized]
+        private int _customerIDCurrency = int.MinValue;
+
+        /// <summary>The conditions of the customer: its partner and its currency (which the document takes), else the document's.</summary>
         public Task LoadDocBizCondAsync()
         {
+            if (_customerIDCurrency != int.MinValue)
+                LoadProperty(IDCurrencyProperty, _customerIDCurrency);
             LoadProperty(DocBizCondProperty, DocBizCond.New(IDContactPartner, IDOrderingType, IDCurrency));
             return Task.CompletedTask;
         }
@@ -181,7 +188,7 @@ namespace VELVITO.Library.Doc
                 FillDataFromXml(xmlData);
             }
             LoadCustomerAsync().Wait();
-            LoadDocBizCondAsync();
+            LoadProperty(DocBizCondProperty, DocBizCond.New(IDContactPartner, IDOrderingType, IDCurrency));
             FetchFlowCollection();
             ResolveReadOnly();
             MarkOld();
