@@ -84,6 +84,13 @@ namespace ContactLibraryGPD.Tests
         {
             var u = Db.SignInNew();
             ServiceProvider.Register<IPriceSearchProvider>(new PriceSearchProvider());
+            try { SearchThroughTheProvider(u.IDOwner, u.IDBranch); }
+            finally { ServiceProvider.Register((IPriceSearchProvider)null); }
+        }
+
+        private static void SearchThroughTheProvider(int idOwner, int idBranch)
+        {
+            var u = (IDOwner: idOwner, IDBranch: idBranch);
             Db.Scalar("INSERT INTO ContactBranchInfo (IDBranch, IDAnonymousVOIS, StockCode) VALUES (@b, 900, 'S1')", new { b = u.IDBranch });
             DialCache.RemoveDial("ContactBranchInfoDialGPDX");
             int a = NewItem("A", vois: true), b = NewItem("B", vois: true), c = NewItem("C");
