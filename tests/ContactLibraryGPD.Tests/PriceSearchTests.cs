@@ -26,7 +26,7 @@ namespace ContactLibraryGPD.Tests
         {
             int pl = Db.Exec("INSERT INTO PriceList (IDPriceListType, IDContact, ValidFrom, IDPriceListContactRole, IDContactRole) VALUES (@idType, @idContact, CURDATE() - INTERVAL 1 DAY, @role, @roleContact)",
                 new { idType, idContact, role, roleContact });
-            return Db.Exec("INSERT INTO PriceListValueDetail (IDPriceList, IDItem, IDUnit, IDPriceListValueType, Value, ListPrice, Reward) VALUES (@pl, @idItem, @idUnit, @idValueType, @value, @value, @reward)",
+            return Db.Exec("INSERT INTO PriceListValueDetail (IDPriceList, IDItem, IDUnit, IDPriceListValueType, Value, Reward) VALUES (@pl, @idItem, @idUnit, @idValueType, @value, @reward)",
                 new { pl, idItem, idUnit, idValueType, value, reward });
         }
 
@@ -84,6 +84,13 @@ namespace ContactLibraryGPD.Tests
         {
             var u = Db.SignInNew();
             ServiceProvider.Register<IPriceSearchProvider>(new PriceSearchProvider());
+            try { SearchThroughTheProvider(u.IDOwner, u.IDBranch); }
+            finally { ServiceProvider.Register((IPriceSearchProvider)null); }
+        }
+
+        private static void SearchThroughTheProvider(int idOwner, int idBranch)
+        {
+            var u = (IDOwner: idOwner, IDBranch: idBranch);
             Db.Scalar("INSERT INTO ContactBranchInfo (IDBranch, IDAnonymousVOIS, StockCode) VALUES (@b, 900, 'S1')", new { b = u.IDBranch });
             DialCache.RemoveDial("ContactBranchInfoDialGPDX");
             int a = NewItem("A", vois: true), b = NewItem("B", vois: true), c = NewItem("C");
