@@ -5,6 +5,9 @@ using AvalancheX;
 using AvalancheX.Security;
 using AvalancheX.Services;
 using VELVITO.Library.BELSADEX.Contact;
+using VELVITO.Library.BELSADEX.PriceList;
+using VELVITO.Library.Core;
+using VELVITO.Library.PriceList;
 using VELVITO.Library.BELSADEX.Security;
 
 if (args.Length < 2)
@@ -14,6 +17,8 @@ if (args.Length < 2)
 }
 ApplicationContext.ConfigurationManager.Load(Path.Combine(AppContext.BaseDirectory, "example.ini"));
 ServiceProvider.Register<IIdentityFetcher>(new IdentityFetcher());
+ServiceProvider.Register<IContactLoader>(new ContactLoader());
+ServiceProvider.Register<IPriceSearchProvider>(new PriceSearchProvider());
 
 if (!AvalanchePrincipal.Login(new IdentityParams { IdentityType = IdentityType.Login, FirstParam = args[0], SecondParam = args[1], HostName = Environment.MachineName }))
 {
