@@ -54,7 +54,7 @@ CREATE TABLE `Session` (
   CONSTRAINT FK_Session_User FOREIGN KEY (IDUser) REFERENCES `User` (IDUser)
 );
 
--- Work sources of a branch: mechanics (type 1) and workplaces (other types); IDContact is the person or workplace.
+-- Work sources of a branch: mechanics (type 1010) and workplaces (other types); IDContact is the person or workplace.
 CREATE TABLE WorkSource (
   IDWorkSource INT AUTO_INCREMENT PRIMARY KEY,
   IDContact INT NOT NULL,

@@ -38,12 +38,12 @@ BEGIN
   ORDER BY l.IDOwner, l.IDBranch;
 END //
 
--- The mechanics (work sources of type 1) of a branch.
+-- The mechanics (work sources of type 1010) of a branch.
 CREATE PROCEDURE pMechanic_S(IN IDBranch INT)
 BEGIN
   SELECT c.IDContact, c.Name
   FROM WorkSource w JOIN Contact c ON c.IDContact = w.IDContact
-  WHERE w.IDBranch = IDBranch AND w.IDWorkSourceType = 1 AND w.IDState >= 0
+  WHERE w.IDBranch = IDBranch AND w.IDWorkSourceType = 1010 AND w.IDState >= 0
   ORDER BY c.Name;
 END //
 

@@ -184,7 +184,7 @@ BEGIN
   ORDER BY x.PlanFrom, x.IDDoc;
 END //
 
--- Free one-hour terms of the workplaces (work sources not of type 1) of a branch (any branch when none is given)
+-- Free one-hour terms of the workplaces (work sources not of type 1010) of a branch (any branch when none is given)
 -- from DateTimeFrom to DateTimeTill: a term is free when no work plan of the workplace overlaps it. TermsCount caps
 -- the terms found; TotalCount is their number; Page (from 1) and PageSize page them.
 CREATE PROCEDURE pWorkTerm_BELSADEX_S(IN IDWorkType INT, IN IDVehicleKind INT, IN TyreDimension INT, IN DateTimeFrom DATETIME, IN DateTimeTill DATETIME,
@@ -193,7 +193,7 @@ BEGIN
   CREATE OR REPLACE TEMPORARY TABLE tWorkTerm AS
     WITH RECURSIVE h (T) AS (SELECT DateTimeFrom UNION ALL SELECT h.T + INTERVAL 1 HOUR FROM h WHERE h.T + INTERVAL 2 HOUR <= DateTimeTill)
     SELECT ROW_NUMBER() OVER (ORDER BY h.T, w.IDWorkSource) AS N, w.IDBranch, w.IDWorkSource, h.T AS DateTimeFrom, h.T + INTERVAL 1 HOUR AS DateTimeTill
-    FROM h JOIN WorkSource w ON w.IDWorkSourceType <> 1 AND w.IDState >= 0 AND (IDBranch IS NULL OR w.IDBranch = IDBranch)
+    FROM h JOIN WorkSource w ON w.IDWorkSourceType <> 1010 AND w.IDState >= 0 AND (IDBranch IS NULL OR w.IDBranch = IDBranch)
     WHERE h.T + INTERVAL 1 HOUR <= DateTimeTill
       AND NOT EXISTS (SELECT 1 FROM WorkPlan wp WHERE wp.IDWorkSource = w.IDWorkSource AND wp.IDState >= 0
                       AND wp.DateTimeFrom < h.T + INTERVAL 1 HOUR AND wp.DateTimeTill > h.T);

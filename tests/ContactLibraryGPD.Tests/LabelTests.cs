@@ -34,7 +34,7 @@ namespace ContactLibraryGPD.Tests
             return id;
         }
 
-        public static int NewMechanic(int idBranch, string name, int type = 1)
+        public static int NewMechanic(int idBranch, string name, int type = 1010)
         {
             int c = Db.NewContact(1003, name);
             return Db.Exec("INSERT INTO WorkSource (IDContact, IDWorkSourceType, IDBranch) VALUES (@c, @type, @idBranch)", new { c, type, idBranch });

@@ -114,7 +114,7 @@ namespace ContactLibraryGPD.Tests
         public async Task MechanicTotalsPerMonth()
         {
             var u = Db.SignInNew();
-            int jan = WorkSource(u.IDOwner, u.IDBranch, 1, "Jan"), petr = WorkSource(u.IDOwner, u.IDBranch, 1, "Petr");
+            int jan = WorkSource(u.IDOwner, u.IDBranch, 1010, "Jan"), petr = WorkSource(u.IDOwner, u.IDBranch, 1010, "Petr");
             int item = Item(2020, "Fitting");
             int a = Order(u.IDOwner, u.IDBranch, March);
             int f1 = Line(a, item, 1, 100m), f2 = Line(a, item, 1, 40m);
@@ -273,7 +273,7 @@ namespace ContactLibraryGPD.Tests
         public async Task ServiceOrdersPlannedInRange()
         {
             var u = Db.SignInNew();
-            int lift = WorkSource(u.IDOwner, u.IDBranch, 2000, "Lift"), jan = WorkSource(u.IDOwner, u.IDBranch, 1, "Jan");
+            int lift = WorkSource(u.IDOwner, u.IDBranch, 2000, "Lift"), jan = WorkSource(u.IDOwner, u.IDBranch, 1010, "Jan");
             int customer = Db.NewContact(1003, "Eva", u.IDOwner), driver = Db.NewContact(1003, "Karel", u.IDOwner), owner = Db.NewContact(1001, "Fleet", u.IDOwner);
             int vehicle = Db.NewContact(1200, "Car", u.IDOwner);
             Db.Scalar("INSERT INTO ContactVehicle (IDContact, SPZ, BrandName, ModelSerieName, IDContactOwner, IDContactDriver) VALUES (@vehicle, '1AB2345', 'Audi ', NULL, @owner, @driver)", new { vehicle, owner, driver });
@@ -317,7 +317,7 @@ namespace ContactLibraryGPD.Tests
             var u = Db.SignInNew();
             var other = Db.NewBranchUser();
             int lift = WorkSource(u.IDOwner, u.IDBranch, 2000, "Lift");
-            WorkSource(u.IDOwner, u.IDBranch, 1, "Jan");
+            WorkSource(u.IDOwner, u.IDBranch, 1010, "Jan");
             int otherLift = WorkSource(other.IDOwner, other.IDBranch, 2000, "Lift");
             Plan(Order(u.IDOwner, u.IDBranch, March), lift, new DateTime(2025, 5, 5, 9, 0, 0));
             DateTime from = new DateTime(2025, 5, 5, 8, 0, 0), till = new DateTime(2025, 5, 5, 12, 0, 0);

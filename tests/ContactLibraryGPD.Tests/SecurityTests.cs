@@ -66,7 +66,7 @@ namespace ContactLibraryGPD.Tests
             foreach (var (branch, name) in new[] { (u.IDBranch, "A mechanic"), (u.IDBranch, "B mechanic"), (other.IDBranch, "Elsewhere") })
             {
                 int c = Db.NewContact(1003, name, u.IDOwner, branch);
-                Db.Scalar("INSERT INTO WorkSource (IDContact, IDWorkSourceType, IDBranch) VALUES (@c, 1, @branch)", new { c, branch });
+                Db.Scalar("INSERT INTO WorkSource (IDContact, IDWorkSourceType, IDBranch) VALUES (@c, 1010, @branch)", new { c, branch });
             }
             Assert.Equal(new[] { "A mechanic", "B mechanic" }, MechanicCollection.Get().Select(m => m.Name));
             var list = await MechanicCollection.GetAsync();
