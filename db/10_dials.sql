@@ -46,20 +46,6 @@ BEGIN
 END //
 DELIMITER ;
 
--- I2: the tyres stored (type 10) on the documents of a branch of an owner.
-DELIMITER //
-CREATE PROCEDURE pVehicleWheelStoreBrowser_S(IN IDOwner INT, IN IDBranch INT)
-BEGIN
-  SELECT f.IDStoreDescriptor, f.IDDoc, d.DocNumber, f.IDContactVehicle, v.SPZ,
-    f.PneuDimension, f.PneuBrandModel, f.IDSeason, f.TreadDepth, f.StoreTime
-  FROM FlowStoreExternal f
-    JOIN Doc d ON d.IDDoc = f.IDDoc
-    LEFT JOIN ContactVehicle v ON v.IDContact = f.IDContactVehicle
-  WHERE f.IDStoreExternalType = 10 AND d.IDOwnerCompany = IDOwner AND d.IDOwnerBranch = IDBranch
-  ORDER BY v.SPZ, f.RowNumber;
-END //
-DELIMITER ;
-
 -- I1: an article (Item of type 2001), its places in the hierarchies, codes, default unit and VAT.
 DELIMITER //
 CREATE PROCEDURE pArticleEdit_S(IN IDItem INT)

@@ -200,13 +200,18 @@ BEGIN
   ORDER BY v.SPZ;
 END //
 
+-- The tyres stored (type 10) on the documents of an owner's branch (any branch when none), of one vehicle or all.
 CREATE PROCEDURE pVehicleWheelStore_S(IN IDOwner INT, IN IDBranch INT, IN IDContact INT)
 BEGIN
-  SELECT f.IDStoreDescriptor, f.IDDoc, f.PneuDimension, f.PneuBrandModel, f.IDSeason, f.TreadDepth, f.StoreTime
-  FROM FlowStoreExternal f JOIN Doc d ON d.IDDoc = f.IDDoc
-  WHERE f.IDContactVehicle = IDContact AND f.IDStoreExternalType = 10 AND d.IDOwnerCompany = IDOwner
+  SELECT f.IDStoreDescriptor, f.IDDoc, d.DocNumber, f.IDContactVehicle, v.SPZ,
+    f.PneuDimension, f.PneuBrandModel, f.IDSeason, f.TreadDepth, f.StoreTime
+  FROM FlowStoreExternal f
+    JOIN Doc d ON d.IDDoc = f.IDDoc
+    LEFT JOIN ContactVehicle v ON v.IDContact = f.IDContactVehicle
+  WHERE f.IDStoreExternalType = 10 AND d.IDOwnerCompany = IDOwner
     AND (IDBranch IS NULL OR d.IDOwnerBranch = IDBranch)
-  ORDER BY f.StoreTime, f.RowNumber;
+    AND (IDContact IS NULL OR f.IDContactVehicle = IDContact)
+  ORDER BY v.SPZ, f.RowNumber;
 END //
 
 -- Vehicle data for an order, with its driver (or else owner) at the owner as the contact.

@@ -29,7 +29,7 @@ namespace VELVITO.Library.Store
             }
         }
 
-        protected void Fetch(Criteria criteria) => Fetch("pVehicleWheelStoreBrowser_S", criteria, VehicleWheelStoreBrowserItem.Get);
+        protected void Fetch(Criteria criteria) => Fetch("pVehicleWheelStore_S", criteria, VehicleWheelStoreBrowserItem.Get);
     }
 
     [Serializable]
