@@ -82,9 +82,10 @@ BEGIN
   END IF;
 END //
 
--- Hook of the GPD order before its new flag is written; this module has nothing to add there.
+-- Before an order's new flag is written: the same step as the order's own save (db/80_orders.sql).
 CREATE PROCEDURE pOrderOut_GPD_Before_I(IN IDDoc INT, IN FlagNewValue INT)
 BEGIN
+  CALL pOrderOut_BELSADEX_Before_I(IDDoc, FlagNewValue);
 END //
 
 -- Sets the whole flag of an object.
