@@ -81,7 +81,6 @@ namespace AvalancheX
 
         protected virtual void MarkOld() { _isNew = false; _isSelfDirty = false; FieldManager.MarkClean(); }
         protected virtual void MarkNew() { _isNew = true; _isDeleted = false; _isSelfDirty = true; }
-        protected void MarkDirty() { _isSelfDirty = true; }
         protected void MarkClean() { _isSelfDirty = false; FieldManager.MarkClean(); }
         protected void MarkDeleted() { _isDeleted = true; _isSelfDirty = true; }
         internal void MarkAfterSave() { if (_isDeleted) MarkNew(); else MarkOld(); }

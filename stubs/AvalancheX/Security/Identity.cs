@@ -71,6 +71,5 @@ namespace AvalancheX.Security
             return data.IsAuthenticated;
         }
 
-        public static void Logout() => ApplicationContext.User = new AvalanchePrincipal(new IdentityData());
     }
 }

@@ -45,13 +45,8 @@ namespace AvalancheX.Components
 
     public static partial class ToolSupport
     {
-        private static readonly ConcurrentDictionary<string, Func<string, IDial>> _loaders = new ConcurrentDictionary<string, Func<string, IDial>>(StringComparer.OrdinalIgnoreCase);
-
-        /// <summary>Registers how the dial of a code is loaded.</summary>
-        public static void RegisterDial(string code, Func<string, IDial> load) => _loaders[code] = load;
-
-        public static IDial GetDial(string code)
-            => DialCache.GetDial(code, c => _loaders.TryGetValue(c, out var load) ? load(c) : LoadDial(c));
+        /// <summary>The dial of the code, loaded once (see LoadDial).</summary>
+        public static IDial GetDial(string code) => DialCache.GetDial(code, LoadDial);
 
         public static T GetDial<T>(string code) where T : class => GetDial(code) as T;
 

@@ -79,7 +79,6 @@ namespace AvalancheX.Transport.Client
         }
         public static Task<T> CreateAsync<T>() => CreateAsync<T>(null);
         public static Task<T> CreateAsync<T>(object criteria) => Task.Run(() => Create<T>(criteria));
-        public static void BeginCreate<T>(object criteria, EventHandler<DataPortalResult<T>> callback) => Begin(() => Create<T>(criteria), callback);
 
         /// <summary>Saves: DataPortalUpdate, or DataPortalDeleteSelf for a deleted object; then marks it old (or new once deleted).</summary>
         public static T Update<T>(T obj)
@@ -94,7 +93,6 @@ namespace AvalancheX.Transport.Client
         public static T Execute<T>(T command) => OnServer(command, t => t.PortalExecute());
         public static Task<T> ExecuteAsync<T>(T command) => Task.Run(() => Execute(command));
         public static Task<T> ExecuteAsync<T>(T command, object criteria) => Task.Run(() => OnServer(command, t => ((IExecuteTarget)t).PortalExecute(criteria)));
-        public static void BeginExecute<T>(T command, EventHandler<DataPortalResult<T>> callback) => Begin(() => Execute(command), callback);
 
         public static void Delete<T>(object criteria) => OnServer(New<T>(), t => t.PortalDelete(criteria));
 
