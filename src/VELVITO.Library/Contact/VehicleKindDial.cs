@@ -1,47 +1,32 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
+using System.Runtime.Serialization;
+using AvalancheX;
+using AvalancheX.Business.FieldManager;
 using AvalancheX.Data;
-using AvalancheX.Services;
 using AvalancheX.Tools;
+using AvalancheX.Transport.Client;
 
 namespace VELVITO.Library.Contact
 {
     [Serializable]
-    public sealed class VehicleKindDialEntry : IDialEntry
+    public sealed class VehicleKindDialEntry : DialEntryBase<VehicleKindDialEntry>
     {
-        public int ID { get; private set; }
-        public string Name { get; private set; }
-        public int WheelCount { get; private set; }
+        private static readonly IPropertyInfo<int> WheelCountProperty = RegisterProperty<int>(c => c.WheelCount);
 
-        object IDialEntry.Value => ID;
-        string IDialEntry.Code => ID.ToString();
-        string IDialEntry.DisplayText => Name;
+        public int WheelCount => ReadProperty(WheelCountProperty);
 
-        internal static VehicleKindDialEntry Get(DataMap row) => new VehicleKindDialEntry
-        {
-            ID = Convert.ToInt32(row["ID"]),
-            Name = row["Name"] as string,
-            WheelCount = (int)DataValue.To(typeof(int), row["WheelCount"])
-        };
+        private VehicleKindDialEntry() { }
+        private VehicleKindDialEntry(DataMap map) : base(map) { }
+        private VehicleKindDialEntry(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 
     /// <summary>The vehicle kinds with their wheel counts, dial "VehicleKindDialX" (pVehicleKindDialX_S).</summary>
     [Serializable]
-    public sealed class VehicleKindDial : IDial, IEnumerable<VehicleKindDialEntry>
+    public sealed class VehicleKindDial : DialBase<VehicleKindDial, VehicleKindDialEntry>
     {
-        private List<VehicleKindDialEntry> _entries;
+        public static VehicleKindDial Get(string code) => DataPortal.Fetch<VehicleKindDial>(new Criteria(code));
 
-        public VehicleKindDialEntry GetEntry(string property, object value)
-            => _entries.FirstOrDefault(e => Equals(typeof(VehicleKindDialEntry).GetProperty(property).GetValue(e), value));
-
-        IDialEntry IDial.GetEntry(string property, object value) => GetEntry(property, value);
-
-        public static VehicleKindDial Get(string code)
-            => new VehicleKindDial { _entries = ServiceProvider.GetService<IPersister>().Fetch(null, "p" + code + "_S", -1, new DataMap()).Select(VehicleKindDialEntry.Get).ToList() };
-
-        public IEnumerator<VehicleKindDialEntry> GetEnumerator() => _entries.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        private VehicleKindDial() { }
+        private VehicleKindDial(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 }

@@ -37,6 +37,7 @@ namespace AvalancheX.Business
         bool IsValid { get; }
         bool IsNew { get; }
         void SetParent(object parent);
+        event EventHandler<ChildChangedEventArgs> ChildChanged;
     }
 
     /// <summary>Thrown when a fetch finds no row.</summary>
@@ -126,7 +127,7 @@ namespace AvalancheX
             f.IsDirty = true;
             if (pi.GetMetadata<PropertyMetadata.TrackStatus>()?.Tracked != false)
                 _isSelfDirty = true;
-            if (value is ITrackStatus child) child.SetParent(this);
+            OnValueLoaded(pi, value);
             onChanged?.Invoke(old, value);
             PropertyHasChanged(pi);
         }
@@ -141,7 +142,12 @@ namespace AvalancheX
 
         internal override void OnValueLoaded(IPropertyInfo pi, object value)
         {
-            if (value is ITrackStatus child) child.SetParent(this);
+            if (value is ITrackStatus child)
+            {
+                child.SetParent(this);
+                child.ChildChanged -= Child_ChildChanged;
+                child.ChildChanged += Child_ChildChanged;
+            }
             if (value is INotifyPropertyChanged npc && value is ITrackStatus)
             {
                 npc.PropertyChanged -= Child_PropertyChanged;
@@ -154,6 +160,7 @@ namespace AvalancheX
             }
         }
 
+        private void Child_ChildChanged(object sender, ChildChangedEventArgs e) => OnChildChanged(e);
         private void Child_PropertyChanged(object sender, PropertyChangedEventArgs e) => OnChildChanged(new ChildChangedEventArgs(sender, e));
         private void Child_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) => OnChildChanged(new ChildChangedEventArgs(sender, null, e));
 
@@ -162,6 +169,7 @@ namespace AvalancheX
         {
             EnsureRules();
             ValidationRules.CheckRules(pi.Name);
+            OnErrorsChanged(pi.Name);
             OnPropertyChanged(pi);
         }
 

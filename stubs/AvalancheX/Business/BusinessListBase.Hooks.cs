@@ -11,6 +11,7 @@ namespace AvalancheX
         protected internal void OnRemoveEventHooks(TItem item)
         {
             if (item is INotifyPropertyChanged n) n.PropertyChanged -= Item_PropertyChanged;
+            if (item is Business.ITrackStatus c) c.ChildChanged -= Item_ChildChanged;
         }
     }
 }

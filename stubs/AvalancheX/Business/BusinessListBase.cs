@@ -37,25 +37,26 @@ namespace AvalancheX
         protected override void InsertItem(int index, TItem item)
         {
             base.InsertItem(index, item);
-            if (item is ITrackStatus c) c.SetParent(this);
+            if (item is ITrackStatus c) { c.SetParent(this); c.ChildChanged += Item_ChildChanged; }
             if (item is INotifyPropertyChanged n) n.PropertyChanged += Item_PropertyChanged;
         }
 
         protected override void RemoveItem(int index)
         {
             TItem item = this[index];
-            if (item is INotifyPropertyChanged n) n.PropertyChanged -= Item_PropertyChanged;
+            OnRemoveEventHooks(item);
             if (item is ITrackStatus c && !c.IsNew) DeletedList.Add(item);
             base.RemoveItem(index);
         }
 
         protected override void ClearItems()
         {
-            foreach (var item in this.ToList()) if (item is INotifyPropertyChanged n) n.PropertyChanged -= Item_PropertyChanged;
+            foreach (var item in this.ToList()) OnRemoveEventHooks(item);
             DeletedList.AddRange(this.Where(i => i is ITrackStatus c && !c.IsNew));
             base.ClearItems();
         }
 
+        private void Item_ChildChanged(object sender, ChildChangedEventArgs e) => OnChildChanged(e);
         private void Item_PropertyChanged(object sender, PropertyChangedEventArgs e) => OnChildChanged(new ChildChangedEventArgs(sender, e));
 
         public event EventHandler<ChildChangedEventArgs> ChildChanged;

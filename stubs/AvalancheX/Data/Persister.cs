@@ -41,7 +41,15 @@ namespace AvalancheX.Data
         private static readonly ConcurrentDictionary<string, (string Name, string Mode)[]> _procParameters = new ConcurrentDictionary<string, (string, string)[]>();
 
         public void Execute(string procedure, DataMap parameters) => Run(null, procedure, -1, parameters, null, false);
-        public void Execute(string procedure, DataMap parameters, int timeout, bool inTransaction) => Run(null, procedure, timeout, parameters, null, false);
+        public void Execute(string procedure, DataMap parameters, int timeout, bool inTransaction)
+        {
+            if (!inTransaction || TransactionScope.Current != null) { Run(null, procedure, timeout, parameters, null, false); return; }
+            using (var scope = new TransactionScope())
+            {
+                Run(null, procedure, timeout, parameters, null, false);
+                scope.Complete();
+            }
+        }
         public void Execute(string connectionCode, string procedure, int timeout, DataMap parameters) => Run(connectionCode, procedure, timeout, parameters, null, false);
         public DataMap[] Fetch(string procedure, DataMapping[] columns, DataMap parameters) => Run(null, procedure, -1, parameters, columns, true);
         public DataMap[] Fetch(string connectionCode, string procedure, int timeout, DataMapping[] columns, DataMap parameters) => Run(connectionCode, procedure, timeout, parameters, columns, true);

@@ -31,7 +31,7 @@ namespace AvalancheX.Caching
         private static readonly ConcurrentDictionary<string, Lazy<IDial>> _dials = new ConcurrentDictionary<string, Lazy<IDial>>(StringComparer.OrdinalIgnoreCase);
 
         public static IDial GetDial(string code, Func<string, IDial> load)
-            => _dials.GetOrAdd(code, c => new Lazy<IDial>(() => load(c))).Value;
+            => _dials.GetOrAdd(code, c => new Lazy<IDial>(() => load(c), System.Threading.LazyThreadSafetyMode.PublicationOnly)).Value;
 
         public static void RemoveDial(string code) => _dials.TryRemove(code, out _);
         public static void Clear() => _dials.Clear();
