@@ -105,6 +105,9 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal(52000, Convert.ToInt32(Db.Scalar("SELECT KMState FROM Doc WHERE IDDoc = @id", new { id = order.IDDoc })));
             loaded.SetKMUpdated(false);
             Assert.Equal(0, loaded.Flag & 1048576);
+            // Linking another vehicle drops the KM state of the first.
+            await loaded.SetDocContactRoleVehicleAsync(NewVehicle(u.Owner, 1000), 1200, "2AB2345", false, false);
+            Assert.Equal(int.MinValue, loaded.KMState);
 
             // Another open order of the vehicle is found; a document type that needs a customer can allow an anonymous one.
             var second = NewOrder(u, int.MinValue, vehicle);
