@@ -185,6 +185,7 @@ BEGIN
 END //
 
 -- Free one-hour terms of the workplaces (work sources not of type 1010) of a branch (any branch when none is given)
+-- that take the work type, vehicle kind and tyre size asked for
 -- from DateTimeFrom to DateTimeTill: a term is free when no work plan of the workplace overlaps it. TermsCount caps
 -- the terms found; TotalCount is their number; Page (from 1) and PageSize page them.
 CREATE PROCEDURE pWorkTerm_BELSADEX_S(IN IDWorkType INT, IN IDVehicleKind INT, IN TyreDimension INT, IN DateTimeFrom DATETIME, IN DateTimeTill DATETIME,
@@ -194,6 +195,9 @@ BEGIN
     WITH RECURSIVE h (T) AS (SELECT DateTimeFrom UNION ALL SELECT h.T + INTERVAL 1 HOUR FROM h WHERE h.T + INTERVAL 2 HOUR <= DateTimeTill)
     SELECT ROW_NUMBER() OVER (ORDER BY h.T, w.IDWorkSource) AS N, w.IDBranch, w.IDWorkSource, h.T AS DateTimeFrom, h.T + INTERVAL 1 HOUR AS DateTimeTill
     FROM h JOIN WorkSource w ON w.IDWorkSourceType <> 1010 AND w.IDState >= 0 AND (IDBranch IS NULL OR w.IDBranch = IDBranch)
+      AND (IDWorkType IS NULL OR w.IDWorkTypeList IS NULL OR JSON_CONTAINS(w.IDWorkTypeList, CAST(IDWorkType AS CHAR)))
+      AND (IDVehicleKind IS NULL OR w.IDVehicleKindList IS NULL OR JSON_CONTAINS(w.IDVehicleKindList, CAST(IDVehicleKind AS CHAR)))
+      AND (TyreDimension IS NULL OR w.MaxTyreDimension IS NULL OR TyreDimension <= w.MaxTyreDimension)
     WHERE h.T + INTERVAL 1 HOUR <= DateTimeTill
       AND NOT EXISTS (SELECT 1 FROM WorkPlan wp WHERE wp.IDWorkSource = w.IDWorkSource AND wp.IDState >= 0
                       AND wp.DateTimeFrom < h.T + INTERVAL 1 HOUR AND wp.DateTimeTill > h.T);

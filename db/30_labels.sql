@@ -1,13 +1,4 @@
 -- Labels: the order label and the tyre-storage labels (Sale/OrderOutLabel, Sale/OrderOutFlowStoreExternalLabel).
--- Hierarchies by role (SEASON: LL summer, Z winter, LC all-season); the shared table of db/01_core.sql where it is there.
-CREATE TABLE IF NOT EXISTS Hierarchy (
-  IDHierarchy INT AUTO_INCREMENT PRIMARY KEY,
-  IDParent INT NULL,
-  HierarchyRoleCode VARCHAR(20) NOT NULL,
-  Code VARCHAR(50) NULL,
-  Name VARCHAR(200) NOT NULL
-);
-
 DELIMITER //
 
 -- The order with its customer (3010), vehicle (3200), first work plan, mechanic and notes (10010, 10020).

@@ -11,9 +11,7 @@ BEGIN
     INSERT INTO Object (IDObjectType, IDState, IDUserCreate) VALUES (IDObjectType, COALESCE(IDState, 0), IDUser);
     SET IDObject = LAST_INSERT_ID(), Version = 1;
   ELSE
-    UPDATE Object o SET o.Version = o.Version + 1, o.IDUserUpdate = IDUser, o.UpdateTime = NOW()
-    WHERE o.IDObject = IDObject AND o.Version = Version;
-    IF ROW_COUNT() = 0 THEN SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The object was changed by someone else.'; END IF;
+    CALL pObject_U(IDObject, IDUser, Version);
     SET Version = Version + 1;
   END IF;
 END //

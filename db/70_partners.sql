@@ -99,19 +99,11 @@ CREATE PROCEDURE pContactCompanyEdit_IU(INOUT IDContact INT, INOUT Version INT, 
   IN NumID VARCHAR(20), IN NumTax VARCHAR(20), IN IDCountry INT, IN Street VARCHAR(200), IN HouseNum VARCHAR(20),
   IN City VARCHAR(200), IN Zip VARCHAR(20), IN IDUser INT)
 BEGIN
-  IF IDContact < 0 THEN
-    INSERT INTO Object (IDObjectType, IDUserCreate) VALUES (IDObjectType, IDUser);
-    SET IDContact = LAST_INSERT_ID(), Version = 1;
-    INSERT INTO Contact (IDContact, IDObjectType, Name) VALUES (IDContact, IDObjectType, Name);
-    INSERT INTO ContactCompany (IDContact, NumID, NumTax, IDCountry, Street, HouseNum, City, ZIP)
-      VALUES (IDContact, NumID, NumTax, IDCountry, Street, HouseNum, City, Zip);
-  ELSE
-    UPDATE Object o SET o.Version = o.Version + 1, o.IDUserUpdate = IDUser, o.UpdateTime = NOW() WHERE o.IDObject = IDContact;
-    UPDATE Contact c SET c.Name = Name WHERE c.IDContact = IDContact;
-    UPDATE ContactCompany cc SET cc.NumID = NumID, cc.NumTax = NumTax, cc.IDCountry = IDCountry, cc.Street = Street,
-      cc.HouseNum = HouseNum, cc.City = City, cc.ZIP = Zip WHERE cc.IDContact = IDContact;
-    SET Version = (SELECT o.Version FROM Object o WHERE o.IDObject = IDContact);
-  END IF;
+  CALL pContact_IU(IDContact, IDObjectType, NULL, Name, IDUser, Version);
+  INSERT INTO ContactCompany (IDContact, NumID, NumTax, IDCountry, Street, HouseNum, City, ZIP)
+    VALUES (IDContact, NumID, NumTax, IDCountry, Street, HouseNum, City, Zip)
+    ON DUPLICATE KEY UPDATE NumID = VALUES(NumID), NumTax = VALUES(NumTax), IDCountry = VALUES(IDCountry),
+      Street = VALUES(Street), HouseNum = VALUES(HouseNum), City = VALUES(City), ZIP = VALUES(ZIP);
 END //
 
 CREATE PROCEDURE pContactPhone_S(IN IDContact INT)

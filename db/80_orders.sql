@@ -52,6 +52,8 @@ END//
 CREATE PROCEDURE pDoc_D(IN IDDoc INT)
 BEGIN
   DELETE ws FROM FlowWorkSource ws JOIN Flow f ON f.IDFlow = ws.IDFlow WHERE f.IDDoc = IDDoc;
+  DELETE w FROM WorkPlan w WHERE w.IDDoc = IDDoc;
+  DELETE s FROM FlowStoreExternal s WHERE s.IDDoc = IDDoc;
   DELETE o FROM Object o JOIN Flow f ON f.IDFlow = o.IDObject WHERE f.IDDoc = IDDoc;
   DELETE f FROM Flow f WHERE f.IDDoc = IDDoc;
   DELETE r FROM DocContactRole r WHERE r.IDDoc = IDDoc;
@@ -148,6 +150,7 @@ END//
 CREATE PROCEDURE pFlow_D(IN IDFlow INT)
 BEGIN
   DELETE ws FROM FlowWorkSource ws WHERE ws.IDFlow = IDFlow;
+  DELETE w FROM WorkPlan w WHERE w.IDFlow = IDFlow;
   DELETE f FROM Flow f WHERE f.IDFlow = IDFlow;
   DELETE o FROM Object o WHERE o.IDObject = IDFlow;
 END//

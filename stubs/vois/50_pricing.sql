@@ -1,4 +1,4 @@
--- Stand-in for the external VOIS system: its price list and its price search procedure.
+-- Stand-in for the external VOIS system: its price list and price search, and its service items for an order.
 CREATE TABLE VECTPriceList (
   IDFlow INT AUTO_INCREMENT PRIMARY KEY,
   IDItem INT NOT NULL, IDContactPartner INT NULL, CurrencyCode VARCHAR(10) NOT NULL, Type INT NOT NULL,

@@ -319,6 +319,8 @@ namespace ContactLibraryGPD.Tests
             int lift = WorkSource(u.IDOwner, u.IDBranch, 2000, "Lift");
             WorkSource(u.IDOwner, u.IDBranch, 1010, "Jan");
             int otherLift = WorkSource(other.IDOwner, other.IDBranch, 2000, "Lift");
+            int narrow = WorkSource(u.IDOwner, u.IDBranch, 2000, "Narrow");
+            Db.Scalar("UPDATE WorkSource SET IDWorkTypeList = '[2]', MaxTyreDimension = 15 WHERE IDWorkSource = @narrow", new { narrow });
             Plan(Order(u.IDOwner, u.IDBranch, March), lift, new DateTime(2025, 5, 5, 9, 0, 0));
             DateTime from = new DateTime(2025, 5, 5, 8, 0, 0), till = new DateTime(2025, 5, 5, 12, 0, 0);
 
@@ -333,6 +335,7 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal((2, 2), (capped.TotalCount, capped.Count));
             var anyBranch = WorkTermCollection.Get(1, 1, 16, from, till, int.MinValue, int.MinValue, int.MinValue, int.MinValue);
             Assert.Contains(anyBranch, t => t.IDWorkSource == otherLift);
+            Assert.Contains(WorkTermCollection.Get(2, 1, 15, from, till, int.MinValue, int.MinValue, int.MinValue, u.IDBranch), t => t.IDWorkSource == narrow);
             Assert.Equal(int.MinValue, WorkTermCollection.Empty().TotalCount);
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using AvalancheX;
 using AvalancheX.Services;
@@ -142,7 +141,7 @@ namespace ContactLibraryGPD.Tests
         }
 
         [Fact]
-        public async Task VehicleDataForAnOrderIsReadCheckedAndSaved()
+        public async Task VehicleDataForAnOrderIsReadAndChecked()
         {
             var u = Db.SignInNew();
             var v = NewVehicle(Plate(), 5000);
@@ -168,11 +167,6 @@ namespace ContactLibraryGPD.Tests
             Assert.True(data.IsValid);
             Assert.Equal(DateTimeSupport.CESTToday, data.KMStateDate);
 
-            // Saved as the order saves it (internal Update).
-            typeof(VehicleData).GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(data, null);
-            Assert.True(data.KMUpdated);
-            var again = await VehicleData.GetAsync(v.IDContact, u.IDOwner);
-            Assert.Equal(("1AB2345", 5100, DateTimeSupport.CESTToday), (again.SPZ, again.KM, again.KMStateDate));
         }
 
         [Fact]

@@ -18,7 +18,7 @@ namespace VELVITO.Library.Contact
 
         protected void MarkBusy() => _busy++;
 
-        protected void MarkIdle() => _busy = Math.Max(0, _busy - 1);
+        protected void MarkIdle() => _busy--;
 
         protected WorkPlanCollectionBase() { }
 
