@@ -78,7 +78,6 @@ namespace AvalancheX
         public object Parent => _parent;
 
         void ITrackStatus.SetParent(object parent) => _parent = parent;
-        protected void SetParent(object parent) => _parent = parent;
 
         protected virtual void MarkOld() { _isNew = false; _isSelfDirty = false; FieldManager.MarkClean(); }
         protected virtual void MarkNew() { _isNew = true; _isDeleted = false; _isSelfDirty = true; }
@@ -102,9 +101,7 @@ namespace AvalancheX
 
         #region property access
 
-        public virtual bool CanReadProperty(string propertyName) => true;
         public virtual bool CanWriteProperty(string propertyName) => !IsReadOnly || SuppressReadOnly;
-        public bool CanWriteProperty(IPropertyInfo pi) => CanWriteProperty(pi.Name);
         public virtual bool CanExecuteMethod(string methodName) => true;
         public bool CanExecuteMethod(string methodName, bool throwOnFalse)
         {
@@ -130,14 +127,6 @@ namespace AvalancheX
             OnValueLoaded(pi, value);
             onChanged?.Invoke(old, value);
             PropertyHasChanged(pi);
-        }
-
-        protected void SetProperty(IPropertyInfo pi, object value)
-        {
-            var m = typeof(BusinessBase<T>).GetMethods(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .First(x => x.Name == nameof(SetProperty) && x.IsGenericMethod && x.GetParameters().Length == 2)
-                .MakeGenericMethod(pi.Type);
-            m.Invoke(this, new[] { pi, value });
         }
 
         internal override void OnValueLoaded(IPropertyInfo pi, object value)
@@ -312,8 +301,6 @@ namespace AvalancheX
             if (!IsValid && !IsDeleted) throw new ValidationException(string.Join(" ", BrokenRulesCollection.Select(b => b.Description)));
             return DataPortal.Update((T)this);
         }
-
-        public Task<T> SaveAsync() => Task.Run(() => Save());
 
         internal override void PortalUpdateCore()
         {

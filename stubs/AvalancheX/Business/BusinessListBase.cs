@@ -32,7 +32,6 @@ namespace AvalancheX
         public virtual bool IsDirty => DeletedList.Count > 0 || this.OfType<ITrackStatus>().Any(i => i.IsDirty || i.IsNew);
         public virtual bool IsValid => this.OfType<ITrackStatus>().All(i => i.IsValid);
         public bool IsReadOnly { get; set; }
-        public bool RaiseListChangedEvents { get; set; } = true;
 
         protected override void InsertItem(int index, TItem item)
         {
@@ -64,7 +63,7 @@ namespace AvalancheX
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            if (_batch == 0 && RaiseListChangedEvents) base.OnCollectionChanged(e);
+            if (_batch == 0) base.OnCollectionChanged(e);
         }
 
         /// <summary>Holds back change notifications until disposed, then raises one Reset.</summary>
@@ -115,7 +114,6 @@ namespace AvalancheX
         void IDataPortalTarget.PortalFetch(object criteria) => DataPortalFetch(criteria);
         void IDataPortalTarget.PortalUpdate() => DataPortalUpdate();
         void IDataPortalTarget.PortalExecute() => throw new NotSupportedException();
-        void IDataPortalTarget.PortalDelete(object criteria) => throw new NotSupportedException();
 
         public virtual TList Save() => DataPortal.Update((TList)this);
 

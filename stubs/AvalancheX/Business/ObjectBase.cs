@@ -17,7 +17,6 @@ namespace AvalancheX
         void PortalFetch(object criteria);
         void PortalUpdate();
         void PortalExecute();
-        void PortalDelete(object criteria);
     }
 
 }
@@ -47,14 +46,8 @@ namespace AvalancheX.Business
         protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, P>> expression, string friendlyName, P defaultValue, params IPropertyMetadata[] metadata)
             => PropertyRegistry.Register(typeof(T), expression, friendlyName, true, defaultValue, metadata);
 
-        protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, object>> expression, params IPropertyMetadata[] metadata)
-            => PropertyRegistry.Register(typeof(T), expression, null, false, default(P), metadata);
-
         protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, object>> expression, string friendlyName, params IPropertyMetadata[] metadata)
             => PropertyRegistry.Register(typeof(T), expression, friendlyName, false, default(P), metadata);
-
-        protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, object>> expression, string friendlyName, object defaultValue, params IPropertyMetadata[] metadata)
-            => PropertyRegistry.Register(typeof(T), expression, friendlyName, true, (P)defaultValue, metadata);
 
         #endregion
 
@@ -72,7 +65,6 @@ namespace AvalancheX.Business
             return f != null && f.HasValue ? f.Value : pi.DefaultValue;
         }
 
-        protected P GetProperty<P>(IPropertyInfo<P> pi) => ReadProperty(pi);
 
         protected virtual void LoadProperty<P>(IPropertyInfo<P> pi, P value) => LoadProperty((IPropertyInfo)pi, value);
 
@@ -120,13 +112,11 @@ namespace AvalancheX.Business
         protected virtual void DataPortalFetch(object criteria) => throw new NotSupportedException(GetType().Name + " has no fetch.");
         protected virtual void DataPortalUpdate() => throw new NotSupportedException(GetType().Name + " has no update.");
         protected virtual void DataPortalExecute() => throw new NotSupportedException(GetType().Name + " has no execute.");
-        protected virtual void DataPortalDelete(object criteria) => throw new NotSupportedException(GetType().Name + " has no delete.");
 
         void IDataPortalTarget.PortalCreate(object criteria) => DataPortalCreate(criteria);
         void IDataPortalTarget.PortalFetch(object criteria) => DataPortalFetch(criteria);
         void IDataPortalTarget.PortalUpdate() => PortalUpdateCore();
         void IDataPortalTarget.PortalExecute() => DataPortalExecute();
-        void IDataPortalTarget.PortalDelete(object criteria) => DataPortalDelete(criteria);
 
         internal virtual void PortalUpdateCore() => DataPortalUpdate();
 

@@ -15,15 +15,6 @@ namespace AvalancheX.Business.ObjectLogging
     /// <summary>Marks a property whose changes go to the history under a key, for the object the key property and the getter name.</summary>
     public class LogHistory : IPropertyMetadata
     {
-        public LogHistory(string key, IPropertyInfo keyProperty, Func<object, IPropertyInfo, object> getValue)
-        {
-            Key = key;
-            KeyProperty = keyProperty;
-            GetValue = getValue;
-        }
-
-        public string Key { get; }
-        public IPropertyInfo KeyProperty { get; }
-        public Func<object, IPropertyInfo, object> GetValue { get; }
+        public LogHistory(string key, IPropertyInfo keyProperty, Func<object, IPropertyInfo, object> getValue) { }
     }
 }

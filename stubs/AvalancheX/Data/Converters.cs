@@ -35,7 +35,5 @@ namespace AvalancheX.Data
     public static class XmlConvert
     {
         public static string ToString(int value) => System.Xml.XmlConvert.ToString(value);
-        public static string ToString(decimal value) => System.Xml.XmlConvert.ToString(value);
-        public static int ToInt32(string value) => System.Xml.XmlConvert.ToInt32(value);
     }
 }

@@ -13,7 +13,6 @@ namespace AvalancheX.Data
     {
         void Execute(string procedure, DataMap parameters);
         void Execute(string procedure, DataMap parameters, int timeout, bool inTransaction);
-        void Execute(string connectionCode, string procedure, int timeout, DataMap parameters);
         DataMap[] Fetch(string procedure, DataMapping[] columns, DataMap parameters);
         DataMap[] Fetch(string command, string commandType, DataMapping[] columns, DataMap parameters, int timeout = -1);
         DataMap[] Fetch(string connectionCode, string procedure, int timeout, DataMapping[] columns, DataMap parameters);
@@ -50,7 +49,6 @@ namespace AvalancheX.Data
                 scope.Complete();
             }
         }
-        public void Execute(string connectionCode, string procedure, int timeout, DataMap parameters) => Run(connectionCode, procedure, timeout, parameters, null, false);
         public DataMap[] Fetch(string procedure, DataMapping[] columns, DataMap parameters) => Run(null, procedure, -1, parameters, columns, true);
         public DataMap[] Fetch(string connectionCode, string procedure, int timeout, DataMapping[] columns, DataMap parameters) => Run(connectionCode, procedure, timeout, parameters, columns, true);
         public DataMap[] Fetch(string connectionCode, string procedure, int timeout, DataMap parameters) => Run(connectionCode, procedure, timeout, parameters, null, true);

@@ -6,7 +6,7 @@ using AvalancheX.Services;
 
 namespace AvalancheX.Security
 {
-    public enum IdentityType { PIN, Login, SessionToken, Windows }
+    public enum IdentityType { PIN, Login, SessionToken }
 
     [Serializable]
     public class IdentityParams

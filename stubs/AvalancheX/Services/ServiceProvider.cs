@@ -17,7 +17,6 @@ namespace AvalancheX.Services
         }
 
         public static void Register<T>(T instance) => _factories[typeof(T)] = () => instance;
-        public static void Register<T>(Func<T> factory) => _factories[typeof(T)] = () => factory();
 
         /// <summary>The registered implementation, or null when none is.</summary>
         public static T GetService<T>() => _factories.TryGetValue(typeof(T), out var f) ? (T)f() : default(T);

@@ -34,7 +34,6 @@ namespace AvalancheX.Caching
             => _dials.GetOrAdd(code, c => new Lazy<IDial>(() => load(c), System.Threading.LazyThreadSafetyMode.PublicationOnly)).Value;
 
         public static void RemoveDial(string code) => _dials.TryRemove(code, out _);
-        public static void Clear() => _dials.Clear();
     }
 }
 

@@ -14,8 +14,7 @@ namespace AvalancheX.Transport
     public class RunLocalAttribute : Attribute
     {
         public RunLocalAttribute() : this(DataPortalOperation.All) { }
-        public RunLocalAttribute(DataPortalOperation operation) { Operation = operation; }
-        public DataPortalOperation Operation { get; }
+        public RunLocalAttribute(DataPortalOperation operation) { }
     }
 }
 
@@ -23,10 +22,9 @@ namespace AvalancheX.Transport.Client
 {
     public class DataPortalResult<T> : EventArgs
     {
-        public DataPortalResult(T obj, Exception error, object userState) { Object = obj; Error = error; UserState = userState; }
+        public DataPortalResult(T obj, Exception error) { Object = obj; Error = error; }
         public T Object { get; }
         public Exception Error { get; }
-        public object UserState { get; }
     }
 
     public static partial class DataPortal
@@ -88,13 +86,11 @@ namespace AvalancheX.Transport.Client
             m?.Invoke(obj, null);
             return obj;
         }
-        public static Task<T> UpdateAsync<T>(T obj) => Task.Run(() => Update(obj));
 
         public static T Execute<T>(T command) => OnServer(command, t => t.PortalExecute());
         public static Task<T> ExecuteAsync<T>(T command) => Task.Run(() => Execute(command));
         public static Task<T> ExecuteAsync<T>(T command, object criteria) => Task.Run(() => OnServer(command, t => ((IExecuteTarget)t).PortalExecute(criteria)));
 
-        public static void Delete<T>(object criteria) => OnServer(New<T>(), t => t.PortalDelete(criteria));
 
         private static void Begin<T>(Func<T> work, EventHandler<DataPortalResult<T>> callback)
         {
@@ -103,7 +99,7 @@ namespace AvalancheX.Transport.Client
                 T result = default(T);
                 Exception error = null;
                 try { result = work(); } catch (Exception e) { error = e; }
-                callback?.Invoke(null, new DataPortalResult<T>(result, error, null));
+                callback?.Invoke(null, new DataPortalResult<T>(result, error));
             });
         }
     }

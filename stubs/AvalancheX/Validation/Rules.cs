@@ -14,7 +14,6 @@ namespace AvalancheX.Validation
         public RuleArgs(IPropertyInfo propertyInfo) { PropertyInfo = propertyInfo; }
         public IPropertyInfo PropertyInfo { get; }
         public string PropertyName => PropertyInfo.Name;
-        public string Description { get; set; }
     }
 
     /// <summary>A rule's outcome: true, or false with a message. A string converts to a failure with that message.</summary>
@@ -57,7 +56,6 @@ namespace AvalancheX.Validation
             foreach (var name in _rules.Select(r => r.Args.PropertyName).Distinct().ToList()) Check(name);
         }
 
-        public void CheckRules(IPropertyInfo property) => CheckRules(property.Name);
 
         public void CheckRules(string propertyName)
         {
@@ -74,7 +72,7 @@ namespace AvalancheX.Validation
                 var result = rule.Handler(_target, rule.Args);
                 if (!result.Result)
                 {
-                    _broken[propertyName] = result.Description ?? rule.Args.Description ?? (rule.Args.PropertyInfo.FriendlyName + " is not valid.");
+                    _broken[propertyName] = result.Description ?? (rule.Args.PropertyInfo.FriendlyName + " is not valid.");
                     return;
                 }
             }
