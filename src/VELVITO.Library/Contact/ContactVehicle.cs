@@ -29,16 +29,6 @@ namespace VELVITO.Library.Contact
         protected ContactVehicle() { }
         protected ContactVehicle(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
-        public static ContactVehicle New()
-        {
-            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
-            {
-                var item = new ContactVehicle();
-                item.Create();
-                return item;
-            }
-            return DataPortal.Create<ContactVehicle>();
-        }
 
         public static Task<ContactVehicle> GetAsync(int idContact) => DataPortal.FetchAsync<ContactVehicle>(new Criteria(idContact));
 
