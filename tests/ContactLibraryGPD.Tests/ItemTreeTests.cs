@@ -191,6 +191,8 @@ namespace ContactLibraryGPD.Tests
             ib.Code = "";
             ib.Name = new string('n', 256);
             Assert.Equal(new[] { "Code", "Name" }, ib.BrokenRulesCollection.Select(r => r.Property).OrderBy(p => p));
+            Assert.Throws<ValidationException>(() => list.Save());
+            Assert.Equal("C" + bad, Db.Scalar("SELECT Code FROM Item WHERE IDItem = @bad", new { bad }));
             ib.Code = new string('c', 51);
             ib.Name = "Fine";
             Assert.Equal(new[] { "Code" }, ib.BrokenRulesCollection.Select(r => r.Property));

@@ -24,7 +24,7 @@ namespace ContactLibraryGPD.Tests
         private static int ItemByCode(string code, string name)
             => Convert.ToInt32(Db.Scalar("SELECT IDItem FROM Item WHERE Code = @code LIMIT 1", new { code }) ?? NewItem(code, 2002, null, name));
 
-        private static int NewVehicle(int idOwner, int km, int idVehicleKind = 1210)
+        private static int NewVehicle(int idOwner, int? km, int idVehicleKind = 1210)
         {
             int id = Db.NewContact(1200, "1AB2345", idOwner);
             Db.Scalar("INSERT INTO ContactVehicle (IDContact, SPZ, IDVehicleKind, KMState) VALUES (@id, '1AB2345', @k, @km)", new { id, k = idVehicleKind, km });
@@ -118,6 +118,17 @@ namespace ContactLibraryGPD.Tests
             Assert.False(anonymous.IsValid);
             anonymous.AllowAnonymousCustomer();
             Assert.True(anonymous.IsValid);
+        }
+
+        [Fact]
+        public async Task L2_VehicleWithoutKM()
+        {
+            var u = Start();
+            var order = NewOrder(u);
+            await order.SetDocContactRoleVehicleAsync(NewVehicle(u.Owner, null), 1200, "1AB2345", false, false);
+            Assert.Equal(int.MinValue, order.VehicleData.KM);
+            order = Save(order);
+            Assert.Null(Db.Scalar("SELECT KMState FROM Doc WHERE IDDoc = @id", new { id = order.IDDoc }));
         }
 
         [Fact]

@@ -270,6 +270,19 @@ namespace ContactLibraryGPD.Tests
         }
 
         [Fact]
+        public async Task SaleBoardRangeSetWhileALoadRunsIsLoaded()
+        {
+            WebShopOrders();
+            var board = SaleBoard.Get();
+            board.SetSaleStatisticsDateRange(new DateTime(2025, 3, 1), new DateTime(2025, 3, 31));
+            Assert.Null(board.SaleStatisticsByObjectTypeCollection); // starts the March load
+            board.SetSaleStatisticsDateRange(new DateTime(2025, 1, 1), new DateTime(2025, 12, 31));
+            Assert.Equal(2, (await Loaded(() => board.SaleStatisticsByObjectTypeCollection)).Count);
+            await Loaded(() => board.IsBusy ? null : board);
+            Assert.Equal(2, board.SaleStatisticsByObjectTypeCollection.Count);
+        }
+
+        [Fact]
         public async Task ServiceOrdersPlannedInRange()
         {
             var u = Db.SignInNew();

@@ -135,6 +135,8 @@ namespace ContactLibraryGPD.Tests
             Assert.True((await item.EnsureContactLoaded()).IsReadOnly);
             var partner = await item.EnsurePartnerLoadedAsync();
             Assert.True(partner.IsReadOnly);
+            Assert.Throws<System.Security.SecurityException>(() => partner.Note = "x");
+            Assert.Throws<System.Security.SecurityException>(() => partner.PartnerCollection.First().Selected = false);
             Assert.NotSame(partner, await item.ReloadPartnerAsync());
             Assert.Equal(2, (await item.EnsureVehicleWheelStoreCollectionLoaded()).Count);
             Assert.Equal(int.MinValue, PartnerVehicleInfoCollection.Get(new[] { v.IDContact }, u.IDOwner + 100000).Single().IDPartner);

@@ -70,7 +70,10 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal(DocFlag.dfUnknown, list[2].WorkFlag);
             Assert.True(first.HasWorkFlagChanged);
 
-            await list.FetchAsync(Day.AddDays(7), Day.AddDays(7));
+            await Task.WhenAll(list.FetchAsync(Day.AddDays(7), Day.AddDays(7)), list.FetchAsync(Day.AddDays(1), Day.AddDays(1)));
+            var third = list.FetchAsync(Day.AddDays(2), Day.AddDays(2));
+            Assert.True(list.IsBusy);
+            await third;
             await list.FetchAsync(Day.AddDays(7), Day.AddDays(7));
             await list.FetchAsync(Day, Day);
             Assert.Equal(new[] { p1, p2, p3, later }, list.Select(p => p.IDWorkPlan));

@@ -12,13 +12,13 @@ namespace VELVITO.Library.Contact
         where TList : WorkPlanCollectionBase<TList, TItem>
         where TItem : WorkPlan
     {
-        private int _busy;
+        private bool _busy;
 
-        public bool IsBusy => _busy > 0;
+        public bool IsBusy => _busy;
 
-        protected void MarkBusy() => _busy++;
+        protected void MarkBusy() => _busy = true;
 
-        protected void MarkIdle() => _busy--;
+        protected void MarkIdle() => _busy = false;
 
         protected WorkPlanCollectionBase() { }
 

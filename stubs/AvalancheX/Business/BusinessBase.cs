@@ -36,6 +36,7 @@ namespace AvalancheX.Business
         bool IsDirty { get; }
         bool IsValid { get; }
         bool IsNew { get; }
+        bool IsReadOnly { get; }
         void SetParent(object parent);
         event EventHandler<ChildChangedEventArgs> ChildChanged;
     }
@@ -101,7 +102,7 @@ namespace AvalancheX
 
         #region property access
 
-        public virtual bool CanWriteProperty(string propertyName) => !IsReadOnly || SuppressReadOnly;
+        public virtual bool CanWriteProperty(string propertyName) => !(IsReadOnly || Parent is IList && Parent is ITrackStatus p && p.IsReadOnly) || SuppressReadOnly; // an item of a read-only list is read-only too
         public virtual bool CanExecuteMethod(string methodName) => true;
         public bool CanExecuteMethod(string methodName, bool throwOnFalse)
         {
@@ -131,6 +132,7 @@ namespace AvalancheX
 
         internal override void OnValueLoaded(IPropertyInfo pi, object value)
         {
+            lock (_loading) _loading.Remove(pi);
             if (value is ITrackStatus child)
             {
                 child.SetParent(this);
@@ -223,19 +225,25 @@ namespace AvalancheX
         /// <summary>True when the property has no value yet or was reset to null (and is not loading).</summary>
         protected bool ShouldLoadPropertyAsync<P>(IPropertyInfo<P> pi)
         {
-            lock (_loading) return (!FieldManager.FieldHasValue(pi) || ReadProperty((IPropertyInfo)pi) == null) && !_loading.Contains(pi);
+            lock (_loading) return (!FieldManager.FieldHasValue(pi) || ReadProperty((IPropertyInfo)pi) == null) && !_loading.ContainsKey(pi);
         }
 
-        [NonSerialized] private HashSet<IPropertyInfo> _loading = new HashSet<IPropertyInfo>();
+        /// <summary>The running load of each property; a value loaded or set meanwhile ends its claim, so its result is dropped.</summary>
+        [NonSerialized] private Dictionary<IPropertyInfo, object> _loading = new Dictionary<IPropertyInfo, object>();
 
         protected async Task<P> LoadPropertyAsync<P>(IPropertyInfo<P> pi, Func<Task<P>> factory)
         {
+            var load = new object();
             using (BusyBlock)
-            using (new Disposer(() => { lock (_loading) _loading.Remove(pi); }))
+            using (new Disposer(() => { lock (_loading) if (_loading.TryGetValue(pi, out var l) && l == load) _loading.Remove(pi); }))
             {
-                lock (_loading) _loading.Add(pi);
+                lock (_loading) _loading[pi] = load;
                 P value = await factory().ConfigureAwait(false);
-                LoadProperty(pi, value);
+                lock (_loading)
+                {
+                    if (!_loading.TryGetValue(pi, out var l) || l != load) return value;
+                    LoadProperty(pi, value);
+                }
                 OnPropertyChanged(pi);
                 return value;
             }

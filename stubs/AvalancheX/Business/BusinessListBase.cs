@@ -115,7 +115,11 @@ namespace AvalancheX
         void IDataPortalTarget.PortalUpdate() => DataPortalUpdate();
         void IDataPortalTarget.PortalExecute() => throw new NotSupportedException();
 
-        public virtual TList Save() => DataPortal.Update((TList)this);
+        public virtual TList Save()
+        {
+            if (!IsValid) throw new ValidationException(GetType().Name + ": an item is not valid.");
+            return DataPortal.Update((TList)this);
+        }
 
         protected virtual void OnGetState(SerializationInfo info) { }
         protected virtual void OnSetState(SerializationInfo info) { }

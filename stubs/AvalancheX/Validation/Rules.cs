@@ -144,7 +144,9 @@ namespace AvalancheX.Validation
         public static RuleResult MinValue<T>(object target, RuleArgs e) where T : IComparable
         {
             var a = (MinValueRuleArgs<T>)e;
-            int c = ((T)Value(target, e)).CompareTo(a.MinValue);
+            var v = Value(target, e);
+            if (Data.DataValue.IsNotSet(v)) return RuleResult.Success; // a value not set is the required rule's work
+            int c = ((T)v).CompareTo(a.MinValue);
             return (c > 0 || (c == 0 && !a.InvalidIfEqual)) ? RuleResult.Success
                 : (RuleResult)string.Format("{0} must be at least {1}.", e.PropertyInfo.FriendlyName, a.MinValue);
         }
