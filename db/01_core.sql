@@ -10,7 +10,7 @@ CREATE TABLE Object (
   UpdateTime DATETIME NULL
 );
 
--- Owners (1001), branches (1002), persons (1003), vehicles (1200), workplaces ... ; IDContact is the IDObject.
+-- Owners (1001), branches (1002), persons (1003), wheel stores (1004), vehicles (1200), workplaces (1300) ... ; IDContact is the IDObject.
 CREATE TABLE Contact (
   IDContact INT PRIMARY KEY,
   IDObjectType INT NOT NULL,
@@ -222,10 +222,10 @@ CREATE TABLE PartnerText (
   IDContact INT NOT NULL, IDTextType INT NOT NULL, Text TEXT NULL,
   PRIMARY KEY (IDContact, IDTextType)
 );
--- Owner, operator and driver (partners) of a vehicle partner.
+-- Operator and driver (partners) of a vehicle partner; its owner is its 3201 PartnerLink.
 CREATE TABLE PartnerVehicleLink (
   IDPartner INT PRIMARY KEY,
-  IDPartnerOwner INT NULL, IDPartnerOperator INT NULL, IDPartnerDriver INT NULL
+  IDPartnerOperator INT NULL, IDPartnerDriver INT NULL
 );
 -- Business conditions of a partner role.
 CREATE TABLE PartnerBizCond (

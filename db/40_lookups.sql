@@ -45,7 +45,8 @@ BEGIN
   LEFT JOIN Partner vp ON vp.IDContact = rv.IDContact AND vp.IDObjectType = 3200 AND vp.IDOwner = d.IDOwnerCompany
   LEFT JOIN PartnerVehicleLink vl ON vl.IDPartner = vp.IDPartner
   LEFT JOIN Partner dp ON dp.IDPartner = vl.IDPartnerDriver LEFT JOIN Contact dc ON dc.IDContact = dp.IDContact
-  LEFT JOIN Partner op ON op.IDPartner = vl.IDPartnerOwner LEFT JOIN Contact oc2 ON oc2.IDContact = op.IDContact
+  LEFT JOIN PartnerLink ol ON ol.IDPartnerFrom = vp.IDPartner AND ol.IDPartnerLinkType = 3201
+  LEFT JOIN Partner op ON op.IDPartner = ol.IDPartnerTo LEFT JOIN Contact oc2 ON oc2.IDContact = op.IDContact
   WHERE FIND_IN_SET(d.IDDoc, REPLACE(DocIDs, ' ', '')) > 0
   ORDER BY d.IDDoc;
 END //
@@ -143,8 +144,8 @@ BEGIN
 END //
 
 
--- Vehicle partners (3200) whose vehicle's technical inspection (STK) falls on the date: the vehicle, its driver and owner
--- (PartnerVehicleLink), the partner's owner company and the branch that keeps the vehicle.
+-- Vehicle partners (3200) whose vehicle's technical inspection (STK) falls on the date: the vehicle, its driver
+-- (PartnerVehicleLink) and owner (its 3201 link), the partner's owner company and the branch that keeps the vehicle.
 CREATE PROCEDURE pVehicleSTKNotification_S(IN STKDate DATE)
 BEGIN
   SELECT cv.IDContact AS IDVehicle, cv.SPZ, cv.STKDate,
@@ -165,7 +166,8 @@ BEGIN
   LEFT JOIN Contact b ON b.IDContact = c.IDContactParent
   LEFT JOIN PartnerVehicleLink vl ON vl.IDPartner = vp.IDPartner
   LEFT JOIN Partner dp ON dp.IDPartner = vl.IDPartnerDriver
-  LEFT JOIN Partner op ON op.IDPartner = vl.IDPartnerOwner
+  LEFT JOIN PartnerLink ol ON ol.IDPartnerFrom = vp.IDPartner AND ol.IDPartnerLinkType = 3201
+  LEFT JOIN Partner op ON op.IDPartner = ol.IDPartnerTo
   LEFT JOIN Contact oc ON oc.IDContact = op.IDContact
   LEFT JOIN ContactPerson ope ON ope.IDContact = op.IDContact
   LEFT JOIN ContactCompany occ ON occ.IDContact = op.IDContact

@@ -150,13 +150,14 @@ END //
 CREATE PROCEDURE pPartnerVehicleLink_S(IN IDPartner INT)
 BEGIN
   SELECT p.IDPartner,
-    l.IDPartnerOwner, po.IDContact AS IDContactOwner, co.IDObjectType AS IDContactTypeOwner, co.Name AS OwnerName,
+    ol.IDPartnerTo AS IDPartnerOwner, po.IDContact AS IDContactOwner, co.IDObjectType AS IDContactTypeOwner, co.Name AS OwnerName,
     l.IDPartnerOperator, pp.IDContact AS IDContactOperator, cp.IDObjectType AS IDContactTypeOperator, cp.Name AS OperatorName,
     l.IDPartnerDriver, pd.IDContact AS IDContactDriver, cd.IDObjectType AS IDContactTypeDriver, cd.Name AS DriverName,
     d.FirstName AS DriverFirstName, d.LastName AS DriverLastName, ph.Value AS DriverPhone, em.Value AS DriverEmail, od.Version AS DriverVersion
   FROM Partner p
   LEFT JOIN PartnerVehicleLink l ON l.IDPartner = p.IDPartner
-  LEFT JOIN Partner po ON po.IDPartner = l.IDPartnerOwner LEFT JOIN Contact co ON co.IDContact = po.IDContact
+  LEFT JOIN PartnerLink ol ON ol.IDPartnerFrom = p.IDPartner AND ol.IDPartnerLinkType = 3201
+  LEFT JOIN Partner po ON po.IDPartner = ol.IDPartnerTo LEFT JOIN Contact co ON co.IDContact = po.IDContact
   LEFT JOIN Partner pp ON pp.IDPartner = l.IDPartnerOperator LEFT JOIN Contact cp ON cp.IDContact = pp.IDContact
   LEFT JOIN Partner pd ON pd.IDPartner = l.IDPartnerDriver LEFT JOIN Contact cd ON cd.IDContact = pd.IDContact
   LEFT JOIN Object od ON od.IDObject = pd.IDContact
@@ -166,14 +167,21 @@ BEGIN
   WHERE p.IDPartner = IDPartner;
 END //
 
--- Saves the link (removed when no one is set) and the vehicle's owner and driver contacts that reports and labels read.
+-- Saves operator and driver (removed when neither is set), the owner as the vehicle's 3201 link (moved to a new owner,
+-- removed when none is set) and the vehicle's owner and driver contacts that reports and labels read.
 CREATE PROCEDURE pPartnerVehicleLink_IUD(IN IDPartner INT, IN IDPartnerOwner INT, IN IDPartnerOperator INT, IN IDPartnerDriver INT)
 BEGIN
-  IF IDPartnerOwner IS NULL AND IDPartnerOperator IS NULL AND IDPartnerDriver IS NULL THEN
+  IF IDPartnerOperator IS NULL AND IDPartnerDriver IS NULL THEN
     DELETE FROM PartnerVehicleLink WHERE PartnerVehicleLink.IDPartner = IDPartner;
   ELSE
-    REPLACE INTO PartnerVehicleLink (IDPartner, IDPartnerOwner, IDPartnerOperator, IDPartnerDriver)
-    VALUES (IDPartner, IDPartnerOwner, IDPartnerOperator, IDPartnerDriver);
+    REPLACE INTO PartnerVehicleLink (IDPartner, IDPartnerOperator, IDPartnerDriver) VALUES (IDPartner, IDPartnerOperator, IDPartnerDriver);
+  END IF;
+  IF IDPartnerOwner IS NULL THEN
+    DELETE FROM PartnerLink WHERE PartnerLink.IDPartnerLinkType = 3201 AND PartnerLink.IDPartnerFrom = IDPartner;
+  ELSEIF EXISTS (SELECT 1 FROM PartnerLink l WHERE l.IDPartnerLinkType = 3201 AND l.IDPartnerFrom = IDPartner) THEN
+    UPDATE PartnerLink l SET l.IDPartnerTo = IDPartnerOwner WHERE l.IDPartnerLinkType = 3201 AND l.IDPartnerFrom = IDPartner;
+  ELSE
+    INSERT INTO PartnerLink (IDPartnerLinkType, IDPartnerFrom, IDPartnerTo) VALUES (3201, IDPartner, IDPartnerOwner);
   END IF;
   UPDATE ContactVehicle v JOIN Partner p ON p.IDContact = v.IDContact
   SET v.IDContactOwner = (SELECT o.IDContact FROM Partner o WHERE o.IDPartner = IDPartnerOwner),
@@ -216,11 +224,13 @@ END //
 CREATE PROCEDURE pVehicleData_S(IN IDContactVehicle INT, IN IDOwner INT)
 BEGIN
   SELECT v.IDContact AS IDContactVehicle, v.IDVehicleKind, v.KMState AS KM, v.KMStateDate, v.STKDate, v.SPZ,
-    c.Name AS ContactName, ph.Value AS ContactPhone, em.Value AS ContactEmail, v.BrandName, v.ModelSerieName, v.ModelName
+    c.Name AS ContactName, ph.Value AS ContactPhone, em.Value AS ContactEmail,
+    COALESCE(v.BrandName, '') AS BrandName, COALESCE(v.ModelSerieName, '') AS ModelSerieName, COALESCE(v.ModelName, '') AS ModelName
   FROM ContactVehicle v
   LEFT JOIN Partner p ON p.IDContact = v.IDContact AND p.IDObjectType = 3200 AND p.IDOwner = IDOwner
   LEFT JOIN PartnerVehicleLink l ON l.IDPartner = p.IDPartner
-  LEFT JOIN Partner pc ON pc.IDPartner = COALESCE(l.IDPartnerDriver, l.IDPartnerOwner)
+  LEFT JOIN PartnerLink ol ON ol.IDPartnerFrom = p.IDPartner AND ol.IDPartnerLinkType = 3201
+  LEFT JOIN Partner pc ON pc.IDPartner = COALESCE(l.IDPartnerDriver, ol.IDPartnerTo)
   LEFT JOIN Contact c ON c.IDContact = pc.IDContact
   LEFT JOIN ContactPhone ph ON ph.IDContact = c.IDContact AND ph.IDContactPhoneType = 2
   LEFT JOIN ContactAddressNet em ON em.IDContact = c.IDContact AND em.IDContactAddressNetType = 1

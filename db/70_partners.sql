@@ -91,7 +91,7 @@ BEGIN
   SELECT c.IDContact, c.IDObjectType, o.IDState, c.Name, o.Version,
          cc.NumID, cc.NumTax, cc.IDCountry, cc.Street, cc.HouseNum, cc.City, cc.ZIP AS Zip
   FROM Contact c JOIN Object o ON o.IDObject = c.IDContact JOIN ContactCompany cc ON cc.IDContact = c.IDContact
-  WHERE c.IDContact = IDContact;
+  WHERE c.IDContact = IDContact AND o.IDState >= 0;
 END //
 
 -- Inserts a company (IDContact below zero) or updates it; the version goes up by one.

@@ -236,10 +236,10 @@ BEGIN
   SELECT 1210 AS ID, 'Car' AS Name, 4 AS WheelCount UNION ALL SELECT 1220, 'Van', 4 UNION ALL SELECT 1230, 'Truck', 6;
 END//
 
--- Wheel stores (contacts 1300) of a branch; the first is the default store of vehicle wheels.
+-- Wheel stores (contacts 1004; 1300 is the workshop workplace) of a branch; the first is the default store of vehicle wheels.
 CREATE PROCEDURE pStoreInfo_S(IN IDBranch INT)
 BEGIN
-  SELECT c.IDContact AS ID, c.Name FROM Contact c WHERE c.IDObjectType = 1300 AND c.IDContactParent = IDBranch ORDER BY c.IDContact;
+  SELECT c.IDContact AS ID, c.Name FROM Contact c WHERE c.IDObjectType = 1004 AND c.IDContactParent = IDBranch ORDER BY c.IDContact;
 END//
 
 DELIMITER ;

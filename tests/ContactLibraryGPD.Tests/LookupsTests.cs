@@ -32,13 +32,13 @@ namespace ContactLibraryGPD.Tests
 
         private static int NewPartner(int contact, int type, int owner) => Db.Exec("INSERT INTO Partner (IDContact, IDObjectType, IDOwner) VALUES (@contact, @type, @owner)", new { contact, type, owner });
 
-        /// <summary>A vehicle; with an owner or driver, also its vehicle partner (3200) and their PartnerVehicleLink.</summary>
+        /// <summary>A vehicle; with an owner or driver, also its vehicle partner (3200), its PartnerVehicleLink and owner link (3201).</summary>
         private static int NewVehicle(int owner, string spz, string stk = null, int vehicleOwner = 0, int driver = 0, int? branch = null)
         {
             int id = Db.NewContact(1200, spz, owner, branch);
             Db.Scalar("INSERT INTO ContactVehicle (IDContact, SPZ, STKDate, BrandName, ModelSerieName) VALUES (@id, @spz, @stk, 'Skoda', 'Octavia')", new { id, spz, stk });
             if (vehicleOwner != 0)
-                Db.Scalar("INSERT INTO PartnerVehicleLink (IDPartner, IDPartnerOwner, IDPartnerDriver) VALUES (@v, @o, @d)",
+                Db.Scalar("INSERT INTO PartnerVehicleLink (IDPartner, IDPartnerDriver) VALUES (@v, @d); INSERT INTO PartnerLink (IDPartnerLinkType, IDPartnerFrom, IDPartnerTo) VALUES (3201, @v, @o)",
                     new { v = NewPartner(id, 3200, owner), o = NewPartner(vehicleOwner, 3010, owner), d = NewPartner(driver, 3100, owner) });
             return id;
         }

@@ -34,7 +34,7 @@ namespace ContactLibraryGPD.Tests
         private static (int Owner, int Branch, int User) Start()
         {
             var u = Db.SignInNew();
-            Db.NewContact(1300, "Store A", u.IDOwner, u.IDBranch);
+            Db.NewContact(1004, "Store A", u.IDOwner, u.IDBranch);
             return (u.IDOwner, u.IDBranch, u.IDUser);
         }
 

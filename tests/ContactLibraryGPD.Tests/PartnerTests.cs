@@ -109,6 +109,7 @@ namespace ContactLibraryGPD.Tests
             loaded.Delete();
             loaded.Save();
             Assert.Equal(-1, Convert.ToInt32(Db.Scalar("SELECT IDState FROM Object WHERE IDObject = @idContact", new { idContact })));
+            Assert.Throws<AvalancheX.Business.DataNotFoundException>(() => PartnerCompanyEdit.Get(idContact));
             Assert.Single(PartnerSelectorCompanyCollection.Get(3010, PartnerSelector.SelectionMode.NewOnly, numID, 1));
         }
 
@@ -135,8 +136,8 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal((idVehiclePartner, idPartner), (link.IDPartnerFrom, link.IDPartnerTo));
             Assert.Equal(1, Count("SELECT COUNT(*) FROM PartnerLink WHERE IDPartnerLink = @l AND IDPartnerLinkType = 3201 AND IDPartnerFrom = @idVehiclePartner AND IDPartnerTo = @idPartner",
                 new { l = link.IDPartnerLink, idVehiclePartner, idPartner }));
-            Assert.Equal(idPartner, Convert.ToInt32(Db.Scalar("SELECT IDPartnerOwner FROM PartnerVehicleLink WHERE IDPartner = @idVehiclePartner", new { idVehiclePartner })));
-            Assert.Equal(1, B2BRows(link.IDPartnerLink));
+            Assert.Equal(idPartner, PartnerVehicleEdit.Get(link.IDContact).PartnerVehicleLink.IDPartnerOwner);
+            Assert.Equal(2, B2BRows(link.IDPartnerLink)); // queued by the vehicle's save and by the company's
 
             var failing = PartnerCompanyEdit.New(NewNumID(), 1, 3010);
             failing.Name = "Rolled back " + Guid.NewGuid().ToString("N");
@@ -178,6 +179,9 @@ namespace ContactLibraryGPD.Tests
             Assert.Empty(links);
             Assert.Empty(links.DeletedList);
             Assert.Equal(1, Count("SELECT COUNT(*) FROM PartnerLink WHERE IDPartnerLink = @l", new { l = link.IDPartnerLink }));
+            Assert.Empty(PartnerLinkCollection.Get(company.IDPartner, PartnerLinkDirection.None));
+            Assert.Contains(PartnerLinkCollection.Get(other.IDPartner, PartnerLinkDirection.None), l => l.IDPartnerLink == link.IDPartnerLink);
+            Assert.Equal(other.IDPartner, PartnerVehicleEdit.Get(link.IDContact).PartnerVehicleLink.IDPartnerOwner);
         }
 
         [Fact]

@@ -43,12 +43,14 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal(u.IDOwner, Count("SELECT IDOwner FROM Partner WHERE IDPartner = @p", new { p = VehiclePartner(v.IDContact) }));
             Assert.Equal("Novak Jan", got.PartnerVehicleLink.OwnerName);
 
-            int link = Db.Exec("INSERT INTO PartnerLink (IDPartnerLinkType, IDPartnerFrom, IDPartnerTo) VALUES (3201, @p, 1)", new { p = VehiclePartner(v.IDContact) });
+            // The owner given in the vehicle edit lists the vehicle among its links.
+            var link = PartnerLinkCollection.Get(got.PartnerVehicleLink.IDPartnerOwner, VELVITO.Library.Contact.PartnerLinkDirection.None).Single();
+            Assert.Equal(v.IDContact, link.IDContact);
             got.Note = "summer tyres";
             got.KMState = 1500;
             got = (PartnerVehicleEdit)got.Save();
             Assert.True(got.KMStateUpdated);
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM PartnerLinkB2BQueue WHERE IDPartnerLink = @link", new { link }));
+            Assert.Equal(2, Count("SELECT COUNT(*) FROM PartnerLinkB2BQueue WHERE IDPartnerLink = @l", new { l = link.IDPartnerLink }));
             got = PartnerVehicleEdit.Get(v.IDContact);
             Assert.Equal(("summer tyres", 1500), (got.Note, got.KMState));
         }
@@ -146,7 +148,7 @@ namespace ContactLibraryGPD.Tests
             var u = Db.SignInNew();
             var v = NewVehicle(Plate(), 5000);
             var data = await VehicleData.GetAsync(v.IDContact, u.IDOwner);
-            Assert.Equal((v.SPZ, 5000, "Novak Jan", "+420 123 456 789"), (data.SPZ, data.KM, data.ContactName, data.ContactPhone));
+            Assert.Equal((v.SPZ, 5000, "Novak Jan", "+420 123 456 789", v.SPZ + " "), (data.SPZ, data.KM, data.ContactName, data.ContactPhone, data.FullName));
             Assert.True(data.IsValid);
 
             foreach (var (spz, ok) in new[] { ("AB12", false), ("AB1234567", false), ("ab-123", false), ("1AB2345", true) })
@@ -186,6 +188,8 @@ namespace ContactLibraryGPD.Tests
             wp = (VehicleWorkPlaceEdit)wp.Save();
             Assert.True(wp.IDContact > 0 && wp.IDWorkSource > 0);
             Assert.Equal(u.IDBranch, Count("SELECT IDBranch FROM WorkSource WHERE IDWorkSource = @w", new { w = wp.IDWorkSource }));
+            int store = Db.NewContact(1004, "Wheel store", u.IDOwner, u.IDBranch);
+            Assert.Equal(store, VELVITO.Library.BELSADEX.Sale.OrderOut.New(10003, u.IDBranch, u.IDOwner, 1).DefaultIDStoreVehicleWheels);
             Assert.False(wp.CanWriteProperty("IDWorkSourceType"));
             Assert.Throws<System.Security.SecurityException>(() => wp.IDWorkSourceType = 3);
 
