@@ -3,7 +3,8 @@ INSERT INTO Dial (Code, TypeName) VALUES
   ('ContactBranchInfoDialGPDX', 'VELVITO.Library.BELSADEX.Contact.ContactBranchInfoDial'),
   ('ItemProducerDialX', 'VELVITO.Library.BELSADEX.Item.ItemProducerDial'),
   ('ItemPneuDimensionPropDialX', 'VELVITO.Library.BELSADEX.Item.ItemPneuDimensionPropDial'),
-  ('ItemTyrePropValueDialX', 'VELVITO.Library.BELSADEX.Item.ItemPropValueDial');
+  ('ItemTyrePropValueDialX', 'VELVITO.Library.BELSADEX.Item.ItemPropValueDial'),
+  ('ItemHierarchyDialX', 'VELVITO.Library.Catalog.ItemHierarchyDial');
 
 DELIMITER //
 CREATE PROCEDURE pDial_S(IN Code VARCHAR(100))
@@ -73,6 +74,12 @@ BEGIN
   DELETE FROM PriceListValueDetail WHERE PriceListValueDetail.IDItem = IDItem;
   DELETE FROM Item WHERE Item.IDItem = IDItem;
   DELETE FROM Object WHERE Object.IDObject = IDItem;
+END //
+
+-- The places of the producer and sortiment hierarchies that an article can be put in.
+CREATE PROCEDURE pItemHierarchyDialX_S()
+BEGIN
+  SELECT h.IDHierarchy AS ID, h.Code, h.Name, h.HierarchyRoleCode FROM Hierarchy h ORDER BY h.HierarchyRoleCode, h.Name;
 END //
 
 CREATE PROCEDURE pItemHierarchy_S(IN IDItem INT)

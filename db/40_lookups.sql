@@ -20,6 +20,8 @@ CREATE TABLE PartnerLinkB2BQueue (
   IDPartnerLink INT NOT NULL,
   CreateTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
+-- Countries (IDCountry of ContactCompany) with their code and the language of their contacts.
+CREATE TABLE Country (IDCountry INT PRIMARY KEY, Code VARCHAR(10) NOT NULL, IDLanguage INT NULL);
 
 DELIMITER //
 
@@ -72,12 +74,19 @@ BEGIN
           AND (d.DocNumber LIKE t OR cv.SPZ LIKE t OR rc.ContactName LIKE t OR cc.Name LIKE t)) x;
 END //
 
--- Stores in the goods of a line supplied by an external supplier: the line's web shop state becomes StoredIn; answers it.
+-- Stores in the goods of a line supplied by an external supplier: once, the line's amount is booked into the stock of its
+-- store and the line's web shop state becomes StoredIn; answers the state.
 CREATE PROCEDURE pStoreIn_SupplierExternal_I(IN IDFlow INT, IN IDUser INT, OUT B2CFlowStateCode VARCHAR(50))
 BEGIN
+  INSERT INTO StoreItem (IDStore, IDBranch, StoreCode, IDStoreRole, IDItem, Amount)
+    SELECT f.IDStore, d.IDOwnerBranch, (SELECT s.StoreCode FROM StoreItem s WHERE s.IDStore = f.IDStore LIMIT 1),
+      (SELECT s.IDStoreRole FROM StoreItem s WHERE s.IDStore = f.IDStore LIMIT 1), f.IDItem, f.Amount
+    FROM Flow f JOIN Doc d ON d.IDDoc = f.IDDoc
+    WHERE f.IDFlow = IDFlow AND f.IDStore IS NOT NULL AND NOT (f.B2CFlowStateCode <=> 'StoredIn')
+  ON DUPLICATE KEY UPDATE Amount = StoreItem.Amount + VALUES(Amount);
   UPDATE Flow f JOIN Object o ON o.IDObject = f.IDFlow
     SET f.B2CFlowStateCode = 'StoredIn', o.Version = o.Version + 1, o.IDUserUpdate = IDUser, o.UpdateTime = NOW()
-  WHERE f.IDFlow = IDFlow;
+  WHERE f.IDFlow = IDFlow AND f.IDStore IS NOT NULL AND NOT (f.B2CFlowStateCode <=> 'StoredIn');
   SET B2CFlowStateCode = (SELECT f.B2CFlowStateCode FROM Flow f WHERE f.IDFlow = IDFlow);
 END //
 
@@ -97,10 +106,10 @@ BEGIN
   SELECT l.IDPartnerLink FROM PartnerLink l WHERE l.IDPartnerLinkType = 3201 AND l.IDPartnerTo = IDPartner;
 END //
 
--- The service items of a (vehicle) catalogue entry.
+-- The service items (2010, 2011) of a (vehicle) catalogue entry.
 CREATE PROCEDURE pVehicleService_ID_S(IN IDCatalog INT)
 BEGIN
-  SELECT i.IDItem FROM Item i WHERE i.IDCatalog = IDCatalog ORDER BY i.IDItem;
+  SELECT i.IDItem FROM Item i WHERE i.IDCatalog = IDCatalog AND i.IDObjectType IN (2010, 2011) ORDER BY i.IDItem;
 END //
 
 -- External ids: those listed in the XML by type code and value (SelectMode B2BPartnerID) or by type code and object id (ObjectID).
@@ -144,7 +153,8 @@ END //
 
 
 -- Vehicle partners (3200) whose vehicle's technical inspection (STK) falls on the date: the vehicle, its driver and owner
--- (PartnerVehicleLink), the partner's owner company and the branch that keeps the vehicle.
+-- (PartnerVehicleLink) with the code and language of the owner's country, the partner's owner company and the branch that
+-- keeps the vehicle.
 CREATE PROCEDURE pVehicleSTKNotification_S(IN STKDate DATE)
 BEGIN
   SELECT cv.IDContact AS IDVehicle, cv.SPZ, cv.STKDate,
@@ -153,12 +163,12 @@ BEGIN
          op.IDContact AS IDVehicleOwner,
          (SELECT MIN(x.Value) FROM NDObjectB2BPartnerID x WHERE x.IDObject = op.IDContact AND x.IDState >= 0) AS VehicleOwnerB2BID,
          oc.Name AS VehicleOwnerName, ope.FirstName AS VehicleOwnerFirstName, ope.LastName AS VehicleOwnerLastName,
-         IF(occ.IDContact IS NULL, NULL, oc.Name) AS VehicleOwnerCompanyName, occ.NumID AS VehicleOwnerNumID, NULL AS VehicleOwnerCountryCode,
+         IF(occ.IDContact IS NULL, NULL, oc.Name) AS VehicleOwnerCompanyName, occ.NumID AS VehicleOwnerNumID, oco.Code AS VehicleOwnerCountryCode,
          (SELECT a.Value FROM ContactAddressNet a WHERE a.IDContact = op.IDContact AND a.IDContactAddressNetType = 1) AS VehicleOwnerEmail,
          (SELECT p.Value FROM ContactPhone p WHERE p.IDContact = op.IDContact ORDER BY p.IDContactPhoneType DESC LIMIT 1) AS VehicleOwnerPhone,
          vp.IDOwner AS IDOwnerCompany, b.Name AS OwnerBranchName,
          (SELECT p.Value FROM ContactPhone p WHERE p.IDContact = b.IDContact AND p.IDContactPhoneType = 1) AS OwnerBranchPhone,
-         NULL AS IDLanguage
+         oco.IDLanguage
   FROM ContactVehicle cv
   JOIN Contact c ON c.IDContact = cv.IDContact
   JOIN Partner vp ON vp.IDContact = cv.IDContact AND vp.IDObjectType = 3200 AND vp.IDState >= 0
@@ -169,6 +179,7 @@ BEGIN
   LEFT JOIN Contact oc ON oc.IDContact = op.IDContact
   LEFT JOIN ContactPerson ope ON ope.IDContact = op.IDContact
   LEFT JOIN ContactCompany occ ON occ.IDContact = op.IDContact
+  LEFT JOIN Country oco ON oco.IDCountry = occ.IDCountry
   WHERE cv.STKDate = STKDate
   ORDER BY cv.SPZ, vp.IDOwner;
 END //

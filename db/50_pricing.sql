@@ -1,5 +1,6 @@
 -- Price lists and price search (VELVITO.Library.PriceList), the items' VOIS codes.
 -- Price value types with their role (100 partner, 200 sale, 300 purchase, 400 minimum) and tax types ("10": incl. VAT).
+-- Prices are kept without VAT (net), as the price search (SearchActualNettoByRole) hands them on.
 CREATE TABLE PriceListValueType (
   IDPriceListValueType INT PRIMARY KEY,
   Code VARCHAR(50) NULL, Name VARCHAR(200) NULL,
@@ -31,7 +32,7 @@ CREATE TABLE ItemVOIS (IDItem INT PRIMARY KEY, VOISIDItem VARCHAR(50) NOT NULL);
 CREATE TABLE ContactVOIS (IDContact INT PRIMARY KEY, VOISIDContact VARCHAR(50) NOT NULL);
 
 INSERT INTO PriceListValueType (IDPriceListValueType, Code, Name, IDPriceListValueRole, IDTaxTypeTable) VALUES
-  (1, 'LIST', 'List price', 200, '10'), (2, 'PURCHASE', 'Purchase price', 300, NULL),
+  (1, 'LIST', 'List price', 200, NULL), (2, 'PURCHASE', 'Purchase price', 300, NULL),
   (3, 'PARTNER', 'Partner price', 100, NULL), (4, 'MIN', 'Minimum price', 400, NULL), (6960, 'SERVICENC', 'Service net cost', 500, NULL);
 
 DELIMITER //
@@ -146,7 +147,7 @@ END //
 
 -- Items (by ids, or by catalogs, code prefix, supplier and item types) with their linked items below them: stock of the
 -- branch (of all branches with IsFreeAll; of one store with IDStore), of the stores DE, JI and PH, supplier stock and the
--- branch's list price (incl. VAT). IsInStock keeps the items with free stock.
+-- branch's list price (without VAT) in the item's unit. IsInStock keeps the items with free stock.
 CREATE PROCEDURE pFlowItemInfo_BELSADEX_S(IN IDLanguage INT, IN IsInStock TINYINT, IN IsFreeAll TINYINT, IN SupplierStore TINYINT,
   IN SadaAllow TINYINT, IN IDUnitRole INT, IN IDBranch INT, IN IDStore INT, IN IDTaxRule INT, IN VATDate DATETIME,
   IN IDItemTable TEXT, IN IDCatalogTable TEXT, IN Code VARCHAR(100), IN IDSupplier INT, IN IDItemTypeTable TEXT)
@@ -172,7 +173,8 @@ BEGIN
     (SELECT SUM(x.Amount) FROM StoreItem x WHERE x.IDItem = n.IDItem AND x.StoreCode = 'DE') AS AmountDE,
     (SELECT SUM(x.Amount) FROM StoreItem x WHERE x.IDItem = n.IDItem AND x.StoreCode = 'JI') AS AmountJI,
     (SELECT SUM(x.Amount) FROM StoreItem x WHERE x.IDItem = n.IDItem AND x.StoreCode = 'PH') AS AmountPH,
-    tx.TaxRate AS TaxVATRate, ROUND(d.Value / (1 + COALESCE(tx.TaxRate, 0)), 2) AS PriceUnitExclVAT, d.Value AS PriceUnitInclVAT,
+    tx.TaxRate AS TaxVATRate, d.Value * COALESCE(ut.Ratio, 1) / COALESCE(uf.Ratio, 1) AS PriceUnitExclVAT,
+    ROUND(d.Value * COALESCE(ut.Ratio, 1) / COALESCE(uf.Ratio, 1) * (1 + COALESCE(tx.TaxRate, 0)), 2) AS PriceUnitInclVAT,
     pl.IDCurrency, pl.IDPriceList, pl.IDPriceListType, d.IDPriceListValueDetail, d.Reward, h.Name AS ItemProducer,
     sup.IDSupplier, sc.Name AS SupplierName, sup.Amount AS SupplierStoreAmount, sup.Descr AS SupplierStoreDescr
   FROM n
@@ -185,6 +187,8 @@ BEGIN
       AND p2.ValidFrom <= NOW() AND (p2.ValidTill IS NULL OR p2.ValidTill >= CURDATE())
     ORDER BY p2.IDContact = IDBranch DESC, p2.ValidFrom DESC, d2.IDPriceListValueDetail DESC LIMIT 1)
   LEFT JOIN PriceList pl ON pl.IDPriceList = d.IDPriceList
+  LEFT JOIN ItemUnit ut ON ut.IDItem = n.IDItem AND ut.IDUnit = COALESCE(i.IDUnit, d.IDUnit)
+  LEFT JOIN ItemUnit uf ON uf.IDItem = n.IDItem AND uf.IDUnit = COALESCE(d.IDUnit, i.IDUnit)
   LEFT JOIN ItemHierarchy ih ON ih.IDItem = n.IDItem AND ih.HierarchyRoleCode = 'PRODUCER'
   LEFT JOIN Hierarchy h ON h.IDHierarchy = ih.IDHierarchy
   LEFT JOIN ItemSupplier sup ON (SupplierStore OR IDSupplier IS NOT NULL) AND sup.IDItem = n.IDItem AND sup.IDSupplier = (
@@ -253,7 +257,7 @@ BEGIN
 END //
 
 -- The services of a sortiment (CATEGORY hierarchy) under their mileage descriptions (type 2100), with the list price of the
--- branch of the code (incl. VAT).
+-- branch of the code (without VAT) and with VAT.
 CREATE PROCEDURE pFlowItemServiceInfo_S(IN IDItemSortiment INT, IN IDOrderingType INT, IN IDOwner INT, IN BranchCode VARCHAR(50),
   IN IDContact INT, IN IDTaxRule INT, IN VATDate DATETIME)
 BEGIN
@@ -266,7 +270,7 @@ BEGIN
     SELECT i.IDItemParent FROM s JOIN Item i ON i.IDItem = s.IDItem JOIN Item g ON g.IDItem = i.IDItemParent WHERE g.IDObjectType = 2100)
   SELECT i.IDItem AS ID, i.IDItemParent AS IDParent, i.Code, i.Name, i.IDItem, i.IDCatalog, i.Code AS ItemCode, i.Name AS ItemName, i.IDUnit,
     i.IDObjectType AS ItemIDObjectType, i.IndivisibleAmount, 0 AS Amount, tx.TaxRate AS TaxVATRate, i.OptimalAmount,
-    ROUND(d.Value / (1 + COALESCE(tx.TaxRate, 0)), 2) AS PriceUnit, d.Value AS PriceUnitInclVAT, pl.IDCurrency, i.ImageFileName
+    d.Value AS PriceUnit, ROUND(d.Value * (1 + COALESCE(tx.TaxRate, 0)), 2) AS PriceUnitInclVAT, pl.IDCurrency, i.ImageFileName
   FROM n JOIN Item i ON i.IDItem = n.IDItem
   LEFT JOIN ItemTax tx ON tx.IDItem = i.IDItem AND tx.IDTaxCategory = 1
   LEFT JOIN PriceListValueDetail d ON d.IDPriceListValueDetail = (
@@ -287,6 +291,8 @@ CREATE TABLE ItemText (
   IDItem INT NOT NULL, IDLanguage INT NOT NULL DEFAULT 0, IDTextType INT NOT NULL, Text TEXT NULL,
   PRIMARY KEY (IDItem, IDLanguage, IDTextType)
 );
+CREATE TABLE ItemTextType (IDTextType INT PRIMARY KEY, Name VARCHAR(100) NOT NULL);
+INSERT INTO ItemTextType (IDTextType, Name) VALUES (1, 'Perex');
 CREATE TABLE ObjAttrType (IDObjAttrType INT PRIMARY KEY, IDParent INT NULL, IDObjectType INT NULL, Code VARCHAR(50) NULL, Name VARCHAR(200) NULL);
 CREATE TABLE ObjectAttribute (IDObject INT NOT NULL, IDObjAttrType INT NOT NULL, PRIMARY KEY (IDObject, IDObjAttrType));
 CREATE TABLE ItemService (IDItem INT PRIMARY KEY);
@@ -334,9 +340,12 @@ BEGIN
   INSERT INTO ItemB2BQueue (IDItem) VALUES (IDItem);
 END //
 
+-- The item's text of each text type, empty where it has none.
 CREATE PROCEDURE pItemText_S(IN IDItem INT, IN IDLanguage INT)
 BEGIN
-  SELECT t.IDTextType, t.Text FROM ItemText t WHERE t.IDItem = IDItem AND t.IDLanguage = COALESCE(IDLanguage, 0) ORDER BY t.IDTextType;
+  SELECT tt.IDTextType, t.Text
+  FROM ItemTextType tt LEFT JOIN ItemText t ON t.IDItem = IDItem AND t.IDLanguage = COALESCE(IDLanguage, 0) AND t.IDTextType = tt.IDTextType
+  ORDER BY tt.IDTextType;
 END //
 
 CREATE PROCEDURE pItemText_IU(IN IDItem INT, IN IDLanguage INT, IN IDTextType INT, IN Text TEXT)

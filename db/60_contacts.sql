@@ -186,9 +186,11 @@ CREATE PROCEDURE pPartnerVehicleInfo_S(IN IDContactTable TEXT, IN IDOwner INT, I
 BEGIN
   SELECT v.IDContact, v.SPZ, p.IDPartner, 0 AS IsSelected, t.Text AS Note,
     (SELECT COUNT(*) FROM FlowStoreExternal f JOIN Doc d ON d.IDDoc = f.IDDoc
-      WHERE f.IDContactVehicle = v.IDContact AND f.IDStoreExternalType = 10 AND d.IDOwnerBranch = IDBranch) AS VehicleStoredCount,
+      WHERE f.IDContactVehicle = v.IDContact AND f.IDStoreExternalType = 10 AND d.IDOwnerBranch = IDBranch
+        AND NOT EXISTS (SELECT 1 FROM FlowStoreExternal x WHERE x.IDStoreDescriptorSource = f.IDStoreDescriptor)) AS VehicleStoredCount,
     (SELECT MAX(f.StoreTime) FROM FlowStoreExternal f JOIN Doc d ON d.IDDoc = f.IDDoc
-      WHERE f.IDContactVehicle = v.IDContact AND f.IDStoreExternalType = 10 AND d.IDOwnerBranch = IDBranch) AS VehicleStoredDate,
+      WHERE f.IDContactVehicle = v.IDContact AND f.IDStoreExternalType = 10 AND d.IDOwnerBranch = IDBranch
+        AND NOT EXISTS (SELECT 1 FROM FlowStoreExternal x WHERE x.IDStoreDescriptorSource = f.IDStoreDescriptor)) AS VehicleStoredDate,
     (SELECT MAX(d.DocDate) FROM DocContactRole r JOIN Doc d ON d.IDDoc = r.IDDoc
       WHERE r.IDContact = v.IDContact AND r.IDDocContactRoleType = 3200 AND d.IDDocType = 10003 AND d.IDOwnerCompany = IDOwner) AS LastOrderOutDate
   FROM JSON_TABLE(IDContactTable, '$[*]' COLUMNS (ID INT PATH '$')) j
@@ -198,7 +200,8 @@ BEGIN
   ORDER BY v.SPZ;
 END //
 
--- The tyres stored (type 10) on the documents of an owner's branch (any branch when none), of one vehicle or all.
+-- The tyres stored (type 10) on the documents of an owner's branch (any branch when none), of one vehicle or all; a tyre
+-- that a later row took over (IDStoreDescriptorSource: put back on the vehicle) is stored no more.
 CREATE PROCEDURE pVehicleWheelStore_S(IN IDOwner INT, IN IDBranch INT, IN IDContact INT)
 BEGIN
   SELECT f.IDStoreDescriptor, f.IDDoc, d.DocNumber, f.IDContactVehicle, v.SPZ,
@@ -207,6 +210,7 @@ BEGIN
     JOIN Doc d ON d.IDDoc = f.IDDoc
     LEFT JOIN ContactVehicle v ON v.IDContact = f.IDContactVehicle
   WHERE f.IDStoreExternalType = 10 AND d.IDOwnerCompany = IDOwner
+    AND NOT EXISTS (SELECT 1 FROM FlowStoreExternal x WHERE x.IDStoreDescriptorSource = f.IDStoreDescriptor)
     AND (IDBranch IS NULL OR d.IDOwnerBranch = IDBranch)
     AND (IDContact IS NULL OR f.IDContactVehicle = IDContact)
   ORDER BY v.SPZ, f.RowNumber;

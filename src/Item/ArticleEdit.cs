@@ -1,6 +1,7 @@
 using AvalancheX;
 using AvalancheX.Business;
 using AvalancheX.Business.FieldManager;
+using AvalancheX.Components;
 using AvalancheX.Data;
 using AvalancheX.Services;
 using AvalancheX.Transport.Client;
@@ -269,6 +270,10 @@ namespace VELVITO.Library.BELSADEX.Item
             // where the setter would.
             LoadProperty(OriginItemCodeProperty, ItemCodeCollection.Any(x => x.IDItemCodeType == 6) ? ItemCodeCollection.First(x => x.IDItemCodeType == 6).Value : null);
             LoadProperty(CatalogItemCodeProperty, ItemCodeCollection.Any(x => x.IDItemCodeType == 5) ? ItemCodeCollection.First(x => x.IDItemCodeType == 5).Value : null);
+            // The hierarchy places come from the dial "ItemHierarchyDialX", whose entries a host sets them from.
+            var hierarchyDial = (ItemHierarchyDial)ToolSupport.GetDial("ItemHierarchyDialX");
+            LoadProperty(ProducerHierarchyProperty, hierarchyDial.GetEntry("ID", ItemHierarchyCollection.FirstOrDefault(x => x.HierarchyRoleCode == "PRODUCER")?.IDHierarchy));
+            LoadProperty(SortimentHierarchyProperty, hierarchyDial.GetEntry("ID", ItemHierarchyCollection.FirstOrDefault(x => x.HierarchyRoleCode == "CATEGORY")?.IDHierarchy));
 
             // Loading marks the object as changed; MarkOld resets it to a clean, existing state.
             MarkOld();

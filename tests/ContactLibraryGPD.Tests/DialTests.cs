@@ -153,22 +153,30 @@ namespace ContactLibraryGPD.Tests
             var u = Db.SignInNew();
             Db.Scalar("INSERT INTO PriceList (IDContact, ValidFrom) VALUES (@b, '2000-01-01')", new { b = u.IDBranch });
             int producer = Hierarchy("Brand", null), category = Db.Exec("INSERT INTO Hierarchy (HierarchyRoleCode, Name) VALUES ('CATEGORY', 'Tyres')");
-            ItemHierarchyDialEntry Entry(int id) { var e = ItemHierarchyDialEntry.New(); e.SetPropertyValue("ID", id); return e; }
+            DialCache.RemoveDial("ItemHierarchyDialX");
+            var hierarchies = ItemHierarchyDial.Get("ItemHierarchyDialX");
 
             var a = await ArticleEdit.NewAsync(7, false, false);
             a.Code = "A" + Guid.NewGuid().ToString("N").Substring(0, 8);
             a.Name = "Tyre";
-            a.ProducerHierarchy = Entry(producer);
-            a.SortimentHierarchy = Entry(category);
+            a.ProducerHierarchy = hierarchies.Single(e => e.ID == producer && e.HierarchyRoleCode == "PRODUCER");
+            a.SortimentHierarchy = hierarchies.Single(e => e.ID == category && e.HierarchyRoleCode == "CATEGORY");
             a.OriginItemCode = "O-1";
             a.CatalogItemCode = "C-1";
             a.ArticleListPrice = 1200m;
             a.Save();
+            Db.Scalar("INSERT INTO ItemTax (IDItem, IDTaxCategory, TaxRate) VALUES (@id, 1, 0.21)", new { id = a.IDItem });
+            object version = Db.Scalar("SELECT Version FROM Object WHERE IDObject = @id", new { id = a.IDItem });
 
+            // Fetched: VAT, producer and sortiment shown; saved unchanged: clean, the version kept.
             var b = ArticleEdit.Get(a.IDItem);
             Assert.Equal((7, "Tyre", "O-1", "C-1", 1200m, 1m), (b.IDCatalog, b.Name, b.OriginItemCode, b.CatalogItemCode, b.ArticleListPrice, b.ItemUnitDefault.IndivisibleAmountItem));
             Assert.Equal(new[] { ("CATEGORY", category), ("PRODUCER", producer) }, b.ItemHierarchyCollection.Select(h => (h.HierarchyRoleCode, h.IDHierarchy)).OrderBy(h => h.Item1));
+            Assert.Equal(("Brand", "Tyres", 0.21m, 1452m), (b.ProducerHierarchy.Name, b.SortimentHierarchy.Name, b.ItemTaxVATCollection.Single().TaxRate, b.PriceListItemDetailCollection.First().ValueInclVAT));
             Assert.False(b.IsNew);
+            Assert.False(b.IsDirty);
+            b.Save();
+            Assert.Equal(version, Db.Scalar("SELECT Version FROM Object WHERE IDObject = @id", new { id = a.IDItem }));
 
             b.OriginItemCode = "O-2";
             b.ArticleListPrice = 1500m;

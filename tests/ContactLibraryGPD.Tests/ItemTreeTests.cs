@@ -31,16 +31,22 @@ namespace ContactLibraryGPD.Tests
             foreach (int i in new[] { a, b, valve, fee }) Vat(i);
             Stock(u.IDBranch, a, 10, 3);
             Stock(u.IDBranch, b, 5, 0, "DE");
-            NewPrice(u.IDBranch, a, 1, 121m);
+            NewPrice(u.IDBranch, a, 1, 100m);
+            NewPrice(u.IDBranch, b, 1, 80m, 2);
             foreach (var (item, value, unit) in new[] { (a, 70m, 1), (valve, 5m, 1), (fee, 3m, 1), (b, 80m, 2) })
                 NewPrice(u.IDOwner, item, 2, value, unit, reward: 2m);
 
-            // One item keeps the procedure's prices (the list price incl. VAT).
+            // One item keeps the procedure's prices (the list price, without VAT, in the item's unit).
             var one = FlowItemInfoCollection.Get(new[] { a }, int.MinValue, int.MinValue, u.IDBranch, 300, false, false, false);
             var root = one.Single(i => i.IDItem == a);
             Assert.True(one.IsOnlyOneItem);
             Assert.Equal((121m, 100m, 10m, 3m, 7m, true), (root.PriceUnitInclVAT, root.PriceUnitExclVAT, root.StoreAmount, root.BlockAmount, root.FreeAmount, root.HasFreeAmount));
             Assert.Equal(new[] { fee, valve }.OrderBy(i => i), root.ChildItems.Select(c => c.IDItem).OrderBy(i => i));
+            var oneB = FlowItemInfoCollection.Get(new[] { b }, int.MinValue, int.MinValue, u.IDBranch, 200, false, false, false).Single();
+            Assert.Equal((20m, 24.2m), (oneB.PriceUnitExclVAT, oneB.PriceUnitInclVAT));
+            // A list priced by the sale role (200) gives the same prices.
+            var sale = FlowItemInfoCollection.Get(new[] { a, b }, int.MinValue, int.MinValue, u.IDBranch, 200, false, false, false);
+            Assert.Equal(new[] { (100m, 121m), (20m, 24.2m) }, new[] { a, b }.Select(i => sale.Single(r => r.IDItem == i)).Select(r => (r.PriceUnitExclVAT, r.PriceUnitInclVAT)));
 
             // More items are priced by the role (purchase), root and Minus-linked rows, in the item's unit.
             var list = FlowItemInfoCollection.Get(new[] { a, b }, int.MinValue, int.MinValue, u.IDBranch, 300, false, false, false, rewardAllow: true);
@@ -125,9 +131,9 @@ namespace ContactLibraryGPD.Tests
             }
             Db.Scalar("INSERT INTO ItemUnit (IDItem, IDUnit, Ratio) VALUES (@s1, 2, 2)", new { s1 });
             Db.Scalar("INSERT INTO ContactIdent (IDContact, Ident) VALUES (@b, CONCAT('BR', @b))", new { b = u.IDBranch });
-            NewPrice(u.IDBranch, s1, 1, 121m, 2);
-            NewPrice(u.IDBranch, s2, 1, 242m);
-            NewPrice(u.IDBranch, s3, 1, 60.5m);
+            NewPrice(u.IDBranch, s1, 1, 100m, 2);
+            NewPrice(u.IDBranch, s2, 1, 200m);
+            NewPrice(u.IDBranch, s3, 1, 50m);
             int customer = Db.NewContact(1003, "Customer", u.IDOwner);
 
             var list = FlowItemServiceInfoCollection.Get(sortiment, int.MinValue, 1, u.IDOwner, u.IDBranch, customer, int.MinValue, DateTime.MinValue);
@@ -171,14 +177,14 @@ namespace ContactLibraryGPD.Tests
             Db.Scalar("INSERT INTO ContactOwnerInfo (IDOwner, IDCurrency) VALUES (@o, 1)", new { o = u.IDOwner });
             DialCache.RemoveDial("CatalogDialX");
             DialCache.RemoveDial("ContactOwnerInfoDialX");
-            int m = NewItem("Mileage", 1, 2100), s1 = NewItem("Oil", 1, 2010), a = NewItem("Wash", 1, 2011), s3 = NewItem("Wax", 1, 2010), bad = NewItem("Renamed", 1, 2010);
+            int m = NewItem("Mileage", 1, 2100), s1 = NewItem("Oil", 1, 2010), a = NewItem("Wash", 1, 2010), s3 = NewItem("Wax", 1, 2010), bad = NewItem("Renamed", 1, 2010);
             Db.Scalar(@"UPDATE Item SET IDCatalog = @catalog WHERE IDItem IN (@m, @s1, @a, @s3, @bad); UPDATE Item SET IDItemParent = @m WHERE IDItem = @s1;
                 UPDATE Item SET IDItemParent = @a WHERE IDItem = @s3;
                 INSERT INTO ItemText (IDItem, IDTextType, Text) VALUES (@a, 1, 'Quick wash')", new { catalog, m, s1, a, s3, bad });
             foreach (int i in new[] { s1, a, s3 }) Vat(i);
-            NewPrice(u.IDBranch, s1, 1, 121m);
-            NewPrice(u.IDBranch, a, 1, 242m);
-            NewPrice(u.IDBranch, s3, 1, 12.1m);
+            NewPrice(u.IDBranch, s1, 1, 100m);
+            NewPrice(u.IDBranch, a, 1, 200m);
+            NewPrice(u.IDBranch, s3, 1, 10m);
 
             var list = ServiceItemLiteCollection.Get();
             Assert.Equal(new[] { m, s1, a, s3, bad }.OrderBy(i => i), list.Select(i => i.IDItem).OrderBy(i => i));
@@ -197,12 +203,18 @@ namespace ContactLibraryGPD.Tests
             ib.Code = "OK1";
             Assert.True(ib.IsValid);
 
-            i1.ListPrice = 50m;
-            Assert.Equal(60.5m, i1.ListPriceInclVAT);
+            i1.ListPrice = 200m;
+            Assert.Equal(242m, i1.ListPriceInclVAT);
             i1.PCInclVAT = 12.1m;
             Assert.Equal(10m, i1.PC);
 
-            // Prices through the item's price details, texts and the online flag, then the save.
+            // Prices through the item's price details, texts (a perex new to the item too) and the online flag, then the save;
+            // loaded price details with empty rows do not make an item dirty.
+            var i3 = list.GetItem(s3);
+            i3.EnsurePriceListItemDetailCollection().Wait();
+            Assert.False(i3.IsDirty);
+            i1.EnsureItemTextCollectionAsync().Wait();
+            i1.ItemTextCollection.Single().Text = "Oil change";
             ia.EnsurePriceListItemDetailCollection().Wait();
             ia.EnsureItemTextCollectionAsync().Wait();
             ia.EnsureObjectAttributeTreeCollectionAsync().Wait();
@@ -215,11 +227,12 @@ namespace ContactLibraryGPD.Tests
             list.Save();
 
             Assert.Equal(version + 1, ia.Version);
+            Assert.False(list.IsDirty);
             Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM ItemB2BQueue WHERE IDItem = @a", new { a })));
-            Assert.Equal(363m, Convert.ToDecimal(Db.Scalar("SELECT Value FROM PriceListValueDetail WHERE IDItem = @a AND IDPriceListValueType = 1", new { a })));
+            Assert.Equal(300m, Convert.ToDecimal(Db.Scalar("SELECT Value FROM PriceListValueDetail WHERE IDItem = @a AND IDPriceListValueType = 1", new { a })));
             Assert.Equal(150m, Convert.ToDecimal(Db.Scalar("SELECT Value FROM PriceListValueDetail WHERE IDItem = @a AND IDPriceListValueType = 2", new { a })));
-            var again = ServiceItemLiteCollection.GetAsync().Result.GetItem(a);
-            Assert.Equal(("Full wash", true, 300m), (again.Perex, again.Online, again.ListPrice));
+            var again = ServiceItemLiteCollection.GetAsync().Result;
+            Assert.Equal(("Full wash", true, 300m, "Oil change"), (again.GetItem(a).Perex, again.GetItem(a).Online, again.GetItem(a).ListPrice, again.GetItem(s1).Perex));
             Assert.Equal("OK1", Db.Scalar("SELECT Code FROM Item WHERE IDItem = @bad", new { bad }));
         }
     }

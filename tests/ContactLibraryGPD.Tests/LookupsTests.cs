@@ -125,8 +125,14 @@ namespace ContactLibraryGPD.Tests
                 " INSERT INTO ContactPhone VALUES (@driver, 2, '777111222'), (@owner, 1, '222333444'), (@branch, 1, '555000111')", new { owner, driver, branch = u.IDBranch });
             int vehicle = NewVehicle(u.IDOwner, spz, "2031-05-17", owner, driver, u.IDBranch);
             NewVehicle(u.IDOwner, "T" + Uid().Substring(0, 6), "2031-05-18");
+            int company = Db.NewContact(1100, "Fleet Ltd", u.IDOwner);
+            Db.Scalar("INSERT IGNORE INTO Country (IDCountry, Code, IDLanguage) VALUES (203, 'CZ', 5); INSERT INTO ContactCompany (IDContact, NumID, IDCountry) VALUES (@company, '123', 203)", new { company });
+            int fleetCar = NewVehicle(u.IDOwner, "F" + Uid().Substring(0, 6), "2031-05-17", company, driver);
 
-            var row = VehicleSTKNotificationCollection.Get(new DateTime(2031, 5, 17)).Single(r => r.IDVehicle == vehicle);
+            var rows = VehicleSTKNotificationCollection.Get(new DateTime(2031, 5, 17));
+            var fleet = rows.Single(r => r.IDVehicle == fleetCar);
+            Assert.Equal(("Fleet Ltd", "123", "CZ", 5), (fleet.VehicleOwnerCompanyName, fleet.VehicleOwnerNumID, fleet.VehicleOwnerCountryCode, fleet.IDLanguage));
+            var row = rows.Single(r => r.IDVehicle == vehicle);
             Assert.Equal((spz, new DateTime(2031, 5, 17), u.IDOwner, "Branch", "555000111"), (row.SPZ, row.STKDate, row.IDOwnerCompany, row.OwnerBranchName, row.OwnerBranchPhone));
             Assert.Equal(("777111222", "d@example.com"), (row.VehicleDriverPhone, row.VehicleDriverEmail));
             Assert.Equal((owner, "Eva Malá", "Eva", "Malá", null, "eva@example.com", "222333444"), (row.IDVehicleOwner, row.VehicleOwnerName, row.VehicleOwnerFirstName, row.VehicleOwnerLastName, row.VehicleOwnerCompanyName, row.VehicleOwnerEmail, row.VehicleOwnerPhone));
@@ -181,9 +187,14 @@ namespace ContactLibraryGPD.Tests
         public async Task StoreInFromExternalSupplierAnswersTheStateCode()
         {
             var u = Db.SignInNew();
-            int flow = NewFlow(NewDoc(u.IDOwner, u.IDBranch, "S-1"), NewItem("S" + Uid()), 1, 1);
+            int item = NewItem("S" + Uid()), flow = NewFlow(NewDoc(u.IDOwner, u.IDBranch, "S-1"), item, 1, 3);
+            Db.Scalar("UPDATE Flow SET IDStore = @b WHERE IDFlow = @flow; INSERT INTO StoreItem (IDStore, IDBranch, StoreCode, IDStoreRole, IDItem) VALUES (@b, @b, 'DE', 1, @other)",
+                new { b = u.IDBranch, flow, other = NewItem("O" + Uid()) });
+            Assert.Equal("StoredIn", await StoreInSupplierExternalCommand.ExecuteAsync(flow));
             Assert.Equal("StoredIn", await StoreInSupplierExternalCommand.ExecuteAsync(flow));
             Assert.Equal("StoredIn", Db.Scalar("SELECT B2CFlowStateCode FROM Flow WHERE IDFlow = @flow", new { flow }));
+            // The line's amount is booked once into its store's stock.
+            Assert.Equal("DE 3.0000", Db.Scalar("SELECT CONCAT(StoreCode, ' ', Amount) FROM StoreItem WHERE IDStore = @b AND IDItem = @item", new { b = u.IDBranch, item }));
             Assert.Null(await StoreInSupplierExternalCommand.ExecuteAsync(-1));
         }
 
@@ -194,6 +205,8 @@ namespace ContactLibraryGPD.Tests
             int catalog = new Random().Next(100000, int.MaxValue);
             int a = NewItem("A" + Uid(), catalog), b = NewItem("B" + Uid(), catalog);
             NewItem("C" + Uid(), catalog - 1);
+            NewItem("D" + Uid(), catalog);
+            Db.Scalar("UPDATE Item SET IDObjectType = IF(IDItem = @a, 2010, 2011) WHERE IDItem IN (@a, @b)", new { a, b });
             Assert.Equal(new List<int> { a, b }, VehicleServiceIDSelect.Execute(catalog));
             Assert.Empty(VehicleServiceIDSelect.Execute(-5));
         }

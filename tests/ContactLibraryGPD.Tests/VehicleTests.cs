@@ -119,7 +119,10 @@ namespace ContactLibraryGPD.Tests
             int doc = Db.Exec("INSERT INTO Object (IDObjectType) VALUES (10003)");
             Db.Scalar("INSERT INTO Doc (IDDoc, IDDocType, IDOwnerCompany, IDOwnerBranch, DocDate) VALUES (@doc, 10003, @o, @b, '2026-03-01')", new { doc, o = u.IDOwner, b = u.IDBranch });
             Db.Scalar("INSERT INTO DocContactRole (IDDoc, IDDocContactRoleType, IDContact) VALUES (@doc, 3200, @c)", new { doc, c = v.IDContact });
-            Db.Scalar("INSERT INTO FlowStoreExternal (IDDoc, IDContactVehicle, IDStoreExternalType, PneuDimension, StoreTime) VALUES (@doc, @c, 10, '205/55 R16', '2026-03-01 10:00'), (@doc, @c, 10, '205/55 R16', '2026-03-01 10:00')", new { doc, c = v.IDContact });
+            Db.Scalar("INSERT INTO FlowStoreExternal (IDDoc, IDContactVehicle, IDStoreExternalType, PneuDimension, StoreTime) VALUES (@doc, @c, 10, '205/55 R16', '2026-03-01 10:00'), (@doc, @c, 10, '205/55 R16', '2026-03-01 10:00'), " +
+                "(@doc, @c, 10, '195/65 R15', '2026-03-01 11:00'), (@doc, @c, 10, '195/65 R15', '2026-03-01 11:00')", new { doc, c = v.IDContact });
+            // The tyres put back on the vehicle (rows of type 20 taking them over) are stored no more.
+            Db.Scalar("INSERT INTO FlowStoreExternal (IDDoc, IDContactVehicle, IDStoreExternalType, IDStoreDescriptorSource) SELECT @doc, @c, 20, f.IDStoreDescriptor FROM FlowStoreExternal f WHERE f.IDContactVehicle = @c AND f.PneuDimension = '195/65 R15'", new { doc, c = v.IDContact });
 
             var list = await PartnerVehicleInfoCollection.GetAsync(new[] { v.IDContact });
             var item = Assert.Single(list);

@@ -18,11 +18,12 @@ namespace VELVITO.Library.Common
     }
 
     /// <summary>
-    /// Object types of items.
+    /// Object types of items: a service is work done by mechanics; the service items of a catalog (FlowItemTypeID) are
+    /// priced items of their own types.
     /// </summary>
     public static class ObjectType
     {
-        public const int Service = 2010;
+        public const int Service = 2002;
     }
 
     /// <summary>

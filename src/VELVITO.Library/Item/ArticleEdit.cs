@@ -98,6 +98,7 @@ namespace VELVITO.Library.Item
         protected virtual void Fetch(CriteriaGet criteria)
         {
             Fetch("pArticleEdit_S", criteria);
+            MarkOld();
             LoadProperty(IDLanguageProperty, LanguageSupport.GetIDLanguage());
             LoadProperty(ItemHierarchyCollectionProperty, ItemHierarchyCollection.Get(IDItem));
             LoadProperty(ItemCodeCollectionProperty, ItemCodeCollection.Get(IDItem));

@@ -18,7 +18,7 @@ namespace VELVITO.Library.PriceList
     [Serializable]
     public class PriceListItemDetail : BusinessBase<PriceListItemDetail>
     {
-        private static readonly IPropertyInfo<int> IDPriceListValueDetailProperty = RegisterProperty<int>(p => p.IDPriceListValueDetail, new PropertyMetadata.Insert { Output = typeof(int) });
+        private static readonly IPropertyInfo<int> IDPriceListValueDetailProperty = RegisterProperty<int>(p => p.IDPriceListValueDetail, new PropertyMetadata.Insert { Output = typeof(int) }, new PropertyMetadata.Update { Output = typeof(int) });
         private static readonly IPropertyInfo<int> IDPriceListProperty = RegisterProperty<int>(p => p.IDPriceList);
         private static readonly IPropertyInfo<int> IDItemProperty = RegisterProperty<int>(p => p.IDItem);
         private static readonly IPropertyInfo<int> IDPriceListValueTypeProperty = RegisterProperty<int>(p => p.IDPriceListValueType);
@@ -70,14 +70,14 @@ namespace VELVITO.Library.PriceList
             result.FetchValues(map);
             if (taxRate != decimal.MinValue || result.VATRate == decimal.MinValue)
                 result.LoadProperty(VATRateProperty, taxRate == decimal.MinValue ? 0 : taxRate);
+            // An empty row (a price to be entered) is clean too: it counts as a change once a value is set in it,
+            // and its update inserts it.
             result.MarkOld();
-            if (result.IDPriceListValueDetail == int.MinValue)
-                result.MarkNew();
             return result;
         }
 
         /// <summary>
-        /// Writes a set value (pPriceListValueDetail_IU).
+        /// Writes a set value (pPriceListValueDetail_IU), inserting an empty row's.
         /// </summary>
         internal void Update()
         {
