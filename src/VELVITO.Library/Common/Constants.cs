@@ -18,8 +18,8 @@ namespace VELVITO.Library.Common
     }
 
     /// <summary>
-    /// Object types of items: a service is work done by mechanics; the service items of a catalog (FlowItemTypeID) are
-    /// priced items of their own types.
+    /// Object types of items: Service is work done by mechanics (no list price in the owner's currency), not one of the
+    /// service items of a catalog (FlowItemTypeID), which have one.
     /// </summary>
     public static class ObjectType
     {
