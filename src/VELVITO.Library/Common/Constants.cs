@@ -18,11 +18,12 @@ namespace VELVITO.Library.Common
     }
 
     /// <summary>
-    /// Object types of items.
+    /// Object types of items: Service is work done by mechanics (no list price in the owner's currency), not one of the
+    /// service items of a catalog (FlowItemTypeID), which have one.
     /// </summary>
     public static class ObjectType
     {
-        public const int Service = 2010;
+        public const int Service = 2002;
     }
 
     /// <summary>
