@@ -20,14 +20,16 @@ CREATE TABLE Contact (
   CONSTRAINT FK_Contact_Object FOREIGN KEY (IDContact) REFERENCES Object (IDObject)
 );
 
+-- A user is a person contact: IDUser is its IDContact.
 CREATE TABLE `User` (
-  IDUser INT AUTO_INCREMENT PRIMARY KEY,
+  IDUser INT PRIMARY KEY,
   Login VARCHAR(100) NOT NULL UNIQUE,
   PasswordHash CHAR(64) NULL,
   PIN VARCHAR(20) NULL UNIQUE,
   UserFull VARCHAR(200) NOT NULL,
   Debug TINYINT(1) NOT NULL DEFAULT 0,
-  IDState INT NOT NULL DEFAULT 0
+  IDState INT NOT NULL DEFAULT 0,
+  CONSTRAINT FK_User_Contact FOREIGN KEY (IDUser) REFERENCES Contact (IDContact)
 );
 
 -- Where a user may sign in: owner, branch and stock.
@@ -166,6 +168,7 @@ CREATE TABLE Item (
 CREATE TABLE Unit (IDUnit INT PRIMARY KEY, Code VARCHAR(20) NOT NULL);
 
 -- Document lines; IDFlow is the IDObject. Prices per unit and in total, without and with VAT; BuyPrice per unit.
+-- IDFlowSource: the line of an earlier document that this line takes over (an order line delivered, invoiced, ...).
 CREATE TABLE Flow (
   IDFlow INT PRIMARY KEY,
   IDDoc INT NOT NULL,
@@ -178,7 +181,7 @@ CREATE TABLE Flow (
   PriceTotalInclVAT DECIMAL(19,4) NULL,
   BuyPrice DECIMAL(19,4) NULL,
   FlowNote VARCHAR(500) NULL,
-  AmountBackorder DECIMAL(19,4) NULL, B2CFlowStateCode VARCHAR(20) NULL, Reward DECIMAL(19,4) NULL,
+  AmountBackorder DECIMAL(19,4) NULL, B2CFlowStateCode VARCHAR(20) NULL, Reward DECIMAL(19,4) NULL, IDFlowSource INT NULL,
   CONSTRAINT FK_Flow_Doc FOREIGN KEY (IDDoc) REFERENCES Doc (IDDoc)
 );
 -- Mechanics (work sources) of a line.

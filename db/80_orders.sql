@@ -1,11 +1,29 @@
 -- Workshop orders: the document, its roles, texts, numbers, lines, tyres, work and mechanics.
 DELIMITER //
 
+-- The order's amount and, per type of the later documents whose lines take over its lines (Flow.IDFlowSource), their amount
+-- and the latest of them with its state: 10001 order out, 10002 order in, 10004 block, 10005 storno, 10006 out (issue),
+-- 10007 invoice, 10008 invoice to the customer. Deleted documents do not count.
 CREATE PROCEDURE pOrderOut_State_BELSADEX_S(IN IDDoc INT)
 BEGIN
-  SELECT d.IDDoc, COALESCE(SUM(f.Amount), 0) AS Amount, 0 AS AmountOrderOut, 0 AS AmountOrderIn, 0 AS AmountBlock,
-         0 AS AmountStorno, 0 AS AmountOut, 0 AS AmountInvoice, 0 AS AmountInvoiced
-  FROM Doc d LEFT JOIN Flow f ON f.IDDoc = d.IDDoc WHERE d.IDDoc = IDDoc GROUP BY d.IDDoc;
+  WITH s AS (
+    SELECT d.IDDocType, SUM(n.Amount) AS Amount, MAX(n.IDDoc) AS IDDoc
+    FROM Flow f JOIN Flow n ON n.IDFlowSource = f.IDFlow JOIN Doc d ON d.IDDoc = n.IDDoc JOIN Object o ON o.IDObject = n.IDDoc
+    WHERE f.IDDoc = IDDoc AND o.IDState >= 0 GROUP BY d.IDDocType),
+  t AS (SELECT s.IDDocType, s.Amount, s.IDDoc, o.IDState FROM s JOIN Object o ON o.IDObject = s.IDDoc)
+  SELECT d.IDDoc, (SELECT COALESCE(SUM(f.Amount), 0) FROM Flow f WHERE f.IDDoc = d.IDDoc) AS Amount,
+    COALESCE(t1.Amount, 0) AS AmountOrderOut, t1.IDDoc AS IDDocOrderOut, t1.IDState AS IDDocStateOrderOut,
+    COALESCE(t2.Amount, 0) AS AmountOrderIn, t2.IDDoc AS IDDocOrderIn, t2.IDState AS IDDocStateOrderIn,
+    COALESCE(t4.Amount, 0) AS AmountBlock, t4.IDDoc AS IDDocBlock, t4.IDState AS IDDocStateBlock,
+    COALESCE(t5.Amount, 0) AS AmountStorno, t5.IDDoc AS IDDocStorno, t5.IDState AS IDDocStateStorno,
+    COALESCE(t6.Amount, 0) AS AmountOut, t6.IDDoc AS IDDocOut, t6.IDState AS IDDocStateOut,
+    COALESCE(t7.Amount, 0) AS AmountInvoice, t7.IDDoc AS IDDocInvoice, t7.IDState AS IDDocStateInvoice,
+    COALESCE(t8.Amount, 0) AS AmountInvoiced, t8.IDDoc AS IDDocInvoiced, t8.IDState AS IDDocStateInvoiced
+  FROM Doc d
+    LEFT JOIN t t1 ON t1.IDDocType = 10001 LEFT JOIN t t2 ON t2.IDDocType = 10002 LEFT JOIN t t4 ON t4.IDDocType = 10004
+    LEFT JOIN t t5 ON t5.IDDocType = 10005 LEFT JOIN t t6 ON t6.IDDocType = 10006 LEFT JOIN t t7 ON t7.IDDocType = 10007
+    LEFT JOIN t t8 ON t8.IDDocType = 10008
+  WHERE d.IDDoc = IDDoc;
 END//
 
 -- Before an order is saved with a new flag: the flag of a saved order is stored at once.
@@ -27,15 +45,16 @@ BEGIN
   WHERE d.IDDoc = IDDoc;
 END//
 
-CREATE PROCEDURE pDoc_IU(INOUT IDDoc INT, IN IDDocType INT, IN IDOwnerCompany INT, IN IDOwnerBranch INT, IN DocDate DATE,
+CREATE PROCEDURE pDoc_IU(INOUT IDDoc INT, OUT DocNumber VARCHAR(50), IN IDDocType INT, IN IDOwnerCompany INT, IN IDOwnerBranch INT, IN DocDate DATE,
   IN IDCurrency INT, IN IDOrderingType INT, IN IDTaxBizType INT, IN XmlData TEXT, IN PreliminaryRepairPrice DECIMAL(19,4),
   IN Flag INT, IN IDUser INT)
 BEGIN
   IF IDDoc IS NULL THEN
     INSERT INTO Object (IDObjectType, IDUserCreate) VALUES (IDDocType, IDUser);
     SET IDDoc = LAST_INSERT_ID();
+    SET DocNumber = CONCAT(YEAR(CURDATE()), LPAD(IDDoc, 6, '0'));
     INSERT INTO Doc (IDDoc, IDDocType, IDOwnerCompany, IDOwnerBranch, DocNumber, DocDate, IDCurrency, IDOrderingType, IDTaxBizType, XmlData, PreliminaryRepairPrice)
-    VALUES (IDDoc, IDDocType, IDOwnerCompany, IDOwnerBranch, CONCAT(YEAR(CURDATE()), LPAD(IDDoc, 6, '0')), COALESCE(DocDate, CURDATE()),
+    VALUES (IDDoc, IDDocType, IDOwnerCompany, IDOwnerBranch, DocNumber, COALESCE(DocDate, CURDATE()),
             IDCurrency, IDOrderingType, IDTaxBizType, XmlData, PreliminaryRepairPrice);
   ELSE
     UPDATE Doc d SET d.IDCurrency = IDCurrency, d.IDOrderingType = IDOrderingType, d.IDTaxBizType = IDTaxBizType,
@@ -74,10 +93,11 @@ BEGIN
   END IF;
 END//
 
--- The customer's partner at the owner (its customer role 3010 first) and the currency of its business conditions.
+-- The customer as partner at the owner, by its contact id as the price search takes it (its customer role 3010 first), and the
+-- currency of its business conditions.
 CREATE PROCEDURE pDocCustomer_S(IN IDContact INT, IN IDOwnerCompany INT)
 BEGIN
-  SELECT p.IDPartner AS IDContactPartner, b.IDCurrency FROM Partner p
+  SELECT p.IDContact AS IDContactPartner, b.IDCurrency FROM Partner p
   LEFT JOIN PartnerBizCond b ON b.IDPartner = p.IDPartner AND b.IDObjectType = p.IDObjectType
   WHERE p.IDContact = IDContact AND p.IDOwner = IDOwnerCompany ORDER BY p.IDObjectType = 3010 DESC, p.IDPartner LIMIT 1;
 END//
@@ -127,22 +147,26 @@ END//
 
 CREATE PROCEDURE pFlow_S(IN IDDoc INT)
 BEGIN
-  SELECT f.IDFlow, f.RowNumber, f.IDItem, f.IDStore, f.Amount, f.BuyPrice AS StorePrice, f.FlowNote,
+  SELECT f.IDFlow, f.RowNumber, f.IDItem, f.IDStore, f.Amount, f.AmountBackorder, f.BuyPrice AS StorePrice, f.FlowNote,
          i.Code AS ItemCode, i.Name AS ItemName, CONCAT(i.Code, ' ', i.Name) AS ItemDescription,
          i.IDObjectType AS ItemIDObjectType, i.CategoryPropCode
   FROM Flow f JOIN Item i ON i.IDItem = f.IDItem WHERE f.IDDoc = IDDoc ORDER BY f.RowNumber;
 END//
 
+-- A line of a store is on backorder by its amount that the store's free stock of the item does not cover.
 CREATE PROCEDURE pFlow_IU(INOUT IDFlow INT, IN IDDoc INT, IN RowNumber INT, IN IDItem INT, IN IDStore INT, IN Amount DECIMAL(19,4),
-  IN StorePrice DECIMAL(19,4), IN FlowNote VARCHAR(500))
+  IN StorePrice DECIMAL(19,4), IN FlowNote VARCHAR(500), OUT AmountBackorder DECIMAL(19,4))
 BEGIN
+  SET AmountBackorder = IF(IDStore IS NULL, NULL, GREATEST(COALESCE(Amount, 0)
+    - COALESCE((SELECT s.Amount - s.BlockAmount FROM StoreItem s WHERE s.IDStore = IDStore AND s.IDItem = IDItem), 0), 0));
   IF IDFlow IS NULL THEN
     INSERT INTO Object (IDObjectType) VALUES (9000);
     SET IDFlow = LAST_INSERT_ID();
-    INSERT INTO Flow (IDFlow, IDDoc, RowNumber, IDItem, IDStore, Amount, BuyPrice, FlowNote)
-    VALUES (IDFlow, IDDoc, RowNumber, IDItem, IDStore, COALESCE(Amount, 0), StorePrice, FlowNote);
+    INSERT INTO Flow (IDFlow, IDDoc, RowNumber, IDItem, IDStore, Amount, BuyPrice, FlowNote, AmountBackorder)
+    VALUES (IDFlow, IDDoc, RowNumber, IDItem, IDStore, COALESCE(Amount, 0), StorePrice, FlowNote, AmountBackorder);
   ELSE
-    UPDATE Flow f SET f.RowNumber = RowNumber, f.Amount = COALESCE(Amount, 0), f.BuyPrice = StorePrice, f.FlowNote = FlowNote
+    UPDATE Flow f SET f.RowNumber = RowNumber, f.Amount = COALESCE(Amount, 0), f.BuyPrice = StorePrice, f.FlowNote = FlowNote,
+      f.AmountBackorder = AmountBackorder
     WHERE f.IDFlow = IDFlow;
   END IF;
 END//

@@ -226,7 +226,7 @@ namespace VELVITO.Library.BELSADEX.Sale
                 if (_mechanicWorkSourceDial == null)
                 {
                     WorkSourceDial lWorkSourceDial = GetContainerDial("WorkSourceDialX") as WorkSourceDial;
-                    _mechanicWorkSourceDial = lWorkSourceDial.GetClone(false, i => i.IDWorkSourceType == 1010);
+                    _mechanicWorkSourceDial = lWorkSourceDial.GetClone(false, i => i.IDWorkSourceType == 1010 && i.IDBranch == IDOwnerBranch);
                 }
                 return _mechanicWorkSourceDial;
             }

@@ -57,14 +57,15 @@ namespace ContactLibraryGPD.Tests
             return id;
         }
 
-        /// <summary>A new owner with a branch and a user who may sign in there; returns the ids.</summary>
+        /// <summary>A new owner with a branch and a user (a person of the branch) who may sign in there; returns the ids.</summary>
         public static (int IDOwner, int IDBranch, int IDUser, string Login) NewBranchUser(string password = "secret", string pin = null)
         {
             int owner = NewContact(1001, "Owner");
             int branch = NewContact(1002, "Branch", owner, owner);
             string login = "u" + Guid.NewGuid().ToString("N").Substring(0, 12);
-            int user = Exec("INSERT INTO `User` (Login, PasswordHash, PIN, UserFull) VALUES (@login, SHA2(@password, 256), @pin, @full)",
-                new { login, password, pin, full = "User " + login });
+            int user = NewContact(1003, "User " + login, owner, branch);
+            Scalar("INSERT INTO `User` (IDUser, Login, PasswordHash, PIN, UserFull) VALUES (@user, @login, SHA2(@password, 256), @pin, @full)",
+                new { user, login, password, pin, full = "User " + login });
             Scalar("INSERT INTO UserLogin (IDUser, IDOwner, IDBranch) VALUES (@user, @owner, @branch)", new { user, owner, branch });
             return (owner, branch, user, login);
         }

@@ -5,7 +5,9 @@ using AvalancheX;
 using AvalancheX.Caching;
 using BRATEREX.Library.BELSADEX.Doc;
 using VELVITO.Library.BELSADEX.Extensions;
+using VELVITO.Library.BELSADEX.PriceList;
 using VELVITO.Library.BELSADEX.Sale;
+using VELVITO.Library.PriceList;
 using Xunit;
 
 namespace ContactLibraryGPD.Tests
@@ -51,9 +53,13 @@ namespace ContactLibraryGPD.Tests
             var order = await OrderOut.NewAsync(10003, u.Branch, u.Owner, 1, customer, int.MinValue, int.MinValue);
             Assert.True(order.IsNew);
             Assert.NotNull(order.OrderOutFlowStoreExternalCollection);
+            Assert.Equal("Customer", order.Customer);
             order.DocNote = "Brakes";
             order = Save(order);
             Assert.False(order.IsNew);
+            // The role is stored with the customer's name; the saved order shows the number pDoc_IU made.
+            Assert.Equal("Customer", Db.Scalar("SELECT ContactName FROM DocContactRole WHERE IDDoc = @id", new { id = order.IDDoc }));
+            Assert.Equal(Db.Scalar("SELECT DocNumber FROM Doc WHERE IDDoc = @id", new { id = order.IDDoc }), order.DocNumber);
 
             var loaded = await OrderOut.GetAsync(order.IDDoc);
             Assert.Equal("Brakes", loaded.DocNote);
@@ -72,6 +78,30 @@ namespace ContactLibraryGPD.Tests
         }
 
         [Fact]
+        public async Task L1_FulfilmentStateFromLaterDocuments()
+        {
+            var u = Start();
+            int item = NewItem("F" + Guid.NewGuid().ToString("N").Substring(0, 10));
+            var order = await Save(NewOrder(u)).AddOrderOutFlowAsync(new[] { AddOrderOutFlowData.Get(item, int.MinValue, OrderOutFlowItemAction.New, 5m, OrderOutFlowAmountAction.Set, null) });
+            int source = order.FlowCollection.Single().ID;
+            int Later(int idDocType, int idState, decimal amount)
+            {
+                int doc = Db.Exec("INSERT INTO Object (IDObjectType, IDState) VALUES (@idDocType, @idState)", new { idDocType, idState });
+                Db.Scalar("INSERT INTO Doc (IDDoc, IDDocType, IDOwnerCompany, IDOwnerBranch, DocDate) VALUES (@doc, @idDocType, @o, @b, CURDATE())", new { doc, idDocType, o = u.Owner, b = u.Branch });
+                int flow = Db.Exec("INSERT INTO Object (IDObjectType) VALUES (9000)");
+                Db.Scalar("INSERT INTO Flow (IDFlow, IDDoc, RowNumber, IDItem, Amount, IDFlowSource) VALUES (@flow, @doc, 10, @item, @amount, @source)", new { flow, doc, item, amount, source });
+                return doc;
+            }
+            // Two issues (10006) and a closed invoice (10007) take over the order's line.
+            Later(10006, 1, 2m);
+            int issue = Later(10006, 0, 1m), invoice = Later(10007, 1, 3m);
+            var s = OrderOut.Get(order.IDDoc).OrderOutState;
+            Assert.Equal((5m, 3m, issue, 0), (s.Amount, s.AmountOut, s.IDDocOut, s.IDDocStateOut));
+            Assert.Equal((3m, invoice, 1), (s.AmountInvoice, s.IDDocInvoice, s.IDDocStateInvoice));
+            Assert.Equal((0m, int.MinValue), (s.AmountBlock, s.IDDocBlock));
+        }
+
+        [Fact]
         public async Task L2_CustomerVehicleAndKMState()
         {
             var u = Start();
@@ -81,7 +111,7 @@ namespace ContactLibraryGPD.Tests
             int partner = Db.Exec("INSERT INTO Partner (IDContact, IDObjectType, IDOwner) VALUES (@customer, 3010, @o)", new { customer, o = u.Owner });
             Db.Scalar("INSERT INTO PartnerBizCond (IDPartner, IDObjectType, IDCurrency) VALUES (@partner, 3010, 2)", new { partner });
             await order.SetDocContactRoleCustomerAsync(customer, 1003, "Jana");
-            Assert.Equal(("Jana", partner, 2), (order.Customer, order.DocBizCond.IDContactPartner, order.IDCurrency));
+            Assert.Equal(("Jana", customer, 2), (order.Customer, order.DocBizCond.IDContactPartner, order.IDCurrency));
             await order.SetDocContactRoleVehicleAsync(vehicle, 1200, "1AB2345", false, false);
             Assert.True(order.HasDocContactRoleVehicle);
             Assert.Equal(50000, order.VehicleData.KM);
@@ -114,6 +144,7 @@ namespace ContactLibraryGPD.Tests
             var (code, message, idDoc) = await second.OpenedForVehicleExistsAsync();
             Assert.Equal(2, code);
             Assert.Equal(order.IDDoc, idDoc);
+            Assert.Contains("Vehicle 1AB2345 already", message);
             var anonymous = OrderOut.New(10036, u.Branch, u.Owner, 1);
             Assert.False(anonymous.IsValid);
             anonymous.AllowAnonymousCustomer();
@@ -153,6 +184,37 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal(3m, order.FlowCollection.Single().Amount);
             order = await order.AddOrderOutFlowAsync(new[] { AddOrderOutFlowData.Get(idItem, int.MinValue, OrderOutFlowItemAction.New, 5m, OrderOutFlowAmountAction.Set, null) });
             Assert.Equal(new[] { 3m, 5m }, OrderOut.Get(order.IDDoc).FlowCollection.Select(f => f.Amount).ToArray());
+        }
+
+        [Fact]
+        public async Task L3_CustomersOwnVOISMinimumPrice()
+        {
+            var u = Start();
+            int customer = Db.NewContact(1003, "VOIS customer", u.Owner);
+            Db.Scalar("INSERT INTO Partner (IDContact, IDObjectType, IDOwner) VALUES (@customer, 3010, @o)", new { customer, o = u.Owner });
+            Db.Scalar("INSERT INTO ContactVOIS (IDContact, VOISIDContact) VALUES (@customer, '77')", new { customer });
+            Db.Scalar("INSERT INTO ContactBranchInfo (IDBranch, IDAnonymousVOIS, StockCode) VALUES (@b, 900, 'S1')", new { b = u.Branch });
+            DialCache.RemoveDial("ContactBranchInfoDialGPDX");
+            int item = PriceSearchTests.NewItem("Valve", vois: true);
+            Db.Scalar("INSERT INTO VECTPriceList (IDItem, IDContactPartner, CurrencyCode, Type, PricePartner, ListPrice) VALUES (@item, 900, 'CZK', 306, 7.90, 10), (@item, 77, 'CZK', 306, 6.80, 10)", new { item }, "VOIS");
+            AvalancheX.Services.ServiceProvider.Register<IPriceSearchProvider>(new PriceSearchProvider());
+            try
+            {
+                var order = await Save(NewOrder(u, customer)).AddOrderOutFlowAsync(new[] { AddOrderOutFlowData.Get(item, int.MinValue, OrderOutFlowItemAction.New, 1m, OrderOutFlowAmountAction.Set, null) });
+                Assert.Equal(6.80m, order.FlowCollection.Single().StorePrice);
+            }
+            finally { AvalancheX.Services.ServiceProvider.Register((IPriceSearchProvider)null); }
+        }
+
+        [Fact]
+        public async Task L3_BackorderBeyondTheStoresFreeStock()
+        {
+            var u = Start();
+            int item = NewItem("B" + Guid.NewGuid().ToString("N").Substring(0, 10));
+            Db.Scalar("INSERT INTO StoreItem (IDStore, IDBranch, IDItem, Amount, BlockAmount) VALUES (@b, @b, @item, 3, 1)", new { b = u.Branch, item });
+            var order = await Save(NewOrder(u)).AddOrderOutFlowAsync(new[] { AddOrderOutFlowData.Get(item, u.Branch, OrderOutFlowItemAction.New, 5m, OrderOutFlowAmountAction.Set, null) });
+            Assert.Equal(3m, order.FlowCollection.Single().AmountBackorder);
+            Assert.True(OrderOut.Get(order.IDDoc).IsOrderOutFlowWithAmountBackorderConfirmRequired);
         }
 
         /// <summary>An earlier order of the vehicle stored 5 tyres; a car has 4 wheels.</summary>
@@ -206,6 +268,18 @@ namespace ContactLibraryGPD.Tests
         }
 
         [Fact]
+        public async Task M1_SwapKeepsTheTyresSoldOnTheOrder()
+        {
+            var u = Start();
+            var order = await OrderWithStoredTyres(u, NewVehicle(u.Owner, 1000));
+            int tyre = NewItem("T" + Guid.NewGuid().ToString("N").Substring(0, 10), 2001, "PNEU", "195/65 R15");
+            order = await order.AddOrderOutFlowAsync(new[] { AddOrderOutFlowData.Get(tyre, int.MinValue, OrderOutFlowItemAction.New, 3m, OrderOutFlowAmountAction.Set, null) });
+            order.SwapOrderOutFlowStoreExternalCollection();
+            // The 3 sold tyres and the deepest stored one stay on the car.
+            Assert.Equal(new[] { 4m, 5m, 6m, 7m }, order.OrderOutFlowStoreExternalCollection.Where(t => t.IsDiscardedExternalType).Select(t => t.TreadDepth).OrderBy(d => d));
+        }
+
+        [Fact]
         public async Task M1_StoreOutLineAndTyresFromLines()
         {
             var u = Start();
@@ -235,16 +309,24 @@ namespace ContactLibraryGPD.Tests
             var u = Start();
             int m1 = Db.Exec("INSERT INTO WorkSource (IDContact, IDWorkSourceType, IDBranch) VALUES (@c, 1010, @b)", new { c = Db.NewContact(1003, "Karel", u.Owner, u.Branch), b = u.Branch });
             int m2 = Db.Exec("INSERT INTO WorkSource (IDContact, IDWorkSourceType, IDBranch) VALUES (@c, 1010, @b)", new { c = Db.NewContact(1003, "Pavel", u.Owner, u.Branch), b = u.Branch });
+            int elsewhere = Db.Exec("INSERT INTO WorkSource (IDContact, IDWorkSourceType, IDBranch) VALUES (@c, 1010, @b)", new { c = Db.NewContact(1003, "Ota"), b = Db.NewContact(1002, "Other") });
+            // The signed-in user is a mechanic of the branch, attached to added lines by the owner setting.
+            int mine = Db.Exec("INSERT INTO WorkSource (IDContact, IDWorkSourceType, IDBranch) VALUES (@c, 1010, @b)", new { c = u.User, b = u.Branch });
+            Db.Scalar("INSERT INTO OwnerSetting (IDOwner, Code, Value) VALUES (@o, 'OwnerDoc_AddFlowWorkSourceOnAddFlow', 1)", new { o = u.Owner });
             DialCache.RemoveDial("WorkSourceDialX");
             string code = "S" + Guid.NewGuid().ToString("N").Substring(0, 10);
             int service = NewItem(code, 2002, null, "Alignment");
             var order = await Save(NewOrder(u)).AddOrderOutFlowAsync(new[] {
                 AddOrderOutFlowData.Get(service, int.MinValue, OrderOutFlowItemAction.New, 1m, OrderOutFlowAmountAction.Set, null),
                 AddOrderOutFlowData.Get(service, int.MinValue, OrderOutFlowItemAction.New, 1m, OrderOutFlowAmountAction.Set, null) });
-            var flow = order.FlowCollection.First();
+            var (flow, second) = (order.FlowCollection.First(), order.FlowCollection.Last());
+            Assert.Equal(new[] { (flow.ID, mine), (second.ID, mine) }, order.FlowWorkSourceCollection.Select(w => (w.IDFlow, w.IDWorkSource)));
+            Assert.Equal(ApplicationContext.User.Identity.Name, order.MechanicWorkSourceDial.Single(w => w.ID == mine).Name);
+            order.SetSelectedFlowWorkSource(flow, "All", new int[0]);
             Assert.True(order.IsFlowWorkSourceRequired);
             Assert.True(order.CanSetOrderOutFlowWorkSource(flow));
             Assert.Contains(order.MechanicWorkSourceDial, w => w.ID == m1);
+            Assert.DoesNotContain(order.MechanicWorkSourceDial, w => w.ID == elsewhere);
 
             var p = order.GetOrderOutFlowWorkSourceParams(flow);
             Assert.Equal(new[] { "Current", "All" }, (string[])p["TargetList"]);
@@ -252,10 +334,13 @@ namespace ContactLibraryGPD.Tests
 
             order.SetSelectedFlowWorkSource(flow, "All", new[] { m1, m2 });
             order.SetSelectedFlowWorkSource(flow, "Current", new[] { m2 });
+            // A mechanic set on a line not yet saved is saved with the line's id.
+            var added = order.FlowCollection.AddNew(service, int.MinValue);
+            order.SetSelectedFlowWorkSource(added, "Current", new[] { m1 });
             Assert.False(order.IsFlowWorkSourceRequired);
             order = Save(order);
-            var stored = OrderOut.Get(order.IDDoc).FlowWorkSourceCollection.Select(w => (w.IDFlow == flow.ID, w.IDWorkSource)).OrderBy(x => x).ToArray();
-            Assert.Equal(new[] { (false, m1), (false, m2), (true, m2) }.OrderBy(x => x).ToArray(), stored);
+            var stored = OrderOut.Get(order.IDDoc).FlowWorkSourceCollection.Select(w => (w.IDFlow, w.IDWorkSource)).OrderBy(x => x).ToArray();
+            Assert.Equal(new[] { (flow.ID, m2), (second.ID, m1), (second.ID, m2), (added.ID, m1) }.OrderBy(x => x).ToArray(), stored);
             var selected = ((VELVITO.Library.Contact.WorkSourceDial)order.GetOrderOutFlowWorkSourceParams(flow)["WorkSourceList"]).Where(w => w.IsSelected).Select(w => w.ID);
             Assert.Equal(new[] { m2 }, selected);
 

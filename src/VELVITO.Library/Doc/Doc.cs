@@ -33,7 +33,7 @@ namespace VELVITO.Library.Doc
         private static IPropertyInfo<int> IDOwnerBranchProperty = RegisterProperty<int>(p => p.IDOwnerBranch);
         public int IDOwnerBranch => ReadProperty(IDOwnerBranchProperty);
 
-        private static IPropertyInfo<string> DocNumberProperty = RegisterProperty<string>(p => p.DocNumber);
+        private static IPropertyInfo<string> DocNumberProperty = RegisterProperty<string>(p => p.DocNumber, new PropertyMetadata.Insert { Output = typeof(string) });
         public string DocNumber => ReadProperty(DocNumberProperty);
 
         private static IPropertyInfo<DateTime> DocDateProperty = RegisterProperty<DateTime>(p => p.DocDate);

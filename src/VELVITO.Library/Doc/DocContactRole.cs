@@ -32,11 +32,18 @@ namespace VELVITO.Library.Doc
             SetProperty(IDContactProperty, idContact);
         }
 
+        /// <summary>A role of the contact, with the contact's type and name (pContact_S).</summary>
         internal static DocContactRole New(int idDocContactRoleType, int idContact)
         {
             var r = new DocContactRole();
             r.LoadProperty(IDDocContactRoleTypeProperty, idDocContactRoleType);
             r.LoadProperty(IDContactProperty, idContact);
+            var contact = idContact == int.MinValue ? null : ServiceProvider.GetService<IPersister>().Fetch(null, "pContact_S", -1, new DataMap { { "IDContact", idContact } }).FirstOrDefault();
+            if (contact != null)
+            {
+                r.LoadProperty(IDContactTypeProperty, (int)DataValue.To(typeof(int), contact["IDObjectType"]));
+                r.LoadProperty(ContactNameProperty, contact["Name"] as string);
+            }
             return r;
         }
 

@@ -18,11 +18,16 @@ namespace VELVITO.Library.Sale
         private static IPropertyInfo<int> IDWorkSourceProperty = RegisterProperty<int>(p => p.IDWorkSource);
         public int IDWorkSource => ReadProperty(IDWorkSourceProperty);
 
-        internal static FlowWorkSource New(int idFlow, int idWorkSource)
+        /// <summary>The line of the order, whose id is taken when the mechanic is saved (a new line has its id only then).</summary>
+        [NonSerialized]
+        private OrderOutFlow _flow;
+
+        internal static FlowWorkSource New(int idFlow, int idWorkSource, OrderOutFlow flow)
         {
             var w = new FlowWorkSource();
             w.LoadProperty(IDFlowProperty, idFlow);
             w.LoadProperty(IDWorkSourceProperty, idWorkSource);
+            w._flow = flow;
             return w;
         }
 
@@ -36,6 +41,8 @@ namespace VELVITO.Library.Sale
 
         internal void Execute(string procedure)
         {
+            if (_flow != null)
+                LoadProperty(IDFlowProperty, _flow.ID);
             ServiceProvider.GetService<IPersister>().Execute(procedure, GetParameters());
             MarkOld();
         }
@@ -50,7 +57,7 @@ namespace VELVITO.Library.Sale
         public FlowWorkSource AddNew(int idFlow, int idWorkSource)
         {
             if (IsReadOnly) throw new InvalidOperationException();
-            var w = FlowWorkSource.New(idFlow, idWorkSource);
+            var w = FlowWorkSource.New(idFlow, idWorkSource, (Parent as OrderOut)?.FlowCollection.FirstOrDefault(f => f.ID == idFlow));
             Add(w);
             return w;
         }

@@ -9,10 +9,12 @@ using AvalancheX.Services;
 
 namespace VELVITO.Library.Sale
 {
-    /// <summary>A line of an order out with its item.</summary>
+    /// <summary>A line of an order out with its item; ID is negative until the first save.</summary>
     [Serializable]
     public sealed class OrderOutFlow : BusinessBase<OrderOutFlow>
     {
+        private static int _lastNewID;
+
         private static IPropertyInfo<int> IDProperty = RegisterProperty<int>(p => p.ID, new PropertyMetadata.Mapping("IDFlow"));
         public int ID => ReadProperty(IDProperty);
 
@@ -32,8 +34,9 @@ namespace VELVITO.Library.Sale
             set => SetProperty(AmountProperty, value);
         }
 
-        /// <summary>No stock is reserved for order lines, so nothing is on backorder.</summary>
-        public decimal AmountBackorder => decimal.Zero;
+        /// <summary>The amount that the free stock of the line's store does not cover, as the line's save finds it (pFlow_IU).</summary>
+        private static IPropertyInfo<decimal> AmountBackorderProperty = RegisterProperty<decimal>(p => p.AmountBackorder, new PropertyMetadata.Insert { Output = typeof(decimal) }, new PropertyMetadata.Update { Output = typeof(decimal) });
+        public decimal AmountBackorder => ReadProperty(AmountBackorderProperty);
 
         private static IPropertyInfo<decimal> StorePriceProperty = RegisterProperty<decimal>(p => p.StorePrice);
         public decimal StorePrice
@@ -86,6 +89,7 @@ namespace VELVITO.Library.Sale
         {
             var f = new OrderOutFlow();
             f.FetchValues(ServiceProvider.GetService<IPersister>().Fetch(null, "pItemInfo_S", -1, new DataMap { { "IDItem", idItem } }).First());
+            f.LoadProperty(IDProperty, --_lastNewID);
             f.LoadProperty(IDStoreProperty, idStore);
             f.LoadProperty(RowNumberProperty, rowNumber);
             return f;
@@ -102,7 +106,7 @@ namespace VELVITO.Library.Sale
         internal void Update(int idDoc)
         {
             if (!IsDirty) return;
-            var m = new DataMap { { ("IDFlow", typeof(int)), ID }, { "IDDoc", idDoc } };
+            var m = new DataMap { { ("IDFlow", typeof(int)), IsNew ? int.MinValue : ID }, { "IDDoc", idDoc } };
             Update("pFlow_IU", m);
             LoadProperty(IDProperty, (int)m["IDFlow"]);
             MarkOld();

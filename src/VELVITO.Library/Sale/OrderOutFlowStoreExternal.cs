@@ -91,11 +91,15 @@ namespace VELVITO.Library.Sale
 
         public bool CanSwap() => !Collection.IsReadOnly && IsStoreDescriptorPending && (IsStoreExternalType || IsVehicleExternalType);
 
-        /// <summary>Takes the source tyre over: a stored one goes on the vehicle, one from the vehicle into the store.</summary>
+        /// <summary>
+        /// Takes the source tyre over: a stored one goes on the vehicle, one from the vehicle into the store. Until saved as a row
+        /// of its own, the tyre keeps the source's store descriptor, which tells it from a tyre sold on the order.
+        /// </summary>
         public void Swap()
         {
             var c = Collection;
             var t = c.AddNew(IsStoreExternalType ? 20 : 10);
+            t.LoadProperty(IDStoreDescriptorProperty, IDStoreDescriptor);
             t.LoadProperty(IDStoreDescriptorSourceProperty, IDStoreDescriptor);
             t.PneuDimension = PneuDimension;
             t.PneuBrandModel = PneuBrandModel;
@@ -151,7 +155,7 @@ namespace VELVITO.Library.Sale
         {
             LoadProperty(IDContactVehicleProperty, idContactVehicle);
             if (!IsDirty) return;
-            var m = new DataMap { { ("IDStoreDescriptor", typeof(int)), IDStoreDescriptor } };
+            var m = new DataMap { { ("IDStoreDescriptor", typeof(int)), IsNew ? int.MinValue : IDStoreDescriptor } };
             Update("pFlowStoreExternal_IU", m);
             LoadProperty(IDStoreDescriptorProperty, (int)m["IDStoreDescriptor"]);
             MarkOld();
