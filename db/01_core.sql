@@ -99,7 +99,7 @@ CREATE TABLE ContactVehicle (
   SPZ VARCHAR(20) NULL, IDVehicleKind INT NULL,
   KMState INT NULL, KMStateDate DATE NULL, STKDate DATE NULL,
   BrandName VARCHAR(100) NULL, ModelSerieName VARCHAR(100) NULL, ModelName VARCHAR(100) NULL,
-  IDContactOwner INT NULL, IDContactDriver INT NULL
+  IDContactDriver INT NULL
 );
 
 -- A contact's roles at an owner (customer 3010, 3100, vehicle 3200, ...).

@@ -165,7 +165,7 @@ BEGIN
            WHERE f.IDDoc = x.IDDoc) AS CatalogCodes,
          t.Text AS DocNote,
          (SELECT COALESCE(SUM(f.AmountBackorder), 0) FROM Flow f WHERE f.IDDoc = x.IDDoc) AS AmountBackorder
-  FROM (SELECT d.IDDoc, d.DocNumber, d.IDPayType, COALESCE(fl.Flag, 0) & 0x1F AS WorkFlag,
+  FROM (SELECT d.IDDoc, d.IDOwnerCompany, d.DocNumber, d.IDPayType, COALESCE(fl.Flag, 0) & 0x1F AS WorkFlag,
                (SELECT MIN(wp.DateTimeFrom) FROM WorkPlan wp WHERE wp.IDDoc = d.IDDoc AND wp.IDState >= 0) AS PlanFrom
         FROM Doc d JOIN Object o ON o.IDObject = d.IDDoc LEFT JOIN ObjectFlag fl ON fl.IDObject = d.IDDoc
         WHERE d.IDOwnerBranch = IDBranch AND d.IDDocType = 10003 AND o.IDState >= 0) x
@@ -175,7 +175,9 @@ BEGIN
     LEFT JOIN DocContactRole vr ON vr.IDDoc = x.IDDoc AND vr.IDDocContactRoleType = 3200
     LEFT JOIN ContactVehicle cv ON cv.IDContact = vr.IDContact
     LEFT JOIN Contact dc ON dc.IDContact = cv.IDContactDriver
-    LEFT JOIN Contact oc ON oc.IDContact = cv.IDContactOwner
+    LEFT JOIN Partner vp ON vp.IDContact = cv.IDContact AND vp.IDObjectType = 3200 AND vp.IDOwner = x.IDOwnerCompany
+    LEFT JOIN PartnerLink ol ON ol.IDPartnerFrom = vp.IDPartner AND ol.IDPartnerLinkType = 3201
+    LEFT JOIN Partner op ON op.IDPartner = ol.IDPartnerTo LEFT JOIN Contact oc ON oc.IDContact = op.IDContact
     LEFT JOIN DocText t ON t.IDDoc = x.IDDoc AND t.IDTextType = 10010
   WHERE (WorkPlanDateFrom IS NULL OR DATE(x.PlanFrom) >= DATE(WorkPlanDateFrom))
     AND (WorkPlanDateTo IS NULL OR DATE(x.PlanFrom) <= DATE(WorkPlanDateTo))

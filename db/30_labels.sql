@@ -23,7 +23,7 @@ BEGIN
 END //
 
 -- One row a stored tyre (type 10) of the document and/or of the given descriptors (JSON array); the owner is the
--- vehicle's, else the customer; FlowStoreExternalCount is the number of the document's stored tyres.
+-- vehicle's (its 3201 link at the document's owner), else the customer; FlowStoreExternalCount is the number of the document's stored tyres.
 CREATE PROCEDURE pOrderOutFlowStoreExternal_Label_S(IN IDDoc INT, IN IDStoreDescriptorTable TEXT)
 BEGIN
   SELECT v.SPZ, f.StoreTime AS StoreDate, d.DocNumber, COALESCE(o.Name, cr.ContactName, c.Name) AS VehicleOwnerName,
@@ -38,7 +38,9 @@ BEGIN
   LEFT JOIN ContactVehicle v ON v.IDContact = COALESCE(f.IDContactVehicle, vr.IDContact)
   LEFT JOIN Contact l ON l.IDContact = f.IDContactLocation
   LEFT JOIN Hierarchy s ON s.IDHierarchy = f.IDSeason
-  LEFT JOIN Contact o ON o.IDContact = v.IDContactOwner
+  LEFT JOIN Partner vp ON vp.IDContact = v.IDContact AND vp.IDObjectType = 3200 AND vp.IDOwner = d.IDOwnerCompany
+  LEFT JOIN PartnerLink ol ON ol.IDPartnerFrom = vp.IDPartner AND ol.IDPartnerLinkType = 3201
+  LEFT JOIN Partner op ON op.IDPartner = ol.IDPartnerTo LEFT JOIN Contact o ON o.IDContact = op.IDContact
   WHERE f.IDStoreExternalType = 10
     AND (IDDoc IS NULL OR f.IDDoc = IDDoc)
     AND (IDStoreDescriptorTable IS NULL OR f.IDStoreDescriptor IN

@@ -168,7 +168,7 @@ BEGIN
 END //
 
 -- Saves operator and driver (removed when neither is set), the owner as the vehicle's 3201 link (moved to a new owner,
--- removed when none is set) and the vehicle's owner and driver contacts that reports and labels read.
+-- removed when none is set) and the vehicle's driver contact that reports and work plans read.
 CREATE PROCEDURE pPartnerVehicleLink_IUD(IN IDPartner INT, IN IDPartnerOwner INT, IN IDPartnerOperator INT, IN IDPartnerDriver INT)
 BEGIN
   IF IDPartnerOperator IS NULL AND IDPartnerDriver IS NULL THEN
@@ -184,8 +184,7 @@ BEGIN
     INSERT INTO PartnerLink (IDPartnerLinkType, IDPartnerFrom, IDPartnerTo) VALUES (3201, IDPartner, IDPartnerOwner);
   END IF;
   UPDATE ContactVehicle v JOIN Partner p ON p.IDContact = v.IDContact
-  SET v.IDContactOwner = (SELECT o.IDContact FROM Partner o WHERE o.IDPartner = IDPartnerOwner),
-      v.IDContactDriver = (SELECT d.IDContact FROM Partner d WHERE d.IDPartner = IDPartnerDriver)
+  SET v.IDContactDriver = (SELECT d.IDContact FROM Partner d WHERE d.IDPartner = IDPartnerDriver)
   WHERE p.IDPartner = IDPartner;
 END //
 

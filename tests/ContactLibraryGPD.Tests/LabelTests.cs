@@ -27,6 +27,11 @@ namespace ContactLibraryGPD.Tests
         public static void Role(int idDoc, int type, int idContact, string name)
             => Db.Scalar("INSERT INTO DocContactRole (IDDoc, IDDocContactRoleType, IDContact, ContactName) VALUES (@idDoc, @type, @idContact, @name)", new { idDoc, type, idContact, name });
 
+        /// <summary>The vehicle's owner at the owner company: its vehicle partner (3200) linked (3201) to the owner's partner.</summary>
+        public static void VehicleOwner(int idOwner, int idVehicle, int idContactOwner) => Db.Scalar(
+            "INSERT INTO Partner (IDContact, IDObjectType, IDOwner) VALUES (@idVehicle, 3200, @idOwner), (@idContactOwner, 3010, @idOwner); " +
+            "INSERT INTO PartnerLink (IDPartnerLinkType, IDPartnerFrom, IDPartnerTo) VALUES (3201, LAST_INSERT_ID(), LAST_INSERT_ID() + 1)", new { idOwner, idVehicle, idContactOwner });
+
         public static int NewVehicle(string spz)
         {
             int id = Db.NewContact(1200, spz);
@@ -118,7 +123,7 @@ namespace ContactLibraryGPD.Tests
             var u = Db.NewBranchUser();
             string number = NewNumber();
             int idVehicle = OrderRows.NewVehicle("5B6 7890");
-            Db.Scalar("UPDATE ContactVehicle SET IDContactOwner = @owner WHERE IDContact = @idVehicle", new { owner = Db.NewContact(1003, "Eva Dvořáková"), idVehicle });
+            OrderRows.VehicleOwner(u.IDOwner, idVehicle, Db.NewContact(1003, "Eva Dvořáková"));
             int idDoc = OrderRows.NewOrder(u.IDBranch, number, idVehicle: idVehicle);
             OrderRows.Role(idDoc, 3010, Db.NewContact(1003, "Autopůjčovna"), "Autopůjčovna");
             int earlierDoc = OrderRows.NewOrder(u.IDBranch, "OA" + number, idVehicle: OrderRows.NewVehicle("3C4 5678"));

@@ -289,7 +289,8 @@ namespace ContactLibraryGPD.Tests
             int lift = WorkSource(u.IDOwner, u.IDBranch, 2000, "Lift"), jan = WorkSource(u.IDOwner, u.IDBranch, 1010, "Jan");
             int customer = Db.NewContact(1003, "Eva", u.IDOwner), driver = Db.NewContact(1003, "Karel", u.IDOwner), owner = Db.NewContact(1001, "Fleet", u.IDOwner);
             int vehicle = Db.NewContact(1200, "Car", u.IDOwner);
-            Db.Scalar("INSERT INTO ContactVehicle (IDContact, SPZ, BrandName, ModelSerieName, IDContactOwner, IDContactDriver) VALUES (@vehicle, '1AB2345', 'Audi ', NULL, @owner, @driver)", new { vehicle, owner, driver });
+            Db.Scalar("INSERT INTO ContactVehicle (IDContact, SPZ, BrandName, ModelSerieName, IDContactDriver) VALUES (@vehicle, '1AB2345', 'Audi ', NULL, @driver)", new { vehicle, driver });
+            OrderRows.VehicleOwner(u.IDOwner, vehicle, owner);
             Db.Scalar("INSERT INTO ContactPhone (IDContact, IDContactPhoneType, Value) VALUES (@driver, 2, '777111222')", new { driver });
 
             int a = Order(u.IDOwner, u.IDBranch, March, flag: 0x100002, payType: 1);

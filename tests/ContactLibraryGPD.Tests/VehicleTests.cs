@@ -98,7 +98,6 @@ namespace ContactLibraryGPD.Tests
             Assert.Equal("Novak Jan, +420 123 456 789", l.DriverDesc);
             Assert.Equal(3010, Count("SELECT IDObjectType FROM Partner WHERE IDPartner = @p", new { p = l.IDPartnerDriver }));
             Assert.Equal(1, Count("SELECT COUNT(*) FROM PartnerBizCond WHERE IDPartner = @p", new { p = l.IDPartnerDriver }));
-            Assert.Equal(l.IDContactDriver, Count("SELECT IDContactOwner FROM ContactVehicle WHERE IDContact = @c", new { c = v.IDContact }));
 
             // With an owner: a new driver is a plain partner (3100) and the owner stays.
             int company = Db.NewContact(1100, "Fleet Ltd", u.IDOwner);
@@ -110,7 +109,6 @@ namespace ContactLibraryGPD.Tests
             l = PartnerVehicleLink.Get(VehiclePartner(v.IDContact));
             Assert.Equal((owner, "Fleet Ltd", "Dvorak Jan, +420 123 456 789, d@example.com"), (l.IDPartnerOwner, l.OwnerName, l.DriverDesc));
             Assert.Equal(3100, Count("SELECT IDObjectType FROM Partner WHERE IDPartner = @p", new { p = l.IDPartnerDriver }));
-            Assert.Equal(company, Count("SELECT IDContactOwner FROM ContactVehicle WHERE IDContact = @c", new { c = v.IDContact }));
         }
 
         [Fact]
