@@ -201,7 +201,8 @@ DELIMITER ;
 
 DELIMITER //
 
--- Items of the given types with free stock in the branch's stores of the store role, under their group items (type 2100).
+-- Items of the given types with free stock in the branch's stores of the store role, under their group items (type 2100),
+-- with the list price in the item's unit.
 CREATE PROCEDURE pFlowItemFreeInfo_S(IN IDStoreRole INT, IN IDItemTypeTable TEXT, IN IDTaxRule INT, IN VATDate DATETIME,
   IN IDOwner INT, IN IDBranch INT, IN IDLanguage INT)
 BEGIN
@@ -217,7 +218,7 @@ BEGIN
     SELECT g.IDItem, NULL, NULL FROM Item g WHERE g.IDObjectType = 2100 AND g.IDItem IN (SELECT i.IDItemParent FROM f JOIN Item i ON i.IDItem = f.IDItem))
   SELECT i.IDItem AS ID, i.IDItemParent AS IDParent, i.Code, i.Name, i.IDItem, i.IDCatalog, n.IDStore, i.Code AS ItemCode, i.Name AS ItemName,
     i.IDUnit, i.IDObjectType AS ItemIDObjectType, COALESCE(i.IndivisibleAmount, -1) AS IndivisibleAmount, 0 AS Amount, n.AmountFree,
-    COALESCE(i.OptimalAmount, -1) AS OptimalAmount, d.Value AS PriceUnit, pl.IDCurrency, i.ImageFileName
+    COALESCE(i.OptimalAmount, -1) AS OptimalAmount, d.Value * COALESCE(ut.Ratio, 1) / COALESCE(uf.Ratio, 1) AS PriceUnit, pl.IDCurrency, i.ImageFileName
   FROM n JOIN Item i ON i.IDItem = n.IDItem
   LEFT JOIN PriceListValueDetail d ON d.IDPriceListValueDetail = (
     SELECT d2.IDPriceListValueDetail FROM PriceListValueDetail d2 JOIN PriceList p2 ON p2.IDPriceList = d2.IDPriceList
@@ -225,6 +226,8 @@ BEGIN
       AND p2.ValidFrom <= NOW() AND (p2.ValidTill IS NULL OR p2.ValidTill >= CURDATE())
     ORDER BY p2.IDContact = IDBranch DESC, p2.ValidFrom DESC, d2.IDPriceListValueDetail DESC LIMIT 1)
   LEFT JOIN PriceList pl ON pl.IDPriceList = d.IDPriceList
+  LEFT JOIN ItemUnit ut ON ut.IDItem = i.IDItem AND ut.IDUnit = COALESCE(i.IDUnit, d.IDUnit)
+  LEFT JOIN ItemUnit uf ON uf.IDItem = i.IDItem AND uf.IDUnit = COALESCE(d.IDUnit, i.IDUnit)
   ORDER BY i.IDObjectType <> 2100, i.Code;
 END //
 
@@ -257,7 +260,7 @@ BEGIN
 END //
 
 -- The services of a sortiment (CATEGORY hierarchy) under their mileage descriptions (type 2100), with the list price of the
--- branch of the code (without VAT) and with VAT.
+-- branch of the code (without VAT) and with VAT, in the item's unit.
 CREATE PROCEDURE pFlowItemServiceInfo_S(IN IDItemSortiment INT, IN IDOrderingType INT, IN IDOwner INT, IN BranchCode VARCHAR(50),
   IN IDContact INT, IN IDTaxRule INT, IN VATDate DATETIME)
 BEGIN
@@ -270,7 +273,8 @@ BEGIN
     SELECT i.IDItemParent FROM s JOIN Item i ON i.IDItem = s.IDItem JOIN Item g ON g.IDItem = i.IDItemParent WHERE g.IDObjectType = 2100)
   SELECT i.IDItem AS ID, i.IDItemParent AS IDParent, i.Code, i.Name, i.IDItem, i.IDCatalog, i.Code AS ItemCode, i.Name AS ItemName, i.IDUnit,
     i.IDObjectType AS ItemIDObjectType, i.IndivisibleAmount, 0 AS Amount, tx.TaxRate AS TaxVATRate, i.OptimalAmount,
-    d.Value AS PriceUnit, ROUND(d.Value * (1 + COALESCE(tx.TaxRate, 0)), 2) AS PriceUnitInclVAT, pl.IDCurrency, i.ImageFileName
+    d.Value * COALESCE(ut.Ratio, 1) / COALESCE(uf.Ratio, 1) AS PriceUnit,
+    ROUND(d.Value * COALESCE(ut.Ratio, 1) / COALESCE(uf.Ratio, 1) * (1 + COALESCE(tx.TaxRate, 0)), 2) AS PriceUnitInclVAT, pl.IDCurrency, i.ImageFileName
   FROM n JOIN Item i ON i.IDItem = n.IDItem
   LEFT JOIN ItemTax tx ON tx.IDItem = i.IDItem AND tx.IDTaxCategory = 1
   LEFT JOIN PriceListValueDetail d ON d.IDPriceListValueDetail = (
@@ -279,6 +283,8 @@ BEGIN
       AND p2.ValidFrom <= NOW() AND (p2.ValidTill IS NULL OR p2.ValidTill >= CURDATE())
     ORDER BY p2.IDContact = vBranch DESC, p2.ValidFrom DESC, d2.IDPriceListValueDetail DESC LIMIT 1)
   LEFT JOIN PriceList pl ON pl.IDPriceList = d.IDPriceList
+  LEFT JOIN ItemUnit ut ON ut.IDItem = i.IDItem AND ut.IDUnit = COALESCE(i.IDUnit, d.IDUnit)
+  LEFT JOIN ItemUnit uf ON uf.IDItem = i.IDItem AND uf.IDUnit = COALESCE(d.IDUnit, i.IDUnit)
   ORDER BY i.IDObjectType <> 2100, i.Code;
 END //
 

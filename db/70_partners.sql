@@ -61,6 +61,7 @@ BEGIN
   FROM PartnerLink l
   JOIN Partner p ON p.IDPartner = IF(l.IDPartnerTo = IDPartner, l.IDPartnerFrom, l.IDPartnerTo)
   JOIN Contact c ON c.IDContact = p.IDContact
+  JOIN Object o ON o.IDObject = c.IDContact AND o.IDState >= 0
   WHERE (l.IDPartnerTo = IDPartner OR l.IDPartnerFrom = IDPartner)
     AND (Direction IS NULL OR IF(l.IDPartnerTo = IDPartner, 0, 1) = Direction)
   ORDER BY l.IDPartnerLink;

@@ -157,8 +157,11 @@ END//
 CREATE PROCEDURE pFlow_IU(INOUT IDFlow INT, IN IDDoc INT, IN RowNumber INT, IN IDItem INT, IN IDStore INT, IN Amount DECIMAL(19,4),
   IN StorePrice DECIMAL(19,4), IN FlowNote VARCHAR(500), OUT AmountBackorder DECIMAL(19,4))
 BEGIN
-  SET AmountBackorder = IF(IDStore IS NULL, NULL, GREATEST(COALESCE(Amount, 0)
-    - COALESCE((SELECT s.Amount - s.BlockAmount FROM StoreItem s WHERE s.IDStore = IDStore AND s.IDItem = IDItem), 0), 0));
+  -- The free stock of the store that the order's earlier lines of the item have not taken.
+  SET AmountBackorder = IF(IDStore IS NULL, NULL, GREATEST(COALESCE(Amount, 0) - GREATEST(
+    COALESCE((SELECT s.Amount - s.BlockAmount FROM StoreItem s WHERE s.IDStore = IDStore AND s.IDItem = IDItem), 0)
+    - COALESCE((SELECT SUM(f.Amount) FROM Flow f WHERE f.IDDoc = IDDoc AND f.IDItem = IDItem AND f.IDStore = IDStore
+        AND f.RowNumber < RowNumber), 0), 0), 0));
   IF IDFlow IS NULL THEN
     INSERT INTO Object (IDObjectType) VALUES (9000);
     SET IDFlow = LAST_INSERT_ID();
@@ -182,7 +185,7 @@ END//
 CREATE PROCEDURE pItemIDByCode_S(IN ItemCodeTable TEXT, IN IDCatalog INT)
 BEGIN
   SELECT i.Code AS ItemCode, i.IDItem FROM Item i
-  JOIN JSON_TABLE(ItemCodeTable, '$[*]' COLUMNS (Code VARCHAR(50) PATH '$')) j ON j.Code = i.Code
+  JOIN JSON_TABLE(ItemCodeTable, '$[*]' COLUMNS (Code VARCHAR(50) COLLATE utf8mb4_czech_ci PATH '$')) j ON j.Code = i.Code
   WHERE IDCatalog IS NULL OR i.IDCatalog = IDCatalog;
 END//
 

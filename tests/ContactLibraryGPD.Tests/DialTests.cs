@@ -181,8 +181,13 @@ namespace ContactLibraryGPD.Tests
             b.OriginItemCode = "O-2";
             b.ArticleListPrice = 1500m;
             b.Save();
+            // An item without a sortiment place gets one when it is set.
+            Db.Scalar("DELETE FROM ItemHierarchy WHERE IDItem = @id AND HierarchyRoleCode = 'CATEGORY'", new { id = a.IDItem });
             var c = await ArticleEdit.GetAsync(a.IDItem);
             Assert.Equal(("O-2", "C-1", 1500m), (c.OriginItemCode, c.CatalogItemCode, c.ArticleListPrice));
+            c.SortimentHierarchy = hierarchies.Single(e => e.ID == category && e.HierarchyRoleCode == "CATEGORY");
+            c.Save();
+            Assert.Equal(category, Convert.ToInt32(Db.Scalar("SELECT IDHierarchy FROM ItemHierarchy WHERE IDItem = @id AND HierarchyRoleCode = 'CATEGORY'", new { id = a.IDItem })));
 
             c.Delete();
             c.Save();

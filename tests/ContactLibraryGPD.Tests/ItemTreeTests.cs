@@ -83,7 +83,9 @@ namespace ContactLibraryGPD.Tests
         public void FreeItemsKeepAmountAndSelectionInStep()
         {
             var u = Db.SignInNew();
-            int x = NewItem("X"), y = NewItem("Y", 1, 2020), z = NewItem("Z");
+            int x = NewItem("X"), y = NewItem("Y", 2, 2020), z = NewItem("Z");
+            Db.Scalar("INSERT INTO ItemUnit (IDItem, IDUnit, Ratio) VALUES (@y, 2, 4)", new { y });
+            NewPrice(u.IDBranch, y, 1, 25m);
             int g = Group(x);
             Db.Scalar("UPDATE Item SET IndivisibleAmount = 4, ImageFileName = 'x.png' WHERE IDItem = @x", new { x });
             Stock(u.IDBranch, x, 10, 2);
@@ -102,6 +104,7 @@ namespace ContactLibraryGPD.Tests
             Assert.False(group.IsSelectable);
             Assert.Throws<System.Security.SecurityException>(() => group.Amount = 1);
             Assert.True(list.GetItem(y).IsSelectable);
+            Assert.Equal(100m, list.GetItem(y).PriceUnit);
 
             ix.Amount = 8;
             Assert.True(ix.IsSelected);
@@ -139,7 +142,7 @@ namespace ContactLibraryGPD.Tests
             var list = FlowItemServiceInfoCollection.Get(sortiment, int.MinValue, 1, u.IDOwner, u.IDBranch, customer, int.MinValue, DateTime.MinValue);
             Assert.Equal(new[] { m, s1, s2, s3 }.OrderBy(i => i), list.Select(i => i.IDItem).OrderBy(i => i));
             var i1 = list.GetItem(s1);
-            Assert.Equal((121m, 100m, 4m), (i1.PriceUnitInclVAT, i1.PriceUnit, i1.OptimalAmount));
+            Assert.Equal((60.5m, 50m, 4m), (i1.PriceUnitInclVAT, i1.PriceUnit, i1.OptimalAmount));
             Assert.False(list.GetItem(m).IsSelectable);
             Assert.True(list.GetItem(m).IsGroupItem);
             i1.IsSelected = true;

@@ -222,9 +222,11 @@ namespace ContactLibraryGPD.Tests
         {
             var u = Start();
             int item = NewItem("B" + Guid.NewGuid().ToString("N").Substring(0, 10));
-            Db.Scalar("INSERT INTO StoreItem (IDStore, IDBranch, IDItem, Amount, BlockAmount) VALUES (@b, @b, @item, 3, 1)", new { b = u.Branch, item });
-            var order = await Save(NewOrder(u)).AddOrderOutFlowAsync(new[] { AddOrderOutFlowData.Get(item, u.Branch, OrderOutFlowItemAction.New, 5m, OrderOutFlowAmountAction.Set, null) });
-            Assert.Equal(3m, order.FlowCollection.Single().AmountBackorder);
+            Db.Scalar("INSERT INTO StoreItem (IDStore, IDBranch, IDItem, Amount, BlockAmount) VALUES (@b, @b, @item, 8, 1)", new { b = u.Branch, item });
+            // Two lines of the item share the store's free stock of 7: the second lacks 1.
+            var line = AddOrderOutFlowData.Get(item, u.Branch, OrderOutFlowItemAction.New, 4m, OrderOutFlowAmountAction.Set, null);
+            var order = await Save(NewOrder(u)).AddOrderOutFlowAsync(new[] { line, line });
+            Assert.Equal(new[] { 0m, 1m }, order.FlowCollection.OrderBy(f => f.RowNumber).Select(f => f.AmountBackorder));
             Assert.True(OrderOut.Get(order.IDDoc).IsOrderOutFlowWithAmountBackorderConfirmRequired);
         }
 
@@ -348,10 +350,15 @@ namespace ContactLibraryGPD.Tests
             // A mechanic set on a line not yet saved is saved with the line's id.
             var added = order.FlowCollection.AddNew(service, int.MinValue);
             order.SetSelectedFlowWorkSource(added, "Current", new[] { m1 });
+            // The mechanic of a line removed before the save is not saved.
+            var removed = order.FlowCollection.AddNew(service, int.MinValue);
+            order.SetSelectedFlowWorkSource(removed, "Current", new[] { m2 });
+            order.FlowCollection.Remove(removed);
             Assert.False(order.IsFlowWorkSourceRequired);
             order = Save(order);
             var stored = OrderOut.Get(order.IDDoc).FlowWorkSourceCollection.Select(w => (w.IDFlow, w.IDWorkSource)).OrderBy(x => x).ToArray();
             Assert.Equal(new[] { (flow.ID, m2), (second.ID, m1), (second.ID, m2), (added.ID, m1) }.OrderBy(x => x).ToArray(), stored);
+            Assert.Equal(0, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM FlowWorkSource WHERE IDFlow < 0 AND IDWorkSource = @m2", new { m2 })));
             var selected = ((VELVITO.Library.Contact.WorkSourceDial)order.GetOrderOutFlowWorkSourceParams(flow)["WorkSourceList"]).Where(w => w.IsSelected).Select(w => w.ID);
             Assert.Equal(new[] { m2 }, selected);
 

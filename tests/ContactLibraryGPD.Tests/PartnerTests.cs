@@ -160,6 +160,11 @@ namespace ContactLibraryGPD.Tests
             Assert.Empty(await FromCallback<PartnerLinkCollection>(cb => PartnerLinkCollection.Get(cb, company.IDPartner, PartnerLinkDirection.To)));
             Assert.Empty(PartnerLinkCollection.New());
             Assert.Single(PartnerLinkCollection.Get(link.IDPartnerFrom, PartnerLinkDirection.To));
+            // A deleted vehicle is no longer among its owner's links.
+            var vehicle = PartnerVehicleEdit.Get(link.IDContact);
+            vehicle.Delete();
+            vehicle.Save();
+            Assert.Empty(PartnerLinkCollection.Get(company.IDPartner, PartnerLinkDirection.None));
         }
 
         [Fact]

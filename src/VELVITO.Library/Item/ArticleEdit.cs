@@ -100,7 +100,7 @@ namespace VELVITO.Library.Item
             Fetch("pArticleEdit_S", criteria);
             MarkOld();
             LoadProperty(IDLanguageProperty, LanguageSupport.GetIDLanguage());
-            LoadProperty(ItemHierarchyCollectionProperty, ItemHierarchyCollection.Get(IDItem));
+            LoadProperty(ItemHierarchyCollectionProperty, ItemHierarchyCollection.Get(IDItem, "PRODUCER", "CATEGORY"));
             LoadProperty(ItemCodeCollectionProperty, ItemCodeCollection.Get(IDItem));
         }
 

@@ -23,10 +23,13 @@ namespace VELVITO.Library.Item
             return list;
         }
 
-        internal static ItemHierarchyCollection Get(int idItem)
+        /// <summary>The stored places of the item, and an unset place of each of the roles it has none of.</summary>
+        internal static ItemHierarchyCollection Get(int idItem, params string[] roleCodes)
         {
             var list = new ItemHierarchyCollection();
             list.Fetch("pItemHierarchy_S", new DataMap { { "IDItem", idItem } }, ItemHierarchy.Get, -1);
+            foreach (var code in roleCodes.Where(c => list.All(i => i.HierarchyRoleCode != c)))
+                list.Add(ItemHierarchy.Get(new DataMap { { "IDItem", idItem }, { "HierarchyRoleCode", code } }));
             return list;
         }
 

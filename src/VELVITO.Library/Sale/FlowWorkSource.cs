@@ -39,6 +39,9 @@ namespace VELVITO.Library.Sale
             return w;
         }
 
+        /// <summary>Whether the line was removed from the order before it was saved (its mechanic is then not saved).</summary>
+        internal bool IsOfRemovedFlow(OrderOut order) => _flow != null && order != null && !order.FlowCollection.Contains(_flow);
+
         internal void Execute(string procedure)
         {
             if (_flow != null)
@@ -75,7 +78,7 @@ namespace VELVITO.Library.Sale
         {
             foreach (var w in DeletedList) w.Execute("pFlowWorkSource_D");
             DeletedList.Clear();
-            foreach (var w in this.Where(i => i.IsNew)) w.Execute("pFlowWorkSource_I");
+            foreach (var w in this.Where(i => i.IsNew && !i.IsOfRemovedFlow(Parent as OrderOut))) w.Execute("pFlowWorkSource_I");
         }
 
         private FlowWorkSourceCollection() { }
