@@ -35,6 +35,9 @@ namespace VELVITO.Library.Item
         private static readonly IPropertyInfo<ItemHierarchyCollection> ItemHierarchyCollectionProperty = RegisterProperty<ItemHierarchyCollection>(p => p.ItemHierarchyCollection, new PropertyMetadata.Fetch(false));
         public ItemHierarchyCollection ItemHierarchyCollection => ReadProperty(ItemHierarchyCollectionProperty);
 
+        /// <summary>The hierarchy roles an article has a place of, new or fetched.</summary>
+        private static readonly string[] HierarchyRoleCodes = { "PRODUCER", "CATEGORY" };
+
         private static readonly IPropertyInfo<ItemCodeCollection> ItemCodeCollectionProperty = RegisterProperty<ItemCodeCollection>(p => p.ItemCodeCollection, new PropertyMetadata.Fetch(false));
         public ItemCodeCollection ItemCodeCollection => ReadProperty(ItemCodeCollectionProperty);
 
@@ -89,7 +92,7 @@ namespace VELVITO.Library.Item
             LoadProperty(IDCatalogProperty, criteria.IDCatalog);
             LoadProperty(IDObjectTypeProperty, 2001);
             LoadProperty(IDLanguageProperty, LanguageSupport.GetIDLanguage());
-            LoadProperty(ItemHierarchyCollectionProperty, ItemHierarchyCollection.New("PRODUCER", "CATEGORY"));
+            LoadProperty(ItemHierarchyCollectionProperty, ItemHierarchyCollection.New(HierarchyRoleCodes));
             LoadProperty(ItemCodeCollectionProperty, ItemCodeCollection.New(5, 6));
             LoadProperty(ItemUnitDefaultProperty, ItemUnitDefault.Get(IDItem, IDObjectType, false, IDCatalog));
             LoadProperty(ItemTaxVATCollectionProperty, ItemTaxCollection.Get(IDItem, (int)TaxCategoryType.VAT, true, false));
@@ -100,7 +103,7 @@ namespace VELVITO.Library.Item
             Fetch("pArticleEdit_S", criteria);
             MarkOld();
             LoadProperty(IDLanguageProperty, LanguageSupport.GetIDLanguage());
-            LoadProperty(ItemHierarchyCollectionProperty, ItemHierarchyCollection.Get(IDItem, "PRODUCER", "CATEGORY"));
+            LoadProperty(ItemHierarchyCollectionProperty, ItemHierarchyCollection.Get(IDItem, HierarchyRoleCodes));
             LoadProperty(ItemCodeCollectionProperty, ItemCodeCollection.Get(IDItem));
         }
 
