@@ -252,8 +252,9 @@ namespace VELVITO.Library.BELSADEX.Contact
 
             SetProperty(IDPartnerProperty, idpartner);
             SetProperty(IDContactProperty, idcontact);
+            MarkOld();
 
-            // IDPartner is now set, so this row reports partner and contact exist.
+            // IDPartner is now set and the row is no longer new, so it reports partner and contact exist.
             OnPropertyChanged("ResultState");
 
             return (int)idpartner;

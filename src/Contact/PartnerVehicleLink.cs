@@ -376,13 +376,13 @@ namespace VELVITO.Library.BELSADEX.Contact
         }
 
         /// <summary>
-        /// Marks the object old after setting the owner, so a save updates the existing link and
-        /// does not insert a new one.
+        /// Marks the object old before setting the owner, so a save updates the existing link and
+        /// does not insert a new one, and the new owner still counts as a change to save.
         /// </summary>
         public void SetOwner(int idPartner)
         {
-            IDPartnerOwner = idPartner;
             MarkOld();
+            IDPartnerOwner = idPartner;
         }
 
         /// <summary>

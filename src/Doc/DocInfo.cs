@@ -37,7 +37,7 @@ namespace VELVITO.Library.BELSADEX.Doc
         public int IDState => ReadProperty(IDStateProperty);
 
         private static readonly IPropertyInfo<string> IDIconProperty =
-            RegisterProperty<string>(p => p.IDIcon, BRATEREX.Library.Properties.Resources.DocInfo_IDType);
+            RegisterProperty<string>(p => p.IDIcon, BRATEREX.Library.Properties.Resources.DocInfo_IDIcon);
         /// <summary>
         /// Ikona dokumentu
         /// </summary>

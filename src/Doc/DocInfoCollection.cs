@@ -43,9 +43,9 @@ namespace VELVITO.Library.BELSADEX.Doc
         /// <param name="criteria"></param>
         private static DocInfoCollection Get(Criteria criteria)
         {
-            // The client fetches in-process; other locations go through the data portal, which
+            // The server fetches in-process; other locations go through the data portal, which
             // reaches DataPortalFetch.
-            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Client)
+            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
                 DocInfoCollection result = new DocInfoCollection();
                 result.Fetch(criteria);
@@ -78,9 +78,9 @@ namespace VELVITO.Library.BELSADEX.Doc
 
         private static Task<DocInfoCollection> GetAsync(Criteria criteria)
         {
-            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Client)
+            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
-                // On the client the fetch runs on a thread-pool thread so the caller is not
+                // On the server the fetch runs on a thread-pool thread so the caller is not
                 // blocked.
                 return Task.Run(() =>
                 {

@@ -334,7 +334,7 @@ namespace VELVITO.Library.BELSADEX.Item
         {
             using (var scope = ServiceProvider.GetService<ITransactionScopeFactory>().Create())
             {
-                base.DeleteSelf();
+                DeleteSelf();
 
                 scope.Complete();
             }

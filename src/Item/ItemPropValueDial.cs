@@ -80,9 +80,9 @@ namespace VELVITO.Library.BELSADEX.Item
         }
         public static ItemPropValueDial Get(string code)
         {
-            // On the client the dial fetches itself in-process. Anywhere else the call goes
+            // On the server the dial fetches itself in-process. Anywhere else the call goes
             // through the data portal.
-            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Client)
+            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
                 var dial = new ItemPropValueDial();
                 dial.Fetch(new Criteria(code));

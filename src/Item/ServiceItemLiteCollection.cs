@@ -38,9 +38,9 @@ namespace VELVITO.Library.BELSADEX.Item
 		/// </summary>
 		public static ServiceItemLiteCollection Get()
         {
-            // On the client the fetch runs in-process; any other location goes through the data
+            // On the server the fetch runs in-process; any other location goes through the data
             // portal, which ends in DataPortalFetch and so in the same Fetch.
-            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Client)
+            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
                 var result = new ServiceItemLiteCollection();
                 result.Fetch();

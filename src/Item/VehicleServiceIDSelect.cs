@@ -46,7 +46,7 @@ namespace VELVITO.Library.BELSADEX.Item
             // The command carries IDCatalog to wherever it runs and brings Result back.
             var result = new VehicleServiceIDSelect { IDCatalog = idCatalog };
 
-            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Client)
+            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
                 result.Execute();
             }

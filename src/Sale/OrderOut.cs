@@ -455,10 +455,10 @@ namespace VELVITO.Library.BELSADEX.Sale
                         break;
                     }
                 // Any KM edit made directly on VehicleData marks the mileage as updated, so
-                // LoadDataIntoXml will emit the VehicleData element.
+                // LoadDataIntoXml will emit the VehicleData element. SetKMState decides the flag itself.
                 case VehicleData vd:
                     {
-                        if (lPropertyName == nameof(VehicleData.KM))
+                        if (lPropertyName == nameof(VehicleData.KM) && !_settingKMState)
                             KMUpdated = true;
                         break;
                     }

@@ -25,13 +25,13 @@ namespace VELVITO.Library.BELSADEX.Sale
 		{ return new OrderOutServiceInfoCollection(); }
 
 		/// <summary>
-		/// On the client the empty list is made in place; elsewhere the data portal does the
+		/// On the server the empty list is made in place; elsewhere the data portal does the
 		/// create.
 		/// </summary>
 		public static OrderOutServiceInfoCollection New()
 		{
 			if (ApplicationContext.ExecutionLocation
-				== ApplicationContext.ExecutionLocations.Client)
+				== ApplicationContext.ExecutionLocations.Server)
 			{
 				OrderOutServiceInfoCollection instance =
 					new OrderOutServiceInfoCollection();
@@ -51,15 +51,15 @@ namespace VELVITO.Library.BELSADEX.Sale
 		}
 
 		/// <summary>
-		/// The client path fetches in process, so the stored procedure runs wherever this is
-		/// called. Elsewhere the same criteria go through the data portal.
+		/// On the server the fetch runs in process. Elsewhere the same criteria go through the
+		/// data portal.
 		/// </summary>
 		public static OrderOutServiceInfoCollection Get(
 			DateTime workPlanDateFrom, DateTime workPlanDateTo,
 			bool hasVehicle, int[] workFlagList)
 		{
 			if (ApplicationContext.ExecutionLocation
-				== ApplicationContext.ExecutionLocations.Client)
+				== ApplicationContext.ExecutionLocations.Server)
 			{
 				OrderOutServiceInfoCollection instance =
 					new OrderOutServiceInfoCollection();

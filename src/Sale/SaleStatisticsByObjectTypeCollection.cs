@@ -71,12 +71,12 @@ namespace VELVITO.Library.BELSADEX.Sale
         }
 
         /// <summary>
-        /// On the client the fetch runs in process; anywhere else it goes through the data portal,
+        /// On the server the fetch runs in process; anywhere else it goes through the data portal,
         /// which calls DataPortalFetch on the other side.
         /// </summary>
         private static SaleStatisticsByObjectTypeCollection Get(Criteria criteria)
         {
-            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Client)
+            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
                 var result = new SaleStatisticsByObjectTypeCollection();
                 result.Fetch(criteria);

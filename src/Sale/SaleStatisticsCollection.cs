@@ -40,9 +40,9 @@ namespace VELVITO.Library.BELSADEX.Sale
 
         private static SaleStatisticsCollection Get(Criteria criteria)
         {
-            // On the client location the list is filled in this process and the data portal is
+            // On the server location the list is filled in this process and the data portal is
             // skipped. Everywhere else the fetch goes through DataPortal.
-            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Client)
+            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
                 SaleStatisticsCollection list = new SaleStatisticsCollection();
                 list.Fetch(criteria);

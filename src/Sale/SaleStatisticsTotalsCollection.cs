@@ -64,12 +64,12 @@ namespace VELVITO.Library.BELSADEX.Sale
         }
 
         /// <summary>
-        /// Client execution fetches directly; other locations route through the data portal, which
+        /// Server execution fetches directly; other locations route through the data portal, which
         /// ends in DataPortalFetch.
         /// </summary>
         private static SaleStatisticsTotalsCollection Get(Criteria criteria)
         {
-            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Client)
+            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
                 var result = new SaleStatisticsTotalsCollection();
                 result.Fetch(criteria);

@@ -178,7 +178,9 @@ namespace VELVITO.Library.BELSADEX.Sale
 
 		private async Task<WorkPlanCollection> FetchAsyncCore(DateTime dateFrom, DateTime dateTill)
 		{
-			if (!IsBusy)
+			// Only the call that marked the list busy marks it idle again.
+			bool markedBusy = !IsBusy;
+			if (markedBusy)
 			{
 				MarkBusy();
 			}
@@ -202,7 +204,8 @@ namespace VELVITO.Library.BELSADEX.Sale
 			}
 			finally
 			{
-				MarkIdle();
+				if (markedBusy)
+					MarkIdle();
 			}
 		}
 

@@ -36,10 +36,10 @@ namespace VELVITO.Library.BELSADEX.Store
         {
             var cmd = new StoreInSupplierExternalCommand(idFlow);
 
-            // On the client the command runs on a pool thread so the caller is not blocked;
+            // On the server the command runs on a pool thread so the caller is not blocked;
             // elsewhere the data portal returns a new instance, which is why cmd is reassigned
             // before reading the result.
-            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Client)
+            if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
                 await Task.Run(() => cmd.Execute());
             }

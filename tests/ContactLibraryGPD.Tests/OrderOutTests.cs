@@ -123,6 +123,7 @@ namespace ContactLibraryGPD.Tests
             Assert.True(order.IsValid);
             order.SetKMState(40000);
             Assert.DoesNotContain(order.BrokenRulesCollection, b => b.Property == "KMState");
+            Assert.Equal((0, false), (order.Flag & 1048576, order.VehicleData.KMUpdated));
             order.SetKMState(52000);
             Assert.Equal(52000, order.VehicleData.KM);
             order = Save(order);

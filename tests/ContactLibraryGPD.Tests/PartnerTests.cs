@@ -202,6 +202,7 @@ namespace ContactLibraryGPD.Tests
 
             int idPartner = blank.NewAsPartner(edit);
             Assert.Equal((idPartner, "New company", "Praha"), (blank.IDPartner, blank.Name, blank.City));
+            Assert.Equal((PartnerSelector.ResultState.ContactAndPartnerExists, "ID:0521"), (blank.ResultState, blank.Icon));
             Assert.Equal(idPartner, PartnerSelectorCompanyCollection.Get(3010, PartnerSelector.SelectionMode.NewOnly, numID, 1)[0].IDPartner);
         }
     }

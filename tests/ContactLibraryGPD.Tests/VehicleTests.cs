@@ -86,7 +86,7 @@ namespace ContactLibraryGPD.Tests
             Assert.False(link.IsValid);
             link.SetOwner(123);
             Assert.True(link.IsValid);
-            Assert.False(link.IsDirty);
+            Assert.True(link.IsDirty);
             Assert.True(link.CanRemoveOwner());
             link.RemoveOwner();
             Assert.Equal(int.MinValue, link.IDPartnerOwner);
@@ -102,7 +102,10 @@ namespace ContactLibraryGPD.Tests
             // With an owner: a new driver is a plain partner (3100) and the owner stays.
             int company = Db.NewContact(1100, "Fleet Ltd", u.IDOwner);
             int owner = Db.Exec("INSERT INTO Partner (IDContact, IDObjectType, IDOwner) VALUES (@company, 3010, @o)", new { company, o = u.IDOwner });
-            l.IDPartnerOwner = owner;
+            l.SetOwner(owner);
+            l.Save();
+            l = PartnerVehicleLink.Get(VehiclePartner(v.IDContact));
+            Assert.Equal(owner, l.IDPartnerOwner);
             l.DriverLastName = "Dvorak";
             l.DriverEmail = "d@example.com";
             l = l.Save();
