@@ -1,4 +1,4 @@
-// Stand-in for the AvalancheX framework: value converters and XmlConvert.
+// Stand-in for the AvalancheX framework: value converters.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -29,11 +29,5 @@ namespace AvalancheX.Data
             return source.Trim('[', ']').Split(new[] { ',', ';', '|' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(s => (T)Convert.ChangeType(s.Trim().Trim('"'), typeof(T), CultureInfo.InvariantCulture)).ToArray();
         }
-    }
-
-    /// <summary>Invariant texts for XML attributes.</summary>
-    public static class XmlConvert
-    {
-        public static string ToString(int value) => System.Xml.XmlConvert.ToString(value);
     }
 }
