@@ -47,7 +47,7 @@ BEGIN
 END //
 DELIMITER ;
 
--- I1: an article (Item of type 2001), its places in the hierarchies, codes, default unit and VAT.
+-- An article (Item of type 2001), its places in the hierarchies, codes, default unit and VAT.
 DELIMITER //
 CREATE PROCEDURE pArticleEdit_S(IN IDItem INT)
 BEGIN

@@ -1,4 +1,4 @@
--- Lookups and commands backed by one procedure (jobs E1-E10).
+-- Lookups and commands backed by one procedure.
 
 -- Types of external (B2B partner) ids, and the external ids of objects.
 CREATE TABLE B2BPartnerIDType (

@@ -1,4 +1,4 @@
--- Partners: owner settings, position tree, company lookup, partner links, company partner (J1-J3).
+-- Partners: owner settings, position tree, company lookup, partner links, company partner.
 CREATE TABLE OwnerSetting (
   IDOwner INT NOT NULL, Code VARCHAR(100) NOT NULL, Value INT NULL,
   PRIMARY KEY (IDOwner, Code)
