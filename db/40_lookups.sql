@@ -33,7 +33,7 @@ BEGIN
          d.IDOwnerCompany, oc.Name AS OwnerCompanyName, d.IDOwnerBranch, ob.Name AS OwnerBranchName,
          cv.SPZ, (SELECT MIN(w.DateTimeFrom) FROM WorkPlan w WHERE w.IDDoc = d.IDDoc AND w.IDState >= 0) AS WorkPlanDate,
          COALESCE(rc.ContactName, cc.Name) AS CustomerName,
-         dc.Name AS VehicleDriverName, oc2.Name AS VehicleOwnerName,
+         dc.Name AS VehicleDriverName, vo.Name AS VehicleOwnerName,
          cv.BrandName, cv.ModelSerieName
   FROM Doc d
   JOIN Object o ON o.IDObject = d.IDDoc
@@ -48,7 +48,7 @@ BEGIN
   LEFT JOIN PartnerVehicleLink vl ON vl.IDPartner = vp.IDPartner
   LEFT JOIN Partner dp ON dp.IDPartner = vl.IDPartnerDriver LEFT JOIN Contact dc ON dc.IDContact = dp.IDContact
   LEFT JOIN PartnerLink ol ON ol.IDPartnerFrom = vp.IDPartner AND ol.IDPartnerLinkType = 3201
-  LEFT JOIN Partner op ON op.IDPartner = ol.IDPartnerTo LEFT JOIN Contact oc2 ON oc2.IDContact = op.IDContact
+  LEFT JOIN Partner op ON op.IDPartner = ol.IDPartnerTo LEFT JOIN Contact vo ON vo.IDContact = op.IDContact
   WHERE FIND_IN_SET(d.IDDoc, REPLACE(DocIDs, ' ', '')) > 0
   ORDER BY d.IDDoc;
 END //
