@@ -57,7 +57,7 @@ END //
 CREATE PROCEDURE pDoc_QuickSearch_BELSADEX_S(IN IDOwner INT, IN IDBranch INT, IN IDStateTable TEXT, IN IDObjectTypeTable TEXT,
   IN HasWorkPlan TINYINT(1), IN SearchedText VARCHAR(200), OUT FoundResults TEXT)
 BEGIN
-  DECLARE t VARCHAR(202) DEFAULT CONCAT('%', SearchedText, '%');
+  DECLARE vPattern VARCHAR(202) DEFAULT CONCAT('%', SearchedText, '%');
   SELECT CONCAT('<Docs>', COALESCE(GROUP_CONCAT(CONCAT('<Doc IDDoc="', x.IDDoc, '" IDObjectType="', x.IDObjectType, '"/>') ORDER BY x.IDDoc DESC SEPARATOR ''), ''), '</Docs>')
     INTO FoundResults
   FROM (SELECT DISTINCT d.IDDoc, o.IDObjectType
@@ -72,7 +72,7 @@ BEGIN
           AND (IDStateTable IS NULL OR o.IDState IN (SELECT j.id FROM JSON_TABLE(IDStateTable, '$[*]' COLUMNS (id INT PATH '$')) j))
           AND (IDObjectTypeTable IS NULL OR o.IDObjectType IN (SELECT j.id FROM JSON_TABLE(IDObjectTypeTable, '$[*]' COLUMNS (id INT PATH '$')) j))
           AND (NOT HasWorkPlan OR EXISTS (SELECT 1 FROM WorkPlan w WHERE w.IDDoc = d.IDDoc AND w.IDState >= 0))
-          AND (d.DocNumber LIKE t OR cv.SPZ LIKE t OR rc.ContactName LIKE t OR cc.Name LIKE t)) x;
+          AND (d.DocNumber LIKE vPattern OR cv.SPZ LIKE vPattern OR rc.ContactName LIKE vPattern OR cc.Name LIKE vPattern)) x;
 END //
 
 -- Stores in the goods of a line supplied by an external supplier: once, the line's amount is booked into the stock of its
