@@ -11,8 +11,7 @@ namespace AvalancheX.Services
 
         static ServiceProvider()
         {
-            var persister = new MariaDbPersister();
-            Register<IPersister>(persister);
+            Register<IPersister>(new MariaDbPersister());
             Register<ITransactionScopeFactory>(new TransactionScopeFactory());
         }
 
