@@ -34,7 +34,7 @@ namespace VELVITO.Library.Contact
 
         protected new void Create()
         {
-            LoadProperty(IDObjectTypeProperty, 1200);
+            LoadProperty(IDObjectTypeProperty, (int)Core.ContactTypeEnum.Vehicle);
             base.Create();
         }
 

@@ -16,7 +16,7 @@ namespace VELVITO.Library.Doc
     [Serializable]
     public abstract class Doc : BusinessBase<Doc>
     {
-        protected const int CustomerRoleType = 3010;
+        protected const int CustomerRoleType = (int)Core.ObjectTypeEnum.Customer;
 
         private static IPropertyInfo<int> IDDocProperty = RegisterProperty<int>(p => p.IDDoc, new PropertyMetadata.Insert { Output = typeof(int) });
         public int IDDoc => ReadProperty(IDDocProperty);

@@ -75,7 +75,7 @@ namespace VELVITO.Library.Sale
         public string CategoryPropCode => ReadProperty(CategoryPropCodeProperty);
 
         /// <summary>Service items (object type 2002): work done by mechanics.</summary>
-        public bool IsServiceItem => ItemIDObjectType == 2002;
+        public bool IsServiceItem => ItemIDObjectType == Common.ObjectType.Service;
         public bool IsFlowWorkSourceRelevant => IsServiceItem;
         public bool CanSearchServiceNC => IsServiceItem;
         public bool IsMainFlow => true;
