@@ -115,7 +115,7 @@ namespace VELVITO.Library.Doc
         {
             Doc d = (Doc)target;
             if (d.IsCustomerRequired && (d.DocContactRoleCustomer?.IDContact ?? int.MinValue) == int.MinValue)
-                return (AvalancheX.Validation.RuleResult)BRATEREX.Library.Properties.Resources.Doc_CustomerRequired;
+                return BRATEREX.Library.Properties.Resources.Doc_CustomerRequired;
             return AvalancheX.Validation.RuleResult.Success;
         }
 
