@@ -122,8 +122,8 @@ namespace VELVITO.Library.Doc
         public async Task LoadCustomerAsync()
         {
             int idContact = DocContactRoleCustomer?.IDContact ?? int.MinValue;
-            var m = new DataMap { { "IDContact", idContact }, { "IDOwnerCompany", IDOwnerCompany } };
-            var rows = idContact == int.MinValue ? new DataMap[0] : await Task.Run(() => ServiceProvider.GetService<IPersister>().Fetch(null, "pDocCustomer_S", -1, m));
+            var map = new DataMap { { "IDContact", idContact }, { "IDOwnerCompany", IDOwnerCompany } };
+            var rows = idContact == int.MinValue ? new DataMap[0] : await Task.Run(() => ServiceProvider.GetService<IPersister>().Fetch(null, "pDocCustomer_S", -1, map));
             LoadProperty(IDContactPartnerProperty, rows.Length == 0 ? int.MinValue : (int)DataValue.To(typeof(int), rows[0]["IDContactPartner"]));
             _customerIDCurrency = rows.Length == 0 ? int.MinValue : (int)DataValue.To(typeof(int), rows[0]["IDCurrency"]);
         }
@@ -237,11 +237,11 @@ namespace VELVITO.Library.Doc
 
         protected virtual Task CloseCore(ParameterMap additionalParameters = null)
         {
-            var m = new DataMap { { "IDDoc", IDDoc }, { "IDUser", ApplicationContext.User.Identity.IDUser } };
+            var map = new DataMap { { "IDDoc", IDDoc }, { "IDUser", ApplicationContext.User.Identity.IDUser } };
             if (additionalParameters != null)
                 foreach (var p in additionalParameters)
-                    m.Add(p.Key, p.Value);
-            return Task.Run(() => ServiceProvider.GetService<IPersister>().Execute("pDoc_Close", m));
+                    map.Add(p.Key, p.Value);
+            return Task.Run(() => ServiceProvider.GetService<IPersister>().Execute("pDoc_Close", map));
         }
 
         protected virtual void AfterClose()

@@ -19,8 +19,8 @@ namespace VELVITO.Library.Item
         public static Task<IEnumerable<Row>> ExecuteAsync(int idItemCodeType, string[] codes, int idCatalog)
         {
             string table = "[" + string.Join(",", codes.Select(c => "\"" + c.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"")) + "]";
-            var m = new DataMap { { "ItemCodeTable", table }, { "IDCatalog", idCatalog } };
-            return Task.Run(() => ServiceProvider.GetService<IPersister>().Fetch(null, "pItemIDByCode_S", -1, m)
+            var map = new DataMap { { "ItemCodeTable", table }, { "IDCatalog", idCatalog } };
+            return Task.Run(() => ServiceProvider.GetService<IPersister>().Fetch(null, "pItemIDByCode_S", -1, map)
                 .Select(r => new Row { ItemCode = r["ItemCode"] as string, IDItem = Convert.ToInt32(r["IDItem"]) }));
         }
     }

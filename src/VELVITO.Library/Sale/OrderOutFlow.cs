@@ -106,9 +106,9 @@ namespace VELVITO.Library.Sale
         internal void Update(int idDoc)
         {
             if (!IsDirty) return;
-            var m = new DataMap { { ("IDFlow", typeof(int)), IsNew ? int.MinValue : ID }, { "IDDoc", idDoc } };
-            Update("pFlow_IU", m);
-            LoadProperty(IDProperty, (int)m["IDFlow"]);
+            var map = new DataMap { { ("IDFlow", typeof(int)), IsNew ? int.MinValue : ID }, { "IDDoc", idDoc } };
+            Update("pFlow_IU", map);
+            LoadProperty(IDProperty, (int)map["IDFlow"]);
             MarkOld();
         }
 

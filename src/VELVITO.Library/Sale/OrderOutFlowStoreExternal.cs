@@ -155,9 +155,9 @@ namespace VELVITO.Library.Sale
         {
             LoadProperty(IDContactVehicleProperty, idContactVehicle);
             if (!IsDirty) return;
-            var m = new DataMap { { ("IDStoreDescriptor", typeof(int)), IsNew ? int.MinValue : IDStoreDescriptor } };
-            Update("pFlowStoreExternal_IU", m);
-            LoadProperty(IDStoreDescriptorProperty, (int)m["IDStoreDescriptor"]);
+            var map = new DataMap { { ("IDStoreDescriptor", typeof(int)), IsNew ? int.MinValue : IDStoreDescriptor } };
+            Update("pFlowStoreExternal_IU", map);
+            LoadProperty(IDStoreDescriptorProperty, (int)map["IDStoreDescriptor"]);
             MarkOld();
         }
 
