@@ -23,9 +23,9 @@ namespace VELVITO.Library.Doc
 
         internal static DocNumber New(int idDocNumberType)
         {
-            var t = new DocNumber();
-            t.LoadProperty(IDDocNumberTypeProperty, idDocNumberType);
-            return t;
+            var number = new DocNumber();
+            number.LoadProperty(IDDocNumberTypeProperty, idDocNumberType);
+            return number;
         }
 
         internal void Load(DataMap row)
@@ -68,9 +68,9 @@ namespace VELVITO.Library.Doc
             foreach (var row in AvalancheX.Services.ServiceProvider.GetService<IPersister>().Fetch(null, "pDocNumber_S", -1, new DataMap { { "IDDoc", idDoc } }))
             {
                 int idDocNumberType = Convert.ToInt32(row["IDDocNumberType"]);
-                DocNumber t = c.FirstOrDefault(i => i.IDDocNumberType == idDocNumberType);
-                if (t == null) c.Add(t = DocNumber.New(idDocNumberType));
-                t.Load(row);
+                DocNumber number = c.FirstOrDefault(i => i.IDDocNumberType == idDocNumberType);
+                if (number == null) c.Add(number = DocNumber.New(idDocNumberType));
+                number.Load(row);
             }
             return c;
         }
