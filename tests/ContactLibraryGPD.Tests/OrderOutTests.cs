@@ -12,7 +12,7 @@ using Xunit;
 
 namespace ContactLibraryGPD.Tests
 {
-    /// <summary>Workshop orders (L1-L3, M1-M3) on orders the tests make.</summary>
+    /// <summary>Workshop orders on orders the tests make.</summary>
     public class OrderOutTests
     {
         private static int NewItem(string code, int idObjectType = 2001, string category = null, string name = null)
@@ -46,7 +46,7 @@ namespace ContactLibraryGPD.Tests
         private static OrderOut Save(OrderOut o) => (OrderOut)o.Save();
 
         [Fact]
-        public async Task L1_NewSaveGetCloseDelete()
+        public async Task NewSaveGetCloseDelete()
         {
             var u = Start();
             int customer = Db.NewContact(1003, "Customer");
@@ -78,7 +78,7 @@ namespace ContactLibraryGPD.Tests
         }
 
         [Fact]
-        public async Task L1_FulfilmentStateFromLaterDocuments()
+        public async Task FulfilmentStateFromLaterDocuments()
         {
             var u = Start();
             int item = NewItem("F" + Guid.NewGuid().ToString("N").Substring(0, 10));
@@ -102,7 +102,7 @@ namespace ContactLibraryGPD.Tests
         }
 
         [Fact]
-        public async Task L2_CustomerVehicleAndKMState()
+        public async Task CustomerVehicleAndKMState()
         {
             var u = Start();
             int customer = Db.NewContact(1003, "Jana");
@@ -153,7 +153,7 @@ namespace ContactLibraryGPD.Tests
         }
 
         [Fact]
-        public async Task L2_VehicleWithoutKM()
+        public async Task VehicleWithoutKM()
         {
             var u = Start();
             var order = NewOrder(u);
@@ -164,7 +164,7 @@ namespace ContactLibraryGPD.Tests
         }
 
         [Fact]
-        public async Task L3_LinesByCodeAndData()
+        public async Task LinesByCodeAndData()
         {
             var u = Start();
             string code = "O" + Guid.NewGuid().ToString("N").Substring(0, 10);
@@ -199,7 +199,7 @@ namespace ContactLibraryGPD.Tests
         }
 
         [Fact]
-        public async Task L3_CustomersOwnVOISMinimumPrice()
+        public async Task CustomersOwnVOISMinimumPrice()
         {
             var u = Start();
             int customer = Db.NewContact(1003, "VOIS customer", u.Owner);
@@ -219,7 +219,7 @@ namespace ContactLibraryGPD.Tests
         }
 
         [Fact]
-        public async Task L3_BackorderBeyondTheStoresFreeStock()
+        public async Task BackorderBeyondTheStoresFreeStock()
         {
             var u = Start();
             int item = NewItem("B" + Guid.NewGuid().ToString("N").Substring(0, 10));
@@ -248,7 +248,7 @@ namespace ContactLibraryGPD.Tests
         }
 
         [Fact]
-        public async Task M1_TyresSwapDiscardSummariesReset()
+        public async Task TyresSwapDiscardSummariesReset()
         {
             var u = Start();
             int vehicle = NewVehicle(u.Owner, 1000);
@@ -282,7 +282,7 @@ namespace ContactLibraryGPD.Tests
         }
 
         [Fact]
-        public async Task M1_SwapKeepsTheTyresSoldOnTheOrder()
+        public async Task SwapKeepsTheTyresSoldOnTheOrder()
         {
             var u = Start();
             var order = await OrderWithStoredTyres(u, NewVehicle(u.Owner, 1000));
@@ -294,7 +294,7 @@ namespace ContactLibraryGPD.Tests
         }
 
         [Fact]
-        public async Task M1_StoreOutLineAndTyresFromLines()
+        public async Task StoreOutLineAndTyresFromLines()
         {
             var u = Start();
             int vehicle = NewVehicle(u.Owner, 1000);
@@ -318,7 +318,7 @@ namespace ContactLibraryGPD.Tests
         }
 
         [Fact]
-        public async Task M2_MechanicsPerLine()
+        public async Task MechanicsPerLine()
         {
             var u = Start();
             int m1 = Db.Exec("INSERT INTO WorkSource (IDContact, IDWorkSourceType, IDBranch) VALUES (@c, 1010, @b)", new { c = Db.NewContact(1003, "Karel", u.Owner, u.Branch), b = u.Branch });
@@ -370,7 +370,7 @@ namespace ContactLibraryGPD.Tests
         }
 
         [Fact]
-        public async Task M3_WorkFlagPlanAndVehicleTexts()
+        public async Task WorkFlagPlanAndVehicleTexts()
         {
             var u = Start();
             var order = NewOrder(u);
