@@ -473,7 +473,7 @@ namespace VELVITO.Library.BELSADEX.Sale
                         OnPropertyChanged(nameof(IsStoreInOrderOutFlowRequired));
                         break;
                     }
-                case OrderOutFlowStoreExternal ofcte:
+                case OrderOutFlowStoreExternal orderOutFlowStoreExternal:
                     {
                         if (lPropertyName == nameof(OrderOutFlowStoreExternal.PneuDimension)
                             || lPropertyName == nameof(OrderOutFlowStoreExternal.PneuBrandModel)
@@ -774,12 +774,12 @@ namespace VELVITO.Library.BELSADEX.Sale
         /// A flow qualifies as a tyre source when it is a main, non-service line, has object type
         /// 2001, and has category "PNEU".
         /// </summary>
-        private static Boolean IsSourceForOrderOutStoreExternal(OrderOutFlow obj)
+        private static Boolean IsSourceForOrderOutStoreExternal(OrderOutFlow orderOutFlow)
         {
-            return obj.IsMainFlow
-                   && obj.ItemIDObjectType == 2001
-                   && !obj.IsServiceItem
-                   && obj.CategoryPropCode == "PNEU";
+            return orderOutFlow.IsMainFlow
+                   && orderOutFlow.ItemIDObjectType == 2001
+                   && !orderOutFlow.IsServiceItem
+                   && orderOutFlow.CategoryPropCode == "PNEU";
         }
 
         /// <summary>
@@ -1310,12 +1310,12 @@ namespace VELVITO.Library.BELSADEX.Sale
             {
                 Boolean xIsNotPlanned = x.IsNew && x.IDStoreDescriptor == Int32.MinValue;
                 Boolean yIsNotPlanned = y.IsNew && y.IDStoreDescriptor == Int32.MinValue;
-                Int32 result1 = xIsNotPlanned.CompareTo(yIsNotPlanned);
-                Int32 result2 = x.TreadDepth.CompareTo(y.TreadDepth);
-                if (result1 == 0)
-                    return -result2;
+                Int32 notPlannedComparison = xIsNotPlanned.CompareTo(yIsNotPlanned);
+                Int32 treadDepthComparison = x.TreadDepth.CompareTo(y.TreadDepth);
+                if (notPlannedComparison == 0)
+                    return -treadDepthComparison;
                 else
-                    return -result1;
+                    return -notPlannedComparison;
             }
 
             public VehicleOrderOutFlowStoreExternalComparer()

@@ -127,9 +127,9 @@ namespace VELVITO.Library.BELSADEX.Sale
             // through the data portal, which ends up in DataPortalFetch on the server side.
             if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
-                OrderOutLabel obj = new OrderOutLabel();
-                obj.Fetch(criteria);
-                return obj;
+                OrderOutLabel label = new OrderOutLabel();
+                label.Fetch(criteria);
+                return label;
             }
             else
             {
