@@ -1209,7 +1209,7 @@ namespace VELVITO.Library.BELSADEX.Sale
             // The _settingKMState check lets SetKMState write a value that is equal to or lower
             // than the original KM without tripping this rule.
             if (!oo._settingKMState && oo.FieldManager.IsFieldDirty(KMStateProperty) && oo.KMState != Int32.MinValue && oo.HasDocContactRoleVehicle && oo.VehicleData.KM != Int32.MinValue && oo.KMState <= oo.VehicleData.KMOriginal)
-                return (RuleResult)Resources.OrderOut_IsKMStateValid;
+                return Resources.OrderOut_IsKMStateValid;
             return RuleResult.Success;
         }
 

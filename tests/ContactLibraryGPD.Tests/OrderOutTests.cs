@@ -170,7 +170,7 @@ namespace ContactLibraryGPD.Tests
             string code = "O" + Guid.NewGuid().ToString("N").Substring(0, 10);
             int idItem = NewItem(code, 2001, null, "Wiper");
             int service = NewItem(code + "S", 2002, null, "Labour");
-            AvalancheX.Services.ServiceProvider.Register<VELVITO.Library.PriceList.IPriceSearchProvider>((VELVITO.Library.PriceList.IPriceSearchProvider)null); // the core search
+            AvalancheX.Services.ServiceProvider.Register<IPriceSearchProvider>(null); // the core search
             PriceSearchTests.NewPrice(u.Branch, idItem, 4, 150m);
             PriceSearchTests.NewPrice(u.Owner, service, 4, 300m);
             PriceSearchTests.NewPrice(u.Owner, service, 6960, 80m);
