@@ -982,7 +982,7 @@ namespace VELVITO.Library.BELSADEX.Sale
             // KM is read from the VehicleData element. A missing or empty attribute means
             // Int32.MinValue ("no value").
             String lKMAttribValue = xmlData.DocumentElement["VehicleData"]?.Attributes["KM"]?.Value;
-            Int32 lKMState = String.IsNullOrEmpty(lKMAttribValue) ? Int32.MinValue : System.Xml.XmlConvert.ToInt32(lKMAttribValue);
+            Int32 lKMState = String.IsNullOrEmpty(lKMAttribValue) ? Int32.MinValue : XmlConvert.ToInt32(lKMAttribValue);
             LoadProperty(KMStateProperty, lKMState);
         }
 
