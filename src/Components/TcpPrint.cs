@@ -104,9 +104,8 @@ namespace VELVITO.Library.BELSADEX.Components
                         break;
                 }
 
-                var command = svg.ToString();
                 // Each label is sent as its own print job.
-                SendToPrint(command);
+                SendToPrint(svg.ToString());
             }
         }
 

@@ -40,7 +40,7 @@ namespace VELVITO.Library.BELSADEX.Sale
                                             , Decimal amount, OrderOutFlowAmountAction amountAction
                                             , String flowNote)
         {
-            AddOrderOutFlowData result = new AddOrderOutFlowData()
+            return new AddOrderOutFlowData()
             {
                 IDItem = idItem,
                 IDStore = idStore,
@@ -49,8 +49,6 @@ namespace VELVITO.Library.BELSADEX.Sale
                 AmountAction = amountAction,
                 FlowNote = flowNote
             };
-
-            return result;
         }
 
         #endregion
