@@ -89,8 +89,8 @@ namespace VELVITO.Library.BELSADEX.Sale
 
 			return persister.Fetch("SELECT IDState, Version FROM Object WHERE IDObject = @IDObject", "Text", new DataMapping[]
 			                                                                                                {
-				                                                                                                (DataMapping)("IDState", typeof(Int32)),
-				                                                                                                (DataMapping)("Version", typeof(Int32)),
+				                                                                                                ("IDState", typeof(Int32)),
+				                                                                                                ("Version", typeof(Int32)),
 			                                                                                                }, new DataMap(1)
 			                                                                                                   {
 				                                                                                                   {"IDObject", IDDoc},
@@ -115,7 +115,7 @@ namespace VELVITO.Library.BELSADEX.Sale
         private Int32 GetObjectFlag()
         {
 	        var flag = ServiceProvider.GetService<IPersister>()
-	                                  .Fetch("SELECT Flag FROM ObjectFlag WHERE IDObject = @IDObject", "Text", new DataMapping[] {(DataMapping)("Flag", typeof(Int32))}, new DataMap(1) {{"IDObject", IDDoc},}, -1);
+	                                  .Fetch("SELECT Flag FROM ObjectFlag WHERE IDObject = @IDObject", "Text", new DataMapping[] {("Flag", typeof(Int32))}, new DataMap(1) {{"IDObject", IDDoc},}, -1);
 	        // A missing row or a MinValue flag is treated as 0.
 	        return flag.Length > 0 && flag[0]["Flag"] is Int32 _flag && _flag != Int32.MinValue ? _flag : 0;
         }

@@ -316,7 +316,7 @@ namespace VELVITO.Library.BELSADEX.Sale
         ("Version", typeof (int))
       };
       DataMap dataMap = new DataMap(1);
-      dataMap.Add("IDObject", (object) this.IDDoc);
+      dataMap.Add("IDObject", this.IDDoc);
       DataMap parameters = dataMap;
       // Indexing [0] assumes the document row exists; with no row this throws
       // IndexOutOfRangeException rather than a business exception.
@@ -336,7 +336,7 @@ namespace VELVITO.Library.BELSADEX.Sale
         ("IDWorkPlan", typeof (int))
       };
       DataMap dataMap = new DataMap(1);
-      dataMap.Add("IDWorkRequirement", (object) this.IDWorkRequirement);
+      dataMap.Add("IDWorkRequirement", this.IDWorkRequirement);
       DataMap parameters = dataMap;
       // Only rows with IDState above -1 count, so a plan in a negative state is treated as absent.
       // Only the first matching row is used.
@@ -370,25 +370,25 @@ namespace VELVITO.Library.BELSADEX.Sale
       IPersister service = ServiceProvider.GetService<IPersister>();
 
       DataMap parameters = new DataMap(16);
-      parameters.Add("IDDoc", (object) this.IDDoc);
-      parameters.Add("IDUser", (object) ApplicationContext.User.Identity.IDUser);
-      parameters.Add("IDFlow", (object) this.IDFlow);
-      parameters.Add("RowNumber", (object) this.RowNumber);
-      parameters.Add("IDWorkRequirement", (object) this.IDWorkRequirement);
+      parameters.Add("IDDoc", this.IDDoc);
+      parameters.Add("IDUser", ApplicationContext.User.Identity.IDUser);
+      parameters.Add("IDFlow", this.IDFlow);
+      parameters.Add("RowNumber", this.RowNumber);
+      parameters.Add("IDWorkRequirement", this.IDWorkRequirement);
       // IDWorkPlan is registered with a type so it can come back as an output; the procedure may
       // replace it, for example with a new id on insert.
-      parameters.Add(("IDWorkPlan", typeof (int)), (object) this.IDWorkPlan);
-      parameters.Add("IDWorkType", (object) this.IDWorkType);
-      parameters.Add("Code", (object) this.WorkCode);
-      parameters.Add("Name", (object) this.WorkName);
-      parameters.Add("Description", (object) this.Description);
-      parameters.Add("IDWorkSource", (object) this.IDWorkSource);
-      parameters.Add("DateTimeFrom", (object) this.DateTimeFrom);
-      parameters.Add("DateTimeTill", (object) this.DateTimeTill);
-      parameters.Add("IDState", (object) this.IDStateFlow);
+      parameters.Add(("IDWorkPlan", typeof (int)), this.IDWorkPlan);
+      parameters.Add("IDWorkType", this.IDWorkType);
+      parameters.Add("Code", this.WorkCode);
+      parameters.Add("Name", this.WorkName);
+      parameters.Add("Description", this.Description);
+      parameters.Add("IDWorkSource", this.IDWorkSource);
+      parameters.Add("DateTimeFrom", this.DateTimeFrom);
+      parameters.Add("DateTimeTill", this.DateTimeTill);
+      parameters.Add("IDState", this.IDStateFlow);
       // The two flags are passed as typed nulls so the procedure can fill them as outputs.
-      parameters.Add(("HasConflict", typeof (bool)), (object) null);
-      parameters.Add(("HasMoreFlowWorkPlans", typeof (bool)), (object) null);
+      parameters.Add(("HasConflict", typeof (bool)), null);
+      parameters.Add(("HasMoreFlowWorkPlans", typeof (bool)), null);
 
       service.Execute("pFlowWorkPlan_IU", parameters);
       object obj = parameters["IDWorkPlan"];
@@ -412,11 +412,11 @@ namespace VELVITO.Library.BELSADEX.Sale
       if (!this.ShouldUpdateDocNote)
         return;
       DataMap parameters = new DataMap(3);
-      parameters.Add("IDDoc", (object) this.IDDoc);
+      parameters.Add("IDDoc", this.IDDoc);
       // The text type for the document note is fixed here; other text types of the document are
       // left alone.
-      parameters.Add("IDTextType", (object) 10010);
-      parameters.Add("Text", (object) this.DocNote);
+      parameters.Add("IDTextType", 10010);
+      parameters.Add("Text", this.DocNote);
       ServiceProvider.GetService<IPersister>().Execute("pDocText_IUD", parameters);
     }
 
@@ -426,9 +426,9 @@ namespace VELVITO.Library.BELSADEX.Sale
     private void UpdateObject(int version)
     {
       DataMap parameters = new DataMap(3);
-      parameters.Add("IDObject", (object) this.IDDoc);
-      parameters.Add("IDUser", (object) ApplicationContext.User.Identity.IDUser);
-      parameters.Add("Version", (object) version);
+      parameters.Add("IDObject", this.IDDoc);
+      parameters.Add("IDUser", ApplicationContext.User.Identity.IDUser);
+      parameters.Add("Version", version);
       ServiceProvider.GetService<IPersister>().Execute("pObject_U", parameters);
     }
 
