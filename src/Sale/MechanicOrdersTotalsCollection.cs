@@ -114,9 +114,8 @@ namespace VELVITO.Library.BELSADEX.Sale
         /// The branch comes from the signed-in identity, not from the criteria, so callers cannot
         /// ask for another branch's totals.
         /// </summary>
-        private void Fetch(Criteria c)
+        private void Fetch(Criteria criteria)
         {
-            Criteria criteria = c;
             DataMap map = new DataMap(1);
             map.Add("IDOwnerBranch", ApplicationContext.User.Identity.IDBranch);
             // The date range is added to the map that already holds the branch.

@@ -38,16 +38,12 @@ namespace VELVITO.Library.BELSADEX.Sale
 				instance.Create();
 				return instance;
 			}
-			OrderOutServiceInfoCollection result =
-				DataPortal.Create<OrderOutServiceInfoCollection>();
-			return result;
+			return DataPortal.Create<OrderOutServiceInfoCollection>();
 		}
 
 		public static Task<OrderOutServiceInfoCollection> NewAsync()
 		{
-			Task<OrderOutServiceInfoCollection> result =
-				DataPortal.CreateAsync<OrderOutServiceInfoCollection>();
-			return result;
+			return DataPortal.CreateAsync<OrderOutServiceInfoCollection>();
 		}
 
 		/// <summary>
@@ -67,11 +63,9 @@ namespace VELVITO.Library.BELSADEX.Sale
 					hasVehicle, workFlagList));
 				return instance;
 			}
-			OrderOutServiceInfoCollection result =
-				DataPortal.Fetch<OrderOutServiceInfoCollection>(
+			return DataPortal.Fetch<OrderOutServiceInfoCollection>(
 					new Criteria(workPlanDateFrom, workPlanDateTo,
 					hasVehicle, workFlagList));
-			return result;
 		}
 
 		/// <summary>
@@ -81,11 +75,9 @@ namespace VELVITO.Library.BELSADEX.Sale
 			DateTime workPlanDateFrom, DateTime workPlanDateTo,
 			bool hasVehicle, int[] workFlagList)
 		{
-			Task<OrderOutServiceInfoCollection> result =
-				DataPortal.FetchAsync<OrderOutServiceInfoCollection>(
+			return DataPortal.FetchAsync<OrderOutServiceInfoCollection>(
 					new Criteria(workPlanDateFrom, workPlanDateTo,
 					hasVehicle, workFlagList));
-			return result;
 		}
 
 		private OrderOutServiceInfoCollection()

@@ -315,9 +315,8 @@ namespace VELVITO.Library.BELSADEX.Sale
         ("IDState", typeof (int)),
         ("Version", typeof (int))
       };
-      DataMap dataMap = new DataMap(1);
-      dataMap.Add("IDObject", this.IDDoc);
-      DataMap parameters = dataMap;
+      DataMap parameters = new DataMap(1);
+      parameters.Add("IDObject", this.IDDoc);
       // Indexing [0] assumes the document row exists; with no row this throws
       // IndexOutOfRangeException rather than a business exception.
       DataMap[] dataMapArray = service.Fetch("SELECT IDState, Version FROM Object WHERE IDObject = @IDObject", "Text", dataMappingArray, parameters);
@@ -335,9 +334,8 @@ namespace VELVITO.Library.BELSADEX.Sale
       {
         ("IDWorkPlan", typeof (int))
       };
-      DataMap dataMap = new DataMap(1);
-      dataMap.Add("IDWorkRequirement", this.IDWorkRequirement);
-      DataMap parameters = dataMap;
+      DataMap parameters = new DataMap(1);
+      parameters.Add("IDWorkRequirement", this.IDWorkRequirement);
       // Only rows with IDState above -1 count, so a plan in a negative state is treated as absent.
       // Only the first matching row is used.
       DataMap[] dataMapArray = service.Fetch("SELECT IDWorkPlan FROM WorkPlan WHERE IDWorkRequirement = @IDWorkRequirement AND IDState > -1", "Text", dataMappingArray, parameters);
@@ -439,9 +437,7 @@ namespace VELVITO.Library.BELSADEX.Sale
       // before any write and passed to the object update at the end.
       using (ITransactionScope transactionScope = ServiceProvider.GetService<ITransactionScopeFactory>().Create())
       {
-        var objectData = this.GetObjectData();
-        int idState = objectData.IDState;
-        int version = objectData.Version;
+        var (idState, version) = this.GetObjectData();
         this.CheckState(idState);
         // The plan id is re-read inside the transaction rather than trusting the caller's value,
         // so a plan deleted since the caller loaded it is caught by the next check instead of
