@@ -163,16 +163,16 @@ namespace VELVITO.Library.BELSADEX.Sale
 				// Coverage is tested against one stored range at a time. For example, with Jan
 				// 1–15 and Jan 16–31 stored, a request for Jan 10–20 is not covered by either
 				// range and is fetched again.
-				var flag = _dateList.Any(i => dateFrom >= i.Item1 && dateTill <= i.Item2);
+				var covered = _dateList.Any(i => dateFrom >= i.Item1 && dateTill <= i.Item2);
 
-				if (!flag)
+				if (!covered)
 				{
 					// The range is recorded before the fetch starts, so a second call for the same
 					// range made while the first is running does not fetch twice.
 					_dateList.Add((dateFrom, dateTill));
 				}
 
-				return !flag;
+				return !covered;
 			}
 		}
 

@@ -114,10 +114,10 @@ namespace VELVITO.Library.BELSADEX.Sale
 
         private Int32 GetObjectFlag()
         {
-	        var flag = ServiceProvider.GetService<IPersister>()
+	        var rows = ServiceProvider.GetService<IPersister>()
 	                                  .Fetch("SELECT Flag FROM ObjectFlag WHERE IDObject = @IDObject", "Text", new DataMapping[] {("Flag", typeof(Int32))}, new DataMap(1) {{"IDObject", IDDoc},}, -1);
 	        // A missing row or a MinValue flag is treated as 0.
-	        return flag.Length > 0 && flag[0]["Flag"] is Int32 _flag && _flag != Int32.MinValue ? _flag : 0;
+	        return rows.Length > 0 && rows[0]["Flag"] is Int32 flag && flag != Int32.MinValue ? flag : 0;
         }
 
         private void ResetObjectFlag(Int32 flag)

@@ -282,8 +282,8 @@ namespace VELVITO.Library.BELSADEX.Sale
     public static async Task<(int IDWorkPlan, bool HasConflict, bool HasMoreFlowWorkPlans)> ExecuteAsync(int idDoc, int idFlow, int idStateFlow, int rowNumber, int idWorkRequirement, int idWorkPlan, int idWorkType, int idWorkSource, string workCode, string workName, string description, DateTime dateTimeFrom, DateTime dateTimeTill, string docNote, bool shouldUpdateDocNote)
     {
       WorkPlanUpdate workPlanUpdate = new WorkPlanUpdate(idDoc, idFlow, idStateFlow, rowNumber, idWorkRequirement, idWorkPlan, idWorkType, idWorkSource, workCode, workName, description, dateTimeFrom, dateTimeTill, docNote, shouldUpdateDocNote);
-      WorkPlanUpdate workPlanUpdate1 = await DataPortal.ExecuteAsync<WorkPlanUpdate>(workPlanUpdate);
-      return (workPlanUpdate1.IDWorkPlan, workPlanUpdate1.HasConflict, workPlanUpdate1.HasMoreFlowWorkPlans);
+      WorkPlanUpdate result = await DataPortal.ExecuteAsync<WorkPlanUpdate>(workPlanUpdate);
+      return (result.IDWorkPlan, result.HasConflict, result.HasMoreFlowWorkPlans);
     }
 
     static WorkPlanUpdate()
@@ -310,7 +310,7 @@ namespace VELVITO.Library.BELSADEX.Sale
     private (int IDState, int Version) GetObjectData()
     {
       IPersister service = ServiceProvider.GetService<IPersister>();
-      DataMapping[] dataMappingArray = new DataMapping[2]
+      DataMapping[] columns = new DataMapping[2]
       {
         ("IDState", typeof (int)),
         ("Version", typeof (int))
@@ -319,8 +319,8 @@ namespace VELVITO.Library.BELSADEX.Sale
       parameters.Add("IDObject", this.IDDoc);
       // Indexing [0] assumes the document row exists; with no row this throws
       // IndexOutOfRangeException rather than a business exception.
-      DataMap[] dataMapArray = service.Fetch("SELECT IDState, Version FROM Object WHERE IDObject = @IDObject", "Text", dataMappingArray, parameters);
-      return ((int) dataMapArray[0]["IDState"], (int) dataMapArray[0]["Version"]);
+      DataMap[] rows = service.Fetch("SELECT IDState, Version FROM Object WHERE IDObject = @IDObject", "Text", columns, parameters);
+      return ((int) rows[0]["IDState"], (int) rows[0]["Version"]);
     }
 
     private void RefreshIDWorkPlan()
@@ -330,7 +330,7 @@ namespace VELVITO.Library.BELSADEX.Sale
       if (this.IDWorkRequirement == int.MinValue)
         return;
       IPersister service = ServiceProvider.GetService<IPersister>();
-      DataMapping[] dataMappingArray = new DataMapping[1]
+      DataMapping[] columns = new DataMapping[1]
       {
         ("IDWorkPlan", typeof (int))
       };
@@ -338,9 +338,9 @@ namespace VELVITO.Library.BELSADEX.Sale
       parameters.Add("IDWorkRequirement", this.IDWorkRequirement);
       // Only rows with IDState above -1 count, so a plan in a negative state is treated as absent.
       // Only the first matching row is used.
-      DataMap[] dataMapArray = service.Fetch("SELECT IDWorkPlan FROM WorkPlan WHERE IDWorkRequirement = @IDWorkRequirement AND IDState > -1", "Text", dataMappingArray, parameters);
+      DataMap[] rows = service.Fetch("SELECT IDWorkPlan FROM WorkPlan WHERE IDWorkRequirement = @IDWorkRequirement AND IDState > -1", "Text", columns, parameters);
       // No matching row sets IDWorkPlan to int.MinValue, which CheckWorkPlan then rejects.
-      this.IDWorkPlan = dataMapArray.Length == 0 ? int.MinValue : (int) dataMapArray[0]["IDWorkPlan"];
+      this.IDWorkPlan = rows.Length == 0 ? int.MinValue : (int) rows[0]["IDWorkPlan"];
     }
 
     private void CheckState(int idState)
@@ -389,16 +389,16 @@ namespace VELVITO.Library.BELSADEX.Sale
       parameters.Add(("HasMoreFlowWorkPlans", typeof (bool)), null);
 
       service.Execute("pFlowWorkPlan_IU", parameters);
-      object obj = parameters["IDWorkPlan"];
+      object output = parameters["IDWorkPlan"];
       // Each output is copied only when it came back with the expected type; a null or other value
       // leaves the property unchanged, so the flags stay false.
-      if (obj is int iDWorkPlan)
-        this.IDWorkPlan = iDWorkPlan;
-      obj = parameters["HasConflict"];
-      if (obj is bool hasConflict)
+      if (output is int idWorkPlan)
+        this.IDWorkPlan = idWorkPlan;
+      output = parameters["HasConflict"];
+      if (output is bool hasConflict)
         this.HasConflict = hasConflict;
-      obj = parameters["HasMoreFlowWorkPlans"];
-      if (!(obj is bool hasMoreFlowWorkPlans))
+      output = parameters["HasMoreFlowWorkPlans"];
+      if (!(output is bool hasMoreFlowWorkPlans))
         return;
       this.HasMoreFlowWorkPlans = hasMoreFlowWorkPlans;
     }
