@@ -294,8 +294,8 @@ namespace VELVITO.Library.BELSADEX.Sale
 
             ObjectB2BPartnerIDCollection idCollection = ObjectB2BPartnerIDCollection.Get(filterRules, ObjectB2BPartnerIDSelectMode.ByVOIS, exactFilterRule: false, supportPaging: true);
             // The filter is not exact, so the match on IDObject picks the row for this contact.
-            ObjectB2BPartnerID idObject = idCollection.FirstOrDefault(i => i.IDObject == idContact);
-            string idContactB2B = idObject?.Value ?? string.Empty;
+            ObjectB2BPartnerID partnerID = idCollection.FirstOrDefault(i => i.IDObject == idContact);
+            string idContactB2B = partnerID?.Value ?? string.Empty;
             int result;
             // NumberStyles.None accepts digits only. An empty, signed, spaced or non-numeric value
             // gives int.MinValue.

@@ -122,8 +122,8 @@ namespace VELVITO.Library.BELSADEX.Sale
             DataMap prms = criteria.GetParameters(map);
             // In BELSADEX mode the totals come from the separate VOISDW data source; otherwise
             // they come from the default connection.
-            var connectionString = Settings.BELSADEXMode ? "VOISDW" : ApplicationContext.DefaultConnectionStringCode;
-            base.Fetch(connectionString, "pDW_rMechanicOrders_Totals_S", -1, prms, MechanicOrdersTotals.Get);
+            var connectionStringCode = Settings.BELSADEXMode ? "VOISDW" : ApplicationContext.DefaultConnectionStringCode;
+            base.Fetch(connectionStringCode, "pDW_rMechanicOrders_Totals_S", -1, prms, MechanicOrdersTotals.Get);
         }
 
         protected override void DataPortalFetch(object criteria)

@@ -40,7 +40,7 @@ namespace VELVITO.Library.BELSADEX.Sale
             get { return ReadProperty(IDWebShopListOrderOutFlowOpenedProperty); }
             // The change callback clears the cached open orders by web shop collection. Without
             // it, a new shop list would keep showing totals for the old one.
-            set { SetProperty(IDWebShopListOrderOutFlowOpenedProperty, value, OnIDWebShopOrderOutFlowOpenedChanged); }
+            set { SetProperty(IDWebShopListOrderOutFlowOpenedProperty, value, OnIDWebShopListOrderOutFlowOpenedChanged); }
             #endregion
         }
         /// <summary>
@@ -50,10 +50,10 @@ namespace VELVITO.Library.BELSADEX.Sale
         public DateTime MechanicOrdersTotalsDateFrom
         {
             #region PropertyInfo declaration
-            get { return ReadProperty(MechanicOrdersTotalDateFromProperty); }
+            get { return ReadProperty(MechanicOrdersTotalsDateFromProperty); }
             // The setter is private so that the range only changes through
             // SetMechanicOrdersTotalsDateRange, which also clears the cached collection.
-            private set { SetProperty(MechanicOrdersTotalDateFromProperty, value); }
+            private set { SetProperty(MechanicOrdersTotalsDateFromProperty, value); }
             #endregion
         }
 
@@ -64,8 +64,8 @@ namespace VELVITO.Library.BELSADEX.Sale
         public DateTime MechanicOrdersTotalsDateTill
         {
             #region PropertyInfo declaration
-            get { return ReadProperty(MechanicOrdersTotalDateTillProperty); }
-            private set { SetProperty(MechanicOrdersTotalDateTillProperty, value); }
+            get { return ReadProperty(MechanicOrdersTotalsDateTillProperty); }
+            private set { SetProperty(MechanicOrdersTotalsDateTillProperty, value); }
             #endregion
         }
 
@@ -233,8 +233,8 @@ namespace VELVITO.Library.BELSADEX.Sale
         /// </summary>
         private static IPropertyInfo<int> IDWebShopOrderOutFlowOpenedTotalsProperty = RegisterProperty<int>(p => p.IDWebShopOrderOutFlowOpenedTotals, new FieldManager.IPropertyMetadata[] { new FieldManager.PropertyMetadata.TrackStatus(false, false, false) });
         private static IPropertyInfo<int[]> IDWebShopListOrderOutFlowOpenedProperty = RegisterProperty<int[]>(p => p.IDWebShopListOrderOutFlowOpened, new FieldManager.IPropertyMetadata[] { new FieldManager.PropertyMetadata.TrackStatus(false, false, false) });
-        private static IPropertyInfo<DateTime> MechanicOrdersTotalDateFromProperty = RegisterProperty<DateTime>(p => p.MechanicOrdersTotalsDateFrom, new FieldManager.IPropertyMetadata[] { new FieldManager.PropertyMetadata.TrackStatus(false, false, false) });
-        private static IPropertyInfo<DateTime> MechanicOrdersTotalDateTillProperty = RegisterProperty<DateTime>(p => p.MechanicOrdersTotalsDateTill, new FieldManager.IPropertyMetadata[] { new FieldManager.PropertyMetadata.TrackStatus(false, false, false) });
+        private static IPropertyInfo<DateTime> MechanicOrdersTotalsDateFromProperty = RegisterProperty<DateTime>(p => p.MechanicOrdersTotalsDateFrom, new FieldManager.IPropertyMetadata[] { new FieldManager.PropertyMetadata.TrackStatus(false, false, false) });
+        private static IPropertyInfo<DateTime> MechanicOrdersTotalsDateTillProperty = RegisterProperty<DateTime>(p => p.MechanicOrdersTotalsDateTill, new FieldManager.IPropertyMetadata[] { new FieldManager.PropertyMetadata.TrackStatus(false, false, false) });
         private static IPropertyInfo<DateTime> OrderOutOutputDateFromProperty = RegisterProperty<DateTime>(p => p.OrderOutOutputDateFrom, new FieldManager.IPropertyMetadata[] { new FieldManager.PropertyMetadata.TrackStatus(false, false, false) });
         private static IPropertyInfo<DateTime> OrderOutOutputDateTillProperty = RegisterProperty<DateTime>(p => p.OrderOutOutputDateTill, new FieldManager.IPropertyMetadata[] { new FieldManager.PropertyMetadata.TrackStatus(false, false, false) });
         private static IPropertyInfo<DateTime> SaleStatisticsDateFromProperty = RegisterProperty<DateTime>(p => p.SaleStatisticsDateFrom, new FieldManager.IPropertyMetadata[] { new FieldManager.PropertyMetadata.TrackStatus(false, false, false) });
@@ -315,7 +315,7 @@ namespace VELVITO.Library.BELSADEX.Sale
         /// Both values are ignored. Any assignment that reaches this callback clears the cached
         /// list and raises the change notification.
         /// </summary>
-        private void OnIDWebShopOrderOutFlowOpenedChanged(int[] oldValue, int[] newValue)
+        private void OnIDWebShopListOrderOutFlowOpenedChanged(int[] oldValue, int[] newValue)
         {
             LoadProperty(OrderOutFlowOpenedByWebShopCollectionProperty, default(OrderOutFlowOpenedByWebShopCollection));
             OnPropertyChanged(s => s.OrderOutFlowOpenedByWebShopCollection);
