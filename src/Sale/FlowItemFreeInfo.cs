@@ -127,7 +127,7 @@ namespace VELVITO.Library.BELSADEX.Sale
 		}
 		public bool IsGroupItem
 		{
-			get { return this.ItemIDObjectType == 2100; }
+			get { return this.ItemIDObjectType == (int)Common.FlowItemTypeID.GroupItem; }
 		}
 		public override bool IsSelectable
 		{

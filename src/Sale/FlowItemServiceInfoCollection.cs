@@ -232,7 +232,7 @@ namespace VELVITO.Library.BELSADEX.Sale
 
                     if (itemIDsList.Count > 0)
                     {
-                        var idPriceListValueRole = 200;
+                        var idPriceListValueRole = (int)PriceListValueRole.Sale;
 
                         // The value types show whether a found price already includes VAT.
                         PriceListValueTypeCollection priceListValueTypeCol = (PriceListValueTypeCollection)ToolSupport.GetDial("PriceListValueTypesX");
@@ -241,7 +241,7 @@ namespace VELVITO.Library.BELSADEX.Sale
                         var priceSearchScopeCol = PriceSearch.SearchScopeForContact(new List<int>() { criteria.IDBranch }).First().Value;
 
                         PriceSearchContactRoleCollection priceSearchContactRoleCol = null;
-                        if (idPriceListValueRole == 100)
+                        if (idPriceListValueRole == (int)PriceListValueRole.Partner)
                         {
                             priceSearchContactRoleCol = PriceSearch.SearchContactRoleCollection(int.MinValue, int.MinValue);
                         }
