@@ -119,7 +119,7 @@ namespace VELVITO.Library.BELSADEX.Sale
         public int DocFlag
         {
             get { return ReadProperty(DocFlagProperty); }
-            set { SetProperty(DocFlagProperty, value); ; }
+            set { SetProperty(DocFlagProperty, value); }
         }
 
         /// <summary>
@@ -318,7 +318,7 @@ namespace VELVITO.Library.BELSADEX.Sale
                         // Null or empty parts are skipped so there are no stray separators.
                         // Example: SPZ "1A2 3456", no customer name and brand "Skoda" give "1A2
                         // 3456, Skoda".
-                        return IsAnonymousCustomer ? DocNoteInternal : string.Join(", ", new[] { SPZ, CustomerName, VehicleBrandName }.Where(i => !string.IsNullOrEmpty(i))); ;
+                        return IsAnonymousCustomer ? DocNoteInternal : string.Join(", ", new[] { SPZ, CustomerName, VehicleBrandName }.Where(i => !string.IsNullOrEmpty(i)));
             }
         }
 
