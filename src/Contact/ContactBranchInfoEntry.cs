@@ -200,9 +200,9 @@ namespace VELVITO.Library.BELSADEX.Contact
         {
             if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
-                var falseO = new ContactBranchInfoDial();
-                falseO.Fetch(new Criteria(code));
-                return falseO;
+                var result = new ContactBranchInfoDial();
+                result.Fetch(new Criteria(code));
+                return result;
             }
             else
                 return DataPortal.Fetch<ContactBranchInfoDial>(new Criteria(code));

@@ -21,9 +21,9 @@ namespace VELVITO.Library.BELSADEX.Contact
             // On the server it fetches directly. Otherwise the fetch goes through the data portal.
             if (ApplicationContext.ExecutionLocation == ApplicationContext.ExecutionLocations.Server)
             {
-                var falseO = new MechanicCollection();
-                falseO.Fetch();
-                return falseO;
+                var result = new MechanicCollection();
+                result.Fetch();
+                return result;
             }
             else
                 return DataPortal.Fetch<MechanicCollection>();

@@ -164,16 +164,16 @@ namespace VELVITO.Library.BELSADEX.Contact
         {
             // Names are checked first so that a state without a field leaves that field at its
             // default instead of failing.
-            var rules = info.GetNameSet();
+            var names = info.GetNameSet();
             base.OnSetState(info);
 
-            if (rules.Contains("_idObjectType"))
+            if (names.Contains("_idObjectType"))
                 _idObjectType = info.GetValue<int>("_idObjectType");
-            if (rules.Contains("_mode"))
+            if (names.Contains("_mode"))
                 _mode = info.GetValue<int>("_mode");
-            if (rules.Contains("_numID"))
+            if (names.Contains("_numID"))
                 _numID = info.GetValue<string>("_numID");
-            if (rules.Contains("_idCountry"))
+            if (names.Contains("_idCountry"))
                 _idCountry = info.GetValue<int>("_idCountry");            
         }
 

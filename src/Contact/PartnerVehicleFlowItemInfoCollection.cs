@@ -181,13 +181,13 @@ namespace VELVITO.Library.BELSADEX.Contact
             {
                 // The VOIS query is keyed only by licence plate; vehicle, owner and language are
                 // not passed, so its rows are not owner filtered.
-                DataMap map1 = new DataMap
+                DataMap voisMap = new DataMap
                 {
                     { "SPZ", criteria.SPZ },
                 };
 
                 // Uses the named VOIS connection; a null or empty SPZ is passed as given.
-                Fetch("VOIS", "pVECTVehicleFlowItemInfo_S", -1, map1, PartnerVehicleFlowItemInfo.Get);
+                Fetch("VOIS", "pVECTVehicleFlowItemInfo_S", -1, voisMap, PartnerVehicleFlowItemInfo.Get);
              }
         }
         #endregion

@@ -187,8 +187,8 @@ namespace VELVITO.Library.BELSADEX.Contact
                     var p = VehicleWheelStoreCollectionProperty;
                     // The collection is scoped to the current user's owner and branch, so the same
                     // contact can return different sets for users of different branches.
-                    var contactVehicleStoreCollection = await VehicleWheelStoreCollection.GetAsync(ApplicationContext.User.Identity.IDOwner, ApplicationContext.User.Identity.IDBranch, IDContact);
-                    LoadProperty(p, contactVehicleStoreCollection);
+                    var vehicleWheelStoreCollection = await VehicleWheelStoreCollection.GetAsync(ApplicationContext.User.Identity.IDOwner, ApplicationContext.User.Identity.IDBranch, IDContact);
+                    LoadProperty(p, vehicleWheelStoreCollection);
                     OnPropertyChanged(VehicleWheelStoreCollectionProperty);
                 }
             }

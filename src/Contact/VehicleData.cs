@@ -329,18 +329,18 @@ namespace VELVITO.Library.BELSADEX.Contact
             // KMOriginal holds the mileage last loaded or saved; int.MinValue means no stored
             // value, so the floor drops to 0. Example: stored 120000 gives a floor of 120000, so
             // entering 119999 fails.
-            int min = obj.KMOriginal, min_ = min == int.MinValue ? 0 : min;
+            int kmOriginal = obj.KMOriginal, minValue = kmOriginal == int.MinValue ? 0 : kmOriginal;
             // When mileage is required and not yet updated in this session, the stored value
             // itself is rejected, forcing a strictly higher reading; after a save KMUpdated is
             // true and equal passes.
             bool invalidIfEqual = obj.KMRequired && !obj.KMUpdated;
 
-            var ruleArgs = new MinValueRuleArgs<int>(e.PropertyInfo, min_, invalidIfEqual);
+            var ruleArgs = new MinValueRuleArgs<int>(e.PropertyInfo, minValue, invalidIfEqual);
 
             // The failure message is formatted with the effective floor, so it shows 0 rather than
             // int.MinValue.
             return MinValue<int>(target, ruleArgs).Result
-                ? (Validation.RuleResult)true : string.Format(VECTON.Library.GPD.Properties.Resources.VehicleData_KMMinValueRule, min_);
+                ? (Validation.RuleResult)true : string.Format(VECTON.Library.GPD.Properties.Resources.VehicleData_KMMinValueRule, minValue);
         }
 
         #endregion

@@ -55,12 +55,12 @@ namespace VELVITO.Library.BELSADEX.Security
             {
                 int idUser = (int)map["IDUser"];
                 int idSession;
-                object o;
+                object session;
                 // Only the token procedure registers IDSession; PIN and login fall back to
                 // int.MinValue, which makes a new session open below.
-                if (map.TryGetValue("IDSession", out o))
+                if (map.TryGetValue("IDSession", out session))
                 {
-                    idSession = (int)o;
+                    idSession = (int)session;
                 }
                 else
                 {
