@@ -30,7 +30,7 @@ namespace VELVITO.Library.BELSADEX.Contact
         private Func<int, Task<Library.Core.Contact>> GetBaseFactory<T>(Func<int, Task<T>> factory)
             where T : Library.Core.Contact
         {
-            return async (idContact) => (Library.Core.Contact)await factory(idContact);
+            return async (idContact) => await factory(idContact);
         }
 
         public Library.Core.Contact New(int idObjectType)

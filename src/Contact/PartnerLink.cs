@@ -53,7 +53,7 @@ namespace VELVITO.Library.BELSADEX.Contact
             {
                 // A new vehicle is owned by the link target when one is set, otherwise by -1.
                 contact = PartnerVehicleEdit.New(null, criteria.IDPartnerType);
-                ((PartnerVehicleEdit)(object)contact).PartnerVehicleLink.SetOwner(this.IDPartnerTo != int.MinValue ? this.IDPartnerTo : -1);
+                ((PartnerVehicleEdit)contact).PartnerVehicleLink.SetOwner(this.IDPartnerTo != int.MinValue ? this.IDPartnerTo : -1);
             }
             else
             {
@@ -77,7 +77,7 @@ namespace VELVITO.Library.BELSADEX.Contact
                 return (
                     this.IDContactType == (int)ContactTypeEnum.Vehicle 
                     && this.FieldManager.FieldHasValue(PartnerLink.ContactProperty) 
-                    && ((PartnerVehicleEdit)(object)this.Contact).PartnerVehicleLink.IDPartnerOwner != this.IDPartnerTo
+                    && ((PartnerVehicleEdit)this.Contact).PartnerVehicleLink.IDPartnerOwner != this.IDPartnerTo
                     );
             }
         }
@@ -134,7 +134,7 @@ namespace VELVITO.Library.BELSADEX.Contact
             // current owner.
             if (this.IDContactType == (int)ContactTypeEnum.Vehicle && this.IsNew)
             {
-                ((PartnerVehicleEdit)(object)this.Contact).PartnerVehicleLink.IDPartnerOwner = this.IDPartnerTo;
+                ((PartnerVehicleEdit)this.Contact).PartnerVehicleLink.IDPartnerOwner = this.IDPartnerTo;
             }
 
             // The contact is saved first so that its partner and contact ids exist before they are

@@ -189,7 +189,7 @@ namespace VELVITO.Library.BELSADEX.Contact
             OnPropertyChanged("IDContact");
             OnPropertyChanged("ResultState");
 
-            return (int)IDPartner;
+            return IDPartner;
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace VELVITO.Library.BELSADEX.Contact
             OnPropertyChanged("IDContact");
             OnPropertyChanged("ResultState");
 
-            return (int)IDPartner;
+            return IDPartner;
         }
 
         /// <summary>
@@ -257,7 +257,7 @@ namespace VELVITO.Library.BELSADEX.Contact
             // IDPartner is now set and the row is no longer new, so it reports partner and contact exist.
             OnPropertyChanged("ResultState");
 
-            return (int)idpartner;
+            return idpartner;
         }
         #endregion
 

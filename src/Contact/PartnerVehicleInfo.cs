@@ -184,11 +184,10 @@ namespace VELVITO.Library.BELSADEX.Contact
             {
                 using (BusyBlock)
                 {
-                    var p = VehicleWheelStoreCollectionProperty;
                     // The collection is scoped to the current user's owner and branch, so the same
                     // contact can return different sets for users of different branches.
                     var vehicleWheelStoreCollection = await VehicleWheelStoreCollection.GetAsync(ApplicationContext.User.Identity.IDOwner, ApplicationContext.User.Identity.IDBranch, IDContact);
-                    LoadProperty(p, vehicleWheelStoreCollection);
+                    LoadProperty(VehicleWheelStoreCollectionProperty, vehicleWheelStoreCollection);
                     OnPropertyChanged(VehicleWheelStoreCollectionProperty);
                 }
             }
