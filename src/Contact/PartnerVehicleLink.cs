@@ -10,6 +10,7 @@ using System;
 using System.Collections;
 using System.Runtime.Serialization;
 using BRATEREX.Library.Properties;
+using VELVITO.Library.Core;
 
 namespace VELVITO.Library.BELSADEX.Contact
 {
@@ -74,7 +75,7 @@ namespace VELVITO.Library.BELSADEX.Contact
                 args = new DataMap(6)
                 {
                     { "IDContact", IDContactDriver },
-                    { "IDObjectType", DriverRequired ? 3010 : 3100 },
+                    { "IDObjectType", DriverRequired ? (int)ObjectTypeEnum.Customer : 3100 },
                     { "IDOwner", ApplicationContext.User.Identity.IDOwner },
                     { "Selected", 1 },
                     { "IDUser", ApplicationContext.User.Identity.IDUser },
@@ -94,7 +95,7 @@ namespace VELVITO.Library.BELSADEX.Contact
                     args = new DataMap(5)
                     {
                         { "IDPartner", IDPartnerDriver },
-                        { "IDObjectType", 3010 },
+                        { "IDObjectType", (int)ObjectTypeEnum.Customer },
                         { "IDCurrency", 1 },
                         { "IDPaymentType", 1 },
                         { "IDPayType", 2 }
