@@ -26,11 +26,11 @@ namespace VELVITO.Library.BELSADEX.Contact
         /// Partner type assigned to the linked partner when the contact type is the vehicle contact
         /// type.
         /// </summary>
-        private const int PartnerTypeVehicle = 3200;
+        internal const int PartnerTypeVehicle = 3200;
         /// <summary>
         /// Link type assigned to a new link when the contact type is the vehicle contact type.
         /// </summary>
-        private const int PartnerLinkTypeVehicle = 3201;
+        internal const int PartnerLinkTypeVehicle = 3201;
 
         public AvalancheX.Business.ObjectLogging.LogType LogType
         {

@@ -490,7 +490,7 @@ namespace VELVITO.Library.BELSADEX.Contact
 
 			// The B2B queue is signalled for the selected partner after all parts are written,
 			// inside the same transaction opened by DataPortalUpdate.
-			PartnerLinkB2BQueue.Execute(new Int32[] { 3201 }, this.IDPartner);
+			PartnerLinkB2BQueue.Execute(new Int32[] { PartnerLinkCollection.PartnerLinkTypeVehicle }, this.IDPartner);
 			this.MarkOld();
 		}
 
@@ -514,7 +514,7 @@ namespace VELVITO.Library.BELSADEX.Contact
 			// partners has object type 3200; any other setting or none allows all.
 			if (ApplicationContext.ConfigurationManager.GetValue<String>("DataAccessScope", String.Empty) == "Owner")
 			{
-				return this.PartnerCollection.Any(i => i.IDObjectType == 3200);
+				return this.PartnerCollection.Any(i => i.IDObjectType == PartnerLinkCollection.PartnerTypeVehicle);
 			}
 
 			return true;
