@@ -476,14 +476,14 @@ namespace VELVITO.Library.BELSADEX.Store
           {
             // First() throws if the scope search returns nothing for the branch, and that would
             // abort the whole fetch.
-            PriceSearchScopeCollection criteria1 = PriceSearch.SearchScopeForContact(new List<int>() { criteria.IDBranch }).First().Value;
-            PriceSearchContactRoleCollection criteria2 = null;
+            PriceSearchScopeCollection priceSearchScopeCollection = PriceSearch.SearchScopeForContact(new List<int>() { criteria.IDBranch }).First().Value;
+            PriceSearchContactRoleCollection priceSearchContactRoleCollection = null;
             // Supplier and mediator contact roles narrow the search only for the Purchase role.
             // For any other role, null is passed.
             if (_idPriceListValueRole.Equals((int)PriceListValueRole.Purchase))
-              criteria2 = PriceSearch.SearchContactRoleCollection(criteria.IDContactSupplier, criteria.IDContactMediator);
+              priceSearchContactRoleCollection = PriceSearch.SearchContactRoleCollection(criteria.IDContactSupplier, criteria.IDContactMediator);
 
-            foreach (var priceSearchValueRole in PriceSearch.SearchActualNettoByRole(distinctItems.Select(l => new Tuple<int, int>(l, _idPriceListValueRole)).ToList(), criteria1, criteria2, 0, criteria.IDContactPartner, criteria.IDOrderingType, criteria.IDCurrency))
+            foreach (var priceSearchValueRole in PriceSearch.SearchActualNettoByRole(distinctItems.Select(l => new Tuple<int, int>(l, _idPriceListValueRole)).ToList(), priceSearchScopeCollection, priceSearchContactRoleCollection, 0, criteria.IDContactPartner, criteria.IDOrderingType, criteria.IDCurrency))
             {
               // Uses the same filter as the distinct item list, so only rows that were asked for
               // get priced. Several rows with the same IDItem all receive the same price data.
