@@ -25,7 +25,7 @@ namespace VELVITO.Library.BELSADEX.Item
         /// <summary>
         /// Indivisible amount given to the default unit of every new article.
         /// </summary>
-        private const decimal INDIVISIBLE_AMOUT_FOR_ALL_UNITS = 1m;
+        private const decimal INDIVISIBLE_AMOUNT_FOR_ALL_UNITS = 1m;
 
         #region Properties
 
@@ -242,7 +242,7 @@ namespace VELVITO.Library.BELSADEX.Item
             LoadProperty(ProducerHierarchyProperty, ItemHierarchyDialEntry.New());
             LoadProperty(SortimentHierarchyProperty, ItemHierarchyDialEntry.New());
 
-            ItemUnitDefault.IndivisibleAmountItem = INDIVISIBLE_AMOUT_FOR_ALL_UNITS;
+            ItemUnitDefault.IndivisibleAmountItem = INDIVISIBLE_AMOUNT_FOR_ALL_UNITS;
 
             // Price details are loaded for the user's branch at the current time, with the
             // resolved tax rate.
