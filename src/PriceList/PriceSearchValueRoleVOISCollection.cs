@@ -72,7 +72,7 @@ namespace VELVITO.Library.BELSADEX.PriceList
 			}
 			// Each role flag holds only when every parameter has that role; a mixed list sets none
 			// of them and falls back.
-			bool hasValueRoleExpiry = priceSearchValueParamCollection.All((PriceSearchValueRoleParam p) =>
+			bool hasValueRoleSale = priceSearchValueParamCollection.All((PriceSearchValueRoleParam p) =>
 			{
 				return p.IDPriceListValueRole == 200;
 			});
@@ -86,7 +86,7 @@ namespace VELVITO.Library.BELSADEX.PriceList
 			});
 			// VOIS is used only for item type 10 in zone 10 with a single supported role and no
 			// denied search types.
-			if (criteria.IDPriceListItemType != 10 || criteria.IDPriceListZone != 10 || !(hasValueRoleExpiry || hasValueRolePartner || hasValueRoleOrdering) || (criteria.PriceSearchTypeDenied != null))
+			if (criteria.IDPriceListItemType != 10 || criteria.IDPriceListZone != 10 || !(hasValueRoleSale || hasValueRolePartner || hasValueRoleOrdering) || (criteria.PriceSearchTypeDenied != null))
 			{
 				return false;
 			}
@@ -158,8 +158,8 @@ namespace VELVITO.Library.BELSADEX.PriceList
 					currencyCode = "EURNAK";
 				}
 				dataMap.Add("CurrencyCode", currencyCode);
-				// The Type value sent to VOIS follows the role: expiry 1, partner 2, ordering 306.
-				dataMap.Add("Type", (hasValueRoleExpiry ? 1 : (hasValueRolePartner ? 2 : 306)));
+				// The Type value sent to VOIS follows the role: sale 1, partner 2, ordering 306.
+				dataMap.Add("Type", (hasValueRoleSale ? 1 : (hasValueRolePartner ? 2 : 306)));
 				dataMap.Add("StockCode", contactBranchInfoEntry.StockCode);
 				if (criteria.IDOrderingType != int.MinValue)
 				{
@@ -190,7 +190,7 @@ namespace VELVITO.Library.BELSADEX.PriceList
 									{
 										idFlow = (int)dm["IDFlow"];
 										// The flow id is stored negated.
-										Add(PriceSearchValueRole.Get(idCurrency, voisIDItemIDUnit.IDItem, voisIDItemIDUnit.IDUnit, valuePartner, (hasValueRoleExpiry ? 200 : ((hasValueRolePartner ? 100 : 400))), (hasValueRolePartner ? 2 : 1), valueList, -idFlow));
+										Add(PriceSearchValueRole.Get(idCurrency, voisIDItemIDUnit.IDItem, voisIDItemIDUnit.IDUnit, valuePartner, (hasValueRoleSale ? 200 : ((hasValueRolePartner ? 100 : 400))), (hasValueRolePartner ? 2 : 1), valueList, -idFlow));
 									}
 								}
 							}
