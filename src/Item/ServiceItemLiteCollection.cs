@@ -109,7 +109,7 @@ namespace VELVITO.Library.BELSADEX.Item
                 if (services.Count() > 0)
                 {
                     // Every item id is searched with this same value role, 200.
-                    int _idPriceListValueRole = 200;
+                    int idPriceListValueRole = 200;
                     var contact = ToolSupport.GetDial<ContactOwnerInfoDial>("ContactOwnerInfoDialX").GetEntry(
                         "ID",
                         ApplicationContext.User.Identity.IDOwner);
@@ -125,7 +125,7 @@ namespace VELVITO.Library.BELSADEX.Item
                     // Key.Item1 is the item id.
                     foreach (var priceSearchValueRole in
                         PriceSearch.SearchActualNettoByRole(
-                            services.Select(l => Tuple.Create(l, _idPriceListValueRole)).ToList(),
+                            services.Select(l => Tuple.Create(l, idPriceListValueRole)).ToList(),
                             priceSearchScopeCollection,
                             priceSearchContactRoleCollection,
                             0,
