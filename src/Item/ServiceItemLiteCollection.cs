@@ -101,7 +101,7 @@ namespace VELVITO.Library.BELSADEX.Item
                 // Int32.MinValue) or sit directly under a type 2100 node; Distinct asks for each
                 // item id only once.
                 var services = this
-                .Where(p => p.IDObjectType != 2100 && (p.IDParent == Int32.MinValue || GetItem(p.IDParent).IDObjectType == 2100))
+                .Where(p => p.IDObjectType != (int)ItemType.MileageDescription && (p.IDParent == Int32.MinValue || GetItem(p.IDParent).IDObjectType == (int)ItemType.MileageDescription))
                 .Select(p => p.IDItem).Distinct();
 
                 // With no candidates the price search, dial reads and scope lookup are skipped and
@@ -109,7 +109,7 @@ namespace VELVITO.Library.BELSADEX.Item
                 if (services.Count() > 0)
                 {
                     // Every item id is searched with this same value role, 200.
-                    int idPriceListValueRole = 200;
+                    int idPriceListValueRole = (int)PriceListValueRole.Sale;
                     var contact = ToolSupport.GetDial<ContactOwnerInfoDial>("ContactOwnerInfoDialX").GetEntry(
                         "ID",
                         ApplicationContext.User.Identity.IDOwner);
@@ -150,7 +150,7 @@ namespace VELVITO.Library.BELSADEX.Item
                             // A value type whose tax table lists 10 marks the list price as
                             // VAT-inclusive; otherwise, and also when the type is not found, it is
                             // stored as the net list price.
-                            if (priceListValueType != null && priceListValueType.IDTaxTypeTable.Contains(10))
+                            if (priceListValueType != null && priceListValueType.IDTaxTypeTable.Contains((int)Common.TaxType.VAT))
                             {
                                 serviceItem.ListPriceInclVATInternal = (priceSearchValueRole.Value.ListPrice) * (fromDifferenceCount / toDifferenceCount);
                             }

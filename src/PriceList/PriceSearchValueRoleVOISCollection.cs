@@ -74,19 +74,19 @@ namespace VELVITO.Library.BELSADEX.PriceList
 			// of them and falls back.
 			bool hasValueRoleSale = priceSearchValueParamCollection.All((PriceSearchValueRoleParam p) =>
 			{
-				return p.IDPriceListValueRole == 200;
+				return p.IDPriceListValueRole == (int)PriceListValueRole.Sale;
 			});
 			bool hasValueRolePartner = priceSearchValueParamCollection.All((PriceSearchValueRoleParam p) =>
 			{
-				return p.IDPriceListValueRole == 100;
+				return p.IDPriceListValueRole == (int)PriceListValueRole.Partner;
 			});
 			bool hasValueRoleOrdering = priceSearchValueParamCollection.All((PriceSearchValueRoleParam p) =>
 			{
-				return p.IDPriceListValueRole == 400;
+				return p.IDPriceListValueRole == (int)PriceListValueRole.Ordering;
 			});
 			// VOIS is used only for item type 10 in zone 10 with a single supported role and no
 			// denied search types.
-			if (criteria.IDPriceListItemType != 10 || criteria.IDPriceListZone != 10 || !(hasValueRoleSale || hasValueRolePartner || hasValueRoleOrdering) || (criteria.PriceSearchTypeDenied != null))
+			if (criteria.IDPriceListItemType != 10 || criteria.IDPriceListZone != PriceSearch.DefaultIDPriceListZone || !(hasValueRoleSale || hasValueRolePartner || hasValueRoleOrdering) || (criteria.PriceSearchTypeDenied != null))
 			{
 				return false;
 			}
@@ -190,7 +190,7 @@ namespace VELVITO.Library.BELSADEX.PriceList
 									{
 										idFlow = (int)dm["IDFlow"];
 										// The flow id is stored negated.
-										Add(PriceSearchValueRole.Get(idCurrency, voisIDItemIDUnit.IDItem, voisIDItemIDUnit.IDUnit, valuePartner, (hasValueRoleSale ? 200 : ((hasValueRolePartner ? 100 : 400))), (hasValueRolePartner ? 2 : 1), valueList, -idFlow));
+										Add(PriceSearchValueRole.Get(idCurrency, voisIDItemIDUnit.IDItem, voisIDItemIDUnit.IDUnit, valuePartner, (hasValueRoleSale ? (int)PriceListValueRole.Sale : ((hasValueRolePartner ? (int)PriceListValueRole.Partner : (int)PriceListValueRole.Ordering))), (hasValueRolePartner ? 2 : 1), valueList, -idFlow));
 									}
 								}
 							}
