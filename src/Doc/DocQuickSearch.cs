@@ -149,7 +149,7 @@ namespace VELVITO.Library.BELSADEX.Doc
             // result.
             this.SearchedText = string.Empty;
             // A null output yields an empty string, never null.
-            this.FoundResults = ((object)map["FoundResults"])?.ToString() ?? string.Empty;
+            this.FoundResults = map["FoundResults"]?.ToString() ?? string.Empty;
         }
 
         protected override void DataPortalExecute()

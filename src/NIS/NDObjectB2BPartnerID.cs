@@ -28,7 +28,7 @@ namespace VELVITO.Library.BELSADEX.NIS
         /// IDState is registered with Insert(false) and Update(false). It is read on fetch but
         /// excluded from insert and update metadata.
         /// </summary>
-        private static readonly IPropertyInfo<int> IDStateProperty = RegisterProperty<int>(p => p.IDState, new PropertyMetadata.Insert(false) as IPropertyMetadata, new PropertyMetadata.Update(false));
+        private static readonly IPropertyInfo<int> IDStateProperty = RegisterProperty<int>(p => p.IDState, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
         public int IDState
         {
             get { return ReadProperty(IDStateProperty); }
@@ -37,7 +37,7 @@ namespace VELVITO.Library.BELSADEX.NIS
         /// Version carries the same Insert(false) and Update(false) metadata as IDState, so it is
         /// also excluded from insert and update metadata.
         /// </summary>
-        private static readonly IPropertyInfo<int> VersionProperty = RegisterProperty<int>(p => p.Version, new PropertyMetadata.Insert(false) as IPropertyMetadata, new PropertyMetadata.Update(false));
+        private static readonly IPropertyInfo<int> VersionProperty = RegisterProperty<int>(p => p.Version, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
         public int Version
         {
             get { return ReadProperty(VersionProperty); }
@@ -51,7 +51,7 @@ namespace VELVITO.Library.BELSADEX.NIS
         /// The partner type code has Insert(false) and Update(false) metadata. It is read on fetch
         /// and excluded from insert and update metadata.
         /// </summary>
-        private static readonly IPropertyInfo<string> B2BPartnerTypeCodeProperty = RegisterProperty<string>(p => p.B2BPartnerTypeCode, new PropertyMetadata.Insert(false) as IPropertyMetadata, new PropertyMetadata.Update(false));
+        private static readonly IPropertyInfo<string> B2BPartnerTypeCodeProperty = RegisterProperty<string>(p => p.B2BPartnerTypeCode, new PropertyMetadata.Insert(false), new PropertyMetadata.Update(false));
         public string B2BPartnerTypeCode
         {
             get { return ReadProperty(B2BPartnerTypeCodeProperty); }

@@ -17,9 +17,9 @@ namespace VELVITO.Library.BELSADEX.PriceList
             // priceScopeParams is not part of the search. It is applied afterward, when the final
             // list is built.
             var searchResult = VELVITO.Library.BELSADEX.PriceList.PriceSearchValueRoleVOISCollection.Get(priceSearchScopeCollection, priceSearchValueParamCollection, validDate, idPriceListItemType, idPriceListZone, priceSearchContactRoleCollection, priceSearchContactRoleDenied, priceSearchTypeDenied, idContactPartner, idOrderingType, idCurrency);
-            // The cast selects the generic base type that provides GetFinallList, which reduces
+            // GetFinallList, inherited from the generic base type, reduces
             // the raw search rows to the final dictionary using priceScopeParams.
-            return ((PriceSearchValueCollection<PriceSearchValueRoleCollection, PriceSearchValueRole, PriceSearchValueRoleParamCollection, PriceSearchValueRoleParam>)searchResult).GetFinallList(priceScopeParams);
+            return searchResult.GetFinallList(priceScopeParams);
         }
     }
 }
