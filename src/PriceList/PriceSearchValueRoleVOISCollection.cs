@@ -17,8 +17,7 @@ namespace VELVITO.Library.BELSADEX.PriceList
 	{
 		protected override Dictionary<Tuple<int, int>, List<Tuple<int, PriceSearchValueRole>>> GetTopWeightList()
 		{
-			Dictionary<Tuple<int, int>, List<Tuple<int, PriceSearchValueRole>>> topWeightList = base.GetTopWeightList();
-			return topWeightList;
+			return base.GetTopWeightList();
 		}
 
 		public static PriceSearchValueRoleVOISCollection Get(PriceSearchScopeCollection priceSearchScopeCollection, PriceSearchValueRoleParamCollection priceSearchValueParamCollection, DateTime validDate, int idPriceListItemType, int idPriceListZone, PriceSearchContactRoleCollection priceSearchContactRoleCollection, int priceSearchContactRoleDenied, List<int> priceSearchTypeDenied, int idContactPartner, int idOrderingType, int idCurrency)
