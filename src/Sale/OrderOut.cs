@@ -215,8 +215,8 @@ namespace VELVITO.Library.BELSADEX.Sale
         /// </summary>
         private Boolean KMUpdated
         {
-            get { return ObjectFlagSupport.Check(this, 1048576); }
-            set { ObjectFlagSupport.Set(this, 1048576, value); }
+            get { return ObjectFlagSupport.Check(this, WorkPlan.DocKMStateUpdatedFlag); }
+            set { ObjectFlagSupport.Set(this, WorkPlan.DocKMStateUpdatedFlag, value); }
         }
 
         public WorkSourceDial MechanicWorkSourceDial

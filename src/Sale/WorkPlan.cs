@@ -32,7 +32,7 @@ namespace VELVITO.Library.BELSADEX.Sale
         /// WorkFlagSupport reads and writes for WorkFlag, so neither side may clear the other's
         /// bits.
         /// </summary>
-        private const int DocKMStateUpdatedFlag = 0x100000;
+        internal const int DocKMStateUpdatedFlag = 0x100000;
 
         private static IPropertyInfo<int> IDDocProperty = RegisterProperty<int>(p => ((WorkPlan)p).IDDoc, new TrackStatus(false, false, false));
 
