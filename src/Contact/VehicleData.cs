@@ -277,7 +277,7 @@ namespace VELVITO.Library.BELSADEX.Contact
         {
             // int.MinValue marks an unset mileage, which is left out of the XML.
             if (this.KM != int.MinValue)
-                vehicleData.SetAttribute("KM", System.Xml.XmlConvert.ToString(this.KM));
+                vehicleData.SetAttribute("KM", XmlConvert.ToString(this.KM));
         }
 
         protected override void AddBusinessRules()
